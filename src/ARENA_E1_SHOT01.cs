@@ -69,7 +69,7 @@ namespace jalvaNex {
 		protected override void LoadContent() {
 			mod = this_game.Content.Load<Model>("MODEL/jiki/jiki_shot_01");
 			instancedModel = this_game.Content.Load<InstancedModel>("MODEL/jiki/jiki_shot_01_in");
-			instancedModel.SetInstancingTechnique(InstancingTechnique.HardwarePPBasic, null);
+			instancedModel.SetInstancingTechnique(InstancingTechnique.HardwareInstancing, null);
 
 			// gameObjects stays null until this runs, so set_obj must not be called before content
 			// is loaded.

@@ -76,7 +76,7 @@ namespace jalvaNex
             mod = this_game.Content.Load<Model>("MODEL/jiki/jiki_gun_03_shot_01");
 
             instancedModel = this_game.Content.Load<InstancePipeline.InstancedModel>("MODEL/jiki/jiki_gun_03_shot_01_in");
-            instancedModel.SetInstancingTechnique(InstancePipeline.InstancingTechnique.VertexTextureFetch, null);
+            instancedModel.SetInstancingTechnique(InstancePipeline.InstancingTechnique.ShaderInstancing, null);
 
             InitializeGameObjects();
         }

@@ -52,7 +52,7 @@ namespace jalvaNex{
         protected override void LoadContent() {
             mod=this_game.Content.Load<Model>("MODEL/jiki/raser/raser_shot");
             instancedModel=this_game.Content.Load<InstancedModel>("MODEL/jiki/raser/raser_shot_in");
-            instancedModel.SetInstancingTechnique(InstancingTechnique.Manual,null);
+            instancedModel.SetInstancingTechnique(InstancingTechnique.ShaderInstancing,null);
 
             InitializeGameObjects();
         }

@@ -138,7 +138,7 @@ namespace jalvaNex
                         selected_timer += 2.0f;
                         if (selected_timer > 100.0f) selected_timer = 100.0f;
 
-                        if ((all_e.key.get_key_log(KEY.FIRE1) & 0x01) == 0x01)
+                        if ((all_e.key.get_key_log(0) & 0x01) == 0x01)
                         {
                             // action_timer falls 5 per frame while fire is held and rises 2 when
                             // released, kept within 0..100.

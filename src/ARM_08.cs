@@ -109,7 +109,7 @@ namespace jalvaNex
             
             // A new volley can only start once the countdown has fallen below 30, which is 71 move
             // calls after the last one began at 100.
-            if (selected_flg && (all_e.key.get_key_log(0) & BUTTON_STATE.INPUT_B2) == BUTTON_STATE.INPUT_B2)
+            if (selected_flg && (all_e.key.get_key_log(0) & 1) == 1)
             {
                 if (shot_flg < 30)
                 {

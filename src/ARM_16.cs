@@ -311,13 +311,13 @@ namespace jalvaNex {
                             Matrix.CreateRotationZ( MathHelper.ToRadians( jiki_roll.Z ) ) );
 
                         //剣の持つ位置 腕の根本から柄の終端まで。
-                        Vector3 sord_set = new Vector3( scale[i].X * d_scl * j_r * 0.25f, 0, 0 );
+                        Vector3 sord_grip = new Vector3( scale[i].X * d_scl * j_r * 0.25f, 0, 0 );
                         // In mode 3 the grip offset is flipped and halved, moving from +0.25 to
                         // -0.125 of the arm length.
                         if ( act_mode == 3 ) {
-                            sord_set *= -0.5f;
+                            sord_grip *= -0.5f;
                         }
-                        Vector3 sord_pos_v = new Vector3( 0, -scale[i].Y * 0.25f, 0 ) + sord_set;//腕の横から垂らす位置
+                        Vector3 sord_pos_v = new Vector3( 0, -scale[i].Y * 0.25f, 0 ) + sord_grip;//腕の横から垂らす位置
                         sord_pos_v = Vector3.Transform( sord_pos_v,
                             Matrix.CreateRotationX( MathHelper.ToRadians( roll[i].X ) ) );
                         sord_pos_v = Vector3.Transform( sord_pos_v,

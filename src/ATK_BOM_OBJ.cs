@@ -6,7 +6,6 @@ using Microsoft.Xna.Framework.Content;
 using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Input;
 using Microsoft.Xna.Framework.Storage;
-using Microsoft.Samples.DirectX.UtilityToolkit;
 
 namespace jalvaNex {
     public struct ATK_BOM_OBJ

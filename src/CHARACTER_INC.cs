@@ -83,7 +83,7 @@ namespace jalvaNex
             {
                 mod[i] = this_game.Content.Load<Model>(mod_name[i]);
                 instancedModel[i] = this_game.Content.Load<InstancedModel>(mod_name[i] + "_in");
-                instancedModel[i].SetInstancingTechnique(InstancingTechnique.Hardware, null);
+                instancedModel[i].SetInstancingTechnique(InstancingTechnique.HardwareInstancing, null);
             }
             InitializeGameObjects();
         }

@@ -20,7 +20,7 @@ namespace jalvaNex
             : base(game, E, JIKI_MAX, MOD_MAX, Random_Seed)
         {
             all_e = AL;
-            mod_name[(int)MOD_NAME.NORMAL] = "MODEL/jiki/body/jiki_gun_02";
+            mod_name[0] = "MODEL/jiki/body/jiki_gun_02";
 
             for (int i = 0; i < MAX; i++)
             {
@@ -80,7 +80,7 @@ namespace jalvaNex
                             select_timer = 100f;
                         }
 
-                        if ((all_e.key.get_key_log(0) & (int)KEY_NAME.SHOT) == (int)KEY_NAME.SHOT)
+                        if ((all_e.key.get_key_log(0) & 1) == 1)
                         {
                             // Held fire lowers action_timer by 5 per frame. Releasing raises it by
                             // 2, kept within 0 to 100.

@@ -44,7 +44,7 @@ namespace jalvaNex
         {
             all_e = AL;
 
-            mod_name[(int)Mod.A] = "MODEL/jiki/body/jiki_gun_05";
+            mod_name[0] = "MODEL/jiki/body/jiki_gun_05";
 
             for (int i = 0; i < MAX; i++)
             {
@@ -109,7 +109,7 @@ namespace jalvaNex
                         {
                             select_timer = 100;
                         }
-                        if ((all_e.key.get_key_log((int)KeyCon._0) & (int)ButCon.P0_BUT0) == (int)ButCon.P0_BUT0)
+                        if ((all_e.key.get_key_log(0) & 1) == 1)
                         {
                             // action_timer at 100 means the blades are idle. Holding fire brings
                             // it from 100 to 0 in 20 updates, and releasing takes 50 updates to
@@ -125,7 +125,7 @@ namespace jalvaNex
                             // resets on release, so the first sound comes on the 4th update held.
                             if (shot_timer % 4 == 0)
                             {
-                                all_e.se.play_se_shot((int)SE_Con.shot2);
+                                all_e.se.play_se_shot(2);
 
                                 Vector3 v1 = new Vector3(0, 2.5f, 0);
                                 v1 = Vector3.Transform(v1, Matrix.CreateRotationZ(MathHelper.ToRadians(jiki_roll.Z)));
@@ -272,7 +272,7 @@ namespace jalvaNex
                 Vector3 v3 = sord_col_vect[i] + v2;
 
                 Vector3 l = v3;
-                Vector3 v = P - (pos[(int)Mod.A] + sord_pos[i]);
+                Vector3 v = P - (pos[0] + sord_pos[i]);
 
                 // t is the target's projection along the extended blade and se its projection
                 // along the radius extension. Either range counts as along the blade.
@@ -350,7 +350,7 @@ namespace jalvaNex
                         {
                             // Knockback is flattened to the XY plane. Within 0.5 units it cannot
                             // be normalized reliably, so it falls back to straight down.
-                            Vector3 k1 = (pos[(int)Mod.A] + sord_pos[i] + sord_col_vect[i] * t) - P;
+                            Vector3 k1 = (pos[0] + sord_pos[i] + sord_col_vect[i] * t) - P;
                             k1.Z = 0;
                             if (k1.Length() < 0.5f)
                             {
@@ -375,12 +375,12 @@ namespace jalvaNex
                                 all_e.bom_ef_3.set_obj(pos[0] + sord_pos[i] + sord_col_vect[i] * t, 10 * (i2 + 1), 1.5f * (i2 + 1), -0.4f, new Vector4(1, 0.20f, 0.20f, 0.8f));
                             }
 
-                            all_e.se.play_se_hit((int)SE_Con.hit_c);
+                            all_e.se.play_se_hit(4);
                         }
 
                         else if (hit_type == 1)
                         {
-                            all_e.se.play_se_hit((int)SE_Con.hit_b);
+                            all_e.se.play_se_hit(3);
                         }
 
 

@@ -94,7 +94,7 @@ namespace jalvaNex
                         select_timer += 10;
                         if (select_timer > 100) { select_timer = 100; }
 
-                        if ((all_e.key.get_key_log(0) & (int)CONTROLLER_CODE.BUTTON_1) == (int)CONTROLLER_CODE.BUTTON_1)
+                        if ((all_e.key.get_key_log(0) & 1) == 1)
                         {
                             // Holding the button drains action_timer by 5 per update down to 0.
                             // Releasing refills it by 2 per update up to 100.

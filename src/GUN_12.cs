@@ -115,7 +115,7 @@ namespace jalvaNex
                             {
                                 shot_timer = 0;
 
-                                all_e.se.play_se_shot((int)se.value.EX);
+                                all_e.se.play_se_shot(4);
                                 Vector3 add = new Vector3(0,4,0);
 
                                 // The muzzle sits 4 units along the ship's local +Y, turned by its

@@ -62,7 +62,7 @@ namespace jalvaNex {
         protected override void LoadContent() {
             mod = this_game.Content.Load<Model>("MODEL/jiki/jiki_shot_02");
             instancedModel = this_game.Content.Load<InstancedModel>("MODEL/jiki/jiki_shot_02_in");
-            instancedModel.SetInstancingTechnique(InstancingTechnique.Stream, null);
+            instancedModel.SetInstancingTechnique(InstancingTechnique.ShaderInstancing, null);
 
             InitializeGameObjects();
         }

@@ -83,7 +83,7 @@ namespace jalvaNex
 
                         ///////////////////////////////     startup    /////////////////////
 
-                        if ((all_e.key.get_key_log(0) & (int)KEY.SHOT01) == (int)KEY.SHOT01)
+                        if ((all_e.key.get_key_log(0) & 1) == 1)
                         {
                             // action_timer drops 5 per call while firing and recovers 2 per call
                             // when released, clamped to 0..100.

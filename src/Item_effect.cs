@@ -50,7 +50,7 @@ namespace jalvaNex
         {
             mod = this_game.Content.Load<Model>("MODEL/item/item_ef/item_ef");
             instancedModel = this_game.Content.Load<InstancedModel>("MODEL/item/item_ef/item_ef_in");
-            instancedModel.SetInstancingTechnique(InstancingTechnique.Shader, null);
+            instancedModel.SetInstancingTechnique(InstancingTechnique.ShaderInstancing, null);
             InitializeGameObjects();
         }
         private void InitializeGameObjects()

@@ -59,7 +59,7 @@ namespace jalvaNex
 			// 3Dモデル
 			mod = Game.Content.Load<Model>("MODEL/Light_ef/light_effect_02");
 			instancedModel = Game.Content.Load<InstancedModel>("MODEL/Light_ef/light_effect_02_in");
-			instancedModel.SetInstancingTechnique(InstancingTechnique.Shader, null);
+			instancedModel.SetInstancingTechnique(InstancingTechnique.ShaderInstancing, null);
 
 			InitializeGameObjects();
 

@@ -349,8 +349,8 @@ namespace jalvaNex
                     // save.
                     if(cursor==7)
                     {
-                        P_main=2;
-                         P_charge= 3;
+                        P_main=3;
+                         P_charge= 2;
                          P_sub = 7;
                          P_sheld= 6;
                          P_space=9;

@@ -94,7 +94,7 @@ namespace jalvaNex
 
                     if (all_e.get_jiki_flg() == true)//操作できるならば
                     {
-                        if ((all_e.key.get_key_log(0) & (int)CONTROLLER_CODE.BUTTON_2) == (int)CONTROLLER_CODE.BUTTON_2)
+                        if ((all_e.key.get_key_log(0) & 4) == 4)
                         {
                             // Fires only on the frame the button goes down, because pushed_key
                             // stays true while it is held. After any attempt, 15 more updates must

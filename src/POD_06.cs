@@ -32,7 +32,7 @@ namespace jalvaNex
             mod_name[0] = "MODEL/jiki/body/jiki_pod_06";
 
 
-            for (int i = 0; i < POD_BASE.MAX; i++)
+            for (int i = 0; i < MAX; i++)
             {
                 HP[i] = 100;//HP
 
@@ -68,7 +68,7 @@ namespace jalvaNex
         {
 
 
-            for (int i = 0; i < POD_BASE.MAX; i++)
+            for (int i = 0; i < MAX; i++)
             {
                 timer[i]++;
 
@@ -184,7 +184,7 @@ namespace jalvaNex
         protected void draw_ramber_EX()
         {
             //とりあえず真ん中だけ描画
-            for (int j = 0; j < POD_BASE.MAX; j++)
+            for (int j = 0; j < MAX; j++)
             {
                 if (flg[j])
                 {

@@ -138,7 +138,7 @@ namespace jalvaNex
                     if (all_e.get_jiki_flg() == true)
                     {
 
-                        if ((all_e.key.get_key_log(0) & jikiKey.jiki_attack02) == jikiKey.jiki_attack02)
+                        if ((all_e.key.get_key_log(0) & 4) == 4)
                         {
 
                             // shot_end_timer counts frames since release and is reset on every

@@ -83,7 +83,7 @@ namespace jalvaNex
 
                     if (all_e.get_jiki_flg() == true)
                     {
-                        if ((all_e.key.get_key_log(0) & (int)KEY.SHOT03) == (int)KEY.SHOT03)
+                        if ((all_e.key.get_key_log(0) & 4) == 4)
                         {
                             shot_end_timer = 0.0f;
                             if (shot_timer >= 6.0f)

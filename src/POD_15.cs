@@ -111,8 +111,8 @@ namespace jalvaNex
                     if(all_e.get_jiki_flg())
                     {
                         // Bit test on the latest key log entry: fire counts as held only while the
-                        // A-button bit is set.
-                        if ((all_e.key.get_key_log(0) & (int)DirectX.PlayerJoypad.JoypadKeys.INPUT_PAD_BTN_A) == (int)DirectX.PlayerJoypad.JoypadKeys.INPUT_PAD_BTN_A)
+                        // C bit (4) is set.
+                        if ((all_e.key.get_key_log(0) & 4) == 4)
                         {
 
                             // empty_flg latches once item_cost fails, so firing stays off for the

@@ -38,7 +38,7 @@ namespace jalvaNex
             mod_name[0] = "MODEL/jiki/body/jiki_pod_17";
 
 
-            for (int i = 0; i < POD_BASE.MAX; i++)
+            for (int i = 0; i < MAX; i++)
             {
                 HP[i] = 100;//HP
 
@@ -87,7 +87,7 @@ namespace jalvaNex
         {
 
 
-            for (int i = 0; i < POD_BASE.MAX; i++)
+            for (int i = 0; i < MAX; i++)
             {
                 timer[i]++;
 
@@ -263,7 +263,7 @@ namespace jalvaNex
             Microsoft.Xna.Framework.Graphics.Blend bl = GraphicsDevice.RenderState.DestinationBlend;
 
             //とりあえず真ん中だけ描画
-            for (int j = 0; j < POD_BASE.MAX; j++)
+            for (int j = 0; j < MAX; j++)
             {
                 if (flg[j])
                 {

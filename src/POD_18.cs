@@ -141,7 +141,7 @@ namespace jalvaNex
 
                     if (all_e.get_jiki_flg() == true)
                     {
-                        if ((all_e.key.get_key_log(0) & jikiKey.jiki_attack02) == jikiKey.jiki_attack02)
+                        if ((all_e.key.get_key_log(0) & 4) == 4)
                         {
                             // Acts only on the press edge. pushed_key stays true while the button
                             // is held, so one press toggles the boost once.

@@ -147,7 +147,7 @@ namespace jalvaNex
 			// 3Dモデル
 			mod = Game.Content.Load<Model>("MODEL/MAP/st2/stage_02_map");
 			instancedModel = Game.Content.Load<InstancedModel>("MODEL/MAP/st2/stage_02_map_in");
-			instancedModel.SetInstancingTechnique(InstancingTechnique.Shader, null);
+			instancedModel.SetInstancingTechnique(InstancingTechnique.ShaderInstancing, null);
 
 			tex = Game.Content.Load<Texture2D>("TEX/BG_TEX_1");
 			white_tex = Game.Content.Load<Texture2D>("TEX/white");

@@ -175,7 +175,7 @@ namespace jalvaNex
         {
             mod = this_game.Content.Load<Model>("MODEL/ARENA/MAP/arena_map_2");
             instancedModel = this_game.Content.Load<InstancedModel>("MODEL/ARENA/MAP/arena_map_2_in");
-            instancedModel.SetInstancingTechnique(InstancingTechnique.ShaderInstancing1, null);
+            instancedModel.SetInstancingTechnique(InstancingTechnique.ShaderInstancing, null);
             
             tex = this_game.Content.Load<Texture2D>("TEX/BG_TEX_1");
             white_tex = this_game.Content.Load<Texture2D>("TEX/white");

@@ -102,7 +102,7 @@ namespace jalvaNex
             // バレットに使われるモデルをロードする
             instancedModel = this_game.Content.Load<InstancedModel>("MODEL/ENEMY/ST1/BOSS/shot/boss_01_shot_01_in");
 
-            instancedModel.SetInstancingTechnique(InstancingTechnique.FastShaderInstancing, null);
+            instancedModel.SetInstancingTechnique(InstancingTechnique.ShaderInstancing, null);
 
             InitializeGameObjects();
 

@@ -70,7 +70,7 @@ namespace jalvaNex
         {
             mod = this_game.Content.Load<Model>("MODEL/ENEMY/ST1/e02s/enemy_02_shot");
             instancedModel = this_game.Content.Load<InstancedModel>("MODEL/ENEMY/ST1/e02s/enemy_02_shot_in");
-            instancedModel.SetInstancingTechnique(InstancingTechnique.Shader, null);
+            instancedModel.SetInstancingTechnique(InstancingTechnique.ShaderInstancing, null);
 
             InitializeGameObjects();
         }

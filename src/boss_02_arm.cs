@@ -3,7 +3,6 @@ using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 // for InstancedModels and BasicModelPart
 using InstancePipeline;
-using jalvaNex.ES1.e2;
 
 
 namespace jalvaNex

@@ -61,7 +61,7 @@ namespace jalvaNex
         {
             mod = this_game.Content.Load<Model>("MODEL/ENEMY/ST2/BOSS/ef1/star_effect");
             instancedModel = this_game.Content.Load<InstancedModel>("MODEL/ENEMY/ST2/BOSS/ef1/star_effect_in");
-            instancedModel.SetInstancingTechnique(InstancingTechnique.SimpleHardwareInstancing);
+            instancedModel.SetInstancingTechnique(InstancingTechnique.HardwareInstancing);
             this.InitializeGameObjects();
         }
         private void InitializeGameObjects()

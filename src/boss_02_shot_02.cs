@@ -81,7 +81,7 @@ namespace jalvaNex
             mod = this_game.Content.Load<Model>("MODEL/ENEMY/ST2/BOSS/s1/boss_shot_01");
             instancedModel = this_game.Content.Load<InstancedModel>("MODEL/ENEMY/ST2/BOSS/s1/boss_shot_01_in");
 
-            instancedModel.SetInstancingTechnique(InstancingTechnique.GPUBuffer, null);
+            instancedModel.SetInstancingTechnique(InstancingTechnique.ShaderInstancing, null);
 
             InitializeGameObjects();
         }

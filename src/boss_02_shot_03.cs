@@ -64,7 +64,7 @@ namespace jalvaNex
         {
             mod = this_game.Content.Load<Model>("MODEL/ENEMY/ST2/e01/s2/enemy_01_shot_02");
             instancedModel = this_game.Content.Load<InstancedModel>("MODEL/ENEMY/ST2/e01/s2/enemy_01_shot_02_in");
-            instancedModel.SetInstancingTechnique(InstancingTechnique.RenderInstancing, null);
+            instancedModel.SetInstancingTechnique(InstancingTechnique.ShaderInstancing, null);
 
             InitializeGameObjects();
         }

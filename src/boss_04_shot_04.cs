@@ -60,7 +60,7 @@ namespace jalvaNex
         {
             mod = this_game.Content.Load<Model>("MODEL/jiki/raser/raser_shot");
             instancedModel = this_game.Content.Load<InstancedModel>("MODEL/jiki/raser/raser_shot_in");
-            instancedModel.SetInstancingTechnique(InstancingTechnique.SimpleHardwareInstancing);
+            instancedModel.SetInstancingTechnique(InstancingTechnique.HardwareInstancing);
             this.InitializeGameObjects();
         }
         private void InitializeGameObjects()

@@ -11,7 +11,6 @@ using Microsoft.Xna.Framework.Storage;
 
 using InstancePipeline;
 
-using StoreVector3 = Microsoft.Xna.Framework.Graphics.PackedVector.Short3;
 
 
 namespace jalvaNex 
@@ -79,7 +78,7 @@ namespace jalvaNex
         {
             mod = Game.Content.Load<Model>("MODEL/ENEMY/ST5/BOSS/s4/rock");
             instancedModel = Game.Content.Load<InstancedModel>("MODEL/ENEMY/ST5/BOSS/s4/rock_in");
-            instancedModel.SetInstancingTechnique(InstancingTechnique.Shader, null);
+            instancedModel.SetInstancingTechnique(InstancingTechnique.ShaderInstancing, null);
 
             InitializeGameObjects();
         }

@@ -1,7 +1,6 @@
 using System;
 
 
-using Plane01;
 
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Audio;
@@ -89,7 +88,7 @@ namespace jalvaNex
 		{
 			mod = this_game.Content.Load<Model>("MODEL/ENEMY/ST6/BOSS/s5/s/shot05_shot");
 			instancedModel = this_game.Content.Load<InstancedModel>("MODEL/ENEMY/ST6/BOSS/s5/s/shot05_shot_in");
-			instancedModel.SetInstancingTechnique(InstancingTechnique.ObjectInstancing, null);
+			instancedModel.SetInstancingTechnique(InstancingTechnique.ShaderInstancing, null);
 
 			InitializeGameObjects();
 		}

@@ -84,7 +84,7 @@ namespace jalvaNex
             mod = this_game.Content.Load<Model>("MODEL/ENEMY/ST6/BOSS/s5/shot05");
 
             instancedModel = this_game.Content.Load<InstancedModel>("MODEL/ENEMY/ST6/BOSS/s5/shot05_in");
-            instancedModel.SetInstancingTechnique(InstancingTechnique.Shader, null);
+            instancedModel.SetInstancingTechnique(InstancingTechnique.ShaderInstancing, null);
 
 
             // gameObjects stays null until this runs, so calling set_obj before LoadContent

@@ -92,7 +92,7 @@ namespace jalvaNex
             instancedModel = this_game.Content.Load<InstancedModel>(@"MODEL/ENEMY/ST2/e01/s2/enemy_01_shot_02_in");
             // Constant-array instancing is why DrawGameObjectsWithShaderInstancing fills
             // instanceParam0..2 and draws in batches of part.MaxInstances.
-            instancedModel.SetInstancingTechnique(InstancingTechnique.Shader3ConstHardwareInstancing, null);
+            instancedModel.SetInstancingTechnique(InstancingTechnique.HardwareInstancing, null);
             
 
 

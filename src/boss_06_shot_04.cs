@@ -82,7 +82,7 @@ namespace jalvaNex
     {
       mod = this_game.Content.Load<Model>(@"MODEL/ENEMY/ST6/BOSS/s4/boss_shot_04");
       instancedModel = this_game.Content.Load<InstancedModel>(@"MODEL/ENEMY/ST6/BOSS/s4/boss_shot_04_in");
-      instancedModel.SetInstancingTechnique(InstancingTechnique.Hardware, null);
+      instancedModel.SetInstancingTechnique(InstancingTechnique.HardwareInstancing, null);
 
       InitializeGameObjects();
     }

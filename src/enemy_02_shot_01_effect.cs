@@ -70,7 +70,7 @@ namespace jalvaNex
             instancedModel = this_game.Content.Load<InstancedModel>("MODEL/ENEMY/ST1/e02s/EF/bom_02_ef_in");
             // The shader technique takes per-instance data from the effect parameter arrays filled
             // in DrawGameObjectsWithShaderInstancing.
-            instancedModel.SetInstancingTechnique(InstancingTechnique.Shader, null);
+            instancedModel.SetInstancingTechnique(InstancingTechnique.ShaderInstancing, null);
 
             InitializeGameObjects();
         }

@@ -1,5 +1,4 @@
 using System;
-using Built_Extend;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Audio;
 using Microsoft.Xna.Framework.Content;
@@ -10,7 +9,6 @@ using Microsoft.Xna.Framework.Media;
 using Microsoft.Xna.Framework.Net;
 using Microsoft.Xna.Framework.Storage;
 using InstancePipeline;
-using mainte;
 
 namespace jalvaNex {
     public struct CHIP_obj

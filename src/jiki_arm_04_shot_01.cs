@@ -85,7 +85,7 @@ namespace jalvaNex
             // バレットに使われるモデルをロードする
             instancedModel = this_game.Content.Load<InstancedModel>("MODEL/jiki/jiki_arm_04_shot_in");
 
-            instancedModel.SetInstancingTechnique(InstancingTechnique.FastShaderInstancing, null);
+            instancedModel.SetInstancingTechnique(InstancingTechnique.ShaderInstancing, null);
 
             // The pool is only created here, so set_obj must not run before LoadContent.
             InitializeGameObjects();

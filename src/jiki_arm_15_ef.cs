@@ -60,7 +60,7 @@ namespace jalvaNex
         {
             mod   = this_game.Content.Load<Model>("MODEL/jiki/raser/ring/raser_ring");
             instancedModel   = this_game.Content.Load<InstancedModel>("MODEL/jiki/raser/ring/raser_ring_in");
-            instancedModel.SetInstancingTechnique(InstancingTechnique.VertexTextureFetch, null);
+            instancedModel.SetInstancingTechnique(InstancingTechnique.ShaderInstancing, null);
 
             InitializeGameObjects();
         }

@@ -73,7 +73,7 @@ namespace jalvaNex
 
             instancedModel = this_game.Content.Load<InstancedModel>("MODEL/jiki/jiki_gun_03_shot_01_in");
 
-            instancedModel.SetInstancingTechnique(InstancingTechnique.Shader, null);
+            instancedModel.SetInstancingTechnique(InstancingTechnique.ShaderInstancing, null);
 
             InitializeGameObjects();
         }

@@ -84,7 +84,7 @@ namespace jalvaNex
 
 			instancedModel = Game.Content.Load<InstancedModel>("MODEL/jiki/jiki_shot_01_in");
 
-			instancedModel.SetInstancingTechnique(InstancingTechnique.Static, null);
+			instancedModel.SetInstancingTechnique(InstancingTechnique.ShaderInstancing, null);
 
 			InitializeGameObjects();
 		}

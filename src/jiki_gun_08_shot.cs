@@ -63,7 +63,7 @@ namespace jalvaNex
             mod = this_game.Content.Load<Model>("MODEL/jiki/jiki_shot_01");
 
             instancedModel = this_game.Content.Load<InstancedModel>("MODEL/jiki/jiki_shot_01_in");
-            instancedModel.SetInstancingTechnique(InstancingTechnique.Shader, null);
+            instancedModel.SetInstancingTechnique(InstancingTechnique.ShaderInstancing, null);
 
             InitializeGameObjects();
         }

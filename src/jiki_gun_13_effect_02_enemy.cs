@@ -79,7 +79,7 @@ namespace jalvaNex
 
             // instancing
             instancedModel = this_game.Content.Load<InstancePipeline.InstancedModel>(@"MODEL/jiki/raser/ring/raser_ring_in");
-            instancedModel.SetInstancingTechnique(InstancingTechnique.Shader, null);
+            instancedModel.SetInstancingTechnique(InstancingTechnique.ShaderInstancing, null);
 
 
             // gameObjects stays null until content loads, so set_obj must not be called earlier.

@@ -55,7 +55,7 @@ namespace jalvaNex    {
         protected override void LoadContent(){
             mod = this_game.Content.Load<Model>("MODEL/jiki/jiki_shot_03");
             instancedModel = this_game.Content.Load<InstancedModel>("MODEL/jiki/jiki_shot_03_in");
-            instancedModel.SetInstancingTechnique(InstancingTechnique.InstancingXNA_3_1, null);
+            instancedModel.SetInstancingTechnique(InstancingTechnique.ShaderInstancing, null);
             // The pool array is created here, so set_obj must not run before LoadContent.
             InitializeGameObjects();
         }

@@ -86,7 +86,7 @@ namespace jalvaNex
         {
             mod = Game.Content.Load<Model>("MODEL/jiki/ARENA2_shot02");
             instancedModel = Game.Content.Load<InstancePipeline.InstancedModel>("MODEL/jiki/ARENA2_shot02_in");
-            instancedModel.SetInstancingTechnique(InstancePipeline.InstancingTechnique.MediumShaderInstancing, null);
+            instancedModel.SetInstancingTechnique(InstancePipeline.InstancingTechnique.ShaderInstancing, null);
             InitializeGameObjects();
         }
 

@@ -82,7 +82,7 @@ namespace jalvaNex
             mod = this_game.Content.Load<Model>("MODEL/ENEMY/ST1/e02s/jiki_pod_17_shot");
 
             instancedModel = this_game.Content.Load<InstancedModel>("MODEL/ENEMY/ST1/e02s/jiki_pod_17_shot_in");
-            instancedModel.SetInstancingTechnique(InstancingTechnique.HardwareInstanced, null);
+            instancedModel.SetInstancingTechnique(InstancingTechnique.HardwareInstancing, null);
 
             InitializeGameObjects();
         }

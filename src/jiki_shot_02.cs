@@ -84,7 +84,7 @@ namespace jalvaNex
             mod = this_game.Content.Load<Model>("MODEL/jiki/jiki_shot_02");
             instancedModel = this_game.Content.Load<InstancedModel>("MODEL/jiki/jiki_shot_02_in");
 
-            instancedModel.SetInstancingTechnique(InstancingTechnique.GPUBuffer, null);
+            instancedModel.SetInstancingTechnique(InstancingTechnique.ShaderInstancing, null);
 
             InitializeGameObjects();
         }

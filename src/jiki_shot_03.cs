@@ -60,7 +60,7 @@ namespace jalvaNex
         {
             mod = this_game.Content.Load<Model>("MODEL/jiki/jiki_shot_03");
             instancedModel = this_game.Content.Load<InstancedModel>("MODEL/jiki/jiki_shot_03_in");
-            instancedModel.SetInstancingTechnique(InstancingTechnique.RenderInstancing, null);
+            instancedModel.SetInstancingTechnique(InstancingTechnique.ShaderInstancing, null);
 
             InitializeGameObjects();
         }

@@ -62,7 +62,7 @@ namespace jalvaNex
             mod = this_game.Content.Load<Model>("MODEL/ENEMY/ST3/pop_ef/pop");
 
             instancedModel = this_game.Content.Load<InstancedModel>("MODEL/ENEMY/ST3/pop_ef/pop_in");
-            instancedModel.SetInstancingTechnique(InstancingTechnique.GenericInstancing, null);
+            instancedModel.SetInstancingTechnique(InstancingTechnique.ShaderInstancing, null);
 
             InitializeGameObjects();
         }

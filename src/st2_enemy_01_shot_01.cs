@@ -67,7 +67,7 @@ namespace jalvaNex
         {
             mod = this_game.Content.Load<Model>("MODEL/ENEMY/ST2/e01/s1/enemy_01_shot_01");
             instancedModel = this_game.Content.Load<InstancedModel>("MODEL/ENEMY/ST2/e01/s1/enemy_01_shot_01_in");
-            instancedModel.SetInstancingTechnique(InstancingTechnique.Shader, null);
+            instancedModel.SetInstancingTechnique(InstancingTechnique.ShaderInstancing, null);
             InitializeGameObjects();
         }
         private void InitializeGameObjects()

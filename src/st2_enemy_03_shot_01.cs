@@ -73,7 +73,7 @@ namespace jalvaNex
             // Load our model and its instanced counterpart.
             mod = this_game.Content.Load<Model>("MODEL/ENEMY/ST2/e03/s1/enemy_03_shot_01");
             instancedModel = this_game.Content.Load<InstancedModel>("MODEL/ENEMY/ST2/e03/s1/enemy_03_shot_01_in");
-            instancedModel.SetInstancingTechnique(InstancingTechnique.Shader, null);
+            instancedModel.SetInstancingTechnique(InstancingTechnique.ShaderInstancing, null);
             InitializeGameObjects();
         }
         private void InitializeGameObjects()

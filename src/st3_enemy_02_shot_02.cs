@@ -8,7 +8,6 @@ using Microsoft.Xna.Framework.Graphics.PackedVector;
 
 using InstancePipeline;
 
-using StoreVector3 = Microsoft.Xna.Framework.Graphics.PackedVector.Short3;
 
 
 namespace jalvaNex 
@@ -70,7 +69,7 @@ namespace jalvaNex
         {
             mod = Game.Content.Load<Model>("MODEL/ENEMY/ST1/e02s/enemy_02_shot");
             instancedModel = Game.Content.Load<InstancedModel>("MODEL/ENEMY/ST1/e02s/enemy_02_shot_in");
-            instancedModel.SetInstancingTechnique(InstancingTechnique.Shader, null);
+            instancedModel.SetInstancingTechnique(InstancingTechnique.ShaderInstancing, null);
 
             InitializeGameObjects();
         }

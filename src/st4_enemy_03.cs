@@ -274,7 +274,7 @@ namespace jalvaNex
 
         public override int get_shot_type()
         {
-            return (int)SHOT_TYPE.SORD;
+            return 1;
         }
 
         public override float get_contact_flg(int i)

@@ -1,7 +1,6 @@
 using System;
 
 
-using Plane01;
 
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Audio;
@@ -73,7 +72,7 @@ namespace jalvaNex
 		{
 			mod = this_game.Content.Load<Model>("MODEL/jiki/raser/raser_shot");
 			instancedModel = this_game.Content.Load<InstancedModel>("MODEL/jiki/raser/raser_shot_in");
-			instancedModel.SetInstancingTechnique(InstancingTechnique.ObjectInstancing, null);
+			instancedModel.SetInstancingTechnique(InstancingTechnique.ShaderInstancing, null);
 
 			InitializeGameObjects();
 		}

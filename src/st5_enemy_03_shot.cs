@@ -70,7 +70,7 @@ namespace jalvaNex
         {
             mod = this_game.Content.Load<Model>("MODEL/ENEMY/ST2/e03/s1/enemy_03_shot_01");
             instancedModel = this_game.Content.Load<InstancedModel>("MODEL/ENEMY/ST2/e03/s1/enemy_03_shot_01_in");
-            instancedModel.SetInstancingTechnique(InstancingTechnique.Shader, null);
+            instancedModel.SetInstancingTechnique(InstancingTechnique.ShaderInstancing, null);
             // gameObjects stays null until this runs, so set_obj must not be called before
             // LoadContent.
             InitializeGameObjects();

@@ -67,7 +67,7 @@ namespace jalvaNex
         {
             mod = this_game.Content.Load<Model>("MODEL/ENEMY/ST1/e01s/enemy_01_shot");
             instancedModel = this_game.Content.Load<InstancedModel>("MODEL/ENEMY/ST1/e01s/enemy_01_shot_in");
-            instancedModel.SetInstancingTechnique(InstancingTechnique.Shader, null);
+            instancedModel.SetInstancingTechnique(InstancingTechnique.ShaderInstancing, null);
             // gameObjects stays null until this runs, so set_obj must not be called before
             // LoadContent.
             InitializeGameObjects();

@@ -55,7 +55,7 @@ namespace jalvaNex
         {
             mod = this_game.Content.Load<Model>("MODEL/jiki/raser/raser_shot");
             instancedModel = this_game.Content.Load<InstancedModel>("MODEL/jiki/raser/raser_shot_in");
-            instancedModel.SetInstancingTechnique(InstancingTechnique.VertexTexture, null);
+            instancedModel.SetInstancingTechnique(InstancingTechnique.ShaderInstancing, null);
             InitializeGameObjects();
         }
         void InitializeGameObjects()

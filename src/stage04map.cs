@@ -166,7 +166,7 @@ namespace jalvaNex
             mod = this_game.Content.Load<Model>("MODEL/MAP/st4/stage_04_map");
 
             instancedModel = this_game.Content.Load<InstancedModel>("MODEL/MAP/st4/stage_04_map_in");
-            instancedModel.SetInstancingTechnique(InstancingTechnique.Shader, null);
+            instancedModel.SetInstancingTechnique(InstancingTechnique.ShaderInstancing, null);
 
 
             tex = this_game.Content.Load<Texture2D>("TEX/BG_TEX_1");

@@ -67,7 +67,7 @@ namespace jalvaNex
             mod = this_game.Content.Load<Model>("MODEL/BOM/ST6EF/map_ef");
 
             instancedModel = this_game.Content.Load<InstancedModel>("MODEL/BOM/ST6EF/map_ef_in");
-            instancedModel.SetInstancingTechnique(InstancingTechnique.DiffuseColorHardwareInstancing, null);
+            instancedModel.SetInstancingTechnique(InstancingTechnique.HardwareInstancing, null);
 
             // gameObjects exists only after LoadContent, so set_obj cannot run before content is
             // loaded.

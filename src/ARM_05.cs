@@ -62,7 +62,6 @@ namespace jalvaNex{
 			
 			DrawOrder   = 50;
 			UpdateOrder = 20;
-			System.Console.WriteLine("TMPDBG ARM_05 created");
 		}
 		
 		
@@ -111,7 +110,6 @@ namespace jalvaNex{
 								
 								// The sound plays once per pair, not once per arm.
 								if(d == 0){all_e.se.play_se_shot(1);}
-								System.Console.WriteLine("TMPDBG ARM_05 fire " + d);
 								
 								// Muzzle at the arm's tip, along its length (X*c) in the ship's
 								// frame.
@@ -179,10 +177,7 @@ namespace jalvaNex{
 		/// Only the shots hit; their damage is scaled by resist X.
 		/// </summary>
 		public override float hit_check(Vector3 P, Vector4 H, float D){
-			float tmpdbg = shot01.hit_check_damage(P,H,D) * all_e.get_resist().X;
-			if(timer[0] % 30 == 0){System.Console.WriteLine("TMPDBG P " + P + " H " + H + " n " + shot01.get_max() + " s0 " + shot01.get_pos(0) + " jp " + jiki_pos);}
-			if(tmpdbg > 0){System.Console.WriteLine("TMPDBG ARM_05 hit " + tmpdbg);}
-			return tmpdbg;
+			return shot01.hit_check_damage(P,H,D) * all_e.get_resist().X;
 		}
 		
 		public override float hit_check_EX(Vector3 P, Vector4 H, float D , Vector3 EX_V , int EX_N){

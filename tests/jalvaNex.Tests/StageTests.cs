@@ -31,5 +31,15 @@ namespace jalvaNex.Tests
             string replay = Assert.Single(Directory.GetFiles(Path.Combine(run.Folder, "rep"), "replay_*_st3.txt"));
             Assert.Equal(3, File.ReadAllBytes(replay)[1]);
         }
+
+        [Fact]
+        public void StageFivePlaysAndItsReplaySaysStageFive()
+        {
+            var run = GameRun.Play(PlayOn(9000), "1\n0\n5\n");
+            Assert.Contains("cue: stage5 loop", run.Output);
+            Assert.True(MaxStageScore(run.Output) > 0);
+            string replay = Assert.Single(Directory.GetFiles(Path.Combine(run.Folder, "rep"), "replay_*_st5.txt"));
+            Assert.Equal(5, File.ReadAllBytes(replay)[1]);
+        }
     }
 }

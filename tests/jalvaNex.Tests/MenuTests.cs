@@ -71,7 +71,7 @@ namespace jalvaNex.Tests
                 + "1 Space\n10\n1 Down\n10\n1 Z\n300\n"            // pause, Retry
                 + StartRow + "100\n"
                 + "1 Space\n10\n1 Down\n1\n1 Down\n10\n1 Z\n300\n" // pause, Quit
-                + ToWeaponMenu.Substring(4) + StartRow + "100\n"
+                + "1 Z\n10\n1 Z\n200\n" + StartRow + "100\n"
                 + "1 Escape\n300\n";
             var run = GameRun.Play(keys);
 
@@ -90,7 +90,7 @@ namespace jalvaNex.Tests
         }
 
         [Fact]
-        public void Practice_StartsFromSubMenuWithShownWeapons_EndsInWeaponMenu()
+        public void Practice_StartsFromSubMenu_EndsInWeaponMenuWithShownGun()
         {
             string keys = ToWeaponMenu + "1 Right\n10\n1 X\n10\n1 Z\n300\n1 Escape\n300\n";
             var run = GameRun.Play(keys);
@@ -134,10 +134,9 @@ namespace jalvaNex.Tests
         public void KeyConfig_BindSave_ThenDefaultsSave_WriteConfigBytes()
         {
             const string ToConfig = "300\n1 Down\n1\n1 Z\n200\n";
-            string config = null;
             string bind = ToConfig + "5 Button5\n1\n" + string.Concat(Enumerable.Repeat("1 Down\n1\n", 5)) + "1 Z\n300\n";
             var run = GameRun.Play(bind);
-            config = Path.Combine(run.Folder, "conf/config.txt");
+            string config = Path.Combine(run.Folder, "conf/config.txt");
             Assert.Equal(new byte[] { 5, 7, 2, 6, 9 }, File.ReadAllBytes(config));
             Assert.Equal(2, Regex.Matches(run.Output, "cue: menu").Count);   // back to the start menu
 

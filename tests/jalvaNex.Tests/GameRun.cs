@@ -33,7 +33,13 @@ namespace jalvaNex.Tests
 
         public static Result Play(string keys, string def = "3\n0\n1\n", string folder = null)
         {
-            folder ??= NewFolder(def);
+            MethodInfo main = typeof(Game1).Assembly.EntryPoint;
+            return With(keys, folder ?? NewFolder(def), () => main.Invoke(null, new object[] { new string[0] }));
+        }
+
+        /// <summary>Runs start in the folder with the keys as standard input, printing captured.</summary>
+        public static Result With(string keys, string folder, Action start)
+        {
             string cwd = Directory.GetCurrentDirectory();
             TextReader oldIn = Console.In;
             TextWriter oldOut = Console.Out;
@@ -44,8 +50,7 @@ namespace jalvaNex.Tests
                 Directory.SetCurrentDirectory(folder);
                 Console.SetIn(input);
                 Console.SetOut(output);
-                MethodInfo main = typeof(Game1).Assembly.EntryPoint;
-                main.Invoke(null, new object[] { new string[0] });
+                start();
             }
             finally
             {

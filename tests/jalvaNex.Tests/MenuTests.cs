@@ -105,29 +105,16 @@ namespace jalvaNex.Tests
         [Fact]
         public void F4_TogglesFullScreenOnEachPress()
         {
-            string folder = GameRun.NewFolder();
-            string cwd = Directory.GetCurrentDirectory();
-            TextReader oldIn = Console.In;
-            TextWriter oldOut = Console.Out;
-            try
+            // Held 4 frames counts once: three presses.
+            GameRun.With("10\n4 F4\n1\n1 F4\n1\n1 F4\n5\n", GameRun.NewFolder(), () =>
             {
-                Directory.SetCurrentDirectory(folder);
-                // Held 4 frames counts once: three presses.
-                Console.SetIn(new StringReader("10\n4 F4\n1\n1 F4\n1\n1 F4\n5\n"));
-                Console.SetOut(new StringWriter());
                 using (Game1 game = new Game1())
                 {
                     game.Run();
                     var gdm = (GraphicsDeviceManager)game.Services.GetService(typeof(IGraphicsDeviceManager));
                     Assert.True(gdm.IsFullScreen);
                 }
-            }
-            finally
-            {
-                Console.SetIn(oldIn);
-                Console.SetOut(oldOut);
-                Directory.SetCurrentDirectory(cwd);
-            }
+            });
         }
 
         [Fact]

@@ -240,7 +240,7 @@ namespace jalvaNex
             eye_point       += target_eye_point;
 
 
-            // While Right is held, roll rises 0.2 per update. The check comes before the add, so it
+            // While E is held, roll rises 0.2 per update. The check comes before the add, so it
             // can end up to 0.2 past 10. The X drift is clamped at 25.
             if ((all_e.key.get_key_log(1) & 8) == 8)
             {
@@ -249,7 +249,7 @@ namespace jalvaNex
                 if (eye_move.X < 25f) eye_move.X += 0.02f;
                 else eye_move.X = 25f;
             }
-            // Mirrors the Right branch. With both directions held, the steps cancel out.
+            // Mirrors the E branch. With both directions held, the steps cancel out.
             if ((all_e.key.get_key_log(1) & 4) == 4)
             {
                 if (eye_move_roll.Y > -10f) eye_move_roll.Y -= 0.2f;

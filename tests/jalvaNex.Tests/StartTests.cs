@@ -16,10 +16,14 @@ namespace jalvaNex.Tests
         }
 
         [Fact]
-        public void FrameRateShowsFromTheFirstFrame()
+        public void FrameRateShowsFromTheFirstFrameOverMenusAndPlay()
         {
-            var run = GameRun.Play("120\n");
+            // Start, Normal, the weapon menu's start row, then play.
+            var run = GameRun.Play("300\n1 Z\n10\n1 Z\n200\n1 Down\n1\n1 Down\n1\n1 Down\n1\n1 Z\n600 Z\n");
             Assert.StartsWith("frame 1: FPS: 60", run.Output);
+            var frames = run.Output.Split('\n').Where(l => l.StartsWith("frame ")).ToList();
+            Assert.Contains(frames, l => l.Contains("SCORE"));
+            Assert.All(frames, l => Assert.EndsWith("| FPS: 60", "| " + l.Substring(l.IndexOf(": ") + 2)));
         }
     }
 }

@@ -21,7 +21,8 @@ namespace jalvaNex.Tests
         [Fact]
         public void StageThreePlaysToItsBossAndEndsThroughGameEnd()
         {
-            var run = GameRun.Play(PlayOn(15000), "3\n0\n3\n");
+            // Idle at the end, so the last ship is lost whatever the seed.
+            var run = GameRun.Play(PlayOn(15000) + "8000\n", "3\n0\n3\n");
             int loop = run.Output.IndexOf("cue: stage3 loop");
             int boss = run.Output.IndexOf("cue: stage3 boss loop");
             Assert.True(loop >= 0 && boss > loop, run.Output);

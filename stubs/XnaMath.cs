@@ -27,18 +27,11 @@ namespace Microsoft.Xna.Framework
         public Vector2(float x, float y) { X = x; Y = y; }
         public Vector2(float value) { X = value; Y = value; }
 
-        public float Length() { return (float)Math.Sqrt(X * X + Y * Y); }
         public float LengthSquared() { return X * X + Y * Y; }
-        public void Normalize() { float n = 1f / (float)Math.Sqrt(X * X + Y * Y); X *= n; Y *= n; }
 
-        public static Vector2 operator -(Vector2 v) { return new Vector2(-v.X, -v.Y); }
         public static Vector2 operator +(Vector2 a, Vector2 b) { return new Vector2(a.X + b.X, a.Y + b.Y); }
         public static Vector2 operator -(Vector2 a, Vector2 b) { return new Vector2(a.X - b.X, a.Y - b.Y); }
-        public static Vector2 operator *(Vector2 a, Vector2 b) { return new Vector2(a.X * b.X, a.Y * b.Y); }
         public static Vector2 operator *(Vector2 v, float s) { return new Vector2(v.X * s, v.Y * s); }
-        public static Vector2 operator *(float s, Vector2 v) { return new Vector2(v.X * s, v.Y * s); }
-        public static Vector2 operator /(Vector2 a, Vector2 b) { return new Vector2(a.X / b.X, a.Y / b.Y); }
-        public static Vector2 operator /(Vector2 v, float d) { float n = 1f / d; return new Vector2(v.X * n, v.Y * n); }
         public static bool operator ==(Vector2 a, Vector2 b) { return a.X == b.X && a.Y == b.Y; }
         public static bool operator !=(Vector2 a, Vector2 b) { return !(a == b); }
 
@@ -90,7 +83,6 @@ namespace Microsoft.Xna.Framework
         public static Vector3 operator *(Vector3 a, Vector3 b) { return new Vector3(a.X * b.X, a.Y * b.Y, a.Z * b.Z); }
         public static Vector3 operator *(Vector3 v, float s) { return new Vector3(v.X * s, v.Y * s, v.Z * s); }
         public static Vector3 operator *(float s, Vector3 v) { return new Vector3(v.X * s, v.Y * s, v.Z * s); }
-        public static Vector3 operator /(Vector3 a, Vector3 b) { return new Vector3(a.X / b.X, a.Y / b.Y, a.Z / b.Z); }
         public static Vector3 operator /(Vector3 v, float d) { float n = 1f / d; return new Vector3(v.X * n, v.Y * n, v.Z * n); }
         public static bool operator ==(Vector3 a, Vector3 b) { return a.X == b.X && a.Y == b.Y && a.Z == b.Z; }
         public static bool operator !=(Vector3 a, Vector3 b) { return !(a == b); }
@@ -118,23 +110,18 @@ namespace Microsoft.Xna.Framework
 
         public Vector4(float x, float y, float z, float w) { X = x; Y = y; Z = z; W = w; }
         public Vector4(Vector3 value, float w) { X = value.X; Y = value.Y; Z = value.Z; W = w; }
-        public Vector4(float value) { X = value; Y = value; Z = value; W = value; }
 
         public float Length() { return (float)Math.Sqrt(X * X + Y * Y + Z * Z + W * W); }
-        public float LengthSquared() { return X * X + Y * Y + Z * Z + W * W; }
         public void Normalize()
         {
             float n = 1f / (float)Math.Sqrt(X * X + Y * Y + Z * Z + W * W);
             X *= n; Y *= n; Z *= n; W *= n;
         }
 
-        public static Vector4 operator -(Vector4 v) { return new Vector4(-v.X, -v.Y, -v.Z, -v.W); }
         public static Vector4 operator +(Vector4 a, Vector4 b) { return new Vector4(a.X + b.X, a.Y + b.Y, a.Z + b.Z, a.W + b.W); }
         public static Vector4 operator -(Vector4 a, Vector4 b) { return new Vector4(a.X - b.X, a.Y - b.Y, a.Z - b.Z, a.W - b.W); }
         public static Vector4 operator *(Vector4 a, Vector4 b) { return new Vector4(a.X * b.X, a.Y * b.Y, a.Z * b.Z, a.W * b.W); }
         public static Vector4 operator *(Vector4 v, float s) { return new Vector4(v.X * s, v.Y * s, v.Z * s, v.W * s); }
-        public static Vector4 operator *(float s, Vector4 v) { return new Vector4(v.X * s, v.Y * s, v.Z * s, v.W * s); }
-        public static Vector4 operator /(Vector4 a, Vector4 b) { return new Vector4(a.X / b.X, a.Y / b.Y, a.Z / b.Z, a.W / b.W); }
         public static Vector4 operator /(Vector4 v, float d) { float n = 1f / d; return new Vector4(v.X * n, v.Y * n, v.Z * n, v.W * n); }
         public static bool operator ==(Vector4 a, Vector4 b) { return a.X == b.X && a.Y == b.Y && a.Z == b.Z && a.W == b.W; }
         public static bool operator !=(Vector4 a, Vector4 b) { return !(a == b); }
@@ -245,8 +232,6 @@ namespace Microsoft.Xna.Framework
         public Vector3 Min;
         public Vector3 Max;
 
-        public BoundingBox(Vector3 min, Vector3 max) { Min = min; Max = max; }
-
         public static bool operator ==(BoundingBox a, BoundingBox b) { return a.Min == b.Min && a.Max == b.Max; }
         public static bool operator !=(BoundingBox a, BoundingBox b) { return !(a == b); }
 
@@ -285,11 +270,8 @@ namespace Microsoft.Xna.Framework.Graphics
         public static Color Black { get { return new Color(0, 0, 0, 255); } }
         public static Color Blue { get { return new Color(0, 0, 255, 255); } }
 
-        public Color(byte r, byte g, byte b) : this(r, g, b, 255) { }
         public Color(byte r, byte g, byte b, byte a) { packedValue = ((uint)a << 24) | ((uint)r << 16) | ((uint)g << 8) | b; }
-        public Color(float r, float g, float b) : this(Unit(r), Unit(g), Unit(b), 255) { }
         public Color(float r, float g, float b, float a) : this(Unit(r), Unit(g), Unit(b), Unit(a)) { }
-        public Color(Vector3 vector) : this(vector.X, vector.Y, vector.Z) { }
         /// <summary>Each component is clamped to 0..1 and scaled to a byte.</summary>
         public Color(Vector4 vector) : this(vector.X, vector.Y, vector.Z, vector.W) { }
 
@@ -302,9 +284,6 @@ namespace Microsoft.Xna.Framework.Graphics
             if (v > 255f) return 255;
             return (byte)Math.Round((double)v);
         }
-
-        public Vector3 ToVector3() { return new Vector3(R / 255f, G / 255f, B / 255f); }
-        public Vector4 ToVector4() { return new Vector4(R / 255f, G / 255f, B / 255f, A / 255f); }
 
         public static bool operator ==(Color a, Color b) { return a.packedValue == b.packedValue; }
         public static bool operator !=(Color a, Color b) { return a.packedValue != b.packedValue; }

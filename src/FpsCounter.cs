@@ -52,21 +52,12 @@ namespace jalvaNex
         }
 
         /// <summary>
-        /// 経過したゲーム時間を足します。
-        /// </summary>
-        public override void Update(GameTime gameTime)
-        {
-            sampleTime += gameTime.ElapsedGameTime;
-
-            base.Update(gameTime);
-        }
-
-        /// <summary>
-        /// フレームを数えて FPS を描画します。
+        /// フレームと経過したゲーム時間を数えて FPS を描画します。
         /// </summary>
         public override void Draw(GameTime gameTime)
         {
             frameCount++;
+            sampleTime += gameTime.ElapsedGameTime;
 
             // Frames / seconds, rounded: 1/60 s is 166666 ticks, so a second of game time takes
             // 61 frames. Before the first full second the value so far is shown.

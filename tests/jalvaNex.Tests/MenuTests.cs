@@ -77,6 +77,8 @@ namespace jalvaNex.Tests
 
             int pausedHit = FirstFrame(run.Output, @"HP:(?!100 )");
             Assert.InRange(pausedHit - hit, 512 - 2, 512 + 2);
+            // The shown frame rate counts the paused frames with their time.
+            Assert.All(run.Output.Split('\n').Where(l => l.StartsWith("frame ")), l => Assert.EndsWith("FPS: 60", l));
             // Retry spends a credit and goes back to the weapon menu; starting again shows it.
             Assert.Contains("STOCK:4 CREDIT:2  HP:100", run.Output);
             // Quit goes to the start menu: the new game reads def.txt again (3 credits).

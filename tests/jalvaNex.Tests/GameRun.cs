@@ -38,12 +38,14 @@ namespace jalvaNex.Tests
         }
 
         /// <summary>Runs start in the folder with the keys as standard input, printing captured.</summary>
-        public static Result With(string keys, string folder, Action start)
+        public static Result With(string keys, string folder, Action start) =>
+            With(new StringReader(keys), folder, start);
+
+        public static Result With(TextReader input, string folder, Action start)
         {
             string cwd = Directory.GetCurrentDirectory();
             TextReader oldIn = Console.In;
             TextWriter oldOut = Console.Out;
-            var input = new StringReader(keys);
             var output = new StringWriter();
             try
             {

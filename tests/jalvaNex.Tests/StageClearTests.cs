@@ -43,36 +43,71 @@ namespace jalvaNex.Tests
             Assert.True(long.Parse(CapitalBefore(o, menu)) > 10000000 - 185000);
         }
     
-        // Ends the stage running in Game1 the way a beaten stage-6 boss does (change_flg 99), once.
-        class BossBeaten : GameComponent
+        static object Field(object o, string name) =>
+            o?.GetType().GetField(name, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(o);
+
+        // Stands in for the hits on the stage 6 boss, once it can take damage: HP just above half
+        // in phase one, 1 in phase two. The ship's shots, the phase change, the death and the
+        // stage's end are the game's own.
+        class BossWorn : GameComponent
         {
-            int frames;
-            public BossBeaten(Game game) : base(game) { }
+            public BossWorn(Game game) : base(game) { }
             public override void Update(GameTime gameTime)
             {
-                object stage = typeof(Game1).GetField("stage", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(Game);
-                if (stage != null && ++frames == 120)
-                    stage.GetType().GetField("change_flg").SetValue(stage, 99);
+                if (Field(Field(Game, "stage"), "boss") is not object boss)
+                    return;
+                var objects = (BOSS01Object[])Field(boss, "gameObjects");
+                if (objects[0].dead_timer == 0 && objects[0].dead_flg == 0 && objects[0].HP > 25010)
+                    objects[0].HP = 25010;
+                if (objects[0].dead_timer == 0 && objects[0].dead_flg == 2 && objects[0].HP > 1)
+                    objects[0].HP = 1;
             }
         }
 
-        // No key script outlasts the stage 6 boss for every seed (see README), so the boss's
-        // death is stood in for; what follows is the game's own: replay, ending, logo, start menu.
+        // Keys as a player who watches the screen gives them: the given ones, then a weave along
+        // the bottom firing Z and C until the ending shows (the boss's seeded attacks make its
+        // time vary by thousands of frames), Exit there, Exit again on the start menu, then 5000
+        // idle frames. Ends after 12000 weave frames if the ending never comes.
+        class Player : TextReader
+        {
+            const string exit = "1 Down\n1\n1 Down\n1\n1 Down\n1\n1 Z";
+            readonly Queue<string> lines;
+            public Game Game;
+            int weave, state;
+            public Player(string keys) { lines = new Queue<string>(keys.Split('\n')); }
+
+            public override string ReadLine()
+            {
+                object menu = Field(Game, "menu");
+                if (lines.Count == 0 && state < 2 && menu == Field(Game, state == 0 ? "end" : "start"))
+                    foreach (string l in ("100\n" + exit + (state++ == 0 ? "" : "\n5000")).Split('\n'))
+                        lines.Enqueue(l);
+                if (lines.Count > 0)
+                    return lines.Dequeue();
+                if (state == 0 && weave < 60)
+                    return ++weave % 2 == 0 ? "200 Z C Down Left" : "200 Z C Down Right";
+                return state == 1 ? "10" : null;
+            }
+
+            public override string ReadToEnd() => string.Join("\n", lines);
+        }
+
         [Fact]
         public void StageSixClearShowsTheEndingThenTheLogoAndStartMenu()
         {
-            const string exit = "1 Down\n1\n1 Down\n1\n1 Down\n1\n1 Z\n";
-            // Exit is tried while the ending runs (ignored), then again on the start menu.
-            string keys = "300\n1 Z\n10\n1 Z\n200\n1 Down\n1\n1 Down\n1\n1 Down\n1\n1 Z\n300 Z\n600\n"
-                + exit + "2000\n" + exit + "5000\n";
-            var run = GameRun.With(keys, GameRun.NewFolder("3\n0\n6\n"), () =>
+            // The loadout that stage_clear.keys buys, the gun kept.
+            string buy = Example("stage_clear.keys");
+            var player = new Player(buy.Substring(0, buy.IndexOf("1 X")));
+            var run = GameRun.With(player, GameRun.NewFolder("9\n10000000\n6\n"), () =>
             {
                 using (Game1 game = new Game1())
                 {
-                    game.Components.Add(new BossBeaten(game));
+                    player.Game = game;
+                    game.Components.Add(new BossWorn(game));
                     game.Run();
                 }
             });
+            // Exit in the ending is ignored; on the start menu it ends the program.
             Assert.StartsWith("5000", run.Left);
             Assert.Equal(2, Regex.Matches(run.Output, "cue: menu").Count);
             Assert.Single(Directory.GetFiles(Path.Combine(run.Folder, "rep"), "replay_*_st6.txt"));

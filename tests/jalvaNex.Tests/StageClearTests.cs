@@ -79,14 +79,22 @@ namespace jalvaNex.Tests
             public override string ReadLine()
             {
                 object menu = Field(Game, "menu");
-                if (lines.Count == 0 && state < 2 && menu == Field(Game, state == 0 ? "end" : "start"))
-                    foreach (string l in ("100\n" + exit + (state++ == 0 ? "" : "\n5000")).Split('\n'))
-                        lines.Enqueue(l);
+                if (lines.Count == 0 && state == 0 && menu == Field(Game, "end"))
+                    Press(1, "100\n" + exit);
+                if (lines.Count == 0 && state == 1 && menu == Field(Game, "start"))
+                    Press(2, "100\n" + exit + "\n5000");
                 if (lines.Count > 0)
                     return lines.Dequeue();
                 if (state == 0 && weave < 60)
                     return ++weave % 2 == 0 ? "200 Z C Down Left" : "200 Z C Down Right";
                 return state == 1 ? "10" : null;
+            }
+
+            void Press(int next, string keys)
+            {
+                state = next;
+                foreach (string l in keys.Split('\n'))
+                    lines.Enqueue(l);
             }
 
             public override string ReadToEnd() => string.Join("\n", lines);

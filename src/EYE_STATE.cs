@@ -105,7 +105,7 @@ namespace jalvaNex    {
         /// i selects an edge: 0 right, 1 left, 2 top, 3 bottom. The edge is scaled by k and offset
         /// by the eye's XY. Any other i returns 100.
         /// </summary>
-        public float get_sand_box(int i, float k)
+        public float get_sand_box(int i, float k = 1f)
         {
             if (i == 0){
                 return (Sandbox.Max.X * k) + eye_pos.X;

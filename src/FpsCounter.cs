@@ -59,8 +59,7 @@ namespace jalvaNex
             frameCount++;
             sampleTime += gameTime.ElapsedGameTime;
 
-            // Frames / seconds, rounded: 1/60 s is 166666 ticks, so a second of game time takes
-            // 61 frames. Before the first full second the value so far is shown.
+            // Frames / seconds, rounded. Before the first full second the value so far is shown.
             if (sampleTime > TimeSpan.Zero && (!sampled || sampleTime >= sampleSpan))
             {
                 int value = (int)Math.Round(frameCount / sampleTime.TotalSeconds);

@@ -318,7 +318,7 @@ namespace jalvaNex
                     {
                         for (int i = 0; i < 6; i++)
                         {
-                            e_03.set_obj(new Vector3(0, eyes.get_sand_box(2, 1f), 15), 180, new Vector3(60 * i, 15, 4), new Vector3(0, 0, 1));
+                            e_03.set_obj(new Vector3(0, eyes.get_sand_box(2), 15), 180, new Vector3(60 * i, 15, 4), new Vector3(0, 0, 1));
                         }
                     }
                     if ((stage_timer - start) / ct == 2)
@@ -326,7 +326,7 @@ namespace jalvaNex
 
                         for (int i = 0; i < 6; i++)
                         {
-                            e_03.set_obj(new Vector3(-15, eyes.get_sand_box(2, 1f), 15), 210, new Vector3(-60 * i, 20, -2.5f), new Vector3(20, 15, 1));
+                            e_03.set_obj(new Vector3(-15, eyes.get_sand_box(2), 15), 210, new Vector3(-60 * i, 20, -2.5f), new Vector3(20, 15, 1));
                         }
 
                     }
@@ -334,7 +334,7 @@ namespace jalvaNex
                     {
                         for (int i = 0; i < 6; i++)
                         {
-                            e_03.set_obj(new Vector3(15, eyes.get_sand_box(2, 1f), 15), 240, new Vector3(60 * i, 20, 2.5f), new Vector3(-20, 15, 1));
+                            e_03.set_obj(new Vector3(15, eyes.get_sand_box(2), 15), 240, new Vector3(60 * i, 20, 2.5f), new Vector3(-20, 15, 1));
                         }
                     }
                 }
@@ -352,18 +352,18 @@ namespace jalvaNex
                     {
                         for (int i = 0; i < 3; i++)
                         {
-                            e_03.set_obj(new Vector3(0, eyes.get_sand_box(2, 1f), 15), 300, new Vector3(120 * i, 15, 2), new Vector3(0, 0, 1));
+                            e_03.set_obj(new Vector3(0, eyes.get_sand_box(2), 15), 300, new Vector3(120 * i, 15, 2), new Vector3(0, 0, 1));
                         }
                     }
                     if ((stage_timer - start) / ct == 2)
                     {
                         for (int i = 0; i < 3; i++)
                         {
-                            e_03.set_obj(new Vector3(15, eyes.get_sand_box(2, 1f), 15), 300, new Vector3(120 * i, 15, -2), new Vector3(15, 15, 1));
+                            e_03.set_obj(new Vector3(15, eyes.get_sand_box(2), 15), 300, new Vector3(120 * i, 15, -2), new Vector3(15, 15, 1));
                         }
                         for (int i = 0; i < 3; i++)
                         {
-                            e_03.set_obj(new Vector3(-15, eyes.get_sand_box(2, 1f), 15), 300, new Vector3(120 * i, 15, 2), new Vector3(-15, 15, 1));
+                            e_03.set_obj(new Vector3(-15, eyes.get_sand_box(2), 15), 300, new Vector3(120 * i, 15, 2), new Vector3(-15, 15, 1));
                         }
                     }
                 }
@@ -391,24 +391,24 @@ namespace jalvaNex
                     {
                         for (int i = 0; i < 3; i++)
                         {
-                            e_03.set_obj(new Vector3(0, eyes.get_sand_box(2, 1f), 15), 120, new Vector3(120 * i, 10, mx), new Vector3(rot, rot2, 1));
-                            e_03.set_obj(new Vector3(0, eyes.get_sand_box(2, 1f), -15), 120, new Vector3(120 * i, 10, -mx), new Vector3(-rot, rot2, 1));
+                            e_03.set_obj(new Vector3(0, eyes.get_sand_box(2), 15), 120, new Vector3(120 * i, 10, mx), new Vector3(rot, rot2, 1));
+                            e_03.set_obj(new Vector3(0, eyes.get_sand_box(2), -15), 120, new Vector3(120 * i, 10, -mx), new Vector3(-rot, rot2, 1));
                         }
                     }
                     if ((stage_timer - start) / ct == 2)
                     {
                         for (int i = 0; i < 3; i++)
                         {
-                            e_03.set_obj(new Vector3(-15, eyes.get_sand_box(2, 1f), 15), 120, new Vector3(120 * i, 10, mx), new Vector3(rot, -rot2, 1));
-                            e_03.set_obj(new Vector3(-15, eyes.get_sand_box(2, 1f), -15), 120, new Vector3(120 * i, 10, -mx), new Vector3(-rot, -rot2, 1));
+                            e_03.set_obj(new Vector3(-15, eyes.get_sand_box(2), 15), 120, new Vector3(120 * i, 10, mx), new Vector3(rot, -rot2, 1));
+                            e_03.set_obj(new Vector3(-15, eyes.get_sand_box(2), -15), 120, new Vector3(120 * i, 10, -mx), new Vector3(-rot, -rot2, 1));
                         }
                     }
                     if ((stage_timer - start) / ct == 3)
                     {
                         for (int i = 0; i < 3; i++)
                         {
-                            e_03.set_obj(new Vector3(15, eyes.get_sand_box(2, 1f), 15), 120, new Vector3(120 * i, 10, -mx), new Vector3(rot, 0, 1));
-                            e_03.set_obj(new Vector3(15, eyes.get_sand_box(2, 1f), -15), 120, new Vector3(120 * i, 10, mx), new Vector3(-rot, 0, 1));
+                            e_03.set_obj(new Vector3(15, eyes.get_sand_box(2), 15), 120, new Vector3(120 * i, 10, -mx), new Vector3(rot, 0, 1));
+                            e_03.set_obj(new Vector3(15, eyes.get_sand_box(2), -15), 120, new Vector3(120 * i, 10, mx), new Vector3(-rot, 0, 1));
                         }
                     }
                 }
@@ -421,7 +421,7 @@ namespace jalvaNex
                 {
                     for (int i = 0; i < 9; i++)
                     {
-                        e_03.set_obj(new Vector3(-20, eyes.get_sand_box(2, 1f), 15), 90, new Vector3(25 * i, 35, 1.3f), new Vector3(0, eyes.get_sand_box(2, 1f), 1));
+                        e_03.set_obj(new Vector3(-20, eyes.get_sand_box(2), 15), 90, new Vector3(25 * i, 35, 1.3f), new Vector3(0, eyes.get_sand_box(2), 1));
                     }
                 }
             }
@@ -434,7 +434,7 @@ namespace jalvaNex
                 {
                     for (int i = 0; i < 9; i++)
                     {
-                        e_03.set_obj(new Vector3(20, -eyes.get_sand_box(2, 1f), 15), 90, new Vector3(25 * i, 35, -1.3f), new Vector3(0, -eyes.get_sand_box(2, 1f), 1));
+                        e_03.set_obj(new Vector3(20, -eyes.get_sand_box(2), 15), 90, new Vector3(25 * i, 35, -1.3f), new Vector3(0, -eyes.get_sand_box(2), 1));
                     }
                 }
             }
@@ -455,7 +455,7 @@ namespace jalvaNex
                     {
                         for (int i = 0; i < 9; i++)
                         {
-                            e_03.set_obj(new Vector3(-35, eyes.get_sand_box(2, 1f), 15), 100, new Vector3(115 - 25 * i, 35, -1.4f), new Vector3(-25, eyes.get_sand_box(2, 0.5f), 1));
+                            e_03.set_obj(new Vector3(-35, eyes.get_sand_box(2), 15), 100, new Vector3(115 - 25 * i, 35, -1.4f), new Vector3(-25, eyes.get_sand_box(2, 0.5f), 1));
                         }
                     }
                 }
@@ -478,7 +478,7 @@ namespace jalvaNex
                     {
                         for (int i = 0; i < 9; i++)
                         {
-                            e_03.set_obj(new Vector3(35, eyes.get_sand_box(2, 1f), 15), 100, new Vector3(-115 + 25 * i, 35, 1.4f), new Vector3(25, eyes.get_sand_box(2, 0.5f), 1));
+                            e_03.set_obj(new Vector3(35, eyes.get_sand_box(2), 15), 100, new Vector3(-115 + 25 * i, 35, 1.4f), new Vector3(25, eyes.get_sand_box(2, 0.5f), 1));
                         }
                     }
                 }
@@ -564,7 +564,7 @@ namespace jalvaNex
                             //横幅を狭く
                             sabun.X *= 1.5f;
 
-                            e_01.set_obj_TP(new Vector3(0, -eyes.get_sand_box(2, 1f), 0), sabun, 1, 180);
+                            e_01.set_obj_TP(new Vector3(0, -eyes.get_sand_box(2), 0), sabun, 1, 180);
                         }
                     }
                 }
@@ -580,7 +580,7 @@ namespace jalvaNex
                     if ((stage_timer - start) / ct == 1)
                     {
                         Vector3 sabun = new Vector3(0, 15 * (eyes.get_eye_space()), 0);
-                        e_01.set_obj_TP(new Vector3(0, eyes.get_sand_box(2, 1f), 0), sabun, 1, 180);
+                        e_01.set_obj_TP(new Vector3(0, eyes.get_sand_box(2), 0), sabun, 1, 180);
                     }
                     if ((stage_timer - start) / ct == 2)
                     {
@@ -593,7 +593,7 @@ namespace jalvaNex
                             //横幅を狭く
                             sabun.X *= 1.5f;
 
-                            e_01.set_obj_TP(new Vector3(0, -eyes.get_sand_box(2, 1f), 0), sabun, 1, 45 - 90 * i);
+                            e_01.set_obj_TP(new Vector3(0, -eyes.get_sand_box(2), 0), sabun, 1, 45 - 90 * i);
                         }
                     }
                     if ((stage_timer - start) / ct == 3)
@@ -606,7 +606,7 @@ namespace jalvaNex
                             //横幅を狭く
                             sabun.X *= 1.5f;
 
-                            e_01.set_obj_TP(new Vector3(0, -eyes.get_sand_box(2, 1f), 0), sabun, 1, 135 + 90 * i);
+                            e_01.set_obj_TP(new Vector3(0, -eyes.get_sand_box(2), 0), sabun, 1, 135 + 90 * i);
                         }
                     }
 
@@ -733,7 +733,7 @@ namespace jalvaNex
                     {
                         arena_timer = 0;
                         arena_flg = 2;
-                        arena.set_obj(new Vector3(0, eyes.get_sand_box(2, 1f), 0), debug_x);
+                        arena.set_obj(new Vector3(0, eyes.get_sand_box(2), 0), debug_x);
                         all_e.set_limit_flg(true);
                         all_e.set_limit_timer(arena.get_limit_timer());
 
@@ -872,7 +872,7 @@ namespace jalvaNex
 
                         for (int i = 0; i < 4; i++)
                         {
-                            e_03.set_obj(new Vector3(0, eyes.get_sand_box(2, 1f), 15), 240, new Vector3(-0 + 30 * i, 35, 1), new Vector3(0, 0, 0));
+                            e_03.set_obj(new Vector3(0, eyes.get_sand_box(2), 15), 240, new Vector3(-0 + 30 * i, 35, 1), new Vector3(0, 0, 0));
                         }
                     }
                 }
@@ -885,7 +885,7 @@ namespace jalvaNex
                     {
                         for (int i = 0; i < 3; i++)
                         {
-                            e_03.set_obj(new Vector3(0, eyes.get_sand_box(2, 1f), 15), 240, new Vector3(90 + 30 * i, 35, 2), new Vector3(0, 0, 0));
+                            e_03.set_obj(new Vector3(0, eyes.get_sand_box(2), 15), 240, new Vector3(90 + 30 * i, 35, 2), new Vector3(0, 0, 0));
                         }
                     }
                 }
@@ -901,21 +901,21 @@ namespace jalvaNex
                         {
                             for (int i = 0; i < 3; i++)
                             {
-                                e_03.set_obj(new Vector3(0, eyes.get_sand_box(2, 1f), 15), 180, new Vector3(-0 + 120 * i, 35, 1.5f), new Vector3(0, 0, 0));
+                                e_03.set_obj(new Vector3(0, eyes.get_sand_box(2), 15), 180, new Vector3(-0 + 120 * i, 35, 1.5f), new Vector3(0, 0, 0));
                             }
                         }
                         if ((stage_timer - start) / ct == 1)
                         {
                             for (int i = 0; i < 3; i++)
                             {
-                                e_03.set_obj(new Vector3(0, eyes.get_sand_box(2, 1f), 15), 180, new Vector3(-120 * i, 25, -1.5f), new Vector3(0, 0, 0));
+                                e_03.set_obj(new Vector3(0, eyes.get_sand_box(2), 15), 180, new Vector3(-120 * i, 25, -1.5f), new Vector3(0, 0, 0));
                             }
                         }
                         if ((stage_timer - start) / ct == 2)
                         {
                             for (int i = 0; i < 6; i++)
                             {
-                                e_03.set_obj(new Vector3(0, eyes.get_sand_box(2, 1f), 15), 180, new Vector3(0 + 60 * i, 35, 2), new Vector3(0, 0, 0));
+                                e_03.set_obj(new Vector3(0, eyes.get_sand_box(2), 15), 180, new Vector3(0 + 60 * i, 35, 2), new Vector3(0, 0, 0));
                             }
                         }
                     }
@@ -934,7 +934,7 @@ namespace jalvaNex
                     if ((stage_timer - start) % ct == 0)
                     {
 
-                        e_03.set_obj_2(new Vector3(25 + rnd.Next(-15, 16), eyes.get_sand_box(2, 1f), 0), 9999, new Vector3(0, 0.5f + rnd.Next(0, 11) * 0.03f, 0),
+                        e_03.set_obj_2(new Vector3(25 + rnd.Next(-15, 16), eyes.get_sand_box(2), 0), 9999, new Vector3(0, 0.5f + rnd.Next(0, 11) * 0.03f, 0),
                             new Vector3(0, 0, 160), Vector3.Zero, new Vector3(0, 0, 2));
 
                     }
@@ -945,7 +945,7 @@ namespace jalvaNex
             ct = 90;
             if (stage_timer == start + ct)
             {
-                e_02.set_obj(new Vector3(15, eyes.get_sand_box(2, 1f), 15), 1200, new Vector3(-170, 1, 0), new Vector3(10, 0, 1));
+                e_02.set_obj(new Vector3(15, eyes.get_sand_box(2), 15), 1200, new Vector3(-170, 1, 0), new Vector3(10, 0, 1));
             }
             start += 300;
 
@@ -958,7 +958,7 @@ namespace jalvaNex
                     if ((stage_timer - start) % ct == 0)
                     {
 
-                        e_03.set_obj_2(new Vector3(-(25 + rnd.Next(-15, 16)), eyes.get_sand_box(2, 1f), 0), 9999, new Vector3(0, 0.5f + rnd.Next(0, 11) * 0.03f, 0),
+                        e_03.set_obj_2(new Vector3(-(25 + rnd.Next(-15, 16)), eyes.get_sand_box(2), 0), 9999, new Vector3(0, 0.5f + rnd.Next(0, 11) * 0.03f, 0),
                             new Vector3(0, 0, 200), Vector3.Zero, new Vector3(0, 0, 2));
 
                     }
@@ -969,7 +969,7 @@ namespace jalvaNex
             ct = 90;
             if (stage_timer == start + ct)
             {
-                e_02.set_obj(new Vector3(-15, eyes.get_sand_box(2, 1f), 15), 1200, new Vector3(-190, 1, 0), new Vector3(-10, 0, 1));
+                e_02.set_obj(new Vector3(-15, eyes.get_sand_box(2), 15), 1200, new Vector3(-190, 1, 0), new Vector3(-10, 0, 1));
             }
             start += 300;
 
@@ -986,7 +986,7 @@ namespace jalvaNex
                     if ((stage_timer - start) % ct == 0)
                     {
 
-                        e_03.set_obj_2(new Vector3(0 + rnd.Next(-25, 26), eyes.get_sand_box(2, 1f), 0), 9999, new Vector3(0, 0.5f + rnd.Next(0, 11) * 0.03f, 0),
+                        e_03.set_obj_2(new Vector3(0 + rnd.Next(-25, 26), eyes.get_sand_box(2), 0), 9999, new Vector3(0, 0.5f + rnd.Next(0, 11) * 0.03f, 0),
                             new Vector3(0, 0, 180), Vector3.Zero, new Vector3(0, 0, 2));
 
                     }
@@ -1001,7 +1001,7 @@ namespace jalvaNex
             ct = 90;
             if (stage_timer == start + ct)
             {
-                e_02.set_obj(new Vector3(35, eyes.get_sand_box(2, 1f), 15), 1200, new Vector3(-160, 1, 0), new Vector3(10, 0, 1));
+                e_02.set_obj(new Vector3(35, eyes.get_sand_box(2), 15), 1200, new Vector3(-160, 1, 0), new Vector3(10, 0, 1));
             }
             start += 180;
 
@@ -1014,7 +1014,7 @@ namespace jalvaNex
                     if ((stage_timer - start) % ct == 0)
                     {
 
-                        e_03.set_obj_2(new Vector3(0 + rnd.Next(-25, 26), eyes.get_sand_box(2, 1f), 0), 9999, new Vector3(0, 0.5f + rnd.Next(0, 11) * 0.03f, 0),
+                        e_03.set_obj_2(new Vector3(0 + rnd.Next(-25, 26), eyes.get_sand_box(2), 0), 9999, new Vector3(0, 0.5f + rnd.Next(0, 11) * 0.03f, 0),
                             new Vector3(0, 0, 180), Vector3.Zero, new Vector3(0, 0, 2));
 
                     }
@@ -1025,7 +1025,7 @@ namespace jalvaNex
             ct = 60;
             if (stage_timer == start + ct)
             {
-                e_02.set_obj(new Vector3(-35, eyes.get_sand_box(2, 1f), 15), 1200, new Vector3(-200, 1, 0), new Vector3(-10, 0, 1));
+                e_02.set_obj(new Vector3(-35, eyes.get_sand_box(2), 15), 1200, new Vector3(-200, 1, 0), new Vector3(-10, 0, 1));
             }
 
             start += 420;
@@ -1081,7 +1081,7 @@ namespace jalvaNex
             {
                 boss_flg = 1;
                 all_e.set_boss_flg(true);
-                boss.set_obj(new Vector3(0, eyes.get_sand_box(2, 1f), 0), debug_x);
+                boss.set_obj(new Vector3(0, eyes.get_sand_box(2), 0), debug_x);
                 all_e.set_limit_flg(true);
                 all_e.set_limit_timer(boss.get_limit_timer());
             }

@@ -19,11 +19,9 @@ namespace Microsoft.Xna.Framework.Content
 
         public ContentManager(IServiceProvider serviceProvider)
         {
-            ServiceProvider = serviceProvider;
             RootDirectory = string.Empty;
         }
 
-        public IServiceProvider ServiceProvider { get; private set; }
         public string RootDirectory { get; set; }
 
         public virtual T Load<T>(string assetName)

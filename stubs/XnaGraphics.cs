@@ -108,13 +108,11 @@ namespace Microsoft.Xna.Framework.Graphics
     public class VertexStream
     {
         public VertexBuffer VertexBuffer { get; private set; }
-        public int OffsetInBytes { get; private set; }
         public int VertexStride { get; private set; }
 
         public void SetSource(VertexBuffer vb, int offsetInBytes, int vertexStride)
         {
             VertexBuffer = vb;
-            OffsetInBytes = offsetInBytes;
             VertexStride = vertexStride;
         }
     }
@@ -228,7 +226,6 @@ namespace Microsoft.Xna.Framework.Graphics
         public VertexElementFormat VertexElementFormat { get; set; }
         public VertexElementMethod VertexElementMethod { get; set; }
         public VertexElementUsage VertexElementUsage { get; set; }
-        public byte UsageIndex { get; set; }
 
         public VertexElement(short stream, short offset, VertexElementFormat elementFormat, VertexElementMethod elementMethod,
             VertexElementUsage elementUsage, byte usageIndex)
@@ -239,7 +236,6 @@ namespace Microsoft.Xna.Framework.Graphics
             VertexElementFormat = elementFormat;
             VertexElementMethod = elementMethod;
             VertexElementUsage = elementUsage;
-            UsageIndex = usageIndex;
         }
     }
 
@@ -435,20 +431,7 @@ namespace Microsoft.Xna.Framework.Graphics
 
     public class SpriteFont
     {
-        public int LineSpacing { get; set; }
-
-        internal SpriteFont() { LineSpacing = 20; }
-
-        // Nominal 10 pixels a character, LineSpacing a line.
-        public Vector2 MeasureString(string text)
-        {
-            string[] lines = text.Split('\n');
-            int widest = 0;
-            foreach (string l in lines) widest = Math.Max(widest, l.TrimEnd('\r').Length);
-            return new Vector2(widest * 10f, lines.Length * LineSpacing);
-        }
-
-        public Vector2 MeasureString(StringBuilder text) { return MeasureString(text.ToString()); }
+        internal SpriteFont() { }
     }
 
     public class SpriteBatch : GraphicsResource

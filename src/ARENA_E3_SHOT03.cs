@@ -356,6 +356,10 @@ namespace jalvaNex
 
             for (int l = 0; l < MAX; l++)
             {
+                if (flg[l] == false)
+                {
+                    continue;
+                }
                 float z = -l * 2 + 1;
                 // The hit radius H.X is added along the blade direction, using Z rotation only, so
                 // a projectile's size lengthens the blade.

@@ -257,7 +257,7 @@ namespace jalvaNex
 
 					//ブラーの中心
 					float tex_center_x = pos[i].X / 640;
-					float tex_center_y = pos[i].Y / 640;
+					float tex_center_y = pos[i].Y / 480;
 
 					effect.Parameters["m_CenterTexel"].SetValue(new Vector2(tex_center_x, tex_center_y));
 

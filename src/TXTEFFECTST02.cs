@@ -153,6 +153,7 @@ namespace jalvaNex
                     Vector4 ca = new Vector4(0.2f, 0.4f, 0.6f, 1f);
 
                     float rr = 120f;
+                    scale[i] = new Vector3(1, 1, 1);
                     // 出現中はフェードイン
                     if (text_flg[i] < rr)
                     {

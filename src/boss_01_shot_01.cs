@@ -539,6 +539,8 @@ namespace jalvaNex
 
                 if (vec2.LengthSquared() < gameObjects[i].get_hit_range() + H.X * H.X)
                 {
+                    re += gameObjects[i].get_damage();
+
                     if (H.W != 999)
                     {
                         if (H.W < 100)
@@ -555,8 +557,9 @@ namespace jalvaNex
                         else
                         {
                             set_bom(i, 1, P);
-                            void_obj(i);
                             gameObjects[i].HP -= D;
+                            void_obj(i);
+                            i--;
                         }
 
                     }
@@ -564,8 +567,6 @@ namespace jalvaNex
                     {
                         set_bom(i, 999, P);
                     }
-
-                    re += gameObjects[i].get_damage();
 
 
                 }

@@ -227,7 +227,6 @@ namespace jalvaNex {
                 if (V.LengthSquared() < gameObjects[i].get_hit_range() + H.X * H.X) {
                     //消す条件
                     if (H.W != 999) {
-                        void_obj(i);
                         if (H.W < 100) {
                             set_bom(i, 1, P);
                             eye.set_shake(0.7f, 0.8f);
@@ -238,6 +237,10 @@ namespace jalvaNex {
                     }
                     //やられた
                     know += gameObjects[i].get_damage();
+                    if (H.W != 999) {
+                        void_obj(i);
+                        i--;
+                    }
                 }
             }
             if (targetObjectCount < gameObjectCount) {

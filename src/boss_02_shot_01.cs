@@ -519,8 +519,11 @@ namespace jalvaNex
                         {
                             //当たった
                             set_bom(i,1,P);
-                            void_obj(i);
                             gameObjects[i].HP -= D;
+                            hit_damage += gameObjects[i].get_damage();
+                            void_obj(i);
+                            i--;
+                            continue;
                         }
                     }
                     else

@@ -295,12 +295,15 @@ namespace jalvaNex
                     {
                         if (H.W < 100f)
                         {
-                            void_obj(i);
                             // bomb
                             set_bom(i, 1, P);
 
                             eye.set_shake(0.7f, 0.8f);
                             gameObjects[i].HP -= D;
+                            damage += gameObjects[i].get_damage();
+                            void_obj(i);
+                            i--;
+                            continue;
                         }
                     }
                     else

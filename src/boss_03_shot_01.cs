@@ -249,7 +249,10 @@ namespace jalvaNex
                         {
                             this.set_bom(i, 1, P);
                             this.eye.set_shake(0.5f, 0.8f);
-                            this.void_obj(i);
+                            this.gameObjects[i].HP -= D;
+                            damage += this.gameObjects[i].get_damage();
+                            this.void_obj(i--);
+                            continue;
                         }
                         this.gameObjects[i].HP -= D;
                     }

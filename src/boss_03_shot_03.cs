@@ -279,7 +279,6 @@ namespace jalvaNex
                     if (H.W != 999)
                     {
                         set_bom(i, 1, P);
-                        void_obj(i);
                         // H.W below 100 also shakes the camera.
                         if (H.W < 100) { eye.set_shake(0.5f, 0.8f); }
 
@@ -292,6 +291,11 @@ namespace jalvaNex
                         set_bom(i, 999, P);
                     }
                     D_tmp += gameObjects[i].get_damage();
+                    if (H.W != 999)
+                    {
+                        void_obj(i);
+                        i--;
+                    }
                 }
 
             }

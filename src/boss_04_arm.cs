@@ -139,6 +139,7 @@ namespace jalvaNex
             {
                 if (gameObjects[i].Update(lost_range, eye) == false)
                 {
+                    i++;
                     continue;
                 }
                 gameObjects[i].dead_flg = 4;

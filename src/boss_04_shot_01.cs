@@ -431,7 +431,12 @@ namespace jalvaNex
                             set_bom(n, 1, P);
                             eye.set_shake(0.5f, 0.8f);
 
+                            gameObjects[n].HP -= D;
+                            dmg += gameObjects[n].get_damage();
+
                             void_obj(n);
+                            n--;
+                            continue;
                         }
 
                         // HPから引いていく

@@ -289,7 +289,10 @@ namespace jalvaNex
                         {
                             set_bom(i, 1, P);
                             eye.set_shake(0.5f, 0.8f);
+                            damage += gameObjects[i].get_damage();
                             void_obj(i);
+                            i--;
+                            continue;
                         }
                         gameObjects[i].HP -= D;
                     }

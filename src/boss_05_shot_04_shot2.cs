@@ -239,7 +239,7 @@ namespace jalvaNex
                         if (gameObjects[i].HP > -9999f && gameObjects[i].Scale > 2f)
                         {
 
-                            Vector3 sitRoll = new Vector3(0f, 0f, (float)MathHelper.ToDegrees(gameObjects[i].move_roll.Z));
+                            Vector3 sitRoll = new Vector3(0f, 0f, (float)gameObjects[i].move_roll.Z);
                             set_obj(gameObjects[i].Position, sitRoll, gameObjects[i].Scale * 0.7f, 0);
                         }
                         for (int k = 0; k < 3; k++)
@@ -337,8 +337,6 @@ namespace jalvaNex
                     {
                         set_bom(i, 1, P);
 
-                        void_obj(i);
-
                         // Shake only for H.W under 100.
                         if (H.W < 100)
                         {
@@ -369,6 +367,12 @@ namespace jalvaNex
                     }
 
                     arg_D += gameObjects[i].get_damage();
+
+                    if (H.W != 999)
+                    {
+                        void_obj(i);
+                        i--;
+                    }
                 }
 
 

@@ -294,8 +294,10 @@ namespace jalvaNex
                         if (H.W < 100.0f)
                         {
                             set_bom(i, 1, P);
-
-                            eye.set_shake(0.5f, 0.8f); void_obj(i);
+                            gameObjects[i].HP -= D;
+                            damage += gameObjects[i].get_damage();          //なくなるショットの攻撃力を返す
+                            eye.set_shake(0.5f, 0.8f); void_obj(i); i--;
+                            continue;
                         }
 
                         gameObjects[i].HP -= D;

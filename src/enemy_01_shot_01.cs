@@ -257,25 +257,24 @@ namespace jalvaNex
 				// squared. Z is ignored.
 				if (To.LengthSquared() < gameObjects[i].get_hit_range() + H.X * H.X)
 				{
+					hr += gameObjects[i].get_damage();
+
 					if (H.W != 999)
 					{
 						set_bom(i, 1, P);
+						gameObjects[i].HP-=  D;
 						void_obj(i);
+						i--;
 
 						if (H.W < 100)
 						{
 							eye.set_shake((0.5f), 0.8f);
 						}
-						
-						gameObjects[i].HP-=  D;
 					}
 					else
 					{
 						set_bom(i, 999,P);
 					}
-
-					
-					hr += gameObjects[i].get_damage();
 				}
 			}	
 

@@ -453,8 +453,11 @@ namespace jalvaNex
                             else
                             {
                                 set_bom(i, 1 , P);			// 爆発発生
-                                void_obj(i);
                                 gameObjects[i].HP -= D;//　強攻撃の時
+                                damage += gameObjects[i].get_damage();
+                                void_obj(i);
+                                i--;
+                                continue;
                             }
                         }
                     }

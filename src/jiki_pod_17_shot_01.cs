@@ -322,7 +322,7 @@ namespace jalvaNex
                                     // Type 1 targets slow the blade to 40% and wear its HP, which
                                     // shrinks it through the Scale update.
                                     gameObjects[ii].Velocity *= 0.4f;
-                                    gameObjects[ii].HP -= ret;
+                                    gameObjects[ii].HP -= gameObjects[ii].damage;
                                 }
                                 else
                                 {

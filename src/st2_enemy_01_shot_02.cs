@@ -215,7 +215,6 @@ namespace jalvaNex
                     // the camera.
                     if (H.W != 999)
                     {
-                        void_obj(i);
                         if (H.W < 100)
                         {
                             set_bom(i, 1, P);
@@ -226,6 +225,11 @@ namespace jalvaNex
                         set_bom(i, 999, P);
                     }
                     dd += gameObjects[i].get_damage();
+                    if (H.W != 999)
+                    {
+                        void_obj(i);
+                        i--;
+                    }
                 }
             }
             if (targetObjectCount < gameObjectCount)

@@ -499,8 +499,6 @@ namespace jalvaNex
 
                             set_bom(i, 1, P);
 
-                            void_obj(i);
-
 
                             if (H.W < 100)
                             {
@@ -530,6 +528,12 @@ namespace jalvaNex
                         }
 
                         return_d += gameObjects[i].get_damage();
+
+                        if (H.W != 999)
+                        {
+                            void_obj(i);
+                            i--;
+                        }
 
                     }
 

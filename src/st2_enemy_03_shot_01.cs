@@ -258,7 +258,6 @@ namespace jalvaNex
                         if (H.W != 999)
                         {
                             set_bom(i, 1, P);//火星（剣用）
-                            void_obj(i);
                             // Screen shake only when H.W is below 100.
                             if (H.W < 100) eye.set_shake(0.5f, 0.8f);
                             gameObjects[i].LifeTime -= 10f;
@@ -269,6 +268,11 @@ namespace jalvaNex
                             set_bom(i, 999, P);//火花（玉用）
                         }
                         ret += gameObjects[i].get_damage();
+                        if (H.W != 999)
+                        {
+                            void_obj(i);
+                            i--;
+                        }
                     }
 
                 }

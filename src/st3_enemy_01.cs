@@ -592,11 +592,11 @@ namespace jalvaNex
                             {
                                 // As shot_motion goes from 0 to 100, the first part grows from 20%
                                 // of Scale to full size and later parts grow from zero.
-                                instanceParam0[num].W = gameObjects[offset].Scale * (1f - ((100f - gameObjects[num].shot_motion) / 100f * 0.8f));
+                                instanceParam0[num].W = gameObjects[offset].Scale * (1f - ((100f - gameObjects[offset].shot_motion) / 100f * 0.8f));
                             }
                             if (p_cnt > 0)
                             {
-                                instanceParam0[num].W = gameObjects[offset].Scale * (gameObjects[num].shot_motion / 100f);
+                                instanceParam0[num].W = gameObjects[offset].Scale * (gameObjects[offset].shot_motion / 100f);
 
                             }
                             //
@@ -612,7 +612,7 @@ namespace jalvaNex
                             instanceParam2[num].Z = gameObjects[offset].color.Z;
 
                             // Alpha follows the same 20%–100% ramp as the first part's size.
-                            instanceParam2[num].W = gameObjects[offset].color.W * em_boost * (1f - ((100f - gameObjects[num].shot_motion) / 100f * 0.8f));
+                            instanceParam2[num].W = gameObjects[offset].color.W * em_boost * (1f - ((100f - gameObjects[offset].shot_motion) / 100f * 0.8f));
 
                             offset++;
                         }

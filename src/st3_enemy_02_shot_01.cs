@@ -488,8 +488,11 @@ namespace jalvaNex
                         else//爆発する場合
                         {
                             set_bom(i, 1, P);
-                            void_obj(i);
                             gameObjects[i].HP -= D;
+                            id_num += gameObjects[i].get_damage();
+                            void_obj(i);
+                            i--;
+                            continue;
                         }
                     }
                     else

@@ -224,13 +224,16 @@ namespace jalvaNex
 					// once with a small shake.
 					if (H.W != 999f)
 					{
+						gameObjects[n].HP -= D;
 						if (H.W < 100f)
 						{
 							set_bom(n, 1, P);
 							eye.set_shake(0.5f, 0.8f);
+							damage += gameObjects[n].get_damage();
 							void_obj(n);
+							n--;
+							continue;
 						}
-						gameObjects[n].HP -= D;
 					}
 					else
 					{

@@ -300,8 +300,6 @@ namespace jalvaNex
                     if (H.W != 999)
                     {
 
-                        void_obj(i);
-
                         if (H.W < 100)
                         {
                             set_bom(i, 1, P);
@@ -316,6 +314,12 @@ namespace jalvaNex
                     }
 
                     damage += gameObjects[i].get_damage();
+
+                    if (H.W != 999)
+                    {
+                        void_obj(i);
+                        i--;
+                    }
                 }
 
 

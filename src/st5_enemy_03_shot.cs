@@ -304,7 +304,6 @@ namespace jalvaNex
                         if (H.W != 999)
                         {
                             set_bom(i, 1, P);
-                            void_obj(i);
                             if (H.W < 100)
                             {
                                 this.eye.set_shake(0.5f, 0.8f);
@@ -318,6 +317,11 @@ namespace jalvaNex
                         }
 
                         fff += gameObjects[i].get_damage();
+                        if (H.W != 999)
+                        {
+                            void_obj(i);
+                            i--;
+                        }
                     }
                 }
             }

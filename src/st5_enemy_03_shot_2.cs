@@ -243,19 +243,20 @@ namespace jalvaNex
                     if (H.W != 999)
                     {
                         set_bom(i, 1, P);
+                        gameObjects[i].HP -= D;
+                        fff += gameObjects[i].get_damage();
                         void_obj(i);
+                        i--;
                         if (H.W < 100)
                         {
                             this.eye.set_shake(0.5f, 0.8f);
                         }
-                        gameObjects[i].HP -= D;
                     }
                     else
                     {
                         set_bom(i, 999, P);
+                        fff += gameObjects[i].get_damage();
                     }
-
-                    fff += gameObjects[i].get_damage();
                 }
             }
 

@@ -233,6 +233,10 @@ namespace jalvaNex
             float ans = 0;
             for (int i = 0; i < MAX; i++)
             {
+                if (flg[i] == false)
+                {
+                    continue;
+                }
                 float sc = -i * 2 + 1;
                 // The target's radius H.X, laid along the arm's outward axis. It extends the blade
                 // so a target touching the tip still counts.

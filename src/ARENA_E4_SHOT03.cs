@@ -304,6 +304,10 @@ namespace jalvaNex
             {
                 for (int i = 0; i < MAX; i++)
                 {
+                    if (flg[i] == false)
+                    {
+                        continue;
+                    }
                     float lr = -i * 2 + 1;
 
                     Vector3 new_sord_col_vect = new Vector3(H.X * lr, 0, 0);

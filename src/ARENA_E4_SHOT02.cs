@@ -350,6 +350,7 @@ namespace jalvaNex
                         result += gameObjects[i].get_damage();
 
                         void_obj(i);
+                        i--;
                     }
                     else
                     {

@@ -503,6 +503,7 @@ namespace jalvaNex
                             hit_dam = hit_dam + gameObjects[i].get_damage();
 
                             void_obj(i);
+                            i--;
 
 
                         }

@@ -197,7 +197,6 @@ namespace jalvaNex
                     if (H.W != 999)
                     {
                         set_bom(i, 1, P);
-                        void_obj(i);
                         if (H.W < 100)
                         {
                             eye.set_shake(0.5f, 0.8f);
@@ -211,6 +210,11 @@ namespace jalvaNex
                     }
 
                     d += gameObjects[i].get_damage();
+                    if (H.W != 999)
+                    {
+                        void_obj(i);
+                        i--;
+                    }
                 }
             }
 

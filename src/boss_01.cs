@@ -1301,13 +1301,13 @@ namespace jalvaNex
                             
                             if (motion == 1)
                             {
-                                instanceParam0[i].W = gameObjects[gameObjectIndex].Scale * ((gameObjects[i].shot_motion / 100.0f) * 0.5f + 0.5f);
+                                instanceParam0[i].W = gameObjects[gameObjectIndex].Scale * ((gameObjects[gameObjectIndex].shot_motion / 100.0f) * 0.5f + 0.5f);
                             }
                             else if (motion >= 2)
                             {
                                 // A motion value of 0 to 100 maps to a scale factor of 0.5 to 1.0.
                                 // At 50, the part is drawn at 0.75 of its scale.
-                                instanceParam0[i].W = gameObjects[gameObjectIndex].Scale * ((gameObjects[i].back_motion / 100.0f) * 0.5f + 0.5f);
+                                instanceParam0[i].W = gameObjects[gameObjectIndex].Scale * ((gameObjects[gameObjectIndex].back_motion / 100.0f) * 0.5f + 0.5f);
                             }
                             else
                             {

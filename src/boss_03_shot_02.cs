@@ -501,7 +501,7 @@ namespace jalvaNex
                         // Drawn size follows the remaining lifetime ratio, matching the hit
                         // segment.
                         instanceParam0[i].W = gameObjects[start].Scale * scl *
-                            gameObjects[i].LifeTime / gameObjects[i].LifeTime_def;
+                            gameObjects[start].LifeTime / gameObjects[start].LifeTime_def;
 
 
                         instanceParam1[i].X = gameObjects[start].RotateAxis.X;

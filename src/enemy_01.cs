@@ -381,7 +381,7 @@ namespace jalvaNex
 							int batchSize = Math.Min(gameObjectCount - gameObjectIndex1, modelPart.MaxInstances);
 							for (int n1 = 0; n1 < batchSize; n1++)
 							{
-								instanceParam0[n1].W = gameObjects[gameObjectIndex1].Scale * (gameObjects[n1].shot_motion / 100 * 0.5f + 0.5f);
+								instanceParam0[n1].W = gameObjects[gameObjectIndex1].Scale * (gameObjects[gameObjectIndex1].shot_motion / 100 * 0.5f + 0.5f);
 								gameObjectIndex1++;
 							}
 							effect.Parameters["ShaderInstanceParams0"].SetValue(instanceParam0);

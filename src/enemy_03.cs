@@ -377,7 +377,7 @@ namespace jalvaNex
 
 							for (int j = 0; j < instancesToDraw; j++)
 							{
-								instanceParam0[j].W = gameObjects[i].Scale* (gameObjects[j].shot_motion/100.0f*0.8f+0.5f) ;
+								instanceParam0[j].W = gameObjects[i].Scale* (gameObjects[i].shot_motion/100.0f*0.8f+0.5f) ;
 								++i;
 							}
 							effect.Parameters["ShaderInstanceParams0"].SetValue(instanceParam0);

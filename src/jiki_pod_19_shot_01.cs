@@ -545,7 +545,7 @@ namespace jalvaNex
 
                         if (part_num == 4)
                         {
-                            instanceParam2[o].W = gameObjects[o].RollV.X;
+                            instanceParam2[o].W = gameObjects[i].RollV.X;
                         }
 
                         i++;

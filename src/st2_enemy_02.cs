@@ -559,11 +559,11 @@ namespace jalvaNex
                                {
                                    // The first part grows with 100 - shot_motion. Later parts go
                                    // from zero size at shot_motion 0 to full Scale at 100.
-                                   instanceParam0[inst].W = gameObjects[ibatch + inst].Scale * (1 + (100 - gameObjects[inst].shot_motion) / 100);
+                                   instanceParam0[inst].W = gameObjects[ibatch + inst].Scale * (1 + (100 - gameObjects[ibatch + inst].shot_motion) / 100);
                                }
                                if (part_count > 0)
                                {
-                                   instanceParam0[inst].W = gameObjects[ibatch + inst].Scale * (gameObjects[inst].shot_motion / 100);
+                                   instanceParam0[inst].W = gameObjects[ibatch + inst].Scale * (gameObjects[ibatch + inst].shot_motion / 100);
                                }
                                
                     

@@ -604,12 +604,12 @@ namespace jalvaNex
                                 // The first part shrinks to 0.2 of full scale at shot_motion 0 and
                                 // is full size at 100. Later parts go from 0 at shot_motion 0 to
                                 // full at 100.
-                                instanceParam0[i].W = gameObjects[start].Scale * (1 - ((100 - gameObjects[i].shot_motion) / 100) * 0.8f);
+                                instanceParam0[i].W = gameObjects[start].Scale * (1 - ((100 - gameObjects[start].shot_motion) / 100) * 0.8f);
                                 
                             }
                             if (mp > 0)
                             {
-                                instanceParam0[i].W = gameObjects[start].Scale * (gameObjects[i].shot_motion / 100);
+                                instanceParam0[i].W = gameObjects[start].Scale * (gameObjects[start].shot_motion / 100);
                             }
 
                             instanceParam1[i].X = gameObjects[start].RotateAxis.X;
@@ -622,7 +622,7 @@ namespace jalvaNex
                             instanceParam2[i].Z = gameObjects[start].color.Z;
                             instanceParam2[i].W = gameObjects[start].color.W;
 
-                            instanceParam2[i].W *= color_scale * (1 - ((100 - gameObjects[i].shot_motion) / 100) * 0.8f);
+                            instanceParam2[i].W *= color_scale * (1 - ((100 - gameObjects[start].shot_motion) / 100) * 0.8f);
 
 
                             start++;

@@ -424,9 +424,9 @@ namespace jalvaNex
                             if (parts_id >= 2 && parts_id <= 5)
                             {
                                 float pz;
-                                pz = gameObjects[i].shot_timer * 1.0f;
+                                pz = gameObjects[data].shot_timer * 1.0f;
                                 if (pz > 100) { pz = 100; }
-                                Vector3 a = new Vector3(0, 0, -1.3f * gameObjects[data].Scale * (gameObjects[i].shot_motion / 100.0f));
+                                Vector3 a = new Vector3(0, 0, -1.3f * gameObjects[data].Scale * (gameObjects[data].shot_motion / 100.0f));
                                 a.Z *= ((100.0f - pz) / 100.0f);
                                 instanceParam0[i].Z += a.Z;
                             }
@@ -435,18 +435,18 @@ namespace jalvaNex
                             if (parts_id == 5 || parts_id == 6)
                             {
                                 float pz;
-                                pz = gameObjects[i].shot_timer * 1.0f;
+                                pz = gameObjects[data].shot_timer * 1.0f;
                                 if (pz > 100) { pz = 100; }
                                 float rate;
                                 // Parts 5 and 6 are hidden while shot_timer is at or below 50 and
                                 // reach full size at 100.
                                 rate = (pz - 50) / 50.0f;
                                 if (rate < 0) { rate = 0; }
-                                instanceParam0[i].W = gameObjects[data].Scale * (gameObjects[i].shot_motion / 100.0f) * rate;
+                                instanceParam0[i].W = gameObjects[data].Scale * (gameObjects[data].shot_motion / 100.0f) * rate;
                             }
                             else
                             {
-                                instanceParam0[i].W = gameObjects[data].Scale * (gameObjects[i].shot_motion / 100.0f);
+                                instanceParam0[i].W = gameObjects[data].Scale * (gameObjects[data].shot_motion / 100.0f);
                             }
 
                             instanceParam1[i].X = gameObjects[data].RotateAxis.X;
@@ -456,16 +456,16 @@ namespace jalvaNex
 
                             if (parts_id >= 3 && parts_id <= 6)
                             {
-                                instanceParam1[i].Z = MathHelper.ToRadians(gameObjects[i].shot_roll.Z);
+                                instanceParam1[i].Z = MathHelper.ToRadians(gameObjects[data].shot_roll.Z);
                             }
 
                             //発射前後の動作(カウンタの移動先の緩急)
                             if (parts_id == 1)
                             {
                                 float counter;
-                                counter = gameObjects[i].shot_timer * 1.0f;
+                                counter = gameObjects[data].shot_timer * 1.0f;
                                 if (counter > 100) { counter = 100; }
-                                Vector3 a = new Vector3(0, -1.3f * gameObjects[data].Scale * (gameObjects[i].shot_motion / 100.0f), 0);
+                                Vector3 a = new Vector3(0, -1.3f * gameObjects[data].Scale * (gameObjects[data].shot_motion / 100.0f), 0);
                                 a = Vector3.Transform(a, Matrix.CreateRotationZ(gameObjects[data].RotateAxis.Z));
                                 instanceParam0[i].X += a.X;
                                 instanceParam0[i].Y += a.Y;
@@ -490,7 +490,7 @@ namespace jalvaNex
 
                             // Alpha runs from 20% of color.W at shot_motion 0 to the full value at
                             // 100.
-                            instanceParam2[i].W = gameObjects[data].color.W * (1.0f - (100 - gameObjects[i].shot_motion) / 100.0f * 0.8f);
+                            instanceParam2[i].W = gameObjects[data].color.W * (1.0f - (100 - gameObjects[data].shot_motion) / 100.0f * 0.8f);
                             data++;
                         }
                         effect.Parameters["ShaderInstanceParams0"].SetValue(instanceParam0);

@@ -152,8 +152,8 @@ namespace jalvaNex
                 if (gameObjects[i].Update(lost_range, eye))       //死亡判定
                 {
                     gameObjects[i].dead_flg = 4;
-                    ++i;
                 }
+                ++i;
             }
         }
         //---------------------------------------------------------------------

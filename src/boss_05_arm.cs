@@ -170,9 +170,8 @@ namespace jalvaNex
                 if (gameObjects[i].Update(lost_range, eye))
                 {
                     gameObjects[i].dead_flg = 4;
-
-                    i++;
                 }
+                i++;
             }
 
         }

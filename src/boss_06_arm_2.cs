@@ -238,8 +238,8 @@ namespace jalvaNex
                 if (gameObjects[i].Update(lost_range, eye) == true)
                 {
                     gameObjects[i].dead_flg = 4;
-                    i++;
                 }
+                i++;
             }
         }
 

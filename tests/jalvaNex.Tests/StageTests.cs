@@ -1,4 +1,6 @@
+using System.Reflection;
 using System.Text.RegularExpressions;
+using Microsoft.Xna.Framework;
 using Xunit;
 
 namespace jalvaNex.Tests
@@ -17,6 +19,53 @@ namespace jalvaNex.Tests
 
         static int MaxStageScore(string output) =>
             Regex.Matches(output, @"ST_SCORE:(\d+)").Select(m => int.Parse(m.Groups[1].Value)).DefaultIfEmpty(0).Max();
+
+        static object Field(Game game, string name) =>
+            typeof(Game1).GetField(name, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(game);
+
+        // Stage 1's enemy bullets, hit by the ship's body at the origin once the stage plays: with
+        // one bullet touched and one 3 away, and with two touched.
+        class BodyHits : GameComponent
+        {
+            public int Apart = -1, Together = -1;
+            public BodyHits(Game game) : base(game) { }
+
+            enemy_01_shot_01 Hit(params float[] xs)
+            {
+                var pool = new enemy_01_shot_01(Game, (EYE_STATE)Field(Game, "eye_state"), (All_effect)Field(Game, "all_e"), 0);
+                pool.Initialize();
+                foreach (float x in xs)
+                    pool.set_obj(new Vector3(x, 0, 0), Vector3.Zero, 2);
+                pool.hit_check_damage(Vector3.Zero, new Vector4(1, 0, 0, 1), 100);
+                return pool;
+            }
+
+            public override void Update(GameTime gameTime)
+            {
+                if (Apart >= 0 || Field(Game, "stage") == null)
+                    return;
+                enemy_01_shot_01 apart = Hit(0, 3);
+                apart.Update(gameTime);     // a bullet whose HP fell below 0 bursts here
+                Apart = apart.get_max();
+                Together = Hit(0, 0).get_max();
+            }
+        }
+
+        [Fact]
+        public void ABodyHitDestroysTheBulletsItTouchesAndNoOther()
+        {
+            BodyHits hits = null;
+            GameRun.With(PlayOn(0) + "100\n", GameRun.NewFolder(), () =>
+            {
+                using (Game1 game = new Game1())
+                {
+                    game.Components.Add(hits = new BodyHits(game));
+                    game.Run();
+                }
+            });
+            Assert.Equal(1, hits.Apart);
+            Assert.Equal(0, hits.Together);
+        }
 
         [Fact]
         public void StageThreePlaysToItsBossAndEndsThroughGameEnd()

@@ -24,7 +24,7 @@ namespace jalvaNex
 		/// <summary>
 		/// Cap on live shots, kept below MAX; set_obj adds nothing once it is reached.
 		/// </summary>
-		int targetObjectCount = 100;
+		int targetObjectCount = InitialGameObjectCount;
 
 		Random rnd;
 

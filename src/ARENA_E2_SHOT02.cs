@@ -9,7 +9,7 @@ namespace jalvaNex
     internal class ARENA_E2_SHOT02 : Shot_base_enemy
     {
         public const int InitialGameObjectCount = 100;
-        private int targetObjectCount = 100;
+        private int targetObjectCount = InitialGameObjectCount;
         protected const int MAX = 110;
 
         EYE_STATE eye;

@@ -34,7 +34,7 @@ namespace jalvaNex
         Model mod;
         InstancePipeline.InstancedModel instancedModel;
 
-        int targetObjectCount = 200;
+        int targetObjectCount = InitialGameObjectCount;
 
         Vector4[] instanceParam0 = new Vector4[50];
         Vector4[] instanceParam1 = new Vector4[50];

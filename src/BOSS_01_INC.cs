@@ -29,7 +29,7 @@ namespace jalvaNex
         /// <summary>
         /// Upper limit that UpdateGameObjects enforces on the live count.
         /// </summary>
-        protected int targetObjectCount = 1;
+        protected int targetObjectCount = InitialGameObjectCount;
 
         protected Model[] mod;	// XNAのモデルを読み込む変数
         protected string[] mod_name;

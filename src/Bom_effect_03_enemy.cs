@@ -56,7 +56,7 @@ namespace jalvaNex
         private int gameObjectCount;
 
 
-		private int targetObjectCount = 50;
+		private int targetObjectCount = InitialGameObjectCount;
 
 		private System.Random rnd;
 

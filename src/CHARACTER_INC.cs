@@ -14,7 +14,7 @@ namespace jalvaNex
     class CHARACTER_INC : Microsoft.Xna.Framework.DrawableGameComponent
     {
         public const int InitialGameObjectCount = 30;
-        protected int targetObjectCount = 30;
+        protected int targetObjectCount = InitialGameObjectCount;
         protected CIObject[] gameObjects;
         protected int gameObjectCount;
 

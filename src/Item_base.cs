@@ -27,7 +27,7 @@ namespace jalvaNex
 
 
         protected int gameObjectCount;
-        protected int targetObjectCount = 500;
+        protected int targetObjectCount = InitialGameObjectCount;
 
         protected Model[] mod;
         protected string[] mod_name;

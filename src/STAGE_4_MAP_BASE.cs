@@ -35,7 +35,7 @@ namespace jalvaNex
 
         Stage01mapobj[] gameObjects;
         int gameObjectCount;
-        int targetObjectCount = 10;
+        int targetObjectCount = InitialGameObjectCount;
         Random rnd;
 
         // Shader instancing data.

@@ -23,7 +23,7 @@ namespace jalvaNex
         /// targetObjectCount (10), which is below MAX (20), so the array cannot overflow.
         /// </summary>
         public const int InitialGameObjectCount = 10;
-        int targetObjectCount = 10;
+        int targetObjectCount = InitialGameObjectCount;
 
         /// <summary>
         /// These start at 50 entries. DrawGameObjectsWithShaderInstancing grows all three together

@@ -73,7 +73,7 @@ namespace jalvaNex
 
         public const int InitialGameObjectCount = 100;
 
-        int targetObjectCount = 100;
+        int targetObjectCount = InitialGameObjectCount;
 
         protected const int MAX = 110;
 

@@ -30,7 +30,7 @@ namespace jalvaNex
         /// Live objects occupy indices 0 to gameObjectCount - 1. Spawning stops at
         /// targetObjectCount, which is below the array size MAX.
         /// </summary>
-        int gameObjectCount, targetObjectCount = 50;
+        int gameObjectCount, targetObjectCount = InitialGameObjectCount;
 
         stroke_obj[] gameObjects;
         protected int drop_count = 1;

@@ -25,7 +25,7 @@ namespace jalvaNex
         public const int InitialGameObjectCount = 800;
         private System.Random rnd;
         protected const int MAX = 810;
-        int targetObjectCount = 800;
+        int targetObjectCount = InitialGameObjectCount;
         Model mod;
         private InstancedModel instancedModel;
         Vector4[] instanceParam0 = new Vector4[50];

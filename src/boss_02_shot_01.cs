@@ -36,7 +36,7 @@ namespace jalvaNex
 
         float limit_timer;
 
-        int targetObjectCount = 100;
+        int targetObjectCount = InitialGameObjectCount;
 
         // Instance Shader Params
         Vector4[] instanceParam0 = new Vector4[50];

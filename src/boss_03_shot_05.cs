@@ -53,7 +53,7 @@ namespace jalvaNex
 
 
         // Multiples of 50 to create more size
-        private int targetObjectCount = 200;
+        private int targetObjectCount = InitialGameObjectCount;
 
         // Used for storing our instanced data to pass to the shader
         private Vector4[] instanceParam0 = new Vector4[50];

@@ -25,7 +25,7 @@ namespace jalvaNex
         public const int InitialGameObjectCount = 100;
         private System.Random rnd;
         protected const int MAX = 110;
-        int targetObjectCount = 100;
+        int targetObjectCount = InitialGameObjectCount;
         Model mod;
         private InstancedModel instancedModel;
         Vector4[] instanceParam0 = new Vector4[50];

@@ -12,7 +12,7 @@ namespace jalvaNex
         /// never reaches its end.
         /// </summary>
         public const int InitialGameObjectCount = 600;
-        protected int targetObjectCount = 600;
+        protected int targetObjectCount = InitialGameObjectCount;
         protected enemy_01_shot_01_obj[] gameObjects;
         protected int gameObjectCount;
 

@@ -19,7 +19,7 @@ namespace jalvaNex
 		private Microsoft.Xna.Framework.Game this_game;
 		private boss_01_shot_02_obj[] gameObjects;
 		private int gameObjectCount;
-		private int targetObjectCount = 200;
+		private int targetObjectCount = InitialGameObjectCount;
 		private System.Random rnd;
 		private Microsoft.Xna.Framework.Graphics.Model mod;
 		private InstancePipeline.InstancedModel instancedModel;

@@ -16,7 +16,7 @@ namespace jalvaNex
         private jiki_shot_03_obj[] gameObjects;
         private int gameObjectCount;
         private Random rnd;
-        private int targetObjectCount = 100;
+        private int targetObjectCount = InitialGameObjectCount;
         private Model mod;
         private InstancedModel instancedModel;
         Vector4[] instanceParam0 = new Vector4[50];

@@ -33,7 +33,7 @@ namespace jalvaNex
 
         EYE_STATE eye;
         Game this_game;
-        int targetObjectCount = 100;
+        int targetObjectCount = InitialGameObjectCount;
         /// <summary>
         /// Only the first gameObjectCount entries are live. void_obj keeps that range packed by
         /// swapping the removed entry to the end.

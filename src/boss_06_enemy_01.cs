@@ -39,7 +39,7 @@ namespace jalvaNex
         Game this_game;
         jiki_shot_03_obj[] gameObjects;
         int gameObjectCount;
-        int targetObjectCount = 10;
+        int targetObjectCount = InitialGameObjectCount;
         Vector4[] instanceParam0 = new Vector4[50];
         Vector4[] instanceParam1 = new Vector4[50];
         Vector4[] instanceParam2 = new Vector4[50];

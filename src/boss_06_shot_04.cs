@@ -23,7 +23,7 @@ namespace jalvaNex
     EYE_STATE eye;
     Game this_game;
 
-    int targetObjectCount = 100;        //雲を構成するGameObjectの数
+    int targetObjectCount = InitialGameObjectCount;        //雲を構成するGameObjectの数
 
     enemy_02_shot_01_obj[] gameObjects;   //雲を構成するGameObjectの配列
     int gameObjectCount;                //Update()に入る度に変化する現在のGameObjectの配列数

@@ -18,7 +18,7 @@ namespace jalvaNex
         /// Live cap checked by set_obj and enforced after each update. It stays below MAX (210),
         /// the array length.
         /// </summary>
-        private int targetObjectCount = 200;
+        private int targetObjectCount = InitialGameObjectCount;
 
         protected const int MAX = 210;
 

@@ -20,7 +20,7 @@ namespace jalvaNex {
 
 		private enemy_02_shot_01_obj[] gameObjects;
 		private int gameObjectCount;
-		private int targetObjectCount = 100;           // Targeted instance numbers
+		private int targetObjectCount = InitialGameObjectCount;           // Targeted instance numbers
 
 		private System.Random rnd;
 

@@ -65,7 +65,7 @@ namespace jalvaNex
 
 
         private int gameObjectCount;
-		private int targetObjectCount = 500;
+		private int targetObjectCount = InitialGameObjectCount;
 
 		private System.Random rnd;
 

@@ -18,7 +18,7 @@ namespace jalvaNex
         /// Cap on live shots. set_obj ignores spawns at the cap, and both the update and the hit
         /// check cut the count back to it if it is lowered.
         /// </summary>
-        int targetObjectCount = 500;
+        int targetObjectCount = InitialGameObjectCount;
 
         Vector4[] instanceParam0 = new Vector4[50];
         Vector4[] instanceParam1 = new Vector4[50];

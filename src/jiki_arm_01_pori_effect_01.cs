@@ -29,7 +29,7 @@ namespace jalvaNex
         jiki_arm_01_pori_effect_01_obj[] gameObjects;
         int gameObjectCount;
         protected int drop_count = 1;
-        int targetObjectCount = 38;
+        int targetObjectCount = InitialGameObjectCount;
         Random rnd;
         VertexDeclaration vertexDeclaration;
         BasicEffect basicEffect;

@@ -55,7 +55,7 @@ namespace jalvaNex
 		
 		private int gameObjectCount;
 
-		private int targetObjectCount = 28;
+		private int targetObjectCount = InitialGameObjectCount;
 		private System.Random rnd;
 
 		private VertexDeclaration vertexDeclaration;

@@ -40,7 +40,7 @@ namespace jalvaNex
         protected const int MAX = 210;
 
         private int gameObjectCount;
-        private int targetObjectCount = 200;
+        private int targetObjectCount = InitialGameObjectCount;
 
         Random rnd;
 

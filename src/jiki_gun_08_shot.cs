@@ -15,7 +15,7 @@ namespace jalvaNex
         Game this_game;
         jiki_shot_01_obj[] gameObjects;
         int gameObjectCount;
-        int targetObjectCount = 200;
+        int targetObjectCount = InitialGameObjectCount;
         Random rnd;
 
         Model mod;

@@ -25,7 +25,7 @@ namespace jalvaNex
         enemy_02_shot_01_obj[] gameObjects;
 
         protected int gameObjectCount;
-        protected int targetObjectCount = 50;
+        protected int targetObjectCount = InitialGameObjectCount;
 
 
         Random rnd;

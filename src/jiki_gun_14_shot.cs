@@ -32,7 +32,7 @@ namespace jalvaNex
         /// Upper bound on live shots. set_obj stops adding shots at this count, and both
         /// UpdateGameObjects and hit_check_damage clamp gameObjectCount back to it.
         /// </summary>
-        private int targetObjectCount = 10;
+        private int targetObjectCount = InitialGameObjectCount;
 
         Random rnd = null;
         Model mod;

@@ -15,7 +15,7 @@ namespace jalvaNex
     {
         public const int InitialGameObjectCount = 20;//最大描画数
         protected const int MAX = 30;                 //最大発生数
-        private int targetObjectCount = 20;
+        private int targetObjectCount = InitialGameObjectCount;
         private EYE_STATE eye;
         private Game this_game;
         private enemy_02_shot_01_obj[] gameObjects;

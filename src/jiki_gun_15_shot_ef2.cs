@@ -16,7 +16,7 @@ namespace jalvaNex
 
         public const int InitialGameObjectCount = 50; //最大描画数
         protected const int MAX = 60;                 //最大発生数
-        private int targetObjectCount = 50;
+        private int targetObjectCount = InitialGameObjectCount;
         private EYE_STATE eye;
         private Game this_game;
         private jiki_shot_01_obj[] gameObjects;

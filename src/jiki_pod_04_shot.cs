@@ -45,7 +45,7 @@ namespace jalvaNex
 
         private All_effect all_e;
 
-        int targetObjectCount = 30; //一度に表示するオブジェクトの数
+        int targetObjectCount = InitialGameObjectCount; //一度に表示するオブジェクトの数
 
         jiki_shot_01_effect effect;
 

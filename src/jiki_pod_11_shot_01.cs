@@ -26,7 +26,7 @@ namespace jalvaNex
         /// Cap on live shots, kept below MAX (110) so the pool array cannot overflow. Once it is
         /// reached, set_obj silently drops new shots.
         /// </summary>
-        private int targetObjectCount = 100;
+        private int targetObjectCount = InitialGameObjectCount;
 	    
 	    private EYE_STATE eye;
 	    private Game this_game;

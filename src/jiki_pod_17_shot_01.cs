@@ -32,7 +32,7 @@ namespace jalvaNex
 
         // This is the number of objects we'd like to draw on screen.
         // We'll draw as little/many as we need to reach this number.
-        int targetObjectCount = 50;
+        int targetObjectCount = InitialGameObjectCount;
 
         // Vertex shader always passes down 3 variables, InstanceParam0, InstanceParam1, and InstanceParam2.
         // These are the arrays of .fx parameters.

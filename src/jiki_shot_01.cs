@@ -20,7 +20,7 @@ namespace jalvaNex
         private jiki_shot_01_obj[] gameObjects;
         private int gameObjectCount;
         private System.Random rnd;
-        private int targetObjectCount = 200;
+        private int targetObjectCount = InitialGameObjectCount;
         /// <summary>
         /// Ten slots beyond the cap of 200. gameObjectCount is kept at or below targetObjectCount.
         /// </summary>

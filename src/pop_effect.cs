@@ -24,7 +24,7 @@ namespace jalvaNex
         /// 810 slots against a live cap of 800 set by targetObjectCount.
         /// </summary>
         protected const int MAX = 800 + 10;
-        private int targetObjectCount = 800;
+        private int targetObjectCount = InitialGameObjectCount;
         ObjectInstanceVertex[] objectInstances = new ObjectInstanceVertex[MAX];
 
         Random rnd;

@@ -21,7 +21,7 @@ namespace jalvaNex
         private EYE_STATE eye;
         private Game this_game;
         public const int InitialGameObjectCount = 800;
-        private int targetObjectCount = 800;
+        private int targetObjectCount = InitialGameObjectCount;
         private boss_01_shot_03_obj[] gameObjects;
         private int gameObjectCount;
         private Random rnd;

@@ -60,7 +60,7 @@ namespace jalvaNex
 
 
 
-        protected int targetObjectCount = 500;
+        protected int targetObjectCount = InitialGameObjectCount;
         private st2_enemy_02_shot_01_obj[] gameObjects;
 
         private int gameObjectCount;

@@ -14,7 +14,7 @@ namespace jalvaNex
     class st3_enemy_01_shot_01 : Shot_base_enemy
     {
 
-        int targetObjectCount = 200;
+        int targetObjectCount = InitialGameObjectCount;
         public const int InitialGameObjectCount = 200;
 
         /// <summary>

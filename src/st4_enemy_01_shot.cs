@@ -35,7 +35,7 @@ namespace jalvaNex
         enemy_01_shot_01_obj[] gameObjects;
         int gameObjectCount;
 
-        int targetObjectCount = 500;
+        int targetObjectCount = InitialGameObjectCount;
         Random rnd;
 
         // Shader instancing data.

@@ -17,7 +17,7 @@ namespace jalvaNex
 		private Microsoft.Xna.Framework.Game this_game;
 		private enemy_01_shot_01_obj[] gameObjects;
 		private int gameObjectCount;
-		private int targetObjectCount = 1000;
+		private int targetObjectCount = InitialGameObjectCount;
 		private System.Random rnd;
 		private Microsoft.Xna.Framework.Graphics.Model mod;
 		private InstancePipeline.InstancedModel instancedModel;

@@ -14,7 +14,7 @@ namespace jalvaNex
     /// </summary>
     class st4_enemy_02_shot_02 : Shot_base_enemy
     {
-        int targetObjectCount = 100;
+        int targetObjectCount = InitialGameObjectCount;
         public const int InitialGameObjectCount = 100;
 
         EYE_STATE eye;

@@ -18,7 +18,7 @@ namespace jalvaNex
         private All_effect all_e;
         private Light_effect_01_obj[] gameObjects;
         private int gameObjectCount;
-        private int targetObjectCount = 50;
+        private int targetObjectCount = InitialGameObjectCount;
         private Random rnd;
         private Model mod;
         private InstancePipeline.InstancedModel instancedModel;

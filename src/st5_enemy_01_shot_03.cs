@@ -20,7 +20,7 @@ namespace jalvaNex
 
         jiki_shot_03_obj[] gameObjects;
         public const int InitialGameObjectCount = 300;
-        int targetObjectCount = 300;
+        int targetObjectCount = InitialGameObjectCount;
         /// <summary>
         /// Arrays hold ten slots beyond the spawn limit.
         /// </summary>

@@ -18,7 +18,7 @@ namespace jalvaNex
     class st5_enemy_03_shot : Shot_base_enemy
     {
         public const int InitialGameObjectCount = 200;
-        private int targetObjectCount = 200;
+        private int targetObjectCount = InitialGameObjectCount;
 
         /// <summary>
         /// Ten slots past the 200 cap; set_obj never fills them.

@@ -17,7 +17,7 @@ namespace jalvaNex
     class st5_enemy_03_shot_2 : Shot_base_enemy
     {
         public const int InitialGameObjectCount = 500;
-        private int targetObjectCount = 500;
+        private int targetObjectCount = InitialGameObjectCount;
 
         /// <summary>
         /// Ten slots past the 500 cap; set_obj only spawns while gameObjectCount is below

@@ -13,7 +13,7 @@ namespace jalvaNex
     {
         #region Constants
         public const int InitialGameObjectCount = 200;
-        int targetObjectCount = 200;
+        int targetObjectCount = InitialGameObjectCount;
         protected const int MAX = 210;
         #endregion
 

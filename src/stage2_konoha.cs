@@ -62,7 +62,7 @@ namespace jalvaNex
 
 
 
-        protected int targetObjectCount = 200;
+        protected int targetObjectCount = InitialGameObjectCount;
 
         private jiki_shot_01_obj[] gameObjects;
 

@@ -29,7 +29,7 @@ namespace jalvaNex
         private GameObject[] gameObjects;
         private int gameObjectCount;
 
-        private int targetObjectCount = 10;
+        private int targetObjectCount = InitialGameObjectCount;
 
         private Random rnd;
 

@@ -24,7 +24,7 @@ namespace jalvaNex
         Game this_game;
 
         //発生ポリゴン総数（slow付）
-        int targetObjectCount = 100;
+        int targetObjectCount = InitialGameObjectCount;
         //発生ポリゴン総数
         GameObject[] gameObjects;
         int gameObjectCount;

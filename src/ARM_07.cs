@@ -628,7 +628,7 @@ namespace jalvaNex
 
 
 
-                            meshPart.Effect.Parameters["alfa"].SetValue((float)(1) * alfa);
+                            meshPart.Effect.Parameters["alfa"].SetValue(1f * alfa);
 
 
 

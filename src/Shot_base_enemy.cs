@@ -20,7 +20,7 @@ namespace jalvaNex
             {
                 return;
             }
-            UpdateGameObjects((float)0);
+            UpdateGameObjects(0);
         }
 
         protected virtual void UpdateGameObjects(float dt)

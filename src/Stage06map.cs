@@ -407,7 +407,7 @@ namespace jalvaNex
                 }
                 if (wave_hz < 15)
                 {
-                    wave_hz += (float)0.005f;
+                    wave_hz += 0.005f;
                 }
 
                 if (ef_timer % 5 == 0)

@@ -239,7 +239,7 @@ namespace jalvaNex
                         if (gameObjects[i].HP > -9999f && gameObjects[i].Scale > 2f)
                         {
 
-                            Vector3 sitRoll = new Vector3(0f, 0f, (float)gameObjects[i].move_roll.Z);
+                            Vector3 sitRoll = new Vector3(0f, 0f, gameObjects[i].move_roll.Z);
                             set_obj(gameObjects[i].Position, sitRoll, gameObjects[i].Scale * 0.7f, 0);
                         }
                         for (int k = 0; k < 3; k++)

@@ -125,7 +125,7 @@ namespace jalvaNex
 							float dam = 30 * siz;
 							gameObjects[gameObjectCount - 1].set_HP(dam);
 
-							float dm = (3 + 1 * siz + all_e.get_dif() * (float)(1.0));
+							float dm = (3 + 1 * siz + all_e.get_dif() * 1.0f);
 							gameObjects[gameObjectCount - 1].set_damage(dm);
 
 							gameObjects[gameObjectCount - 1].set_hit_size(new Vector4(0.5f+siz*0.25f,0,0,50350.1f));
@@ -228,7 +228,7 @@ namespace jalvaNex
 
 				VB = VB * 0.5f + gameObjects[i].Position;
 
-				all_e.bom_ef_2.set_obj_2(VB, 1, 15, new Vector2(1, 1), (float)0.1, 0.05f, 0.8f,-0.02f, A);
+				all_e.bom_ef_2.set_obj_2(VB, 1, 15, new Vector2(1, 1), 0.1f, 0.05f, 0.8f,-0.02f, A);
 			}
 		}
 

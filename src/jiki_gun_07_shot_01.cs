@@ -162,7 +162,7 @@ namespace jalvaNex
                             // After the 0.4 factor, speed is in [0.2, 2.6), and the spark
                             // decelerates at a tenth of its speed.
                             float speed = 0.5f + (float)rnd.NextDouble() * 6.0f;
-                            speed *= (float)0.4f;
+                            speed *= 0.4f;
                             all_e.light_01.set_obj
                                (
                                    gameObjects[gameObjectCount - 1].Position, 3f,

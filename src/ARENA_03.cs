@@ -276,7 +276,7 @@ namespace jalvaNex
                     {
                         pcl = 40;
                     }
-                    Vector3 V = new Vector3((float)rnd.Next(-1, 2) * 0.8f, 0.015f * pcl * (1 + (0.01f * pcl)), 0);
+                    Vector3 V = new Vector3(rnd.Next(-1, 2) * 0.8f, 0.015f * pcl * (1 + (0.01f * pcl)), 0);
                     boost_vector += V;
                 }
                 set_sord_flg(1);
@@ -316,7 +316,7 @@ namespace jalvaNex
                         {
                             pcl = 40;
                         }
-                        Vector3 V = new Vector3((float)rnd.Next(-1, 2) * 0.8f, 0.01f * pcl * (1 + (0.01f * pcl)), 0);
+                        Vector3 V = new Vector3(rnd.Next(-1, 2) * 0.8f, 0.01f * pcl * (1 + (0.01f * pcl)), 0);
                         boost_vector += V;
                     }
                 }
@@ -417,7 +417,7 @@ namespace jalvaNex
                 // (get_hard() == 1) these become 0.63 and 0.126.
                 if (act % 30 == 0)
                 {
-                    Vector3 V = new Vector3((float)rnd.Next(-1, 2) * 0.5f, 0.1f, 0);
+                    Vector3 V = new Vector3(rnd.Next(-1, 2) * 0.5f, 0.1f, 0);
                     V *= 0.9f;
                     if (all_e.get_hard() == 1)
                     {
@@ -553,7 +553,7 @@ namespace jalvaNex
             {
                 Vector3 V = new Vector3(0, 1, 0);
                 // Random jitter of up to 1 unit in a direction from -180 to 179 degrees.
-                V = Vector3.Transform(V, Matrix.CreateRotationZ(MathHelper.ToRadians((float)rnd.Next(-180, 180))));
+                V = Vector3.Transform(V, Matrix.CreateRotationZ(MathHelper.ToRadians(rnd.Next(-180, 180))));
                 gameObjects[i].Position += V * (float)rnd.NextDouble();
                 if (act % 2 == 0)
                 {

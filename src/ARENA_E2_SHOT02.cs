@@ -106,8 +106,8 @@ namespace jalvaNex
                 // The pod's own target point lies 4 to 11 units from target_pos (Next excludes its
                 // upper bound), at -180 to 179 degrees. target_pos is read here, so set_target_pos
                 // has to be called before spawning.
-                ahead.Y += (float)rnd.Next(0, 8);
-                ahead = Vector3.Transform(ahead, Matrix.CreateRotationZ(MathHelper.ToRadians((float)rnd.Next(-180, 180))));
+                ahead.Y += rnd.Next(0, 8);
+                ahead = Vector3.Transform(ahead, Matrix.CreateRotationZ(MathHelper.ToRadians(rnd.Next(-180, 180))));
                 gameObjects[gameObjectCount - 1].set_target_pos((target_pos) + ahead);
             }
         }
@@ -212,8 +212,8 @@ namespace jalvaNex
                             {
                                 gameObjects[i].action_timer = dt;
                                 Vector3 ahead = new Vector3(0, 4, 0);
-                                ahead.Y += (float)rnd.Next(0, 8);
-                                ahead = Vector3.Transform(ahead, Matrix.CreateRotationZ(MathHelper.ToRadians((float)rnd.Next(-180, 180))));
+                                ahead.Y += rnd.Next(0, 8);
+                                ahead = Vector3.Transform(ahead, Matrix.CreateRotationZ(MathHelper.ToRadians(rnd.Next(-180, 180))));
                                 gameObjects[i].set_target_pos((target_pos) + ahead);
                             }
                         }

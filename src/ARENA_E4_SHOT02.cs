@@ -111,7 +111,7 @@ namespace jalvaNex
             {
                 // rnd.Next(-2, 3) yields -2..2, so the sideways speed is one of -0.2, -0.1, 0, 0.1
                 // or 0.2, with a fixed -0.1 on Y.
-                Vector3 v = new Vector3(((float)rnd.Next(-2, 3)) * 0.1f, -0.1f, 0);
+                Vector3 v = new Vector3(rnd.Next(-2, 3) * 0.1f, -0.1f, 0);
                 Vector4 rs = new Vector4(R.X + 90, R.Y, R.Z, 0);
                 Vector3 ra = Vector3.Zero;
                 ra.Y = ((float)rnd.NextDouble() - 0.5f) * 15;

@@ -161,7 +161,7 @@ namespace jalvaNex
                         t2.Y += rnd.Next(0, 3);
                         // The scatter point lies 7 to 9 units from target_pos in a random
                         // direction, so projectiles spread before homing.
-                        t2 = Vector3.Transform(t2, Matrix.CreateRotationZ(MathHelper.ToRadians((float)rnd.Next(-180,180))));
+                        t2 = Vector3.Transform(t2, Matrix.CreateRotationZ(MathHelper.ToRadians(rnd.Next(-180,180))));
                         gameObjects[i].set_target_pos(target_pos + t2);
                     }
 

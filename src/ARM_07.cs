@@ -49,7 +49,7 @@ namespace jalvaNex
             {
 
                 //ロジック初期化
-                HP[i] = (float)100;
+                HP[i] = 100;
                 pos[i] = new Vector3(0f, 0f, 0f);
                 roll[i] = new Vector3(0f, 0f, 0f);
                 scale[i] = Vector3.One * 2.0f;
@@ -335,7 +335,7 @@ namespace jalvaNex
 
                 for (int i = 0; i < MAX; i++)
                 {
-                    float lr = (float)(-i * 2 + 1);
+                    float lr = -i * 2 + 1;
 
                     //カプセルの大きさベクトル
                     Vector3 HC = new Vector3((float)(H.X*lr), 0f, (float)(0f));

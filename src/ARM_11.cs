@@ -110,7 +110,7 @@ namespace jalvaNex
             {
                 // +1 for arm 0 and -1 for arm 1. It mirrors every sideways offset and angle
                 // between the two arms.
-                float mulit = (float)(-I * 2 + 1);
+                float mulit = -I * 2 + 1;
 
                 timer[I]++;
                 if(timer[I]>=100)
@@ -313,7 +313,7 @@ namespace jalvaNex
 
             for (int I=0;I<MAX;I++)
             {
-                float mulit = (float)(-I * 2 + 1);
+                float mulit = -I * 2 + 1;
 
                 Vector3 H1 = new Vector3(H.X * mulit, 0f, 0f);
                 H1 = Vector3.Transform(H1, Matrix.CreateRotationZ(MathHelper.ToRadians(jiki_roll.Z + roll[I].Z)));

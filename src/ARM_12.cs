@@ -94,7 +94,7 @@ namespace jalvaNex
             for (int i = 0; i < MAX; i++)
             {
                 // For i = 0 this is -1, putting the arm on the craft's negative X side.
-                float muki = (float)(i * 2 - 1);
+                float muki = i * 2 - 1;
 
                 timer[i]++;
                 if (timer[i] >= 100)

@@ -77,7 +77,7 @@ namespace jalvaNex    {
             set_view();
             projection = Matrix.CreatePerspectiveFieldOfView(
                     MathHelper.ToRadians(45.0f),
-                    (float)graphics.GraphicsDevice.Viewport.Width /
+                    graphics.GraphicsDevice.Viewport.Width /
                     (float)graphics.GraphicsDevice.Viewport.Height,
                     0.1f, 600.0f);
         }
@@ -131,7 +131,7 @@ namespace jalvaNex    {
                 int z = -1;
                 // rnd.Next(-1, 2) gives -1, 0 or 1 per axis. The sum is then scaled to length F,
                 // with +X used if it comes out zero.
-                shake_power += new Vector3((float)rnd.Next(z, k), (float)rnd.Next(z, k), 0f);
+                shake_power += new Vector3(rnd.Next(z, k), rnd.Next(z, k), 0f);
                 if (shake_power.Length() != 0){
                     shake_power.Normalize();
                     shake_power *= F;

@@ -242,8 +242,8 @@ namespace jalvaNex
                 del_p = new Vector3(0, 1, 0);
                 // Offset along the ship's Y axis: -1 at select_timer 0, -0.75 at 50, -0.5 at 100.
                 // Even a fully selected pod stays half a unit off the ship.
-                del_p *= ((float)select_timer - 100f) / 100f;
-                del_p.Y += (float)select_timer / 100f * -0.5f;
+                del_p *= (select_timer - 100f) / 100f;
+                del_p.Y += select_timer / 100f * -0.5f;
                 del_p = Vector3.Transform(del_p, Matrix.CreateRotationZ(MathHelper.ToRadians(jiki_roll.Z)));
                 pos[i] = jiki_pos + del_p;
             }

@@ -315,7 +315,7 @@ namespace jalvaNex
                                 // 0 at rest, 1 at speed 20, 6 at 120.
                                 if (j == 3)
                                 {
-                                    float gatT = (float)gat_roll_speed / 20f;
+                                    float gatT = gat_roll_speed / 20f;
                                     meshPart.Effect.Parameters["alfa"].SetValue(gatT);
 
                                 }

@@ -360,7 +360,7 @@ namespace jalvaNex {
 
                 // Draws in batches of MaxInstances: 30 shots with a limit of 20 go out as 20, then
                 // 10. Entries past batchSize keep old values but are not drawn.
-                for (int i = 0; i < (int)(gameObjectCount); i += effectInstance.MaxInstances) {
+                for (int i = 0; i < gameObjectCount; i += effectInstance.MaxInstances) {
                     int batchSize = Math.Min((gameObjectCount) - i, effectInstance.MaxInstances);
 
                     for (int j = 0; j < batchSize; j++) {

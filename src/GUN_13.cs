@@ -25,7 +25,7 @@ namespace jalvaNex
         /// Initial scale of each body, kept as the base that the selected and stowed scale targets
         /// are computed from.
         /// </summary>
-        Vector3[] scale_def = new Vector3[(int)JIKI_MAX];
+        Vector3[] scale_def = new Vector3[JIKI_MAX];
 
         private float shot_timer = 0;
 

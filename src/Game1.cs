@@ -552,7 +552,7 @@ namespace jalvaNex
                     if(all_e.key.get_MAX() <= i) {
                         break;
                     }
-                    all_e.key.set_button(i, (byte)buttons[i]);
+                    all_e.key.set_button(i, buttons[i]);
                 }
                 // DirectInput reports a pressed button as 128 in its state byte. The button
                 // indices come from the config file, not fixed numbers.

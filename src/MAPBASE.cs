@@ -121,7 +121,7 @@ namespace jalvaNex
             // resize.
             projection = Matrix.CreatePerspectiveFieldOfView(
                 MathHelper.ToRadians(45.0f),
-                (float)GraphicsDevice.Viewport.Width /
+                GraphicsDevice.Viewport.Width /
                     (float)GraphicsDevice.Viewport.Height,
                 0.1f, 600.0f);
         }
@@ -273,7 +273,7 @@ namespace jalvaNex
             foreach (InstancePipeline.InstancedModelPart part in instancedModel.ModelParts)
             {
                 Effect effect = part.Effect;
-                Vector3 ec = (Vector3)effect.Parameters["EmissiveColor"].GetValueVector3();
+                Vector3 ec = effect.Parameters["EmissiveColor"].GetValueVector3();
                 // Only tec_num 1 skips parts with zero emissive colour, and the call here passes
                 // 0.
                 if (ec.Length() == 0 && tec_num == 1) continue;

@@ -113,7 +113,7 @@ namespace jalvaNex
         {
             set_view();
             projection = Matrix.CreatePerspectiveFieldOfView(MathHelper.ToRadians(45.0f),
-                                                            (float)GraphicsDevice.Viewport.Width / (float)GraphicsDevice.Viewport.Height,
+                                                            GraphicsDevice.Viewport.Width / (float)GraphicsDevice.Viewport.Height,
                                                             0.1f,
                                                             600.0f);
         }

@@ -98,7 +98,7 @@ namespace jalvaNex
                     config_update(gameTime);
                 }
             }
-            alfa=(float)timer/100;
+            alfa=timer/100;
         }
         public override void Draw(GameTime gameTime)
         {

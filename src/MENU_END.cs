@@ -101,12 +101,12 @@ namespace jalvaNex
             // steps of timer_2, while end_bg fades in at the same rate. For example, timer_2 = 60
             // gives alfa 1 - 0.5 = 0.5. Under additive blending, the alpha scales how much each
             // layer adds.
-            tmp = (float)timer_3 / 260;
+            tmp = timer_3 / 260;
             if (tmp > 1)
             {
                 tmp = 1;
             }
-            tmp2 = (float)timer_2 / 120;
+            tmp2 = timer_2 / 120;
             if (tmp2 > 1)
             {
                 tmp2 = 1;
@@ -162,7 +162,7 @@ namespace jalvaNex
             {
                 t_draw_x = 0;
             }
-            sprite.Draw(end_roll, new Vector2(t_draw_x, (float)(base_pos_y)), new Rectangle(0, 0, (int)500, (int)(roll_line_width)), Color.White, 0, new Vector2(0, 0), 1, SpriteEffects.None, 0.5f);
+            sprite.Draw(end_roll, new Vector2(t_draw_x, (float)(base_pos_y)), new Rectangle(0, 0, 500, (int)(roll_line_width)), Color.White, 0, new Vector2(0, 0), 1, SpriteEffects.None, 0.5f);
             // The right piece travels from 640 to the split at 500 over the same 140 units. The
             // clamp stops it there.
             t_draw_x = 640 - 140 / roll_x_width * slide_time;
@@ -170,7 +170,7 @@ namespace jalvaNex
             {
                 t_draw_x = 500;
             }
-            sprite.Draw(end_roll, new Vector2(t_draw_x, (float)(base_pos_y)), new Rectangle(500, 0, (int)140, (int)(roll_line_width)), Color.White, 0, new Vector2(0, 0), 1, SpriteEffects.None, 0.5f);
+            sprite.Draw(end_roll, new Vector2(t_draw_x, (float)(base_pos_y)), new Rectangle(500, 0, 140, (int)(roll_line_width)), Color.White, 0, new Vector2(0, 0), 1, SpriteEffects.None, 0.5f);
             base_pos_y += roll_line_width;
 
             //2îÃ
@@ -179,13 +179,13 @@ namespace jalvaNex
             {
                 t_draw_x = 0;
             } 
-            sprite.Draw(end_roll, new Vector2(t_draw_x, (float)(base_pos_y)), new Rectangle(0, 0 + 100, (int)200, (int)(roll_line_width)), Color.White, 0, new Vector2(0, 0), 1, SpriteEffects.None, 0.5f);
+            sprite.Draw(end_roll, new Vector2(t_draw_x, (float)(base_pos_y)), new Rectangle(0, 0 + 100, 200, (int)(roll_line_width)), Color.White, 0, new Vector2(0, 0), 1, SpriteEffects.None, 0.5f);
             t_draw_x = 640 - 440 / roll_x_width * (slide_time - roll_y_width);
             if (t_draw_x < 200)
             {
                 t_draw_x = 200;
             }
-            sprite.Draw(end_roll, new Vector2(t_draw_x, (float)(base_pos_y)), new Rectangle(200, 100, (int)440, (int)(roll_line_width)), Color.White, 0, new Vector2(0, 0), 1, SpriteEffects.None, 0.5f);
+            sprite.Draw(end_roll, new Vector2(t_draw_x, (float)(base_pos_y)), new Rectangle(200, 100, 440, (int)(roll_line_width)), Color.White, 0, new Vector2(0, 0), 1, SpriteEffects.None, 0.5f);
             base_pos_y += roll_line_width;
             
             //3îÃ
@@ -194,13 +194,13 @@ namespace jalvaNex
             {
                 t_draw_x = 0;
             }
-            sprite.Draw(end_roll, new Vector2(t_draw_x, (float)(base_pos_y)), new Rectangle(0, 0 + 200, (int)107, (int)(roll_line_width)), Color.White, 0, new Vector2(0, 0), 1, SpriteEffects.None, 0.5f);
+            sprite.Draw(end_roll, new Vector2(t_draw_x, (float)(base_pos_y)), new Rectangle(0, 0 + 200, 107, (int)(roll_line_width)), Color.White, 0, new Vector2(0, 0), 1, SpriteEffects.None, 0.5f);
             t_draw_x = 640 - 533 / roll_x_width * (slide_time - roll_y_width * 2);
             if (t_draw_x < 107)
             {
                 t_draw_x = 107;
             }
-            sprite.Draw(end_roll, new Vector2(t_draw_x, (float)(base_pos_y)), new Rectangle(107, 200, (int)533, (int)(roll_line_width)), Color.White, 0, new Vector2(0, 0), 1, SpriteEffects.None, 0.5f);
+            sprite.Draw(end_roll, new Vector2(t_draw_x, (float)(base_pos_y)), new Rectangle(107, 200, 533, (int)(roll_line_width)), Color.White, 0, new Vector2(0, 0), 1, SpriteEffects.None, 0.5f);
             base_pos_y += roll_line_width;
 
             //4îÃ
@@ -209,13 +209,13 @@ namespace jalvaNex
             {
                 t_draw_x = 0;
             }
-            sprite.Draw(end_roll, new Vector2(t_draw_x, (float)(base_pos_y)), new Rectangle(0, 0 + 300, (int)300, (int)(roll_line_width)), Color.White, 0, new Vector2(0, 0), 1, SpriteEffects.None, 0.5f);
+            sprite.Draw(end_roll, new Vector2(t_draw_x, (float)(base_pos_y)), new Rectangle(0, 0 + 300, 300, (int)(roll_line_width)), Color.White, 0, new Vector2(0, 0), 1, SpriteEffects.None, 0.5f);
             t_draw_x = 640 - 340 / roll_x_width * (slide_time - roll_y_width * 3);
             if (t_draw_x < 300)
             {
                 t_draw_x = 300;
             }
-            sprite.Draw(end_roll, new Vector2(t_draw_x, (float)(base_pos_y)), new Rectangle(300, 300, (int)340, (int)(roll_line_width)), Color.White, 0, new Vector2(0, 0), 1, SpriteEffects.None, 0.5f);
+            sprite.Draw(end_roll, new Vector2(t_draw_x, (float)(base_pos_y)), new Rectangle(300, 300, 340, (int)(roll_line_width)), Color.White, 0, new Vector2(0, 0), 1, SpriteEffects.None, 0.5f);
             base_pos_y += roll_line_width;
             
 

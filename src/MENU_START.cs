@@ -268,7 +268,7 @@ namespace jalvaNex
             }
             // Recomputed on every update, including after flg is set, so the fade value stays
             // current.
-            alfa = (float)timer / 100;
+            alfa = timer / 100;
         }
 
         public override void Draw(GameTime gameTime)

@@ -66,7 +66,7 @@ namespace jalvaNex
                 {
                     if (all_e.get_jiki_flg())
                     {
-                        if ((all_e.key.get_key_log(0) & (int)0x4) == (int)0x4)
+                        if ((all_e.key.get_key_log(0) & 0x4) == 0x4)
                         {
                             // Fires only on the frame the button goes down. pushed_key is set even
                             // when the gauge refuses the cost, so a held button does not retry

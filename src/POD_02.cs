@@ -69,7 +69,7 @@ namespace jalvaNex
         #region (破棄)
         protected override void Dispose(bool disposing)
         {
-            ((GameComponent)shot01).Dispose(); //ショットを破棄
+            shot01.Dispose(); //ショットを破棄
             base.Dispose(disposing);
         }
         #endregion

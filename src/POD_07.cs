@@ -210,7 +210,7 @@ namespace jalvaNex
                         shot02_counter = 0f;
 
                         //中心に停滞
-                        action_timer += (float)2f;
+                        action_timer += 2f;
                         if (action_timer > 100f) { action_timer = 100f; }
                     }
 

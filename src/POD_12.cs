@@ -70,7 +70,7 @@ namespace jalvaNex
                     {
                         // Bit 0x4 of key log 0 is tested as a held state with no edge check, so
                         // holding the button keeps firing, unlike POD_01.
-                        if ((all_e.key.get_key_log(0) & (int)0x4) == (int)0x4)
+                        if ((all_e.key.get_key_log(0) & 0x4) == 0x4)
                         {
                             if (shot_timer >= 15)
                             {

@@ -112,8 +112,8 @@ namespace jalvaNex
                                 if (shot_timer % 5f ==0)
                                 {
                                     // Random ranges: -45..44 degrees, -5..5 and -2..2.
-                                    ring_ef.set_obj(pos[i] + a, 30f, Vector3.Zero, jiki_roll + new Vector3(0, 0, (float)rnd.Next(-45, 45)), 
-                                    new Vector3((float)rnd.Next(-5, 6), (float)rnd.Next(-2, 3), 0f), 3.5f, -0.1f, new Vector4(1.0f, 0.1f, 0.25f, 1.0f));
+                                    ring_ef.set_obj(pos[i] + a, 30f, Vector3.Zero, jiki_roll + new Vector3(0, 0, rnd.Next(-45, 45)), 
+                                    new Vector3(rnd.Next(-5, 6), rnd.Next(-2, 3), 0f), 3.5f, -0.1f, new Vector4(1.0f, 0.1f, 0.25f, 1.0f));
                                 }
                                 all_e.bom_ef.set_obj_4(pos[i] + a, 1, 30f, 4f, -0.15f, 
                                     Vector3.Zero, new Vector4(1.2f, 0.25f, 0.60f, 0.5f));

@@ -397,7 +397,7 @@ namespace jalvaNex
                             int i2;
                             for (i2 = 0; i2 < 4; i2++)
                             {
-                                float t5 = ((float)180 + (((float)rnd.NextDouble() - 0.5f) * 120.0f));
+                                float t5 = (180 + (((float)rnd.NextDouble() - 0.5f) * 120.0f));
 
                                 chip.set_obj(	//チップエフェクト 本体成分大
                                 pos[i] + sord_pos[i] + sord_col_vect[i] * _k,
@@ -414,7 +414,7 @@ namespace jalvaNex
                             int i3;
                             for (i3 = 0; i3 < 4; i3++)
                             {
-                                float t5 = ((float)180 + (((float)rnd.NextDouble() - 0.5f) * 240.0f));
+                                float t5 = (180 + (((float)rnd.NextDouble() - 0.5f) * 240.0f));
 
                                 chip.set_obj(	//チップエフェクト 本体成分小
                                 pos[i] + sord_pos[i] + sord_col_vect[i] * _k,

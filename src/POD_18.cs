@@ -183,7 +183,7 @@ namespace jalvaNex
                     else
                     {
                         //中心に停滞
-                        action_timer += (float)2f;
+                        action_timer += 2f;
                         if (action_timer > 100f) { action_timer = 100f; }
                     }
 

@@ -342,7 +342,7 @@ namespace jalvaNex
                 // Random jitter of up to one unit in a random direction while aiming.
                 Vector3 V = new Vector3(0, 1, 0);
                 V = Vector3.Transform(V,
-                    Matrix.CreateRotationZ(MathHelper.ToRadians((float)rnd.Next(-180, 180))));
+                    Matrix.CreateRotationZ(MathHelper.ToRadians(rnd.Next(-180, 180))));
                 gameObjects[i].Position += V * (float)rnd.NextDouble();
 
                 for (int s = 0; s < 4; s++)

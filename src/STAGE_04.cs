@@ -729,8 +729,8 @@ namespace jalvaNex
                     if ((stage_timer - setti_timer) % end_timer == 0)
                     {
                         float set_mode = 1 - (((stage_timer - setti_timer) / end_timer) % 2) * 2;
-                        e_03.set_obj_TP(new Vector3(20 * set_mode, 20, -30), new Vector3(0, 0, 90 * set_mode), 1.8f, (int)(0));
-                        e_03.set_obj_TP(new Vector3(20 * -set_mode, 20, -30), new Vector3(0, 0, 90 * -set_mode ), 1.8f, (int)(0));
+                        e_03.set_obj_TP(new Vector3(20 * set_mode, 20, -30), new Vector3(0, 0, 90 * set_mode), 1.8f, 0);
+                        e_03.set_obj_TP(new Vector3(20 * -set_mode, 20, -30), new Vector3(0, 0, 90 * -set_mode ), 1.8f, 0);
                     }
                 }
                 if (stage_timer >= setti_timer && stage_timer <= setti_timer + end_timer)
@@ -752,8 +752,8 @@ namespace jalvaNex
                     if ((stage_timer - setti_timer) % end_timer == 0)
                     {
                         float set_mode = 1 - (((stage_timer - setti_timer) / end_timer) % 2) * 2;
-                        e_03.set_obj_TP(new Vector3(20 * set_mode, 20, -30), new Vector3(0, 0, 90 * set_mode), 1.8f, (int)(0));
-                        e_03.set_obj_TP(new Vector3(20 * -set_mode, 20, -30), new Vector3(0, 0, 90 * -set_mode), 1.8f, (int)(0));
+                        e_03.set_obj_TP(new Vector3(20 * set_mode, 20, -30), new Vector3(0, 0, 90 * set_mode), 1.8f, 0);
+                        e_03.set_obj_TP(new Vector3(20 * -set_mode, 20, -30), new Vector3(0, 0, 90 * -set_mode), 1.8f, 0);
                     }
                 }
                 if (stage_timer >= setti_timer && stage_timer <= setti_timer + end_timer)
@@ -769,8 +769,8 @@ namespace jalvaNex
                     if ((stage_timer - setti_timer) % end_timer == 0)
                     {
                         float set_mode = 1 - (((stage_timer - setti_timer) / end_timer) % 2) * 2;
-                        e_03.set_obj_TP(new Vector3(20 * set_mode, 20, -30), new Vector3(0, 0, 90 * set_mode), 1.8f, (int)(0));
-                        e_03.set_obj_TP(new Vector3(20 * -set_mode, 20, -30), new Vector3(0, 0, 90 * -set_mode ), 1.8f, (int)(0));
+                        e_03.set_obj_TP(new Vector3(20 * set_mode, 20, -30), new Vector3(0, 0, 90 * set_mode), 1.8f, 0);
+                        e_03.set_obj_TP(new Vector3(20 * -set_mode, 20, -30), new Vector3(0, 0, 90 * -set_mode ), 1.8f, 0);
                     }
                 }
 
@@ -790,8 +790,8 @@ namespace jalvaNex
                     if ((stage_timer - setti_timer) % end_timer == 0)
                     {
                         float set_mode = 1 - (((stage_timer - setti_timer) / end_timer) % 2) * 2;
-                        e_03.set_obj_TP(new Vector3(20 * set_mode, 20, -30), new Vector3(0, 0, 90 * set_mode), 1.8f, (int)(0));
-                        e_03.set_obj_TP(new Vector3(20 * -set_mode, 20, -30), new Vector3(0, 0, 90 * -set_mode), 1.8f, (int)(0));
+                        e_03.set_obj_TP(new Vector3(20 * set_mode, 20, -30), new Vector3(0, 0, 90 * set_mode), 1.8f, 0);
+                        e_03.set_obj_TP(new Vector3(20 * -set_mode, 20, -30), new Vector3(0, 0, 90 * -set_mode), 1.8f, 0);
                     }
                 }
                 setti_timer += 80;

@@ -805,14 +805,14 @@ namespace jalvaNex
             }
             if (arena_flg > 0)
             {
-                start += (int)(300);
+                start += 300;
             }
             else
             {
                 // Taking the arena moves all later events 300 frames later, and skipping it moves
                 // them 480 frames earlier, a difference of 780 frames. arena_flg is read every
                 // frame, so this offset switches on the frame the flag becomes 1.
-                start -= (int)(480);
+                start -= 480;
             }
 
             if (stage_timer > start && stage_timer < start + 600)

@@ -88,7 +88,7 @@ namespace jalvaNex
 
                         // (int)(30 / 4.2) = 7, so V_RAN / 2 is 3 by integer division and each
                         // piece spawns 3 × 42 = 126 units up.
-                        H_RAN = (int)((float)H_RAN / ((float)len / 10f));
+                        H_RAN = (int)(H_RAN / ((float)len / 10f));
                         V_RAN = H_RAN;
 
                         for (int H = 0; H < H_MAX; H++)
@@ -118,7 +118,7 @@ namespace jalvaNex
 
                 int H_MAX = 1;
 
-                H_RAN = (int)((float)H_RAN / ((float)len / 10f));
+                H_RAN = (int)(H_RAN / ((float)len / 10f));
                 V_RAN = H_RAN;
 
                 for (int H = 0; H < H_MAX; H++)

@@ -153,7 +153,7 @@ namespace jalvaNex
             // again after the viewport size changes. The far plane is at 600.
             projection = Matrix.CreatePerspectiveFieldOfView(
              MathHelper.ToRadians(45.0f),
-             (float)GraphicsDevice.Viewport.Width /
+             GraphicsDevice.Viewport.Width /
              (float)GraphicsDevice.Viewport.Height,
              0.1f, 600.0f);
 

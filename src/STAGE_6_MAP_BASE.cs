@@ -120,7 +120,7 @@ namespace jalvaNex
 			set_view();
 			// This uses a 45° field of view, the viewport's aspect ratio, and a near and far plane
 			// of 0.1 and 600.
-			projection = Matrix.CreatePerspectiveFieldOfView(MathHelper.ToRadians(45), (float)this.GraphicsDevice.Viewport.Width / (float)this.GraphicsDevice.Viewport.Height, 0.1f, 600);
+			projection = Matrix.CreatePerspectiveFieldOfView(MathHelper.ToRadians(45), GraphicsDevice.Viewport.Width / (float)this.GraphicsDevice.Viewport.Height, 0.1f, 600);
 
 		}
 

@@ -109,7 +109,7 @@ namespace jalvaNex
             // The projection depends on the viewport size, so this needs GraphicsDevice to be
             // ready, as it is in LoadContent.
             projection = Matrix.CreatePerspectiveFieldOfView(MathHelper.ToRadians(45.0f),
-            (float)GraphicsDevice.Viewport.Width / (float)GraphicsDevice.Viewport.Height, 0.1f, 600.0f);
+            GraphicsDevice.Viewport.Width / (float)GraphicsDevice.Viewport.Height, 0.1f, 600.0f);
         }
 
         public void set_view()

@@ -129,7 +129,7 @@ namespace jalvaNex
             // viewport size changes.
             projection = Matrix.CreatePerspectiveFieldOfView(
                 MathHelper.ToRadians(45.0f),
-                (float)GraphicsDevice.Viewport.Width /
+                GraphicsDevice.Viewport.Width /
                     (float)GraphicsDevice.Viewport.Height,
                 0.1f, 600.0f);
         }
@@ -301,7 +301,7 @@ namespace jalvaNex
             foreach (InstancePipeline.InstancedModelPart part in instancedModel.ModelParts)
             {
                 Effect effect = part.Effect;
-                Vector3 ec = (Vector3)effect.Parameters["EmissiveColor"].GetValueVector3();
+                Vector3 ec = effect.Parameters["EmissiveColor"].GetValueVector3();
                 // Only tec_num 1 skips parts with zero emissive colour. Callers here pass 0, so
                 // every part is drawn.
                 if (ec.Length() == 0 && tec_num == 1) continue;

@@ -177,7 +177,7 @@ namespace jalvaNex
 
             projection = Matrix.CreatePerspectiveFieldOfView(
                         MathHelper.ToRadians(45.0f),
-                        (float)GraphicsDevice.Viewport.Width /
+                        GraphicsDevice.Viewport.Width /
                         (float)GraphicsDevice.Viewport.Height,
                         0.1f, 600.0f);
         }
@@ -397,7 +397,7 @@ namespace jalvaNex
                     for (int i = 0; i < gameObjectCount; i += part.MaxInstances)
                     {
                         // Collect batched positions and colors.
-                        int iBatchSize = (int)Math.Min(gameObjectCount - i, part.MaxInstances);
+                        int iBatchSize = Math.Min(gameObjectCount - i, part.MaxInstances);
 
                         for (int j = 0; j < iBatchSize; j++)
                         {

@@ -159,7 +159,7 @@ namespace jalvaNex
             // The far plane is 600, so anything farther away is clipped.
             projection = Matrix.CreatePerspectiveFieldOfView(
                 MathHelper.ToRadians(45),
-                (float)GraphicsDevice.Viewport.Width /
+                GraphicsDevice.Viewport.Width /
                 (float)GraphicsDevice.Viewport.Height,
                 .1f, 600f);
         }

@@ -111,7 +111,7 @@ namespace jalvaNex
             // another call. Pieces beyond 600 units are clipped.
             projection = Matrix.CreatePerspectiveFieldOfView(
    MathHelper.ToRadians(45),
-   (float)GraphicsDevice.Viewport.Width / (float)GraphicsDevice.Viewport.Height,
+   GraphicsDevice.Viewport.Width / (float)GraphicsDevice.Viewport.Height,
    0.1f, 600.0f);
         }
 

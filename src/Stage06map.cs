@@ -212,7 +212,7 @@ namespace jalvaNex
 
             // 45° field of view, aspect ratio from the current viewport, drawing from 0.1 to 600.
             projection = Matrix.CreatePerspectiveFieldOfView(MathHelper.ToRadians(45.0f),
-                (float)GraphicsDevice.Viewport.Width / (float)GraphicsDevice.Viewport.Height,
+                GraphicsDevice.Viewport.Width / (float)GraphicsDevice.Viewport.Height,
                 0.1f, 600.0f);
         }
         public void set_view()

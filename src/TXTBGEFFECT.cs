@@ -115,10 +115,10 @@ namespace jalvaNex
 
                     if (text_flg[i] <= T)
                     {
-                        color[i] = p_color * (float)text_flg[i] / T;
-                        color_add[i] = add_color * (float)text_flg[i] / T;
+                        color[i] = p_color * text_flg[i] / T;
+                        color_add[i] = add_color * text_flg[i] / T;
                         scale[i] = new Vector3(1, 1, 1);
-                        scale[i].X *= ((float)text_flg[i] / T);
+                        scale[i].X *= (text_flg[i] / T);
                         // Height starts at 5 and narrows to 1 while width widens from 0 to 1. At
                         // text_flg 51 with T 100, X is 0.51 and Z is 2.96.
                         scale[i].Z *= (T*5-(float)text_flg[i]*4) / T;
@@ -137,13 +137,13 @@ namespace jalvaNex
                     }
                     if (text_flg[i] > T)
                     {
-                        color[i] = p_color * ((T + 100 - (float)text_flg[i]) / 100);
-                        color_add[i] = add_color * ((T + 100 - (float)text_flg[i]) / 100);
+                        color[i] = p_color * ((T + 100 - text_flg[i]) / 100);
+                        color_add[i] = add_color * ((T + 100 - text_flg[i]) / 100);
                         scale[i] = new Vector3(1, 1, 1);
                         // The collapse stretches width toward 5 while height and color fall to 0
                         // over 100 counts.
-                        scale[i].X *= (((float)text_flg[i] - T) * 5 / 100);
-                        scale[i].Z *= ((T + 100 - (float)text_flg[i]) / 100);
+                        scale[i].X *= ((text_flg[i] - T) * 5 / 100);
+                        scale[i].Z *= ((T + 100 - text_flg[i]) / 100);
 
                     }
 
@@ -205,8 +205,8 @@ namespace jalvaNex
 
                         // The additive passes grow with time. At text_flg 1000, pass 2 gives h_bai
                         // 2.2 and v_bai about 2.64, while pass 0 stays at 2.
-                        float h_bai = 2 + 0.01f * (float)mode * ((float)text_flg[i] / 100);
-                        float v_bai = h_bai + 0.02f * (float)mode * ((float)text_flg[i] / 300) * ((float)text_flg[i] / 300);
+                        float h_bai = 2 + 0.01f * mode * ((float)text_flg[i] / 100);
+                        float v_bai = h_bai + 0.02f * mode * ((float)text_flg[i] / 300) * ((float)text_flg[i] / 300);
 
                         int px = 0;
                         int py = 0;
@@ -234,7 +234,7 @@ namespace jalvaNex
                         spriteBatch.Draw(tex,
                                                     new Vector2(320 - 50 * h_bai, 240 ),//pos2//Vector2 p
                                                     new Rectangle(px, py, 100, 100),//Rectangle?s
-                                                    new Color((Vector4)p_color),//Color c
+                                                    new Color(p_color),//Color c
                                                     0,// float r
                                                     new Vector2(50, 50),//Vector2 o
                                                     new Vector2(scale[i].X, scale[i].Z) * v_bai, //Vector2 sc
@@ -246,7 +246,7 @@ namespace jalvaNex
                         spriteBatch.Draw(tex,
                                                     new Vector2(320 + 50 * h_bai, 240 ),//pos2//Vector2 p
                                                     new Rectangle(px + ee, py, 100, 100),//Rectangle?s
-                                                    new Color((Vector4)p_color),//Color c
+                                                    new Color(p_color),//Color c
                                                     0,// float r
                                                     new Vector2(50, 50),//Vector2 o
                                                     new Vector2(scale[i].X, scale[i].Z) * v_bai, //Vector2 sc

@@ -114,7 +114,7 @@ namespace jalvaNex
                         color[i] = alpha * text_flg[i]/a;
                         color_add[i] = new_col * text_flg[i] / a;
                         scale[i] = new Vector3(1, 1, 1);
-                        scale[i].X *= ((float)text_flg[i] /a);
+                        scale[i].X *= (text_flg[i] /a);
                         scale[i].Z *= ((a * 5 - text_flg[i] * 4)/a);
                         
                     }

@@ -157,7 +157,7 @@ namespace jalvaNex
                     // 出現中はフェードイン
                     if (text_flg[i] < rr)
                     {
-                        color[i] = c * ((float)text_flg[i] / rr);
+                        color[i] = c * (text_flg[i] / rr);
                         color_add[i] = ca * (text_flg[i] / rr);
                         scale[i] = new Vector3(1, 1, 1);
                         if (tex_type[i] < 6)

@@ -130,7 +130,7 @@ namespace jalvaNex
                 {
                     if (gameObjects[i].dead_flg > 0) count = 1.5f * ((j % 2) + 1);
 
-                    Vector3 q = new Vector3(0.0f, 0.0f, (float)(90 * j));
+                    Vector3 q = new Vector3(0.0f, 0.0f, 90 * j);
 
                     shot01.set_obj(gameObjects[i].ID, gameObjects[i].Position, gameObjects[i].move_roll + q, count);
                 }

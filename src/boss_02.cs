@@ -200,7 +200,7 @@ namespace jalvaNex
                 for(float w = -3 ; w < 3 ; w ++)shot03.set_obj(gameObjects[i].Position , new Vector3 (0 , 0 , 60*w) , 210 , 1.5f , 0.3f , dc , 5);
            
 
-                ef1.set_obj(gameObjects[i].Position , R , 45 , 10 , 0.5f , new Vector4 ( 1.0f , 0.4f , 0.1f , 1f ) , new Vector3(0 , 0 , (float)(rnd.Next(-5,6))) , 1);
+                ef1.set_obj(gameObjects[i].Position , R , 45 , 10 , 0.5f , new Vector4 ( 1.0f , 0.4f , 0.1f , 1f ) , new Vector3(0 , 0 , rnd.Next(-5,6)) , 1);
             }
 
             if (act == 270)
@@ -337,7 +337,7 @@ namespace jalvaNex
                     Vector3 A = arm.get_shol_pos ( i0 );
 
                     if (act == 211 || act == 215 || act == 301 || act == 305)
-                        ef1.set_obj(A , R , 45 , 12 , -0.4f , new Vector4 ( 1.4f , 0.5f , 0.15f , 1f ) , new Vector3(0 , 0 , (float)(rnd.Next(-5,6))) , 1);
+                        ef1.set_obj(A , R , 45 , 12 , -0.4f , new Vector4 ( 1.4f , 0.5f , 0.15f , 1f ) , new Vector3(0 , 0 , rnd.Next(-5,6)) , 1);
 
                     if (act % 10 == 0)
                     {
@@ -439,7 +439,7 @@ namespace jalvaNex
                 for(int j = 0 ; j < 2 ;j++)
                 {
                     Vector3 A = arm.get_shol_pos ( j );
-                    ef1.set_obj(A , R , 10 , 5 , 0.4f , new Vector4 ( 0.1f , 0.7f , 1.5f , 1f ) , new Vector3(0 , 0 , (float)(rnd.Next(-5,6))) , 1);
+                    ef1.set_obj(A , R , 10 , 5 , 0.4f , new Vector4 ( 0.1f , 0.7f , 1.5f , 1f ) , new Vector3(0 , 0 , rnd.Next(-5,6)) , 1);
 
                     if (act % 2 == 0)
                     {

@@ -611,7 +611,7 @@ namespace jalvaNex
                             float hab;
                             // hab runs from -0.9 to 0.7 because the upper bound of Next is
                             // exclusive.
-                            hab = (float)rnd.Next(-9, 8) * 0.1f;
+                            hab = rnd.Next(-9, 8) * 0.1f;
 
                             float MOVE;
                             MOVE = 1 - roll * -2;
@@ -836,7 +836,7 @@ namespace jalvaNex
                             float roll;
                             roll = rnd.Next(0, 2);
                             float hab;
-                            hab = (float)rnd.Next(-9, 8) * 0.1f;
+                            hab = rnd.Next(-9, 8) * 0.1f;
 
                             float MOVE;
                             MOVE = 1 - roll * -2;
@@ -892,7 +892,7 @@ namespace jalvaNex
             // Eight body lasers 20° apart. max is 4*20 = 80, half the width of the fan.
             int hon_max = 8;
             float haba = 20;
-            float max = ((int)(hon_max / 2)) * haba;
+            float max = hon_max / 2 * haba;
             
             Vector3 R = roll_convert_deg(i);
             if (act == 2)
@@ -1118,7 +1118,7 @@ namespace jalvaNex
                         float roll;
                         roll = rnd.Next(0, 2);
                         float hab;
-                        hab = (float)rnd.Next(-9, 8) * 0.1f;
+                        hab = rnd.Next(-9, 8) * 0.1f;
 
                         float MOVE;
                         MOVE = 1 - roll * -2;

@@ -337,7 +337,7 @@ namespace jalvaNex
                 Vector4 Ho = gameObjects[i].get_hit_size();
                 // Reported hit radius shrinks with remaining life: at LifeTime 150 of 300, X is
                 // halved.
-                Ho.X = Ho.X * ((float)gameObjects[i].LifeTime / gameObjects[i].LifeTime_def);
+                Ho.X = Ho.X * (gameObjects[i].LifeTime / gameObjects[i].LifeTime_def);
                 return Ho;
             }
             else
@@ -418,7 +418,7 @@ namespace jalvaNex
 
                 for (int i = 0; i < gameObjectCount; )
                 {
-                    int count = (int)System.Math.Min(gameObjectCount - i, part.MaxInstances);
+                    int count = System.Math.Min(gameObjectCount - i, part.MaxInstances);
 
                     for (int k = 0; k < count; k++)
                     {

@@ -415,7 +415,7 @@ namespace jalvaNex
                     // Shots are sent in batches of at most MaxInstances, and i advances inside the
                     // inner loop. For example, 130 shots with MaxInstances 60 draw as 60, 60 and
                     // 10.
-                    int count = (int)System.Math.Min(gameObjectCount - i, part.MaxInstances);
+                    int count = System.Math.Min(gameObjectCount - i, part.MaxInstances);
 
                     for (int k = 0; k < count; k++)
                     {

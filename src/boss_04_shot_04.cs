@@ -163,7 +163,7 @@ namespace jalvaNex
                         if(gameObjects[i].HP<0 && limit_timer>0 && gameObjects[i].HP != -999)
                         { 
                             all_e.item.set_obj(gameObjects[i].Position, 20, gameObjects[i].color,1f,0.6f,120f);
-                            all_e.add_score((int)(5000));
+                            all_e.add_score(5000);
                         }//倒されたら
 
                         void_obj(i);

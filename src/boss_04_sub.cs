@@ -298,7 +298,7 @@ namespace jalvaNex
         gameObjects[gameObjectCount - 1].action_mode = act;
 
 
-        float hp_set = (float)(HP_def);
+        float hp_set = HP_def;
 
         gameObjects[gameObjectCount - 1].set_HP(hp_set);
 

@@ -2464,7 +2464,7 @@ namespace jalvaNex
                             // turn with the drill head while the rest follow the body.
                             if (j >= 3)
                             {
-                                instanceParam1[i].Y = (float)MathHelper
+                                instanceParam1[i].Y = MathHelper
                                     .ToRadians(-head_roll.Z); // 尻尾ｚ
                             }
                             instanceParam1[i].Z = gameObjects[num].RotateAxis.Z; // 尻尾ｚ

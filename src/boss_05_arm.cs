@@ -450,7 +450,7 @@ namespace jalvaNex
                         this.instanceParam2 = new Vector4[instances.MaxInstances];
                     }
 
-                    Effect effect = instances.Effect as Effect;
+                    Effect effect = instances.Effect;
                     float sc = 1.0f;
 
                     

@@ -99,7 +99,7 @@ namespace jalvaNex
                 {
                     color = new Vector4(1.5f, 0.2f, 0.2f, 1.0f);
                     a *= 1.5f;
-                    col_type = (float)type;
+                    col_type = type;
                     add_HP = 30000;
                     power = 1.5f;
                     if (all_e.get_hard() == 1) power = 2.0f;

@@ -118,7 +118,7 @@ namespace jalvaNex
             }
 
             // rnd.Next(0, 11) gives 0..10, so the base speed factor ranges from 0.7 to 3.7.
-            float rand_1 = 0.7f + ((float)rnd.Next(0, 11)) * 0.3f;
+            float rand_1 = 0.7f + rnd.Next(0, 11) * 0.3f;
 
             for (float h = sa; h < h_1; h += k_1)
             {
@@ -139,7 +139,7 @@ namespace jalvaNex
                         // Heading becomes (Z - 180) * 0.3 plus 4.5 * n * h, with n from 1 to 9.
                         // For example, Z = 270, n = 2 and h = 1 give 27 + 9 = 36, and h = -1
                         // mirrors this to 27 - 9 = 18.
-                        moveroll.Z = ((moveroll.Z - 180) * 0.3f) + ((float)(45 * rnd.Next(1, 10)) * 0.1f) * h;
+                        moveroll.Z = ((moveroll.Z - 180) * 0.3f) + (45 * rnd.Next(1, 10) * 0.1f) * h;
 
                         Vector3 vel_2 = new Vector3(0f, 1f, 0f);
                         // The negated angle makes positive degrees turn the unit vector clockwise.
@@ -151,7 +151,7 @@ namespace jalvaNex
                     {
                         // rnd.Next(-4, 5) gives -4..4, so the heading is jittered by -40 to 40
                         // degrees in steps of 10.
-                        moveroll.Z += ((float)(10 * rnd.Next(-4, 5)));
+                        moveroll.Z += 10 * rnd.Next(-4, 5);
 
 
                         // The base push drops to a quarter, so the rotated unit push sets most of
@@ -490,7 +490,7 @@ namespace jalvaNex
                     instanceParam1 = new Vector4[part.MaxInstances];
                     instanceParam2 = new Vector4[part.MaxInstances];
                 }
-                Effect effect = part.Effect as Effect;
+                Effect effect = part.Effect;
 
                 part.Begin(eye.get_view(), eye.get_projection(), eye.get_eye_pos());
                 {

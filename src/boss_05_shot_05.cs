@@ -592,11 +592,11 @@ namespace jalvaNex
 							{
 								if (cnt == 2)
 								{
-									instanceParam1[j].Z = (float)MathHelper.ToRadians(gameObjects[i].action_timer);
+									instanceParam1[j].Z = MathHelper.ToRadians(gameObjects[i].action_timer);
 								}
 								else if (cnt == 3)
 								{
-									instanceParam1[j].Z = (float)MathHelper.ToRadians(-gameObjects[i].action_timer);
+									instanceParam1[j].Z = MathHelper.ToRadians(-gameObjects[i].action_timer);
 								}
 								else
 								{

@@ -547,7 +547,7 @@ namespace jalvaNex
                                 Vector3 R2 = arm_shot_roll[1, j];
                                 R2.X = 0;
                                 R2.Y = 0;
-                                shot01.set_obj(arm_shot_pos[1, j], R2 + new Vector3(0, 0, (float)rnd.Next(-60, 61)), 1, 1.5f, 1, new Vector4(0.8f, 0.7f, 0.25f, 1.0f));
+                                shot01.set_obj(arm_shot_pos[1, j], R2 + new Vector3(0, 0, rnd.Next(-60, 61)), 1, 1.5f, 1, new Vector4(0.8f, 0.7f, 0.25f, 1.0f));
                             }
 
                             // Arm 0 fires a tighter ±7 degree stream every 15 frames, or every 12
@@ -563,7 +563,7 @@ namespace jalvaNex
                                 Vector3 R2 = arm_shot_roll[0, j];
                                 R2.X = 0;
                                 R2.Y = 0;
-                                shot01.set_obj(arm_shot_pos[0, j], R2 + new Vector3(0, 0, (float)rnd.Next(-7, 8)), 2, 0.8f, 2, new Vector4(12.0f, 0.2f, 0.1f, 1.0f));
+                                shot01.set_obj(arm_shot_pos[0, j], R2 + new Vector3(0, 0, rnd.Next(-7, 8)), 2, 0.8f, 2, new Vector4(12.0f, 0.2f, 0.1f, 1.0f));
                             }
                         }
                     }

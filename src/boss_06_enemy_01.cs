@@ -526,7 +526,7 @@ namespace jalvaNex
 
                 Effect effect = part.Effect;
 
-                effect.Parameters["timer"].SetValue(MathHelper.ToRadians((float)wave_timer));
+                effect.Parameters["timer"].SetValue(MathHelper.ToRadians(wave_timer));
                 part.Begin(eye.get_view(), eye.get_projection(), eye.get_eye_pos());
 
                 for (int i = 0; i < gameObjectCount; )

@@ -339,7 +339,7 @@ namespace jalvaNex
 
 					for (int i = 0; i < gameObjectCount; )
 					{
-						int instancesToDraw = (int)Math.Min(gameObjectCount - i, part.MaxInstances);
+						int instancesToDraw = Math.Min(gameObjectCount - i, part.MaxInstances);
 
 						for (int j = 0; j < instancesToDraw; j++)
 						{
@@ -373,7 +373,7 @@ namespace jalvaNex
 						GraphicsDevice.RenderState.DestinationBlend = Blend.One;
 						for (int i = 0; i < gameObjectCount; )
 						{
-							int instancesToDraw = (int)Math.Min(gameObjectCount - i, part.MaxInstances);
+							int instancesToDraw = Math.Min(gameObjectCount - i, part.MaxInstances);
 
 							for (int j = 0; j < instancesToDraw; j++)
 							{

@@ -261,7 +261,7 @@ namespace jalvaNex
                 PP = Vector3.Transform(PP, Matrix.CreateRotationZ(roll_ID[id].Z));
                 // A ring has ten slots spaced 36 degrees apart. Example: ID_count 13 sits at 108
                 // degrees with orbit radius 2.8.
-                float yure = (float)(id_C % 10) * 36f;
+                float yure = id_C % 10 * 36f;
                 Vector3 PPP = new Vector3(0, id_pos * 1.4f, 0);
                 PPP = Vector3.Transform(PPP, Matrix.CreateRotationZ(MathHelper.ToRadians(ID_timer[id] * 5 + yure)));
                 // Pull strength: each frame the shot keeps (0.98 - f) of its distance to the slot.

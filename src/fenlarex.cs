@@ -255,7 +255,7 @@ namespace jalvaNex {
             // The 45 degree field of view, 0.1 near and 600 far planes bound what the map can
             // show.
             projection = Matrix.CreatePerspectiveFieldOfView(MathHelper.ToRadians(45.0f),
-                                                        (float)GraphicsDevice.Viewport.Width /
+                                                        GraphicsDevice.Viewport.Width /
                                                         (float)GraphicsDevice.Viewport.Height,
                                                         0.1f, 600f);
         }

@@ -79,7 +79,7 @@ namespace jalvaNex
         #region (破棄)
         protected override void Dispose(bool disposing)
         {
-            ((GameComponent)chip).Dispose(); //effectを破棄
+            chip.Dispose(); //effectを破棄
             base.Dispose(disposing);
         }
         #endregion
@@ -250,7 +250,7 @@ namespace jalvaNex
             //ヒットチェック
             for (int i = 0; i < gameObjectCount; ++i)
             {
-                Vector3 r = (Vector3)gameObjects[i].Position - P;
+                Vector3 r = gameObjects[i].Position - P;
                 Vector2 r_2 = new Vector2(r.X, r.Y);
                 //ヒットしていたら
                 if (r_2.LengthSquared() < (gameObjects[i].get_hit_range() + H.X * H.X))

@@ -365,7 +365,7 @@ namespace jalvaNex
 				// instancesToDraw keep old values but are not drawn.
 				for (int i = 0; i < gameObjectCount; )
 				{
-					int instancesToDraw = (int)Math.Min(gameObjectCount - i, part.MaxInstances);
+					int instancesToDraw = Math.Min(gameObjectCount - i, part.MaxInstances);
 
 					
 

@@ -93,7 +93,7 @@ namespace jalvaNex
 
 
 
-            int sum2 = (int)(1);
+            int sum2 = 1;
 
             int R2 = 1;
             

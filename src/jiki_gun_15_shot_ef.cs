@@ -152,7 +152,7 @@ namespace jalvaNex    {
                     // speed.
                     float sp = (3f + ((float)rnd.NextDouble() * 1.5f)) * 2.5f;
                     all_e.light_01.set_obj( gameObjects[i].Position, 15f,new Vector3(0f,0.35f,0f),
-                        new Vector3(0f,0f,((360f/(float)num) *alf) + ras),Vector3.Zero ,sp,-sp*0.05f, C);
+                        new Vector3(0f,0f,((360f/num) *alf) + ras),Vector3.Zero ,sp,-sp*0.05f, C);
 
                 }
             }

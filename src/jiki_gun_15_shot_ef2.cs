@@ -83,7 +83,7 @@ namespace jalvaNex
                     // Spin is r.Z plus a random offset in [-4, 4).
                     set_move_roll.Z += ((float)rnd.NextDouble() - 0.5F) * 8.0F + r.Z;//回転
                     // Next's upper bound is exclusive: X and Y fall in -10..10, Z in -2..2.
-                    Vector3 set_SV = new Vector3((float)rnd.Next(-10, 11), (float)rnd.Next(-10, 11), (float)rnd.Next(-2, 3));
+                    Vector3 set_SV = new Vector3(rnd.Next(-10, 11), rnd.Next(-10, 11), rnd.Next(-2, 3));
                     
                     if (gameObjectCount < targetObjectCount)// 最大描画数以内
                     {

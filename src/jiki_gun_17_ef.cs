@@ -86,7 +86,7 @@ namespace jalvaNex
 
                     // Random.Next excludes its upper bound, so X and Y fall in -10..10 and Z in
                     // -2..2.
-                    Vector3 mat = new Vector3((float)rnd.Next(-10, 11), (float)rnd.Next(-10, 11), (float)rnd.Next(-2, 3));
+                    Vector3 mat = new Vector3(rnd.Next(-10, 11), rnd.Next(-10, 11), rnd.Next(-2, 3));
 
                     if (gameObjectCount < targetObjectCount)
                     {

@@ -99,7 +99,7 @@ namespace jalvaNex
             if (gameObjectCount < targetObjectCount)
             {
                 // Next(-1, 2) yields -1, 0 or 1, so the sideways speed is -0.5, 0 or 0.5.
-                Vector3 move = new Vector3((float)this.rnd.Next(-1, 2) * 0.5f, 0f, 0f);
+                Vector3 move = new Vector3(this.rnd.Next(-1, 2) * 0.5f, 0f, 0f);
                 Vector4 RotateAxis = new Vector4(R.X + 90, R.Y, R.Z, 0);
 
                 Vector3 RV = Vector3.Zero;
@@ -110,7 +110,7 @@ namespace jalvaNex
 
                 Vector4 color = new Vector4(0.2f, 1.5f, 1.5f, 1f);
                 color.W = 1f;
-                gameObjects[gameObjectCount++].set_obj(P, 1200f, 3.5f, 0.0f, move, RotateAxis, RV, color, (float)this.rnd.Next(-10, 10));
+                gameObjects[gameObjectCount++].set_obj(P, 1200f, 3.5f, 0.0f, move, RotateAxis, RV, color, this.rnd.Next(-10, 10));
                 // HP 1 is not a hit count here. At the end of the attack phase one HP buys one
                 // more attack run, so each shot attacks twice before it returns.
                 gameObjects[gameObjectCount - 1].set_HP(1);

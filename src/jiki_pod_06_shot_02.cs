@@ -97,7 +97,7 @@ namespace jalvaNex
                     // Y gets a random whole-degree offset in [-180, 179]. roll_v.Y is a whole
                     // value in [-10, 10].
                     Vector4 ra = new Vector4(r.X, r.Y+ rnd.Next(-180,180), r.Z, 0);
-                    Vector3 roll_v = new Vector3(0, 1f * (float)rnd.Next(-10, 11), 0);
+                    Vector3 roll_v = new Vector3(0, 1f * rnd.Next(-10, 11), 0);
 
                     int loop2 = 1;
                     for (float j = 0; j < loop2; j++)
@@ -171,7 +171,7 @@ namespace jalvaNex
                             float loop = 3;
 
                             speed.Normalize();
-                            Vector3 Shft = new Vector3(0, (float)rnd.Next(0, 2), 0);
+                            Vector3 Shft = new Vector3(0, rnd.Next(0, 2), 0);
                             Shft = Vector3.Transform(Shft, Matrix.CreateRotationZ(MathHelper.ToRadians(rnd.Next(-180, 180))));
                             for (float j = 0; j < loop; j++)
                             {

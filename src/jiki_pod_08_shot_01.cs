@@ -141,7 +141,7 @@ namespace jalvaNex
             {
 
                 //速度
-                Vector3 a_S = new Vector3((float)this.rnd.Next(-3, 3 + 1) * 0.1f, -0.2f, 0.0f);
+                Vector3 a_S = new Vector3(this.rnd.Next(-3, 3 + 1) * 0.1f, -0.2f, 0.0f);
                 //向き
                 Vector4 a_R = new Vector4(R.X + 90.0f, R.Y, R.Z, 0.0f);
                 //回転

@@ -108,7 +108,7 @@ namespace jalvaNex
             if (gameObjectCount < targetObjectCount)
             {
                 // rnd.Next(-3, 4) gives -3..3, so the sideways speed is -1.5..1.5.
-                Vector3 move = new Vector3((float)rnd.Next(-3, 4) * 0.5f, 0f, 0f);
+                Vector3 move = new Vector3(rnd.Next(-3, 4) * 0.5f, 0f, 0f);
                 Vector4 s_roll = new Vector4(R.X, R.Y, R.Z, 0f);
 
                 Vector3 add_scale = Vector3.Zero;
@@ -184,7 +184,7 @@ namespace jalvaNex
                         // 179 degrees, so drones spread around the target rather than stacking.
                         Vector3 rnd_pos = new Vector3(0, 7f, 0f);
                         rnd_pos.Y += rnd.Next(0, 3);
-                        rnd_pos = Vector3.Transform(rnd_pos, Matrix.CreateRotationZ(MathHelper.ToRadians((float)rnd.Next(-180, 180))));
+                        rnd_pos = Vector3.Transform(rnd_pos, Matrix.CreateRotationZ(MathHelper.ToRadians(rnd.Next(-180, 180))));
                         gameObjects[i].set_target_pos(all_e.target.get_pos(gameObjects[i].target_id) + rnd_pos);
                     }
                     if (gameObjects[i].action_timer > a_limit1 && gameObjects[i].action_timer < a_limit2)

@@ -181,7 +181,7 @@ namespace jalvaNex
                         // Linear is reused as a unit direction for placing the trail.
                         Linear.Normalize();
 
-                        Vector3 vector = new Vector3(0f, (float)rnd.Next(0, 2), 0f);
+                        Vector3 vector = new Vector3(0f, rnd.Next(0, 2), 0f);
                         vector = Vector3.Transform(vector, Matrix.CreateRotationZ(MathHelper.ToRadians(rnd.Next(-180, 180))));
 
 

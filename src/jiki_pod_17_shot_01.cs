@@ -111,7 +111,7 @@ namespace jalvaNex
                     // rnd.Next excludes its upper bound, so the Y offset is -180..179.
                     Vector4 r_v = new Vector4(r.X, r.Y + rnd.Next(-180, 180), r.Z, 0f);
                     // Initial local Y speed is a whole number from 8 to 11.
-                    Vector3 v = new Vector3(0f, (float)rnd.Next(8, 12), 0f);
+                    Vector3 v = new Vector3(0f, rnd.Next(8, 12), 0f);
 
                     // n角形
                     for (float rt = 0f; rt < 1; rt++)

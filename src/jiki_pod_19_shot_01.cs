@@ -92,7 +92,7 @@ namespace jalvaNex
             if (gameObjectCount < targetObjectCount)
             {
                 // rnd.Next(-1, 2) yields -1, 0 or 1, so the sideways drift is -0.5, 0 or 0.5.
-                Vector3 MOV = new Vector3((float)rnd.Next(-1, 2) * 0.5f, 0, 0);
+                Vector3 MOV = new Vector3(rnd.Next(-1, 2) * 0.5f, 0, 0);
                 Vector4 Roll = new Vector4(R.X + 90, R.Y, R.Z, 0);
 
                 Vector3 Rotate = Vector3.Zero;
@@ -177,7 +177,7 @@ namespace jalvaNex
                         //最初だけニアミスさせる
                         Vector3 tar_offs = new Vector3(0, 7, 0);
                         tar_offs.Y += rnd.Next(0, 3);
-                        tar_offs = Vector3.Transform(tar_offs, Matrix.CreateRotationZ(MathHelper.ToRadians((float)rnd.Next(-180, 180))));
+                        tar_offs = Vector3.Transform(tar_offs, Matrix.CreateRotationZ(MathHelper.ToRadians(rnd.Next(-180, 180))));
 
                         gameObjects[i].set_target_pos(all_e.target.get_pos(gameObjects[i].target_id) + tar_offs);
                     }

@@ -427,7 +427,7 @@ namespace jalvaNex
                         if (gameObjects[b].action_timer % 4f == 0)
                         {
                             all_e.pop.set_obj(gameObjects[b].Position + pos,
-                                 new Vector3((float)rnd.Next(-10, 11) * 0.012f, (float)rnd.Next(10, 35) * 0.01f, 0), (30f + (float)rnd.Next(-10, 5)), (float)rnd.Next(5, 15) * 0.01f * gameObjects[b].Scale, 0.01f, new Vector4(0f, 1f, 1f, 0.8f));
+                                 new Vector3(rnd.Next(-10, 11) * 0.012f, rnd.Next(10, 35) * 0.01f, 0), (30f + rnd.Next(-10, 5)), rnd.Next(5, 15) * 0.01f * gameObjects[b].Scale, 0.01f, new Vector4(0f, 1f, 1f, 0.8f));
                         }
 
                         //シンプルだよ～

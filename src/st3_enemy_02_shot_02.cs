@@ -403,7 +403,7 @@ namespace jalvaNex
 					instanceParam2 = new Vector4[part.MaxInstances];
 				}
 
-				Effect effect = part.Effect as Effect;
+				Effect effect = part.Effect;
 				// Param1 の w と Param2 は ==== シェーダー側の値と一致させること！ ==== です。
 
 				part.Begin(eye.get_view(), eye.get_projection(), eye.get_eye_pos());

@@ -272,7 +272,7 @@ namespace jalvaNex
                             {
                                 // Part 0 shrinks with shot_motion down to 20% at 0, e.g.
                                 // shot_motion 50 gives Scale * 0.6.
-                                instanceParam0[j1].W = gameObjects[i].Scale * (1f - ((100f - (float)(gameObjects[i].shot_motion)) / 100f * 0.80f));
+                                instanceParam0[j1].W = gameObjects[i].Scale * (1f - ((100f - gameObjects[i].shot_motion) / 100f * 0.80f));
                             }
 
                             if (modelPartCount > 0)
@@ -280,7 +280,7 @@ namespace jalvaNex
 
                                 // Other parts scale from 0 to full with shot_motion and face
                                 // shot_roll.Z, overwriting the Z set above.
-                                instanceParam0[j1].W = gameObjects[i].Scale * (((float)gameObjects[i].shot_motion /100f));
+                                instanceParam0[j1].W = gameObjects[i].Scale * ((gameObjects[i].shot_motion /100f));
                                 instanceParam1[j1].Z = MathHelper.ToRadians(gameObjects[i].shot_roll.Z);
                             }
 
@@ -288,7 +288,7 @@ namespace jalvaNex
                             instanceParam2[j1].Y = gameObjects[i].color.Y;
                             instanceParam2[j1].Z = gameObjects[i].color.Z;
                             // Alpha fades by the same factor as part 0's size.
-                            instanceParam2[j1].W = gameObjects[i].color.W * U_alfa * (1f - ((100f - (float)(gameObjects[i].shot_motion)) / 100f * 0.80f));
+                            instanceParam2[j1].W = gameObjects[i].color.W * U_alfa * (1f - ((100f - gameObjects[i].shot_motion) / 100f * 0.80f));
 
                             i++;
                         }

@@ -101,7 +101,7 @@ namespace jalvaNex
 					Vector3 Ve = new Vector3(0, 0.02f, 0);
 					// Random yaw offset in [-180, 179] degrees. Spin rate is between -10 and 10.
 					Vector4 Ro = new Vector4(r.X, r.Y+rnd.Next(-180,180), r.Z, 0);
-					Vector3 Rl = new Vector3(0, (float)rnd.Next(-10,11), 0);
+					Vector3 Rl = new Vector3(0, rnd.Next(-10,11), 0);
 					for (float ir = 0; ir < 1; ir++)
 					{
 						if (gameObjectCount < targetObjectCount)
@@ -169,7 +169,7 @@ namespace jalvaNex
 						// HP -999 or limit_timer <= 0 gives no item or score.
 						if (limit_timer>0 && gameObjects[i].HP != -999)
 						{
-							all_e.item.set_obj(gameObjects[i].Position, (int)(10*2), gameObjects[i].color, 1f, 0.6f, 2f*60);
+							all_e.item.set_obj(gameObjects[i].Position, 10*2, gameObjects[i].color, 1f, 0.6f, 2f*60);
 							//
 							all_e.add_score(5000f);
 						}

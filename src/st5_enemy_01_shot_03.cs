@@ -89,7 +89,7 @@ namespace jalvaNex
             {
                 // V.Y is 0.4 to 0.6. Slower shots are larger and tougher: at 0.4 the size argument
                 // is 2 + 0.6 * 1.5 = 2.9 and HP is 50 + 0.6 * 500 = 350.
-                Vector3 V = new Vector3(0, 0.4f+(float)rnd.Next(0, 5) * 0.05f, 0);
+                Vector3 V = new Vector3(0, 0.4f+rnd.Next(0, 5) * 0.05f, 0);
                 Vector4 RL = new Vector4(R.X, R.Y, R.Z, 0);
                 Vector3 RA = Vector3.Zero;
                 RA.Y = ((float)rnd.NextDouble() - 0.5f) * 15;
@@ -115,7 +115,7 @@ namespace jalvaNex
             {
                 // V.Y is 0.5 to 1.2. At 0.5 the size argument is 6 + 0.5 * 5 = 8.5 and HP is 50 +
                 // 0.5 * 800 = 450.
-                Vector3 V = new Vector3(0, 0.5f + (float)rnd.Next(0, 8) * 0.1f, 0);
+                Vector3 V = new Vector3(0, 0.5f + rnd.Next(0, 8) * 0.1f, 0);
                 Vector4 RL = new Vector4(R.X, R.Y, R.Z, 0);
                 Vector3 RA = Vector3.Zero;
                 RA.Y = ((float)rnd.NextDouble() - 0.5f) * 15;

@@ -456,8 +456,8 @@ namespace jalvaNex
                                     {
                                         sin_num *= -1;
                                     }
-                                    instanceParam1[j].Y += (float)MathHelper.ToRadians(sin_num * 45);
-                                    instanceParam1[j].Z += (float)MathHelper.ToRadians(sin_num * -6);
+                                    instanceParam1[j].Y += MathHelper.ToRadians(sin_num * 45);
+                                    instanceParam1[j].Z += MathHelper.ToRadians(sin_num * -6);
                                     instanceParam2[j].W = gameObjects[i].color.W * opacity*0.7f;
                                 }
                                 else
@@ -472,7 +472,7 @@ namespace jalvaNex
                                         M = Vector3.Transform(M, Matrix.CreateRotationZ(gameObjects[i].RotateAxis.Z));
                                         instanceParam0[j].X += M.X;
                                         instanceParam0[j].Y += M.Y;
-                                        instanceParam1[j].Z = (float)MathHelper.ToRadians(gameObjects[i].color.Y);
+                                        instanceParam1[j].Z = MathHelper.ToRadians(gameObjects[i].color.Y);
                                     }
                                     if(k == 6 || k == 7)
                                     {
@@ -484,7 +484,7 @@ namespace jalvaNex
                                         M2 = Vector3.Transform(M2, Matrix.CreateRotationZ(MathHelper.ToRadians(gameObjects[i].color.Y)));
                                         instanceParam0[j].X += M.X + M2.X;
                                         instanceParam0[j].Y += M.Y + M2.Y;
-                                        instanceParam1[j].Z = (float)MathHelper.ToRadians(gameObjects[i].color.Z);
+                                        instanceParam1[j].Z = MathHelper.ToRadians(gameObjects[i].color.Z);
                                     }
                                     
                                 }

@@ -70,7 +70,7 @@ namespace jalvaNex
                 if (gameObjectCount < targetObjectCount)
                 {
                     Vector3 MR = new Vector3(0f, 0.02f, 0f);
-                    Vector4 rot = new Vector4(r.X, r.Y + (float)rnd.Next(-180, 180), r.Z, 0f);
+                    Vector4 rot = new Vector4(r.X, r.Y + rnd.Next(-180, 180), r.Z, 0f);
                     Vector3 rollv = new Vector3(0, rnd.Next(-10,11), 0f);
                     for (float j = 0; j < 1f; j++)
                     {

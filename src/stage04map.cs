@@ -210,7 +210,7 @@ namespace jalvaNex
             // viewport changes. Nothing beyond 600 units is drawn.
             projection = Matrix.CreatePerspectiveFieldOfView(
                 MathHelper.ToRadians(45.0f),
-                (float)GraphicsDevice.Viewport.Width / (float)GraphicsDevice.Viewport.Height, 0.1f, 600.0f);
+                GraphicsDevice.Viewport.Width / (float)GraphicsDevice.Viewport.Height, 0.1f, 600.0f);
         }
 
         /// <summary>

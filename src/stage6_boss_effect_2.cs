@@ -250,7 +250,7 @@ namespace jalvaNex
                 for (int i = 0; i < gameObjectCount; i += part.MaxInstances)
                 {
                     // Collect batched positions and colors.
-                    int iBatchSize = (int) Math.Min(gameObjectCount - i, part.MaxInstances);
+                    int iBatchSize = Math.Min(gameObjectCount - i, part.MaxInstances);
 
                     for (int j = 0; j < iBatchSize; j++)
                     {

@@ -309,7 +309,7 @@ namespace jalvaNex
                     this.instanceParam1 = new Vector4[instances.MaxInstances];
                 }
 
-                Effect effect = instances.Effect as Effect;
+                Effect effect = instances.Effect;
 
                 instances.Begin(eye.get_view(), eye.get_projection(), eye.get_eye_pos());
 

@@ -713,11 +713,11 @@ namespace jalvaNex
         {
             if (return_action_flg < 120)
             {
-                Vector3 Power = gameObjects[i].Position - target_pos;
+                Vector3 to_boss = gameObjects[i].Position - target_pos;
 
                 // The Z offset is (distance - 25) * 2, clamped to 0..50. At distance 40 this gives
                 // 30.
-                float temp = ((Power.Length()) - 25.0f) * 2.0f;
+                float temp = ((to_boss.Length()) - 25.0f) * 2.0f;
 
                 if (temp < 0)
                 {
@@ -731,8 +731,8 @@ namespace jalvaNex
 
                 add_eye_point = new Vector3(0, 0, temp);
 
-                // (Power * 0.5) from target_pos is the midpoint between boss and target.
-                add_eye_point += target_pos + (Power * 0.5f);
+                // (to_boss * 0.5) from target_pos is the midpoint between boss and target.
+                add_eye_point += target_pos + (to_boss * 0.5f);
             }
         }
 
@@ -1173,9 +1173,9 @@ namespace jalvaNex
 
             for (int i = 0; i < M_MAX; ++i)
             {
-                int i_q = 0;
+                int part_num = 0;
 
-                int ttt = 0;
+                int tec_num = 0;
 
                 foreach (InstancedModelPart part in instancedModel[i].ModelParts)
                 {
@@ -1188,21 +1188,21 @@ namespace jalvaNex
                         instanceParam2 = new Vector4[part.MaxInstances];
                     }
 
-                    Effect xx = part.Effect;
+                    Effect effect = part.Effect;
 
                     // Parts 1, 3, 5 and 7 use technique 0, and all other parts use technique 1.
-                    if (i_q == 1 || i_q == 3 || i_q == 5 || i_q == 7)
+                    if (part_num == 1 || part_num == 3 || part_num == 5 || part_num == 7)
                     {
-                        ttt = 0;
+                        tec_num = 0;
                     }
                     else
                     {
-                        ttt = 1;
+                        tec_num = 1;
                     }
 
-                    xx.Parameters["timer"].SetValue(MathHelper.ToRadians(wave_timer));
+                    effect.Parameters["timer"].SetValue(MathHelper.ToRadians(wave_timer));
 
-                    part.Begin_tec(eye.get_view(), eye.get_projection(), eye.get_eye_pos(), ttt);
+                    part.Begin_tec(eye.get_view(), eye.get_projection(), eye.get_eye_pos(), tec_num);
 
                     for (int ii = 0; ii < gameObjectCount; )
                     {
@@ -1218,13 +1218,13 @@ namespace jalvaNex
                             instanceParam0[k].Z = gameObjects[ii].Position.Z;
                             instanceParam0[k].W = gameObjects[ii].Scale;
 
-                            if (i_q > 1 && i_q < 4)
+                            if (part_num > 1 && part_num < 4)
                             {
                                 // Parts 2 and 3 get an extra X turn from the select timer. A timer
                                 // of 50 gives -180 * 50 / 100 = -90 degrees.
-                                float aarrr = -180 * shot03.get_select_timer() / 100;
+                                float select_deg = -180 * shot03.get_select_timer() / 100;
 
-                                instanceParam1[k].X = MathHelper.ToRadians(aarrr);
+                                instanceParam1[k].X = MathHelper.ToRadians(select_deg);
                                 instanceParam1[k].X += gameObjects[ii].RotateAxis.X;
                             }
                             else
@@ -1244,20 +1244,20 @@ namespace jalvaNex
                             ii++;
                         }
 
-                        xx.Parameters["ShaderInstanceParams0"].SetValue(instanceParam0);
-                        xx.Parameters["ShaderInstanceParams1"].SetValue(instanceParam1);
-                        xx.Parameters["ShaderInstanceParams2"].SetValue(instanceParam2);
+                        effect.Parameters["ShaderInstanceParams0"].SetValue(instanceParam0);
+                        effect.Parameters["ShaderInstanceParams1"].SetValue(instanceParam1);
+                        effect.Parameters["ShaderInstanceParams2"].SetValue(instanceParam2);
 
-                        xx.CommitChanges();
+                        effect.CommitChanges();
 
                         part.Draw(num);
                     }
 
                     //ここにあるのはあくまでシェーダーの描画終了を宣言しているだけ…。
-                    part.End_tec(ttt);
+                    part.End_tec(tec_num);
                     //ここまで
 
-                    i_q++;
+                    part_num++;
                 }
             }
         }

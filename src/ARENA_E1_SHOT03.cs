@@ -276,8 +276,8 @@ namespace jalvaNex
                         // H.W packs several fields. Each value is stripped out before the next one
                         // is read.
                         float ht = H.W;
-                        float sel = all_e.get_hit_type(0, ht);
-                        ht -= sel * 10000f;
+                        float hit_type = all_e.get_hit_type(0, ht);
+                        ht -= hit_type * 10000f;
                         float hits = all_e.get_hit_type(1, ht);
                         ht -= hits * 100f;
                         float hitd = all_e.get_hit_type(2, ht);
@@ -285,23 +285,23 @@ namespace jalvaNex
 
                         float set_ht = ht;
 
-                        if (sel == 1)
+                        if (hit_type == 1)
                         {
                             set_ht *= 1.8f;
                         }
-                        else if (sel >= 5 && sel < 9)
+                        else if (hit_type >= 5 && hit_type < 9)
                         {
                             set_ht *= 0.8f;
                         }
 
                         // These act on the running total, which includes the other arm. With both
-                        // arms and sel 6: 5*0.2 = 1, then (1+5)*0.2 = 1.2. With sel 7 the total
+                        // arms and hit_type 6: 5*0.2 = 1, then (1+5)*0.2 = 1.2. With hit_type 7 the total
                         // drops to 0.
-                        if (sel == 6)
+                        if (hit_type == 6)
                         {
                             ans *= 0.2f;
                         }
-                        if (sel == 7)
+                        if (hit_type == 7)
                         {
                             ans = 0;
                         }
@@ -341,13 +341,13 @@ namespace jalvaNex
 
                             all_e.se.play_se_hit(4);
                         }
-                        else if (sel == 1)
+                        else if (hit_type == 1)
                         {
                             all_e.se.play_se_hit(3);
                         }
 
-                        // Sparks are skipped when H.W is 999 or sel is 9.
-                        if (H.W != 999f && sel != 9)
+                        // Sparks are skipped when H.W is 999 or hit_type is 9.
+                        if (H.W != 999f && hit_type != 9)
                         {
                             for (int ii = 0; ii < 4; ii++)
                             {
@@ -369,7 +369,7 @@ namespace jalvaNex
                             }
                         }
 
-                        if (H.W != 999f && sel != 9)
+                        if (H.W != 999f && hit_type != 9)
                         {
                             float swd_n1 = 1;
                             float rx = ((float)rnd.NextDouble() - 0.5f) * 45f;
@@ -477,7 +477,7 @@ namespace jalvaNex
                             meshPartTmp.Effect.Parameters["alfa"].SetValue(1.0f * alfa);
 
                             Matrix World = Matrix.Identity;
-                            Matrix we = Matrix.Identity;
+                            Matrix inv_world = Matrix.Identity;
 
                             // XNA multiplies row vectors, so this applies scale, then the arm
                             // rotation, then the body rotation, then the translation.
@@ -495,11 +495,11 @@ namespace jalvaNex
                             World *= Matrix.CreateRotationZ(MathHelper.ToRadians(jiki_roll.Z));
                             // The inverse is taken before the translation is appended, so it
                             // undoes only scale and rotation.
-                            we = Matrix.Invert(World);
+                            inv_world = Matrix.Invert(World);
                             World *= Matrix.CreateTranslation(pos[i]);
 
                             meshPartTmp.Effect.Parameters["World"].SetValue(World);
-                            set_effect_paramater_Lumber_i(meshPartTmp, we);
+                            set_effect_paramater_Lumber_i(meshPartTmp, inv_world);
 
                             meshPartTmp.Effect.CommitChanges();
                             GraphicsDevice.DrawIndexedPrimitives(

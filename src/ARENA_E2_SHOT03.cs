@@ -203,7 +203,7 @@ namespace jalvaNex
 
                         float sr = 0f;
 
-                        float soy2 = 25f;
+                        float pori_lt = 25f;
 
                         // The blade vector spans scale.X * 4.2 (8.4 at scale 2, 15.12 at 3.6). It
                         // is rotated by the arm roll and then the body roll, in X, Y, Z order,
@@ -231,7 +231,7 @@ namespace jalvaNex
 
                         // The effect sits at the blade midpoint, with a length of 0.55 of the
                         // blade.
-                        pori[i].set_obj(pos[i] + sord_pos[i] + sord_col_vect[i]*0.5f, soy2, arm_set_roll[i] + new Vector3(0f, 0f, sr * scl), jiki_roll, new Vector3(0f, -0.2f, 0f), sord_col_vect[i].Length()*0.55f, new Vector4(0.25f, 1.2f, 1.5f, 0.5f));
+                        pori[i].set_obj(pos[i] + sord_pos[i] + sord_col_vect[i]*0.5f, pori_lt, arm_set_roll[i] + new Vector3(0f, 0f, sr * scl), jiki_roll, new Vector3(0f, -0.2f, 0f), sord_col_vect[i].Length()*0.55f, new Vector4(0.25f, 1.2f, 1.5f, 0.5f));
 
                     }
 
@@ -289,7 +289,7 @@ namespace jalvaNex
 
         private float hit_check_damage_sord(Vector3 P, Vector4 H, float D, Vector3 EX_V, int EX_N)
         {
-            float tr = 0f;
+            float damage = 0f;
             for (int i = 0; i < MAX; i++)
             {
                 // Here i = 0 gives +1.
@@ -330,10 +330,10 @@ namespace jalvaNex
 
                         // Damage is 4 per touching arm, or 10 during a thrust. Type 6 cuts this to
                         // 0.8 or 2, and type 7 to 0.
-                        tr += 4f;
+                        damage += 4f;
                         if (atk_flg == 1f)
                         {
-                            tr += 6f;
+                            damage += 6f;
                         }
 
                         float w_hit = H.W;
@@ -361,11 +361,11 @@ namespace jalvaNex
                         }
                         if (w_hit_type == 6f)
                         {
-                            tr *= 0.2f;
+                            damage *= 0.2f;
                         }
                         if (w_hit_type == 7f)
                         {
-                            tr = 0f;
+                            damage = 0f;
                         }
 
 
@@ -490,9 +490,9 @@ namespace jalvaNex
                 }
             }
 
-            if (tr > 0)
+            if (damage > 0)
             {
-                return tr;
+                return damage;
             }
 
             return 0;
@@ -503,19 +503,19 @@ namespace jalvaNex
         private void set_bom(Vector3 P,int ht,Vector3 TP)
         {
             
-            Vector4 kl = new Vector4(0f, 1f, 1f,1f);
+            Vector4 col = new Vector4(0f, 1f, 1f,1f);
 
             if (ht == 0)
             {
-                all_e.bom_ef.set_obj(P, 2, 1, kl);
+                all_e.bom_ef.set_obj(P, 2, 1, col);
             }
             if (ht == 1)
             {
-                all_e.bom_ef.set_obj(P, 8, 4, kl);
+                all_e.bom_ef.set_obj(P, 8, 4, col);
             }
             if (ht == 100)
             {
-                all_e.bom_ef_2.set_obj_2(P, 1, 90f, new Vector2(1f, 1f), 0.1f, 0.1f, 0.8f, -0.005f, kl);
+                all_e.bom_ef_2.set_obj_2(P, 1, 90f, new Vector2(1f, 1f), 0.1f, 0.1f, 0.8f, -0.005f, col);
             }
         }
 
@@ -566,7 +566,7 @@ namespace jalvaNex
                             part.Effect.Parameters["alfa"].SetValue(1f * alfa);
 
                             Matrix world = Matrix.Identity;
-                            Matrix inWorld = Matrix.Identity;
+                            Matrix inv_world = Matrix.Identity;
 
                             world *= Matrix.CreateScale(scale[i] * scl);
 
@@ -584,7 +584,7 @@ namespace jalvaNex
                             world *= Matrix.CreateRotationZ(MathHelper.ToRadians(jiki_roll.Z));
                             // The inverse is taken before any translation, so it covers scale and
                             // rotation only.
-                            inWorld = Matrix.Invert(world);
+                            inv_world = Matrix.Invert(world);
 
                             if (part_num < 2)
                             {
@@ -607,7 +607,7 @@ namespace jalvaNex
                             }
 
                             part.Effect.Parameters["World"].SetValue(world);
-                            set_effect_paramater_Lumber_i(part, inWorld);
+                            set_effect_paramater_Lumber_i(part, inv_world);
 
                             // Under the XNA 3 effect API, parameters set after the pass has begun
                             // must be committed before the draw call.

@@ -137,14 +137,14 @@ namespace jalvaNex{
 
 						    // This spreads the spark angle over -22.5 to 22.5 degrees.
 						    float rp=((float)rnd.NextDouble()-0.5f)*90/2;
-						    float RP=(2.0f+((float)rnd.NextDouble() * 2))*li;
+						    float scl=(2.0f+((float)rnd.NextDouble() * 2))*li;
 
                             all_e.light_01.set_obj(
 							    gameObjects[i].Position+pv,
 							    1,new Vector3(0,0.35f,0),
 							    new Vector3(0,0,rp+MathHelper.ToDegrees(gameObjects[i].move_roll.Z)),
 							    Vector3.Zero,
-							    RP,-RP*0.08f,new Vector4(1,0.10f,0.25f,0.2f));
+							    scl,-scl*0.08f,new Vector4(1,0.10f,0.25f,0.2f));
 					    }
 				    }
 				    gameObjects[i].LifeTime--;

@@ -350,13 +350,13 @@ namespace jalvaNex
 
                             // H.W packs three fields. After each one is read, its weighted share
                             // (10000, then 100) is removed before the next is read.
-                            float h_time = H.W;
-                            float hit_type = all_e.get_hit_type(0, h_time);
-                            h_time -= hit_type * 10000;
-                            float slash_pierce_seed = all_e.get_hit_type(1, h_time);
-                            h_time -= slash_pierce_seed * 100;
-                            float kind = all_e.get_hit_type(2, h_time);
-                            h_time -= kind * 100;
+                            float ht = H.W;
+                            float hit_type = all_e.get_hit_type(0, ht);
+                            ht -= hit_type * 10000;
+                            float hit_type_2 = all_e.get_hit_type(1, ht);
+                            ht -= hit_type_2 * 100;
+                            float kind = all_e.get_hit_type(2, ht);
+                            ht -= kind * 100;
 
                             // EX_N of 1 suppresses the hit sound.
                             if (EX_N != 1 && hit_type == 1)

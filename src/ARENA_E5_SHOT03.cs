@@ -156,38 +156,38 @@ namespace jalvaNex
                                 // Jitter of ±2 along the arm and ±1 across it, since Next(-10, 11)
                                 // gives -10..10. It is turned by the facing minus 90X so the
                                 // spread lines up with the firing direction.
-                                Vector3 p1r = new Vector3(rnd.Next(-10, 11) * 0.2f, rnd.Next(-10, 11) * 0.1f, 0);
-                                p1r = Vector3.Transform(p1r, Matrix.CreateRotationZ(MathHelper.ToRadians(jiki_roll.Z + roll[i].Z - (90f * X))));
-                                Vector3 p1p = pos[i] + sord_col_vect[i] * 1.1f + sord_pos[i];
-                                shot.set_obj(p1p + p1r, jiki_roll + roll[i] + new Vector3(0, 0, -90 * X), 1f);
+                                Vector3 jitter = new Vector3(rnd.Next(-10, 11) * 0.2f, rnd.Next(-10, 11) * 0.1f, 0);
+                                jitter = Vector3.Transform(jitter, Matrix.CreateRotationZ(MathHelper.ToRadians(jiki_roll.Z + roll[i].Z - (90f * X))));
+                                Vector3 muzzle_pos = pos[i] + sord_col_vect[i] * 1.1f + sord_pos[i];
+                                shot.set_obj(muzzle_pos + jitter, jiki_roll + roll[i] + new Vector3(0, 0, -90 * X), 1f);
 
                                 // The flash speed is 1.5 up to 4.5, slowing by 5% of its start
                                 // speed.
-                                float p1sd = (0.5f + (float)rnd.NextDouble() * 1f) * 3;
-                                all_e.light_01.set_obj(p1p,
+                                float flash_scl = (0.5f + (float)rnd.NextDouble() * 1f) * 3;
+                                all_e.light_01.set_obj(muzzle_pos,
                                       4f,
                                       new Vector3(0, 0, 0),
                                       jiki_roll + roll[i],
                                       Vector3.Zero,
-                                      p1sd,
-                                      -p1sd * 0.05f,
+                                      flash_scl,
+                                      -flash_scl * 0.05f,
                                       new Vector4(1f, 0.4f, 0.15f, 0.2f));
 
 
-                                Vector3 p2r = new Vector3(0, 0, rnd.Next(-5, 6));
-                                Vector3 p2p = new Vector3(0, 1, 0);
-                                p2p = Vector3.Transform(p2p, Matrix.CreateRotationZ(MathHelper.ToRadians(jiki_roll.Z + roll[i].Z - 90 * X)));
-                                ef.set_obj(pos[i] + p2p, jiki_roll + roll[i] + new Vector3(0, 0, -90 * X) + p2r, X);
+                                Vector3 roll_jitter = new Vector3(0, 0, rnd.Next(-5, 6));
+                                Vector3 ef_pos = new Vector3(0, 1, 0);
+                                ef_pos = Vector3.Transform(ef_pos, Matrix.CreateRotationZ(MathHelper.ToRadians(jiki_roll.Z + roll[i].Z - 90 * X)));
+                                ef.set_obj(pos[i] + ef_pos, jiki_roll + roll[i] + new Vector3(0, 0, -90 * X) + roll_jitter, X);
 
                             }
 
                             if (gun_timer % 4 == 0)
                             {
-                                Vector3 p3p = new Vector3(rnd.Next(-10, 11) * 0.2f, rnd.Next(-10, 11) * 0.1f, 0);
-                                p3p = Vector3.Transform(p3p, Matrix.CreateRotationZ(MathHelper.ToRadians(jiki_roll.Z + roll[i].Z - (90f * X))));
+                                Vector3 jitter = new Vector3(rnd.Next(-10, 11) * 0.2f, rnd.Next(-10, 11) * 0.1f, 0);
+                                jitter = Vector3.Transform(jitter, Matrix.CreateRotationZ(MathHelper.ToRadians(jiki_roll.Z + roll[i].Z - (90f * X))));
 
-                                Vector3 p3r = pos[i] + sord_col_vect[i] * 0.8f + sord_pos[i] + p3p;
-                                shot_ef.set_obj(p3r, jiki_roll + roll[i] + new Vector3(0, 0, -90 * X));
+                                Vector3 ef_pos = pos[i] + sord_col_vect[i] * 0.8f + sord_pos[i] + jitter;
+                                shot_ef.set_obj(ef_pos, jiki_roll + roll[i] + new Vector3(0, 0, -90 * X));
                             }
 
                         }
@@ -221,26 +221,26 @@ namespace jalvaNex
                                 action_timer = 0;
                             }
 
-                            float p1dr = 0.95f;
-                            float p1r = 60f;
+                            float ease = 0.95f;
+                            float rest_roll = 60f;
 
-                            float p1rd = arm_set_roll[i].Z;
-                            if (p1rd < 0)
+                            float abs_z = arm_set_roll[i].Z;
+                            if (abs_z < 0)
                             {
-                                p1rd *= -1;
+                                abs_z *= -1;
                             }
-                            if (p1rd < p1r)
+                            if (abs_z < rest_roll)
                             {
-                                p1dr = 0.90f;
+                                ease = 0.90f;
                             }
 
 
                             // This is an exponential approach to a Z target of 60 * X: z = target
                             // + (z - target) * k. Outside ±60° each frame closes 5% of the gap;
                             // inside it closes 10%, so the arm settles faster near the rest angle.
-                            arm_set_roll[i] -= new Vector3(0, 0, p1r * X);
-                            arm_set_roll[i] *= p1dr;
-                            arm_set_roll[i] += new Vector3(0, 0, p1r * X);
+                            arm_set_roll[i] -= new Vector3(0, 0, rest_roll * X);
+                            arm_set_roll[i] *= ease;
+                            arm_set_roll[i] += new Vector3(0, 0, rest_roll * X);
 
                         }
 
@@ -299,33 +299,33 @@ namespace jalvaNex
                         sord_col_vect[i] = Vector3.Transform(sord_col_vect[i], Matrix.CreateRotationY(MathHelper.ToRadians(jiki_roll.Y)));
                         sord_col_vect[i] = Vector3.Transform(sord_col_vect[i], Matrix.CreateRotationZ(MathHelper.ToRadians(jiki_roll.Z)));
 
-                        Vector3 p1 = new Vector3((scale[i].X) * d_scl * X * 1.4f, 0f, 0f);
-                        Vector3 p1r = p1;
-                        p1r = Vector3.Transform(p1r, Matrix.CreateRotationX(MathHelper.ToRadians(roll[i].X)));
-                        p1r = Vector3.Transform(p1r, Matrix.CreateRotationY(MathHelper.ToRadians(roll[i].Y)));
-                        p1r = Vector3.Transform(p1r, Matrix.CreateRotationZ(MathHelper.ToRadians(roll[i].Z)));
+                        Vector3 arm_v = new Vector3((scale[i].X) * d_scl * X * 1.4f, 0f, 0f);
+                        Vector3 hand_pos = arm_v;
+                        hand_pos = Vector3.Transform(hand_pos, Matrix.CreateRotationX(MathHelper.ToRadians(roll[i].X)));
+                        hand_pos = Vector3.Transform(hand_pos, Matrix.CreateRotationY(MathHelper.ToRadians(roll[i].Y)));
+                        hand_pos = Vector3.Transform(hand_pos, Matrix.CreateRotationZ(MathHelper.ToRadians(roll[i].Z)));
 
-                        p1r = Vector3.Transform(p1r, Matrix.CreateRotationX(MathHelper.ToRadians(jiki_roll.X)));
-                        p1r = Vector3.Transform(p1r, Matrix.CreateRotationY(MathHelper.ToRadians(jiki_roll.Y)));
-                        p1r = Vector3.Transform(p1r, Matrix.CreateRotationZ(MathHelper.ToRadians(jiki_roll.Z)));
+                        hand_pos = Vector3.Transform(hand_pos, Matrix.CreateRotationX(MathHelper.ToRadians(jiki_roll.X)));
+                        hand_pos = Vector3.Transform(hand_pos, Matrix.CreateRotationY(MathHelper.ToRadians(jiki_roll.Y)));
+                        hand_pos = Vector3.Transform(hand_pos, Matrix.CreateRotationZ(MathHelper.ToRadians(jiki_roll.Z)));
 
 
-                        sord_pos[i] = p1r;
+                        sord_pos[i] = hand_pos;
 
-                        Vector3 p2r = p1;
-                        p2r += new Vector3(0f, -0.05f, 0f) * (selected_timer / 100f);
-                        p2r = Vector3.Transform(p2r, Matrix.CreateRotationX(MathHelper.ToRadians(roll[i].X)));
-                        p2r = Vector3.Transform(p2r, Matrix.CreateRotationY(MathHelper.ToRadians(roll[i].Y)));
-                        p2r = Vector3.Transform(p2r, Matrix.CreateRotationZ(MathHelper.ToRadians(roll[i].Z)));
+                        Vector3 trail_pos = arm_v;
+                        trail_pos += new Vector3(0f, -0.05f, 0f) * (selected_timer / 100f);
+                        trail_pos = Vector3.Transform(trail_pos, Matrix.CreateRotationX(MathHelper.ToRadians(roll[i].X)));
+                        trail_pos = Vector3.Transform(trail_pos, Matrix.CreateRotationY(MathHelper.ToRadians(roll[i].Y)));
+                        trail_pos = Vector3.Transform(trail_pos, Matrix.CreateRotationZ(MathHelper.ToRadians(roll[i].Z)));
 
-                        p2r = Vector3.Transform(p2r, Matrix.CreateRotationX(MathHelper.ToRadians(jiki_roll.X)));
-                        p2r = Vector3.Transform(p2r, Matrix.CreateRotationY(MathHelper.ToRadians(jiki_roll.Y)));
-                        p2r = Vector3.Transform(p2r, Matrix.CreateRotationZ(MathHelper.ToRadians(jiki_roll.Z)));
+                        trail_pos = Vector3.Transform(trail_pos, Matrix.CreateRotationX(MathHelper.ToRadians(jiki_roll.X)));
+                        trail_pos = Vector3.Transform(trail_pos, Matrix.CreateRotationY(MathHelper.ToRadians(jiki_roll.Y)));
+                        trail_pos = Vector3.Transform(trail_pos, Matrix.CreateRotationZ(MathHelper.ToRadians(jiki_roll.Z)));
 
                         // The trail is refreshed only while selected_timer > 0, so it stops as
                         // soon as the selection fully fades.
                         pori[i].set_obj(
-                            pos[i] + p2r + sord_col_vect[i] * 0.5f,
+                            pos[i] + trail_pos + sord_col_vect[i] * 0.5f,
                             25f,
                             arm_set_roll[i],
                             jiki_roll,
@@ -352,13 +352,13 @@ namespace jalvaNex
                 arm_set_pos[i] = new Vector3(X * 2f, 0f, 0f);
                 arm_set_pos[i] += new Vector3(X * 2.5f * (selected_timer / 100), 0, 0);
 
-                float p2dr = arm_set_roll[i].Z;
-                if (p2dr < 0)
+                float abs_roll = arm_set_roll[i].Z;
+                if (abs_roll < 0)
                 {
-                    p2dr *= -1;
+                    abs_roll *= -1;
                 }
-                arm_set_pos[i].Y -= p2dr * 0.04f;
-                arm_set_pos[i].X -= (X * p2dr * 0.1f) * (0.5f + (0.5f * (action_timer / 100))) * (selected_timer / 100);
+                arm_set_pos[i].Y -= abs_roll * 0.04f;
+                arm_set_pos[i].X -= (X * abs_roll * 0.1f) * (0.5f + (0.5f * (action_timer / 100))) * (selected_timer / 100);
 
                 Vector3 P = arm_set_pos[i];
 
@@ -417,10 +417,10 @@ namespace jalvaNex
             {
                 float X = (-i * 2) + 1;
 
-                Vector3 p1v2 = new Vector3(H.X * X, 0f, 0f);
-                p1v2 = Vector3.Transform(p1v2, Matrix.CreateRotationZ(MathHelper.ToRadians(jiki_roll.Z + roll[i].Z)));
+                Vector3 radius_v = new Vector3(H.X * X, 0f, 0f);
+                radius_v = Vector3.Transform(radius_v, Matrix.CreateRotationZ(MathHelper.ToRadians(jiki_roll.Z + roll[i].Z)));
 
-                Vector3 v1W = sord_col_vect[i] + p1v2;
+                Vector3 v1W = sord_col_vect[i] + radius_v;
 
                 Vector3 v0 = v1W;
                 Vector3 v1 = P - (pos[i] + sord_pos[i]);
@@ -428,11 +428,11 @@ namespace jalvaNex
 
                 // n is where P's perpendicular foot falls along the blade line v0, as a fraction
                 // of v0: 0 is the blade base at pos + sord_pos and 1 is the far end. n2 does the
-                // same along the width vector p1v2, so the range -1..0 covers one hit-radius on
-                // the side opposite X. When H.X is 0, p1v2 is zero and n2 is NaN, so only the n
+                // same along the width vector radius_v, so the range -1..0 covers one hit-radius on
+                // the side opposite X. When H.X is 0, radius_v is zero and n2 is NaN, so only the n
                 // test can pass.
                 float n = ((v0.X * v1.X) + (v0.Y * v1.Y) + (v0.Z * v1.Z)) / ((v0.X * v0.X) + (v0.Y * v0.Y) + (v0.Z * v0.Z));
-                float n2 = ((p1v2.X * v1.X) + (p1v2.Y * v1.Y) + (p1v2.Z * v1.Z)) / ((p1v2.X * p1v2.X) + (p1v2.Y * p1v2.Y) + (p1v2.Z * p1v2.Z));
+                float n2 = ((radius_v.X * v1.X) + (radius_v.Y * v1.Y) + (radius_v.Z * v1.Z)) / ((radius_v.X * radius_v.X) + (radius_v.Y * radius_v.Y) + (radius_v.Z * radius_v.Z));
 
 
 
@@ -442,13 +442,13 @@ namespace jalvaNex
                 if ((n > 0f && n < 1f) || (n2 > -1f && n2 < 0f))
                 {
                     //共有線と垂線の交点
-                    Vector3 p1V0;
-                    p1V0.X = n * v0.X;
-                    p1V0.Y = n * v0.Y;
-                    p1V0.Z = n * v0.Z;
+                    Vector3 foot;
+                    foot.X = n * v0.X;
+                    foot.Y = n * v0.Y;
+                    foot.Z = n * v0.Z;
 
                     //共有線と垂線の交点まで出た距離を
-                    if ((v1 - p1V0).LengthSquared() < (H.X * H.X) + (scale[i].Y * d_scl) * 0.25f)
+                    if ((v1 - foot).LengthSquared() < (H.X * H.X) + (scale[i].Y * d_scl) * 0.25f)
                     {
                         eye.set_shake(0.4f, 0.9f);
 
@@ -463,12 +463,12 @@ namespace jalvaNex
                         }
 
 
-                        float hit_type = H.W;
-                        float hit = all_e.get_hit_type(0, hit_type);
+                        float ht = H.W;
+                        float hit_type = all_e.get_hit_type(0, ht);
 
                         // Hit type 999 or a lookup result of 9 gets only a small neutral flash
                         // instead of chips.
-                        if (H.W != 999f && hit != 9)
+                        if (H.W != 999f && hit_type != 9)
                         {
                             for (int j = 0; j < 4; j++)
                             {
@@ -511,14 +511,14 @@ namespace jalvaNex
 
                             for (float j = 0; j < loop; j++)
                             {
-                                float p1sd = ((2f + (float)rnd.NextDouble() * 2f)) * 3.2f;
+                                float flash_scl = ((2f + (float)rnd.NextDouble() * 2f)) * 3.2f;
                                 all_e.light_01.set_obj(pos[i] + sord_pos[i] + sord_col_vect[i] * n,
                                       15f,
                                       new Vector3(0, 0.35f, 0),
                                       roll[i] + new Vector3(0, 0, r),
                                       Vector3.Zero,
-                                      p1sd,
-                                      -p1sd * 0.08f,
+                                      flash_scl,
+                                      -flash_scl * 0.08f,
                                       new Vector4(1f, 0.4f, 0.15f, 0.2f));
                             }
 
@@ -531,14 +531,14 @@ namespace jalvaNex
                             float rr = (float)rnd.NextDouble() * 180;
                             for (float j = 0; j < loop; j++)
                             {
-                                float p1sd = ((1f + (float)rnd.NextDouble() * 1.5f)) * 1.2f;
+                                float flash_scl = ((1f + (float)rnd.NextDouble() * 1.5f)) * 1.2f;
                                 all_e.light_01.set_obj(pos[i] + sord_pos[i] + sord_col_vect[i] * n,
                                       10f,
                                       new Vector3(0, 0.35f, 0),
                                       new Vector3(0, 0, ((360f / loop) * j) + rr),
                                       Vector3.Zero,
-                                      p1sd,
-                                      -p1sd * 0.05f,
+                                      flash_scl,
+                                      -flash_scl * 0.05f,
                                       new Vector4(1f, 0.4f, 0.15f, 0.2f));
                             }
 
@@ -651,29 +651,29 @@ namespace jalvaNex
                             part.Effect.Parameters["View"].SetValue(eye.get_view());
                             part.Effect.Parameters["alfa"].SetValue(1f * alfa);
 
-                            Matrix p1r, p2r;
+                            Matrix world, inv_world;
 
-                            p1r = Matrix.Identity;
-                            p2r = Matrix.Identity;
+                            world = Matrix.Identity;
+                            inv_world = Matrix.Identity;
 
-                            p1r *= Matrix.CreateScale(scale[j] * scl);
-                            p1r *= Matrix.CreateRotationX(MathHelper.ToRadians(roll[j].X));
-                            p1r *= Matrix.CreateRotationY(MathHelper.ToRadians(roll[j].Y));
-                            p1r *= Matrix.CreateRotationZ(MathHelper.ToRadians(roll[j].Z));
+                            world *= Matrix.CreateScale(scale[j] * scl);
+                            world *= Matrix.CreateRotationX(MathHelper.ToRadians(roll[j].X));
+                            world *= Matrix.CreateRotationY(MathHelper.ToRadians(roll[j].Y));
+                            world *= Matrix.CreateRotationZ(MathHelper.ToRadians(roll[j].Z));
 
-                            p1r *= Matrix.CreateRotationX(MathHelper.ToRadians(jiki_roll.X));
-                            p1r *= Matrix.CreateRotationY(MathHelper.ToRadians(jiki_roll.Y));
-                            p1r *= Matrix.CreateRotationZ(MathHelper.ToRadians(jiki_roll.Z));
+                            world *= Matrix.CreateRotationX(MathHelper.ToRadians(jiki_roll.X));
+                            world *= Matrix.CreateRotationY(MathHelper.ToRadians(jiki_roll.Y));
+                            world *= Matrix.CreateRotationZ(MathHelper.ToRadians(jiki_roll.Z));
 
                             // The inverse covers only scale and rotation, because it is taken
                             // before the translation is appended.
-                            p2r = Matrix.Invert(p1r);
+                            inv_world = Matrix.Invert(world);
 
-                            p1r *= Matrix.CreateTranslation(pos[j]);
+                            world *= Matrix.CreateTranslation(pos[j]);
 
-                            part.Effect.Parameters["World"].SetValue(p1r);
+                            part.Effect.Parameters["World"].SetValue(world);
 
-                            set_effect_paramater_Lumber_i(part, p2r);
+                            set_effect_paramater_Lumber_i(part, inv_world);
 
                             part.Effect.CommitChanges();
 

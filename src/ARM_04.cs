@@ -403,9 +403,9 @@ namespace jalvaNex{
 							// Two passes (b = 1, 2), each larger and with a slightly turned angle.
 							for(float b = 1; b < 3; b++ ){
 								r += (float)(((rnd.NextDouble()) - 0.5f)*30);
-								float v3 = (2 + (float)(rnd.NextDouble()*2))*2;
+								float a_scl = (2 + (float)(rnd.NextDouble()*2))*2;
 								//粒子
-								all_e.light_01.set_obj(pos[d] + sord_pos[d] + sord_col_vect[d]*t , 15 , new Vector3(0 , 0.35f , 0) , roll[d] + new Vector3(0 , 0 , r) , Vector3.Zero , v3 , -v3*0.08f , new Vector4(1f , 0.2f ,0.2f , 0.8f));
+								all_e.light_01.set_obj(pos[d] + sord_pos[d] + sord_col_vect[d]*t , 15 , new Vector3(0 , 0.35f , 0) , roll[d] + new Vector3(0 , 0 , r) , Vector3.Zero , a_scl , -a_scl*0.08f , new Vector4(1f , 0.2f ,0.2f , 0.8f));
 								
 								//フラッシュ
 								all_e.bom_ef_3.set_obj(pos[d] + sord_pos[d] + sord_col_vect[d]*t , 10*(b+1) , 1.5f*(b+1) , -0.4f , new Vector4(1f , 0.2f , 0.2f , 0.8f));
@@ -516,14 +516,14 @@ namespace jalvaNex{
 							
 							
 							//2011.11.23：よくわからないが、Lumberの材質がハイライトすると、一部の関数と処理の並列化がおかしくなるので、とりあえず対策
-							int einum = 1;
+							int pass_no = 1;
 							// Pass 0 is used for strongly emissive parts and pass 1 otherwise.
 							if(part.Effect.Parameters["EmissiveColor"].GetValueVector4().Length() > 1){
-								einum = 0;
+								pass_no = 0;
 							}
 							
 							part.Effect.Begin();
-							part.Effect.CurrentTechnique.Passes[einum].Begin();
+							part.Effect.CurrentTechnique.Passes[pass_no].Begin();
 							
 							base.GraphicsDevice.Vertices[0].SetSource(mesh.VertexBuffer , part.StreamOffset , part.VertexStride);
 							base.GraphicsDevice.VertexDeclaration = part.VertexDeclaration;
@@ -570,7 +570,7 @@ namespace jalvaNex{
 							
 							
 							// Must be closed in reverse order of the Begin calls above.
-							part.Effect.CurrentTechnique.Passes[einum].End();
+							part.Effect.CurrentTechnique.Passes[pass_no].End();
 							part.Effect.End();
 						}
 						

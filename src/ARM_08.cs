@@ -121,7 +121,7 @@ namespace jalvaNex
             for (int i = 0; i < MAX; i++)
             {
                 // Side sign: arm 0 gives +1 and arm 1 gives -1, mirroring offsets and angles.
-                float sin = ((float)-i) * 2 + 1;
+                float sign = ((float)-i) * 2 + 1;
 
                 //　次回のパーティクル作成時間
                 timer[i]++;
@@ -152,9 +152,9 @@ namespace jalvaNex
 
                         // Eases the arm's roll toward 0, keeping 70% of the remaining angle each
                         // call.
-                        arm_set_roll[i] -= new Vector3(0, 0, 0 * sin);
+                        arm_set_roll[i] -= new Vector3(0, 0, 0 * sign);
                         arm_set_roll[i] *= 0.7f;
-                        arm_set_roll[i] += new Vector3(0, 0, 0 * sin);
+                        arm_set_roll[i] += new Vector3(0, 0, 0 * sign);
 
                         if (shot_flg > 0)
                         {
@@ -176,7 +176,7 @@ namespace jalvaNex
 
                                 // Muzzle point 4 units out along the arm, tilted 40 degrees
                                 // outward: -40 for arm 0 and +40 for arm 1.
-                                v = Vector3.Transform(v, Matrix.CreateRotationZ(MathHelper.ToRadians(jiki_roll.Z + roll[i].Z - 40 * sin)));
+                                v = Vector3.Transform(v, Matrix.CreateRotationZ(MathHelper.ToRadians(jiki_roll.Z + roll[i].Z - 40 * sign)));
                                 // Nine shots fanned 14 degrees apart, -56 to +56 around the arm's
                                 // heading, each jittered by -10 to 10 degrees because Next's upper
                                 // bound is exclusive.
@@ -215,9 +215,9 @@ namespace jalvaNex
                         // Unselected arms swing toward 330 degrees for arm 0 and -330 for arm 1,
                         // keeping 92% of the gap each call, so they settle more slowly than
                         // selected ones.
-                        arm_set_roll[i] -= new Vector3(0, 0, 330 * sin);
+                        arm_set_roll[i] -= new Vector3(0, 0, 330 * sign);
                         arm_set_roll[i] *= 0.92f;
-                        arm_set_roll[i] += new Vector3(0, 0, 330 * sin);
+                        arm_set_roll[i] += new Vector3(0, 0, 330 * sign);
 
                         // Eases scale toward 1.2 times the default, keeping 80% of the gap.
                         scale[i] -= scale_def[i] * 1.2f;
@@ -250,12 +250,12 @@ namespace jalvaNex
                 }
 
                 //　移動
-                arm_set_pos[i] = new Vector3( sin + sin * action_timer / 100 * 0.5f ,0 , 0);
+                arm_set_pos[i] = new Vector3( sign + sign * action_timer / 100 * 0.5f ,0 , 0);
                 Vector3 v2 = arm_set_pos[i];
 
-                // X is overwritten here. It shrinks from sin at selected_timer 0 to 0 at 100, so a
-                // selected arm moves in to the ship's center; at 50 it is 0.5 * sin.
-                v2.X = sin * (100 - selected_timer) / 100;
+                // X is overwritten here. It shrinks from sign at selected_timer 0 to 0 at 100, so a
+                // selected arm moves in to the ship's center; at 50 it is 0.5 * sign.
+                v2.X = sign * (100 - selected_timer) / 100;
 
                 // Both turns are about Z, so their order does not change the result.
                 v2 = Vector3.Transform(v2, Matrix.CreateRotationZ(MathHelper.ToRadians(jiki_roll.Z)));
@@ -369,7 +369,7 @@ namespace jalvaNex
                     {
                         // Counts mesh parts within this mesh. Parts from index 2 on get the recoil
                         // offset below.
-                        int ty = 0;
+                        int part_num = 0;
 
                         foreach (ModelMeshPart mp in me.MeshParts)
                         {
@@ -415,7 +415,7 @@ namespace jalvaNex
                             // added.
                             rev_ = Matrix.Invert(world);
 
-                            if (ty < 2)
+                            if (part_num < 2)
                             {
                                 world *= Matrix.CreateTranslation(pos[i]);
                             }
@@ -441,7 +441,7 @@ namespace jalvaNex
 
                             mp.Effect.CurrentTechnique.Passes[ps].End();
                             mp.Effect.End();
-                            ty++;
+                            part_num++;
                         }
                     }
 

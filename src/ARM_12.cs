@@ -506,13 +506,13 @@ namespace jalvaNex
                          p = 0;
                         foreach (ModelMeshPart meshpart in mesh.MeshParts)
                         {
-                            int p2 = 1;
+                            int pass_no = 1;
                             // Parts whose EmissiveColor is longer than 1 use pass 0, others pass
                             // 1. Every part's effect needs that parameter and at least two passes.
-                            if (meshpart.Effect.Parameters["EmissiveColor"].GetValueVector4().Length() > 1) p2 = 0;
+                            if (meshpart.Effect.Parameters["EmissiveColor"].GetValueVector4().Length() > 1) pass_no = 0;
 
                                 meshpart.Effect.Begin();
-                                meshpart.Effect.CurrentTechnique.Passes[p2].Begin();
+                                meshpart.Effect.CurrentTechnique.Passes[pass_no].Begin();
 
                                 this.GraphicsDevice.Vertices[0].SetSource(mesh.VertexBuffer, meshpart.StreamOffset, meshpart.VertexStride);
                                 this.GraphicsDevice.VertexDeclaration = meshpart.VertexDeclaration;
@@ -523,23 +523,23 @@ namespace jalvaNex
                                 meshpart.Effect.Parameters["alfa"].SetValue(1f * alfa);
 
 
-                               Matrix M2=Matrix .Identity ;
-                                Matrix M2_2= Matrix.Identity;
-                                M2 *= Matrix.CreateScale(scale[i] * scl);
+                               Matrix world=Matrix .Identity ;
+                                Matrix inv_world= Matrix.Identity;
+                                world *= Matrix.CreateScale(scale[i] * scl);
 
                                 if (p < 4)
                                 {
-                                    M2 *= Matrix.CreateRotationX(MathHelper.ToRadians(roll[i].X));
-                                    M2 *= Matrix.CreateRotationY(MathHelper.ToRadians(roll[i].Y));
-                                    M2 *= Matrix.CreateRotationZ(MathHelper.ToRadians(roll[i].Z));
+                                    world *= Matrix.CreateRotationX(MathHelper.ToRadians(roll[i].X));
+                                    world *= Matrix.CreateRotationY(MathHelper.ToRadians(roll[i].Y));
+                                    world *= Matrix.CreateRotationZ(MathHelper.ToRadians(roll[i].Z));
                                 }
-                                M2 *= Matrix.CreateRotationX(MathHelper.ToRadians(jiki_roll.X));
-                                M2 *= Matrix.CreateRotationY(MathHelper.ToRadians(jiki_roll.Y));
-                                M2 *= Matrix.CreateRotationZ(MathHelper.ToRadians(jiki_roll.Z));
+                                world *= Matrix.CreateRotationX(MathHelper.ToRadians(jiki_roll.X));
+                                world *= Matrix.CreateRotationY(MathHelper.ToRadians(jiki_roll.Y));
+                                world *= Matrix.CreateRotationZ(MathHelper.ToRadians(jiki_roll.Z));
 
-                                // Inverted before the translation is added, so M2_2 undoes only
+                                // Inverted before the translation is added, so inv_world undoes only
                                 // scale and rotation.
-                                M2_2 = Matrix.Invert(M2);
+                                inv_world = Matrix.Invert(world);
 
                                 if (p < 2)
                                 {
@@ -548,19 +548,19 @@ namespace jalvaNex
                                     // the arm offset.
                                     top_offset = Vector3.Transform(top_offset, Matrix.CreateRotationZ(MathHelper.ToRadians(jiki_roll.Z)));
                                     top_offset = Vector3.Transform(top_offset, Matrix.CreateRotationZ(MathHelper.ToRadians(roll[i].Z)));
-                                    M2 *= Matrix.CreateTranslation(pos [i]+ top_offset );
+                                    world *= Matrix.CreateTranslation(pos [i]+ top_offset );
                                 }
                                 else if (p < 4)
                                 {
-                                    M2 *= Matrix.CreateTranslation(pos[i]);
+                                    world *= Matrix.CreateTranslation(pos[i]);
                                 }
                                 else
                                 {
-                                    M2 *= Matrix.CreateTranslation(jiki_pos);
+                                    world *= Matrix.CreateTranslation(jiki_pos);
                                 }
 
-                                meshpart.Effect.Parameters["World"].SetValue(M2);
-                                set_effect_paramater_Lumber_i(meshpart, M2_2);
+                                meshpart.Effect.Parameters["World"].SetValue(world);
+                                set_effect_paramater_Lumber_i(meshpart, inv_world);
 
                                 // Parameters set after the pass has begun only reach the device
                                 // through CommitChanges, so it must come before the draw call.
@@ -569,7 +569,7 @@ namespace jalvaNex
 
                                 this.GraphicsDevice.DrawIndexedPrimitives(PrimitiveType.TriangleList, meshpart.BaseVertex, 0, meshpart.NumVertices, meshpart.StartIndex, meshpart.PrimitiveCount);
 
-                                meshpart.Effect.CurrentTechnique.Passes[p2].End();
+                                meshpart.Effect.CurrentTechnique.Passes[pass_no].End();
                                 meshpart.Effect.End();
                            p++;
                         }

@@ -120,14 +120,14 @@ namespace jalvaNex
 			col.W = 0.8f;
 			for (int q0 = 0; q0 < 2; q0++)
 			{
-				float data_2 = 180.0f + ((float)(rnd.NextDouble() - 0.5f) * 120.0f);
+				float spark_roll = 180.0f + ((float)(rnd.NextDouble() - 0.5f) * 120.0f);
 				chip.set_obj(gameObjects[i].Position,
 						1,
 						15 + rnd.Next(0, 15),
 						1.50f + (float)rnd.NextDouble(),
 						-0.01f,
 						new Vector3(0.0f, 0.35f + (float)rnd.NextDouble() * 0.3f, 0.0f),
-						new Vector4(0.0f, 0.0f, data_2, 0.0f),
+						new Vector4(0.0f, 0.0f, spark_roll, 0.0f),
 						col);
 			}
 		}

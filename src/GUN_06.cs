@@ -156,9 +156,9 @@ namespace jalvaNex
                                     {
                                         // A ring spawns every other frame at 3 units along the
                                         // gun's local up, turned by the ship's Z roll.
-                                        Vector3 def = new Vector3(0, 3, 0);
-                                        def = Vector3.Transform(def, Matrix.CreateRotationZ(MathHelper.ToRadians(jiki_roll.Z)));
-                                        ring_ef.set_obj(pos[c] + def, 15,
+                                        Vector3 ring_ofs = new Vector3(0, 3, 0);
+                                        ring_ofs = Vector3.Transform(ring_ofs, Matrix.CreateRotationZ(MathHelper.ToRadians(jiki_roll.Z)));
+                                        ring_ef.set_obj(pos[c] + ring_ofs, 15,
                                             Vector3.Zero, jiki_roll + new Vector3(0, 0, 0), new Vector3(0, rnd.Next(-5, 6), 0),
                                             4, 0.1f,
                                             new Vector4(1.0f, 0.2f, 0.05f, 1)
@@ -341,7 +341,7 @@ namespace jalvaNex
 
                         // Counts the parts within one mesh so that only the first two get the
                         // barrel spin.
-                        int intensity = 0;
+                        int part_num = 0;
                         foreach (ModelMeshPart meshPart in mesh.MeshParts)
                         {
                             //発光の強さを切り替える
@@ -374,43 +374,43 @@ namespace jalvaNex
 
                             //World行列をセットする。
                             //ワールド変換の合成   //逆変換
-                            Matrix inno, u;
-                            inno = Matrix.Identity;
-                            u = Matrix.Identity;
+                            Matrix world, inv_world;
+                            world = Matrix.Identity;
+                            inv_world = Matrix.Identity;
 
 
                             //大きさ変換の合成
-                            inno *= Matrix.CreateScale(scale[c]);
+                            world *= Matrix.CreateScale(scale[c]);
 
                             // Only the first two parts of each mesh spin with gat_roll and tilt
                             // with roll X.
-                            if (intensity < 2)
+                            if (part_num < 2)
                             {
-                                inno *= Matrix.CreateRotationY(MathHelper.ToRadians(gat_roll));
-                                inno *= Matrix.CreateRotationX(MathHelper.ToRadians(roll[c].X));
+                                world *= Matrix.CreateRotationY(MathHelper.ToRadians(gat_roll));
+                                world *= Matrix.CreateRotationX(MathHelper.ToRadians(roll[c].X));
                             }
                             //回転
-                            inno *= Matrix.CreateRotationY(MathHelper.ToRadians(roll[c].Y));
-                            inno *= Matrix.CreateRotationZ(MathHelper.ToRadians(roll[c].Z));
+                            world *= Matrix.CreateRotationY(MathHelper.ToRadians(roll[c].Y));
+                            world *= Matrix.CreateRotationZ(MathHelper.ToRadians(roll[c].Z));
 
                             //回転
-                            inno *= Matrix.CreateRotationX(MathHelper.ToRadians(jiki_roll.X));
-                            inno *= Matrix.CreateRotationY(MathHelper.ToRadians(jiki_roll.Y));
-                            inno *= Matrix.CreateRotationZ(MathHelper.ToRadians(jiki_roll.Z));
+                            world *= Matrix.CreateRotationX(MathHelper.ToRadians(jiki_roll.X));
+                            world *= Matrix.CreateRotationY(MathHelper.ToRadians(jiki_roll.Y));
+                            world *= Matrix.CreateRotationZ(MathHelper.ToRadians(jiki_roll.Z));
 
-                            // The inverse is taken before the translation, so u undoes scale and
+                            // The inverse is taken before the translation, so inv_world undoes scale and
                             // rotation only.
-                            u = Matrix.Invert(inno);//逆変換
+                            inv_world = Matrix.Invert(world);//逆変換
 
 
                             //平行にセット
-                            inno *= Matrix.CreateTranslation(pos[c]);
+                            world *= Matrix.CreateTranslation(pos[c]);
 
 
                             //行列
-                            meshPart.Effect.Parameters["World"].SetValue(inno);
+                            meshPart.Effect.Parameters["World"].SetValue(world);
 
-                            set_effect_paramater_Lumber_i(meshPart, u);
+                            set_effect_paramater_Lumber_i(meshPart, inv_world);
 
                             // Parameters are set after Begin, so they must be committed before
                             // drawing.
@@ -428,7 +428,7 @@ namespace jalvaNex
 
 
 
-                            intensity++;
+                            part_num++;
                         }
                     }
                 }

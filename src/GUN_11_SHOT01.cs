@@ -110,12 +110,12 @@ namespace jalvaNex
                     // [0, 180).
                     float s = (float)rnd.NextDouble()*180f;
                     for (float i = 0; i < m; i++){
-                        // (0.5 + [0, 6)) * 0.4 gives a speed from 0.2 up to 2.6. The second value
+                        // (0.5 + [0, 6)) * 0.4 gives a scale from 0.2 up to 2.6. The second value
                         // passed is minus a tenth of it.
-                        float speed = (0.5f + (float)rnd.NextDouble() * 6f)*0.4f;
+                        float scl = (0.5f + (float)rnd.NextDouble() * 6f)*0.4f;
                         all_e.light_01.set_obj(gameObjects[gameObjectCount-1].Position, 3f,
                             new Vector3(0, 0, 0), new Vector3(0, 0, 360 / m * i+s), Vector3.Zero, 
-                            speed,-speed*0.1f,new Vector4(0.4f,0.4f,0.6f,0.4f));
+                            scl,-scl*0.1f,new Vector4(0.4f,0.4f,0.6f,0.4f));
                     }
                     all_e.bom_ef_2.set_obj_3(gameObjects[gameObjectCount - 1].Position,1,0.3f,1.5f,-0.1f,
                         new Vector4(0.6f, 0.8f, 1f, 0.5f));

@@ -227,11 +227,11 @@ namespace jalvaNex
                         // Pass 1 by default. Emissive always has W = 1, so (0,0,0,1) has length
                         // exactly 1 and keeps pass 1, while any non-zero RGB goes above 1 and
                         // selects pass 0.
-                        int setTechnique = 1;
-                        if (part.Effect.Parameters["EmissiveColor"].GetValueVector4().Length() > 1) setTechnique = 0;
+                        int pass_no = 1;
+                        if (part.Effect.Parameters["EmissiveColor"].GetValueVector4().Length() > 1) pass_no = 0;
 
                         part.Effect.Begin();
-                        part.Effect.CurrentTechnique.Passes[setTechnique].Begin();
+                        part.Effect.CurrentTechnique.Passes[pass_no].Begin();
                         GraphicsDevice.Vertices[0].SetSource(mesh.VertexBuffer, part.StreamOffset, part.VertexStride);
                         GraphicsDevice.VertexDeclaration = part.VertexDeclaration;
                         GraphicsDevice.Indices = mesh.IndexBuffer;
@@ -266,7 +266,7 @@ namespace jalvaNex
 
                             }
                         }
-                        part.Effect.CurrentTechnique.Passes[setTechnique].End();
+                        part.Effect.CurrentTechnique.Passes[pass_no].End();
                         part.Effect.End();
                     }
                 }

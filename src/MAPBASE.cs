@@ -231,9 +231,9 @@ namespace jalvaNex
                 if (gameObjectCount < targetObjectCount)
                 {
 
-                    Vector3 Pos=Vector3.Zero;
+                    Vector3 move_vec=Vector3.Zero;
                     gameObjects[gameObjectCount++].set_obj(
-                         P, 1000, S, 0,Pos,R,RS,col);
+                         P, 1000, S, 0,move_vec,R,RS,col);
                 }
 
             }
@@ -291,9 +291,9 @@ namespace jalvaNex
                 {
                     // This is a batch size, not an index. With 25 objects and MaxInstances 10 the
                     // batches are 10, 10 and 5.
-                    int batchEndIndex = Math.Min(gameObjectCount - batchStartIndex, part.MaxInstances);
+                    int batchSize = Math.Min(gameObjectCount - batchStartIndex, part.MaxInstances);
                     
-                    for (int i = 0; i < batchEndIndex; i++)
+                    for (int i = 0; i < batchSize; i++)
                     {
                         instanceParam0[i].X = gameObjects[batchStartIndex].Position.X;
                         instanceParam0[i].Y = gameObjects[batchStartIndex].Position.Y;
@@ -313,14 +313,14 @@ namespace jalvaNex
                         batchStartIndex++;
                     }
 
-                    // The whole arrays are uploaded. Stale entries past batchEndIndex are not
+                    // The whole arrays are uploaded. Stale entries past batchSize are not
                     // drawn.
                     effect.Parameters["ShaderInstanceParams0"].SetValue(instanceParam0);
                     effect.Parameters["ShaderInstanceParams1"].SetValue(instanceParam1);
                     effect.Parameters["ShaderInstanceParams2"].SetValue(instanceParam2);
                     
                     effect.CommitChanges();
-                    part.Draw(batchEndIndex);
+                    part.Draw(batchSize);
                 }
                 part.End_tec(tec_num);
 

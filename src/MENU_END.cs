@@ -93,26 +93,26 @@ namespace jalvaNex
 
         public override void Draw(GameTime gameTime)
         {
-            float tmp = 0;
-            float tmp2 = 0;
+            float fade_in = 0;
+            float bg_alfa = 0;
             float alfa = 0;
 
             // GO_TEX fades in over the first 260 steps of timer_3 and fades out over the first 120
             // steps of timer_2, while end_bg fades in at the same rate. For example, timer_2 = 60
             // gives alfa 1 - 0.5 = 0.5. Under additive blending, the alpha scales how much each
             // layer adds.
-            tmp = timer_3 / 260;
-            if (tmp > 1)
+            fade_in = timer_3 / 260;
+            if (fade_in > 1)
             {
-                tmp = 1;
+                fade_in = 1;
             }
-            tmp2 = timer_2 / 120;
-            if (tmp2 > 1)
+            bg_alfa = timer_2 / 120;
+            if (bg_alfa > 1)
             {
-                tmp2 = 1;
+                bg_alfa = 1;
             }
 
-            alfa = tmp - tmp2;
+            alfa = fade_in - bg_alfa;
 
             sprite.Begin(SpriteBlendMode.Additive);
                 sprite.Draw(tex, new Vector2(0, 0), new Rectangle(0, 0, 640, 480), new Color(new Vector4(0.8f, 1, 1, 1)), 0, Vector2.Zero, 1, SpriteEffects.None, 0.5f);
@@ -128,12 +128,12 @@ namespace jalvaNex
             {
                 op_bg_1_scroll_timer = 0;
             }
-            sprite.Draw(end_bg, new Vector2(0, 0), new Rectangle(0, 0, 640, 480), new Color(new Vector4(1, 1, 1, tmp2)), 0, Vector2.Zero, 1, SpriteEffects.None, 0.5f);
+            sprite.Draw(end_bg, new Vector2(0, 0), new Rectangle(0, 0, 640, 480), new Color(new Vector4(1, 1, 1, bg_alfa)), 0, Vector2.Zero, 1, SpriteEffects.None, 0.5f);
             // Two copies tile the screen. At offset 100 the first covers y 100..480 using a
             // 380-pixel source strip, and the second covers y -380..100, so the scroll shows no
             // gap.
-            sprite.Draw(end_bg, new Vector2(0, op_bg_1_scroll_timer), new Rectangle(0, 0, 640, (int)(480 - op_bg_1_scroll_timer)), new Color(new Vector4(255, 255, 255, 0.25f * tmp2)), 0, Vector2.Zero, 1, SpriteEffects.None, 0.1f);
-            sprite.Draw(end_bg, new Vector2(0, -480 + op_bg_1_scroll_timer), new Rectangle(0, 0, 640, 480), new Color(new Vector4(255, 255, 255, 0.25f * tmp2)), 0, Vector2.Zero, 1, SpriteEffects.None, 0.1f);
+            sprite.Draw(end_bg, new Vector2(0, op_bg_1_scroll_timer), new Rectangle(0, 0, 640, (int)(480 - op_bg_1_scroll_timer)), new Color(new Vector4(255, 255, 255, 0.25f * bg_alfa)), 0, Vector2.Zero, 1, SpriteEffects.None, 0.1f);
+            sprite.Draw(end_bg, new Vector2(0, -480 + op_bg_1_scroll_timer), new Rectangle(0, 0, 640, 480), new Color(new Vector4(255, 255, 255, 0.25f * bg_alfa)), 0, Vector2.Zero, 1, SpriteEffects.None, 0.1f);
 
             
 

@@ -218,16 +218,16 @@ namespace jalvaNex
                 key_push[i] = true;
             }
 
-            for (int else_J = 0; else_J < 3; else_J++)
+            for (int slot = 0; slot < 3; slot++)
             {
-                weapon[else_J] = 0;
-                for (int else_I = 0; else_I < W_MAX; else_I++)
+                weapon[slot] = 0;
+                for (int entry = 0; entry < W_MAX; entry++)
                 {
-                    weapon_cost[else_J, else_I] = Vector3.Zero;
-                    weapon_flg[else_J, else_I] = 0;
+                    weapon_cost[slot, entry] = Vector3.Zero;
+                    weapon_flg[slot, entry] = 0;
                     // Each slot owns model ids slot*20 to slot*20+19, so every entry's model is
                     // cleared here.
-                    model.remove_model(else_I + else_J * 20);
+                    model.remove_model(entry + slot * 20);
                 }
 
                 // These are constant but set inside the loop. return_menu and the other set_model
@@ -237,7 +237,7 @@ namespace jalvaNex
                 model_dy = -10;
 
                 // Each slot starts out showing entry 0, which set_weapon_state marks as equipped.
-                model.set_model(else_J * 20, new Vector3(model_x, model_y + model_dy * else_J, 0), Vector3.Zero, Vector3.One);     
+                model.set_model(slot * 20, new Vector3(model_x, model_y + model_dy * slot, 0), Vector3.Zero, Vector3.One);     
 
             }
             //武器の状態を初期化
@@ -261,9 +261,9 @@ namespace jalvaNex
             {
                 key_push[i] = true;
             }
-            for (int else_J = 0; else_J < 3; else_J++)
+            for (int slot = 0; slot < 3; slot++)
             {
-                model.set_model(weapon[else_J] + else_J * 20, new Vector3(model_x, model_y + model_dy * else_J, 0), Vector3.Zero, Vector3.One);     
+                model.set_model(weapon[slot] + slot * 20, new Vector3(model_x, model_y + model_dy * slot, 0), Vector3.Zero, Vector3.One);     
             }
             timer = 0;
             timer_2 = 0;
@@ -590,15 +590,15 @@ namespace jalvaNex
         /// <summary>
         /// ソート
         /// </summary>
-        /// <param name="add_id">カーソル番号</param>
-        public void sort_weapon_cost(int add_id)
+        /// <param name="add">カーソル番号</param>
+        public void sort_weapon_cost(int add)
         {
 
             // The model id depends on weapon[cursor]. The old id must be removed before the index
             // changes and the new one set after.
             model.remove_model(weapon[cursor] + cursor * 20);
 
-            sort_weapon_whith_cost(add_id);
+            sort_weapon_whith_cost(add);
 
             all_e.se.play_se_ex(1);
             model.set_model(weapon[cursor] + cursor * 20, new Vector3(model_x, model_y + model_dy * cursor, 0), Vector3.Zero, Vector3.One);
@@ -609,14 +609,14 @@ namespace jalvaNex
         /// </summary>
         void sort_weapon_whith_cost(int add)
         {
-            // swap holds entry indices that get sorted by price; the entries themselves are not
+            // by_cost holds entry indices that get sorted by price; the entries themselves are not
             // moved.
-            int[] swap = new int[W_MAX];
+            int[] by_cost = new int[W_MAX];
             int i;
             int j, k, t;
             for (i = 0; i < W_MAX; i++)
             {
-                swap[i] = i;
+                by_cost[i] = i;
             }
             //ソート
             for (j = 0; j < W_MAX; j++)
@@ -627,55 +627,55 @@ namespace jalvaNex
                 // 3 reaches 10 if it has appeared.
                 for (k = W_MAX - 1; k > j; k--)
                 {
-                    if (weapon_cost[cursor, swap[k]].X < weapon_cost[cursor, swap[k - 1]].X)
+                    if (weapon_cost[cursor, by_cost[k]].X < weapon_cost[cursor, by_cost[k - 1]].X)
                     {
-                        t = swap[k];
-                        swap[k] = swap[k - 1];
-                        swap[k - 1] = t;
+                        t = by_cost[k];
+                        by_cost[k] = by_cost[k - 1];
+                        by_cost[k - 1] = t;
                     }
                 }
 
             }
-            // temp ends as the shown entry's position in price order.
+            // rank ends as the shown entry's position in price order.
             int now_num = weapon[cursor];
-            int temp = 0;
+            int rank = 0;
             for (i = 0; i < W_MAX; i++)
             {
-                if (swap[i] == now_num)
+                if (by_cost[i] == now_num)
                 {
-                    temp = i;
+                    rank = i;
                 }
             }
 
             do
             {
                 // 左か右にひとつ寄る
-                temp += add;
-                // Stepping past the most expensive entry wraps to swap[0], the cheapest.
-                if (temp >= W_MAX)
+                rank += add;
+                // Stepping past the most expensive entry wraps to by_cost[0], the cheapest.
+                if (rank >= W_MAX)
                 {
-                    weapon[cursor] = swap[0];
+                    weapon[cursor] = by_cost[0];
                     return;
                 }
-                if (temp < 0)
+                if (rank < 0)
                 {
                     // Stepping below the cheapest searches down from the most expensive for an
-                    // entry whose get_weapon_appear is 1. swap[0] is not checked in this loop.
+                    // entry whose get_weapon_appear is 1. by_cost[0] is not checked in this loop.
                     for (i = 1; i < W_MAX; i++)
                     {
-                        if (all_e.get_weapon_appear(cursor, swap[W_MAX - i]) == 1)
+                        if (all_e.get_weapon_appear(cursor, by_cost[W_MAX - i]) == 1)
                         {
-                            weapon[cursor] = swap[W_MAX - i];
+                            weapon[cursor] = by_cost[W_MAX - i];
                             return;
                         }
                     }
                 }
                 //もし出ていないのなら繰り返し
-            } while (all_e.get_weapon_appear(cursor, swap[temp]) != 1);
+            } while (all_e.get_weapon_appear(cursor, by_cost[rank]) != 1);
 
 
             // Reached only after the loop stops on an entry whose get_weapon_appear is 1.
-            weapon[cursor] = swap[temp];
+            weapon[cursor] = by_cost[rank];
 
         }
         /// <summary>
@@ -684,21 +684,21 @@ namespace jalvaNex
         /// </summary>
         public void sort_weapon_cost_now_setter()
         {
-            bool flg_1 = false;
+            bool changed = false;
 
             for (int i = 0; i < 3; i++)
             {
                 
                 if (weapon_flg[i, weapon[i]] != 2)
                 {
-                    flg_1 = true;
+                    changed = true;
                     model.remove_model(weapon[i] + i * 20);
                     sort_weapon_now_setter(i);
                     model.set_model(weapon[i] + i * 20, new Vector3(model_x, model_y + model_dy * i, 0), Vector3.Zero, Vector3.One);
 
                 }
             }
-            if (flg_1 == false)
+            if (changed == false)
             {
                 all_e.se.play_se_ex(1);
             }
@@ -823,7 +823,7 @@ namespace jalvaNex
 	
             if (cursor < 3)
             {
-                float num1 = weapon_cost[cursor, weapon[cursor]].X;
+                float price = weapon_cost[cursor, weapon[cursor]].X;
 
                 float Y, X;
 
@@ -842,10 +842,10 @@ namespace jalvaNex
                 {
                     // The price is printed negated, for example -5000. The minus sign counts in
                     // get_digit, so it also starts at 484.
-                    sprite.DrawString(font, "" + (int)-num1, new Vector2(X - get_digit(-(int)num1) * num_size, Y + 42), Color.Black);
+                    sprite.DrawString(font, "" + (int)-price, new Vector2(X - get_digit(-(int)price) * num_size, Y + 42), Color.Black);
 
                     // Money left after buying; this goes negative when the price is not covered.
-                    sprite.DrawString(font, "" + (int)(all_e.get_cap() - num1), new Vector2(X - get_digit((int)(all_e.get_cap() - num1)) * num_size, Y + 90), Color.Black);
+                    sprite.DrawString(font, "" + (int)(all_e.get_cap() - price), new Vector2(X - get_digit((int)(all_e.get_cap() - price)) * num_size, Y + 90), Color.Black);
                 }
 
                 sprite.End();

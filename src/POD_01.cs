@@ -157,7 +157,7 @@ namespace jalvaNex
                 if (flg[i])
                 {
                     int pass_k;
-                    Matrix worldMatrix, worldMatrix_rot;
+                    Matrix worldMatrix, worldMatrix_inv;
 
                     foreach (ModelMesh mesh in mod[i].Meshes)
                     {
@@ -180,7 +180,7 @@ namespace jalvaNex
                             part.Effect.Parameters["alfa"].SetValue(1f);
 
                             worldMatrix = Matrix.Identity;
-                            worldMatrix_rot = Matrix.Identity;
+                            worldMatrix_inv = Matrix.Identity;
 
                             // Order matters: scale, then the pod's own XYZ roll, then the ship's
                             // XYZ roll, so the pod turns in its own frame first.
@@ -194,11 +194,11 @@ namespace jalvaNex
 
                             // Inverted before the translation is appended, so the lighting gets
                             // the inverse of scale and rotation only.
-                            worldMatrix_rot = Matrix.Invert(worldMatrix);
+                            worldMatrix_inv = Matrix.Invert(worldMatrix);
                             worldMatrix *= Matrix.CreateTranslation(pos[i]);
 
                             part.Effect.Parameters["World"].SetValue(worldMatrix);
-                            set_effect_paramater_Lumber_i(part, worldMatrix_rot);
+                            set_effect_paramater_Lumber_i(part, worldMatrix_inv);
                             part.Effect.CommitChanges();
 
                             base.GraphicsDevice.DrawIndexedPrimitives(PrimitiveType.TriangleList, part.BaseVertex, 0,

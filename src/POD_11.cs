@@ -145,8 +145,8 @@ namespace jalvaNex
                     roll[m] -= new Vector3(0.0f, 0.0f, 0.0f); roll[m] *= 0.8f; roll[m] += new Vector3(0.0f, 0.0f, 0.0f);
                 }
 
-                Vector3 mug = new Vector3(0.0f, 0.0f, 0.0f); mug = Vector3.Transform(mug, Matrix.CreateRotationZ(MathHelper.ToRadians(jiki_roll.Z)));
-                pos[m] = jiki_pos + mug;
+                Vector3 set_pos = new Vector3(0.0f, 0.0f, 0.0f); set_pos = Vector3.Transform(set_pos, Matrix.CreateRotationZ(MathHelper.ToRadians(jiki_roll.Z)));
+                pos[m] = jiki_pos + set_pos;
             }
         }
 

@@ -178,15 +178,15 @@ namespace jalvaNex
         }
         public override float hit_check(Vector3 P, Vector4 H , float D)
         {
-            float flt=0;
+            float damage=0;
             // Only shot01 is hit-tested here; the pod's own hit_size is not used. The result is
             // then scaled by resist X, so 20 with resist 0.5 returns 10.
-            flt += shot01.hit_check(P , H , D);
+            damage += shot01.hit_check(P , H , D);
 
             //シールド的役割
-            flt *= all_e.get_resist().X;
+            damage *= all_e.get_resist().X;
 
-            return flt;
+            return damage;
         }
         
 

@@ -274,16 +274,16 @@ namespace jalvaNex
                         foreach (ModelMeshPart part in mesh.MeshParts)
                         {
                             //エミッシブを使っている場合はエミッシブエフェクト用のパスを使うようにする
-                            int ef = 1;
+                            int pass_no = 1;
                             //エミッシブを使い始めると色が0.4くらい増えるから、それで判定してる
                             if (part.Effect.Parameters["EmissiveColor"].GetValueVector4().Length() > 1)
-                            { ef = 0; }
+                            { pass_no = 0; }
 
                             // エフェクトの設定と描画開始
                             part.Effect.Begin();
                             // Pass 0 is used for emissive parts and pass 1 otherwise, so every
                             // technique needs at least two passes.
-                            part.Effect.CurrentTechnique.Passes[ef].Begin();
+                            part.Effect.CurrentTechnique.Passes[pass_no].Begin();
 
                             // モデルの描画に必要な頂点バッファ、インデックスバッファ、
                             // 頂点宣言などを描画デバイスへ設定する
@@ -418,7 +418,7 @@ namespace jalvaNex
                             }
 
                             // エフェクトの描画終了
-                            part.Effect.CurrentTechnique.Passes[ef].End();
+                            part.Effect.CurrentTechnique.Passes[pass_no].End();
                             part.Effect.End();
 
                             i++;

@@ -183,18 +183,18 @@ namespace jalvaNex
             }
 
             stage_timer++;
-            // tIme is a running cursor: each segment starts where the last one ended, so changing
+            // seg_time is a running cursor: each segment starts where the last one ended, so changing
             // one length shifts every later event. Most hard-mode adjustments subtract from it and
             // pull later events earlier.
-            int tIme = 0;
+            int seg_time = 0;
 
-            int timE = 0;
+            int gap = 0;
 
 
-            tIme = 360;
+            seg_time = 360;
 
-            // Fires at stage_timer 20 (tIme 360 - 340).
-            if (stage_timer == tIme - 340)
+            // Fires at stage_timer 20 (seg_time 360 - 340).
+            if (stage_timer == seg_time - 340)
             {
                 map.set_target_eye_pos(new Vector3(0, -40, 50), 0.98f);//カメラ位置
                 map.set_target_eye_point(new Vector3(40, 0, 0), 0.98f);//カメラ目標
@@ -205,7 +205,7 @@ namespace jalvaNex
                 music_flg = 1;
             }
 
-            if (stage_timer == tIme - 30)
+            if (stage_timer == seg_time - 30)
             {
                 all_e.st_tex.set_text_flg(2, 170,
                     new Vector3(180, 140, 0),
@@ -215,7 +215,7 @@ namespace jalvaNex
                     new Vector4(0, 0, 400, 100));
             }
 
-            if (stage_timer == tIme)
+            if (stage_timer == seg_time)
             {
                 all_e.st_tex.set_text_flg(2, 140,
                     new Vector3(350, 380, 0),
@@ -225,7 +225,7 @@ namespace jalvaNex
                     new Vector4(0, 200, 600, 200));
             }
 
-            if (stage_timer == tIme + 135)
+            if (stage_timer == seg_time + 135)
             {
                 all_e.se.play_se_voice(1);
 
@@ -237,25 +237,25 @@ namespace jalvaNex
                     new Vector4(0, 100, 400, 100));
             }
 
-            tIme += 285;
+            seg_time += 285;
 
-            if (stage_timer == tIme)
+            if (stage_timer == seg_time)
             {
                 map.set_target_eye_pos(new Vector3(0, -40, 0), 0.96f);//カメラ位置
                 map.set_target_eye_point(new Vector3(10, 0, 0), 0.96f);//カメラ目標
             }
 
-            tIme += 60;
+            seg_time += 60;
 
-            timE = 26;
+            gap = 26;
 
-            // tIme is 705 here, so the window is 705 to 939. Offsets 0, 26, ..., 234 give ten
+            // seg_time is 705 here, so the window is 705 to 939. Offsets 0, 26, ..., 234 give ten
             // spawns whose argument is 40, 38, ..., 22. Integer division keeps the steps whole.
-            if ((stage_timer >= tIme) && (stage_timer <= tIme + timE * 9))
+            if ((stage_timer >= seg_time) && (stage_timer <= seg_time + gap * 9))
             {
-                if ((stage_timer - tIme) % timE == 0)
+                if ((stage_timer - seg_time) % gap == 0)
                 {
-                        e_03.set_obj(new Vector3(-10, eyes.get_sand_box(2, 1), -30),40 - (stage_timer - tIme) / timE * 2,Vector3.Zero);
+                        e_03.set_obj(new Vector3(-10, eyes.get_sand_box(2, 1), -30),40 - (stage_timer - seg_time) / gap * 2,Vector3.Zero);
                 }
 
                 if (all_e.get_hard() == 1f)
@@ -263,89 +263,89 @@ namespace jalvaNex
 											// Hard mode adds a spawn halfway between, at offsets
 											// 13, 39, and so on. The int remainder is compared
 											// with the float 13.0.
-											if ((stage_timer - tIme) % timE == timE * 0.5f)
+											if ((stage_timer - seg_time) % gap == gap * 0.5f)
 											{
-													e_03.set_obj(new Vector3(-18, eyes.get_sand_box(2, 1), -30),40 - (stage_timer - tIme) / timE * 2,Vector3.Zero);
+													e_03.set_obj(new Vector3(-18, eyes.get_sand_box(2, 1), -30),40 - (stage_timer - seg_time) / gap * 2,Vector3.Zero);
 											}
                 }
             }
 
-            tIme += timE * 9 + 60;
+            seg_time += gap * 9 + 60;
 
-            timE = 26;
+            gap = 26;
 
             // Mirror of the previous wave on the right: nine spawns whose argument is -40, -38,
             // ..., -24.
-            if ((stage_timer >= tIme) && (stage_timer <= tIme + timE * 8))
+            if ((stage_timer >= seg_time) && (stage_timer <= seg_time + gap * 8))
             {
-                if ((stage_timer - tIme) % timE == 0)
+                if ((stage_timer - seg_time) % gap == 0)
                 {
-													e_03.set_obj(new Vector3(10, eyes.get_sand_box(2, 1), -30),-40 + (stage_timer - tIme) / timE * 2,Vector3.Zero);
+													e_03.set_obj(new Vector3(10, eyes.get_sand_box(2, 1), -30),-40 + (stage_timer - seg_time) / gap * 2,Vector3.Zero);
                 }
 
                 if (all_e.get_hard() == 1f)
                 {
-											if ((stage_timer - tIme) % timE == timE * 0.5f)
+											if ((stage_timer - seg_time) % gap == gap * 0.5f)
 											{
-													e_03.set_obj(new Vector3(18, eyes.get_sand_box(2, 1), -30),-40 + (stage_timer - tIme) / timE * 2,Vector3.Zero);
+													e_03.set_obj(new Vector3(18, eyes.get_sand_box(2, 1), -30),-40 + (stage_timer - seg_time) / gap * 2,Vector3.Zero);
 											}
                 }
             }
 
-            tIme += timE * 8 + 180;
+            seg_time += gap * 8 + 180;
 
             if (all_e.get_hard() == 1f)
             {
-                tIme -= 120;
+                seg_time -= 120;
             }
 
-            if (stage_timer == tIme)
+            if (stage_timer == seg_time)
             {
                 map.set_target_eye_pos(new Vector3(0, -50, 0), 0.98f);//カメラ位置
                 map.set_target_eye_point(new Vector3(70, 0, 0), 0.98f);//カメラ目標
             }
 
-            tIme += 60;
+            seg_time += 60;
 
-            timE = 30;
+            gap = 30;
 
-            if ((stage_timer >= tIme) && (stage_timer <= tIme + timE * 7))
+            if ((stage_timer >= seg_time) && (stage_timer <= seg_time + gap * 7))
             {
-                if ((stage_timer - tIme) % timE == 0)
+                if ((stage_timer - seg_time) % gap == 0)
                 {
-                    e_03.set_obj(new Vector3(0, eyes.get_sand_box(2, 1), 0), (40 - (stage_timer - tIme) / timE), Vector3.Zero);
-                    e_03.set_obj(new Vector3(0, eyes.get_sand_box(2, 1), 0), (-40 + (stage_timer - tIme) / timE), Vector3.Zero);
+                    e_03.set_obj(new Vector3(0, eyes.get_sand_box(2, 1), 0), (40 - (stage_timer - seg_time) / gap), Vector3.Zero);
+                    e_03.set_obj(new Vector3(0, eyes.get_sand_box(2, 1), 0), (-40 + (stage_timer - seg_time) / gap), Vector3.Zero);
                 }
             }
 
-            tIme += timE * 7 + 240;
+            seg_time += gap * 7 + 240;
 
-            if (stage_timer == tIme)
+            if (stage_timer == seg_time)
             {
                 map.set_target_eye_pos(new Vector3(0, -50, -45), 0.975f);//カメラ位置
                 map.set_target_eye_point(new Vector3(120, 0, 0), 0.99f);//カメラ目標
             }
 
-            tIme += 60;
+            seg_time += 60;
 
-            timE = 30;
+            gap = 30;
 
-            if ((stage_timer >= tIme) && (stage_timer <= tIme + timE * 2))
+            if ((stage_timer >= seg_time) && (stage_timer <= seg_time + gap * 2))
             {
                 float tau = 0;
 
-                if ((stage_timer - tIme) % timE == 0)
+                if ((stage_timer - seg_time) % gap == 0)
                 {
                     // Nothing spawns at offset 0. Offset 30 sends one shot straight up. Offset 60
                     // sends two, at -60 and +60 degrees, with X stretched 1.5 times.
-                    if ((stage_timer - tIme) / timE == 1)
+                    if ((stage_timer - seg_time) / gap == 1)
                     {
                         Vector3 vec = new Vector3(0, 12 * eyes.get_eye_space(), 0);
 
                         e_01.set_obj_TP(new Vector3(0, -eyes.get_sand_box(2, 1), 0), vec, 1, 180);
                     }
 
-                    if ((stage_timer - tIme) / timE == 2)
+                    if ((stage_timer - seg_time) / gap == 2)
                     {
                         tau = 120;
 
@@ -361,21 +361,21 @@ namespace jalvaNex
                 }
             }
 
-            tIme += timE * 2 + 300;
+            seg_time += gap * 2 + 300;
 
             if (all_e.get_hard()==1f)
             {
-                tIme -= 120;
+                seg_time -= 120;
             }
 
-            timE = 30;
+            gap = 30;
 
             //赤弾幕攻撃
-            timE = 30;
+            gap = 30;
 
             // Only offset 30 passes every test, so this fan of five, -90 to 90 degrees in steps of
             // 45, fires once.
-            if ((stage_timer >= tIme) && (stage_timer <= tIme + timE * 2) && (stage_timer - tIme) % timE == 0 && (stage_timer - tIme) / timE == 1)
+            if ((stage_timer >= seg_time) && (stage_timer <= seg_time + gap * 2) && (stage_timer - seg_time) % gap == 0 && (stage_timer - seg_time) / gap == 1)
             {
                 for (int i = -2; i < 3; i++)
                 {
@@ -387,33 +387,33 @@ namespace jalvaNex
                 }
             }
 
-            tIme += timE * 2 + 240;
+            seg_time += gap * 2 + 240;
 
             if (all_e.get_hard()==1f)
             {
-                tIme -= 120;
+                seg_time -= 120;
             }
 
-            if (stage_timer == tIme)
+            if (stage_timer == seg_time)
             {
                 map.set_target_eye_pos(new Vector3(-25, -50, -40), 0.98f);//カメラ位置
                 map.set_target_eye_point(new Vector3(120, -30, 0), 0.98f);//カメラ目標
             }
 
-            tIme += 60;
+            seg_time += 60;
 
-            timE = 30;
+            gap = 30;
 
-            if ((stage_timer >= tIme) && (stage_timer <= tIme + timE * 2))
+            if ((stage_timer >= seg_time) && (stage_timer <= seg_time + gap * 2))
             {
-                if ((stage_timer - tIme) % timE == 0)
+                if ((stage_timer - seg_time) % gap == 0)
                 {
                     for (int i = -1; i < 2; i += 2)
                     {
-                        float k = (stage_timer - tIme) / timE;
+                        float k = (stage_timer - seg_time) / gap;
                         // Offsets 0, 30 and 60 give k = 0, 1, 2, which make pairs at X ±10, ±20,
                         // ±30 and Y 25, 15, 5.
-                        Vector3 vec = new Vector3(10 * (i * (((stage_timer - tIme) / timE) +1)), 25-(k*10),  0);
+                        Vector3 vec = new Vector3(10 * (i * (((stage_timer - seg_time) / gap) +1)), 25-(k*10),  0);
 
                         e_01.set_obj_TP(new Vector3(0, -eyes.get_sand_box(2, 1), 0), vec,1, 180 - 45 * i);
                     }
@@ -422,29 +422,29 @@ namespace jalvaNex
 
 
 
-            tIme += timE * 2 + 250;
+            seg_time += gap * 2 + 250;
 
-            timE = 30;
+            gap = 30;
 
-            if ((stage_timer >= tIme) && (stage_timer <= tIme + timE * 3) && (stage_timer - tIme) % timE == 0)
+            if ((stage_timer >= seg_time) && (stage_timer <= seg_time + gap * 3) && (stage_timer - seg_time) % gap == 0)
             {
-                e_03.set_obj(new Vector3(0, eyes.get_sand_box(2, 1), 0), (40 - (stage_timer - tIme) / timE), Vector3.Zero);
+                e_03.set_obj(new Vector3(0, eyes.get_sand_box(2, 1), 0), (40 - (stage_timer - seg_time) / gap), Vector3.Zero);
 
-                e_03.set_obj(new Vector3(0, eyes.get_sand_box(2, 1), 0), (-40 + (stage_timer - tIme) / timE), Vector3.Zero);
+                e_03.set_obj(new Vector3(0, eyes.get_sand_box(2, 1), 0), (-40 + (stage_timer - seg_time) / gap), Vector3.Zero);
             }
 
 
 
-            tIme += timE * 3 + 180;
+            seg_time += gap * 3 + 180;
 
-            timE = 30;
+            gap = 30;
 
-            if ((stage_timer >= tIme) && (stage_timer <= tIme + timE * 2) && (stage_timer - tIme) % timE == 0)
+            if ((stage_timer >= seg_time) && (stage_timer <= seg_time + gap * 2) && (stage_timer - seg_time) % gap == 0)
             {
                 for (int i = -1; i < 2; i += 2)
                 {
-                    float k = (stage_timer - tIme) / timE;
-                    Vector3 vec = new Vector3(10 * (i * (((stage_timer - tIme) / timE) + 1)), -20+(k*10), 0);
+                    float k = (stage_timer - seg_time) / gap;
+                    Vector3 vec = new Vector3(10 * (i * (((stage_timer - seg_time) / gap) + 1)), -20+(k*10), 0);
 
                     e_01.set_obj_TP(new Vector3(0, -eyes.get_sand_box(2, 1), 0), vec,1, 180 - 135 * i);
                 }
@@ -452,70 +452,70 @@ namespace jalvaNex
 
 
 
-            tIme += timE * 2 + 180;
+            seg_time += gap * 2 + 180;
 
-            timE = 30;
+            gap = 30;
 
-            if ((stage_timer >= tIme) && (stage_timer <= tIme + timE * 3) && (stage_timer - tIme) % timE == 0)
+            if ((stage_timer >= seg_time) && (stage_timer <= seg_time + gap * 3) && (stage_timer - seg_time) % gap == 0)
             {
-                e_03.set_obj(new Vector3(0, eyes.get_sand_box(2, 1), 0), (40 - (stage_timer - tIme) / timE), Vector3.Zero);
+                e_03.set_obj(new Vector3(0, eyes.get_sand_box(2, 1), 0), (40 - (stage_timer - seg_time) / gap), Vector3.Zero);
 
-                e_03.set_obj(new Vector3(0, eyes.get_sand_box(2, 1), 0), (-40 + (stage_timer - tIme) / timE), Vector3.Zero);
+                e_03.set_obj(new Vector3(0, eyes.get_sand_box(2, 1), 0), (-40 + (stage_timer - seg_time) / gap), Vector3.Zero);
             }
 
 
-            tIme += timE * 3 + 240;
+            seg_time += gap * 3 + 240;
 
-            if (stage_timer == tIme-60)
+            if (stage_timer == seg_time-60)
             {
                 map.set_target_eye_pos(new Vector3(30, -40, 20), 0.99f);//カメラ位置
                 map.set_target_eye_point(new Vector3(30, 0, 0), 0.99f);//カメラ目標
             }
 
-            tIme += 120;
+            seg_time += 120;
 
-            if (stage_timer == tIme)
+            if (stage_timer == seg_time)
             {
                 map.set_target_eye_pos(new Vector3(0, -50, -20), 0.98f);//カメラ位置
                 map.set_target_eye_point(new Vector3(45, 0, 0), 0.98f);//カメラ目標
             }
 
-            tIme += 120;
+            seg_time += 120;
 
             //回転攻撃
             if (all_e.get_hard() == 1f)
             {
-                timE = 60;
+                gap = 60;
 
                 // Hard only. Spawns come every 10 frames from offset 30 to 180, alternating 0.85
                 // and 0.75 heights. The argument steps 95, 94, 93, 92 as integer division passes
                 // each multiple of 60.
-                if (stage_timer >= tIme+30 && stage_timer <= tIme + timE * 3)
+                if (stage_timer >= seg_time+30 && stage_timer <= seg_time + gap * 3)
                 {
-                    if ((stage_timer - tIme) % 20 == 0)
+                    if ((stage_timer - seg_time) % 20 == 0)
                     {
-                        e_03.set_obj(new Vector3(eyes.get_sand_box(0, -1), eyes.get_sand_box(2, 0.75f), 0), 95 - (stage_timer - tIme) / timE, Vector3.Zero);
+                        e_03.set_obj(new Vector3(eyes.get_sand_box(0, -1), eyes.get_sand_box(2, 0.75f), 0), 95 - (stage_timer - seg_time) / gap, Vector3.Zero);
                     }
 
-                    if ((stage_timer - tIme) % 20 == 10)
+                    if ((stage_timer - seg_time) % 20 == 10)
                     {
-                        e_03.set_obj(new Vector3(eyes.get_sand_box(0, -1), eyes.get_sand_box(2, 0.85f), 0), 95 - (stage_timer - tIme) / timE, Vector3.Zero);
+                        e_03.set_obj(new Vector3(eyes.get_sand_box(0, -1), eyes.get_sand_box(2, 0.85f), 0), 95 - (stage_timer - seg_time) / gap, Vector3.Zero);
                     }
                 }
             }
-            if (stage_timer == tIme)
+            if (stage_timer == seg_time)
             {
                 map.set_target_eye_pos(new Vector3(0, 100, -20), 0.99f);//カメラ位置
                 map.set_target_eye_point(new Vector3(60, 0, -180), 0.99f);//カメラ目標
             }
 
-            tIme += 180;
+            seg_time += 180;
 
-            timE = 30;
+            gap = 30;
 
             // These targets and move_eye are applied on every frame of the 31-frame window, not
             // once.
-            if ((stage_timer >= tIme + timE) && (stage_timer <= tIme + timE * 2))
+            if ((stage_timer >= seg_time + gap) && (stage_timer <= seg_time + gap * 2))
             {
                 map.set_target_eye_pos(new Vector3(0, 100, 40), 0.99f);//カメラ位置
                 map.set_target_eye_point(new Vector3(30, 0, -180), 0.99f);//カメラ目標
@@ -523,42 +523,42 @@ namespace jalvaNex
             }
 
 
-            tIme += timE + 180;
+            seg_time += gap + 180;
 
-            timE = 40;
+            gap = 40;
 
             // The upper bound is strict, so only offsets 0 and 20 fire: one centre shot, then a
             // crossing pair.
-            if ((stage_timer >= tIme) && (stage_timer < tIme + timE))
+            if ((stage_timer >= seg_time) && (stage_timer < seg_time + gap))
             {
-                if ((stage_timer - tIme) % timE == 0)
+                if ((stage_timer - seg_time) % gap == 0)
                 {
                         e_02.set_obj_TP(new Vector3(0, eyes.get_sand_box(2, 1), 0), new Vector3(0, 12 * eyes.get_eye_space(), 0), 0);
                 }
 
-                if ((stage_timer - tIme) % timE == timE / 2)
+                if ((stage_timer - seg_time) % gap == gap / 2)
                 {
                         e_02.set_obj_TP(new Vector3(20, eyes.get_sand_box(2, 1), 0), new Vector3(-30, 12 * eyes.get_eye_space(), 0), 0);
                         e_02.set_obj_TP(new Vector3(-20, eyes.get_sand_box(2, 1), 0), new Vector3(30, 12 * eyes.get_eye_space(), 0), 0);
                 }
             }
 
-            tIme += timE * 2 + 500;
+            seg_time += gap * 2 + 500;
 
-            timE = 20;
+            gap = 20;
 
-            if ((stage_timer >= tIme) && (stage_timer <= tIme + timE))
+            if ((stage_timer >= seg_time) && (stage_timer <= seg_time + gap))
             {
                 // Integer division makes k -45 at offset 0 and 45 at offset 20, the only spawn
                 // frames. vec is built every frame but used only then. The second spawn is the
                 // first turned 180 degrees and starts from the opposite corner.
-                float k = ((stage_timer - tIme) / timE * 2 - 1) * 45;
+                float k = ((stage_timer - seg_time) / gap * 2 - 1) * 45;
 
                 Vector3 vec = new Vector3(0, 18 * eyes.get_eye_space(), 0);
                 vec = Vector3.Transform(vec, Matrix.CreateRotationZ(MathHelper.ToRadians(k)));
                 vec.X *= 1.3f;
 
-                if ((stage_timer - tIme) % timE == 0)
+                if ((stage_timer - seg_time) % gap == 0)
                 {
                     e_02.set_obj_TP(new Vector3(20, eyes.get_sand_box(2, 1), 0), vec, 0);
                     vec = Vector3.Transform(vec, Matrix.CreateRotationZ(MathHelper.ToRadians(180)));
@@ -567,20 +567,20 @@ namespace jalvaNex
             }
 
 
-            tIme += timE * 2 + 500;
+            seg_time += gap * 2 + 500;
 
-            timE = 20;
+            gap = 20;
 
-            if ((stage_timer >= tIme) && (stage_timer <= tIme + timE * 2))
+            if ((stage_timer >= seg_time) && (stage_timer <= seg_time + gap * 2))
             {
                 // k is 0, 60 and 120 on the three spawn frames.
-                float k = ((stage_timer - tIme) / timE) * 60;
+                float k = ((stage_timer - seg_time) / gap) * 60;
 
                 Vector3 vec = new Vector3(0, 18 * eyes.get_eye_space(), 0);
                 vec = Vector3.Transform(vec, Matrix.CreateRotationZ(MathHelper.ToRadians(k)));
                 vec.X *= 1.3f;
 
-                if ((stage_timer - tIme) % timE == 0)
+                if ((stage_timer - seg_time) % gap == 0)
                 {
                     e_02.set_obj_TP(new Vector3(20, eyes.get_sand_box(2, 1), 0), vec, 0);
                     vec = Vector3.Transform(vec, Matrix.CreateRotationZ(MathHelper.ToRadians(180)));
@@ -588,26 +588,26 @@ namespace jalvaNex
                 }
             }
 
-            tIme += timE * 2 + 500;
+            seg_time += gap * 2 + 500;
 
-            timE = 30;
+            gap = 30;
 
-            if ((stage_timer >= tIme + timE) && (stage_timer <= tIme + timE * 2))
+            if ((stage_timer >= seg_time + gap) && (stage_timer <= seg_time + gap * 2))
             {
                 map.set_target_eye_pos(new Vector3(0, 100, -20), 0.99f);//カメラ位置
                 map.set_target_eye_point(new Vector3(60, 0, -180), 0.99f);//カメラ目標
                 eyes.move_eye_def(0.95f);//止める
             }
 
-            tIme += timE + 40;
+            seg_time += gap + 40;
 
-            if (stage_timer == tIme)
+            if (stage_timer == seg_time)
             {
                 map.set_target_eye_pos(new Vector3(0, 100, -40), 0.975f);//カメラ位置
                 map.set_target_eye_point(new Vector3(90, 0, -180), 0.995f);//カメラ目標
             }
 
-            tIme += 60;
+            seg_time += 60;
 
 
 
@@ -615,16 +615,16 @@ namespace jalvaNex
             // hard-mode shifts that pull them forward.
             if (all_e.get_hard() == 1f)
             {
-                timE = 20;
-                if ((stage_timer >= tIme) && (stage_timer <= tIme + timE * 2))
+                gap = 20;
+                if ((stage_timer >= seg_time) && (stage_timer <= seg_time + gap * 2))
                 {
-                    float k = ((stage_timer - tIme) / timE) * 60;
+                    float k = ((stage_timer - seg_time) / gap) * 60;
 
                     Vector3 vec = new Vector3(0, 18 * eyes.get_eye_space(), 0);
                     vec = Vector3.Transform(vec, Matrix.CreateRotationZ(MathHelper.ToRadians(k)));
                     vec.X *= 1.3f;
 
-                    if ((stage_timer - tIme) % timE == 0)
+                    if ((stage_timer - seg_time) % gap == 0)
                     {
                         e_02.set_obj_TP(new Vector3(20, eyes.get_sand_box(2, 1), 0), vec, 0);
                         vec = Vector3.Transform(vec, Matrix.CreateRotationZ(MathHelper.ToRadians(180)));
@@ -632,21 +632,21 @@ namespace jalvaNex
                     }
                 }
 
-                tIme += timE * 2 + 540;
+                seg_time += gap * 2 + 540;
             }
-            if (stage_timer == tIme)
+            if (stage_timer == seg_time)
             {
                 map.set_target_eye_pos(new Vector3(0, -60, -40), 0.99f);//カメラ位置
                 map.set_target_eye_point(new Vector3(80, 0, 0), 0.99f);//カメラ目標
             }
 
 
-            tIme += 280;
+            seg_time += 280;
 
             //ボス
 
             //アリーナ
-            if ((stage_timer == tIme - 60) && (all_e.get_no_miss_flg()) && (all_e.get_jiki_HP() >= 0))
+            if ((stage_timer == seg_time - 60) && (all_e.get_no_miss_flg()) && (all_e.get_jiki_HP() >= 0))
             {
                 map.set_target_eye_pos(new Vector3(0, -20, 40), 0.99f);//カメラ位置
                 map.set_target_eye_point(new Vector3(20, 0, 0), 0.99f);//カメラ目標
@@ -664,21 +664,21 @@ namespace jalvaNex
             {
                 all_e.set_repear_HP(0.6f);
 
-                if (stage_timer == tIme - 50)
+                if (stage_timer == seg_time - 50)
                 {
                     all_e.se.play_se_gia(2);//が
                 }
 
                 // Fires at offsets 0 and 180. Both come before the hold at offset 210.
-                if ((stage_timer >= tIme) && (stage_timer <= tIme + 180) && (stage_timer - tIme) % 180 == 0)
+                if ((stage_timer >= seg_time) && (stage_timer <= seg_time + 180) && (stage_timer - seg_time) % 180 == 0)
                 {
                     all_e.se.play_se_gia(1);//ぎ
                 }
             }
 
-            tIme += 210;
+            seg_time += 210;
 
-            if ((arena_flg == 1) && (stage_timer == tIme))
+            if ((arena_flg == 1) && (stage_timer == seg_time))
             {
                 // Undoing the increment at the top of Update holds stage_timer on this frame, so
                 // the rest of the script waits while the arena intro plays. States 2 and 3 hold it
@@ -771,42 +771,42 @@ namespace jalvaNex
             // adds nothing, because stage_timer is frozen there.
             if (arena_flg > 0)
             {
-                tIme += 180;
+                seg_time += 180;
             }
             else
             {
-                tIme -= 180;
+                seg_time -= 180;
             }
 
-            if (stage_timer == tIme)
+            if (stage_timer == seg_time)
             {
                 map.set_target_eye_pos(new Vector3(0, -60, -32), 0.97f);//カメラ位置
                 map.set_target_eye_point(new Vector3(120, 0, 0), 0.97f);//カメラ目標
             }
 
-            tIme += 60;
+            seg_time += 60;
 
-            timE = 15;
+            gap = 15;
 
             //高速攻撃
-            if ((stage_timer >= tIme) && (stage_timer <= tIme + timE * 3) && (stage_timer - tIme) % timE == 0)
+            if ((stage_timer >= seg_time) && (stage_timer <= seg_time + gap * 3) && (stage_timer - seg_time) % gap == 0)
             {
                 // The Y factor 0.7 - 0.45k gives 0.7, 0.25, -0.2 and -0.65 for the four pairs.
-                e_01.set_obj_TP(new Vector3(-20, eyes.get_sand_box(2, 1), 0), new Vector3(30, eyes.get_sand_box(2, 1) * (0.7f - 0.45f * ((stage_timer - tIme) / timE)), 0), 1, 110);
-                e_01.set_obj_TP(new Vector3(20, eyes.get_sand_box(2, 1), 0), new Vector3(-30, eyes.get_sand_box(2, 1) * (0.7f - 0.45f * ((stage_timer - tIme) / timE)), 0), 1, 250);
+                e_01.set_obj_TP(new Vector3(-20, eyes.get_sand_box(2, 1), 0), new Vector3(30, eyes.get_sand_box(2, 1) * (0.7f - 0.45f * ((stage_timer - seg_time) / gap)), 0), 1, 110);
+                e_01.set_obj_TP(new Vector3(20, eyes.get_sand_box(2, 1), 0), new Vector3(-30, eyes.get_sand_box(2, 1) * (0.7f - 0.45f * ((stage_timer - seg_time) / gap)), 0), 1, 250);
             }
 
-            tIme += timE * 3 + 340;
+            seg_time += gap * 3 + 340;
 
             if (all_e.get_hard() == 1f)
             {
-                tIme -= 120;
+                seg_time -= 120;
             }
 
             //単体x5
-            timE = 50;
+            gap = 50;
 
-            if (stage_timer == tIme + timE)
+            if (stage_timer == seg_time + gap)
             {
                 float mov = 0, x = 0.25f;
 
@@ -826,23 +826,23 @@ namespace jalvaNex
                 }
             }
 
-            tIme += 50 + timE;
+            seg_time += 50 + gap;
 
-            timE = 20;
+            gap = 20;
 
-            if ((stage_timer >= tIme) && (stage_timer <= tIme + timE * 3) && (stage_timer - tIme) % timE == 0)
+            if ((stage_timer >= seg_time) && (stage_timer <= seg_time + gap * 3) && (stage_timer - seg_time) % gap == 0)
             {
-                float k = (stage_timer - tIme) / timE;
+                float k = (stage_timer - seg_time) / gap;
                 Vector3 vec = new Vector3(25, 20-(k*12), 0);
 
                 e_01.set_obj_TP(new Vector3(0, -eyes.get_sand_box(2, 1), 0), vec,1, 90);
             }
 
-            tIme += timE * 3 + 120;
+            seg_time += gap * 3 + 120;
 
             if (all_e.get_hard() == 1f)
             {
-                tIme -= 60;
+                seg_time -= 60;
             }
 
             // kaisuu adds four spawns to each random wave on hard.
@@ -853,17 +853,17 @@ namespace jalvaNex
                 kaisuu = 4;
             }
 
-            timE = 60;
+            gap = 60;
 
             if (all_e.get_hard() == 1f)
             {
-                timE = 40;
+                gap = 40;
             }
 
-            // The window spans 5 + kaisuu intervals (6 spawns, 9 on hard), but tIme advances only
+            // The window spans 5 + kaisuu intervals (6 spawns, 9 on hard), but seg_time advances only
             // 4 + kaisuu. The last spawn here therefore lands on the same frame as the first shot
             // of the next segment.
-            if ((stage_timer >= tIme) && (stage_timer <= tIme + timE * (5+kaisuu)) && (stage_timer - tIme) % timE == 0)
+            if ((stage_timer >= seg_time) && (stage_timer <= seg_time + gap * (5+kaisuu)) && (stage_timer - seg_time) % gap == 0)
             {
                 // mov is one of -20 to 20 in steps of 4, and x is -0.1 to 0.5. rnd.Next(-9, -8)
                 // can only return -9, so one time in five x becomes -0.9.
@@ -888,35 +888,35 @@ namespace jalvaNex
                 }
             }
 
-            tIme += timE * (4+kaisuu);
+            seg_time += gap * (4+kaisuu);
 
-            timE = 20;
+            gap = 20;
 
-            if ((stage_timer >= tIme) && (stage_timer <= tIme + timE * 3) && (stage_timer - tIme) % timE == 0)
+            if ((stage_timer >= seg_time) && (stage_timer <= seg_time + gap * 3) && (stage_timer - seg_time) % gap == 0)
             {
-                float k = (stage_timer - tIme) / timE;
+                float k = (stage_timer - seg_time) / gap;
                 Vector3 vec = new Vector3(-25, 25-(k*12),  0);
 
                 e_01.set_obj_TP(new Vector3(0, -eyes.get_sand_box(2, 1), 0), vec,1, 270);
             }
 
-            tIme += timE * 3 + 120;
+            seg_time += gap * 3 + 120;
 
             if (all_e.get_hard() == 1f)
             {
-                tIme -= 60;
+                seg_time -= 60;
             }
 
-            timE = 50;
+            gap = 50;
 
             if (all_e.get_hard() == 1f)
             {
-                timE = 40;
+                gap = 40;
             }
 
             // Same overlap as above: 12 + kaisuu intervals in the window against 11 + kaisuu added
-            // to tIme.
-            if ((stage_timer >= tIme) && (stage_timer <= tIme + timE * (12+kaisuu)) && (stage_timer - tIme) % timE == 0)
+            // to seg_time.
+            if ((stage_timer >= seg_time) && (stage_timer <= seg_time + gap * (12+kaisuu)) && (stage_timer - seg_time) % gap == 0)
             {
                 float mov = rnd.Next(-5, 6) * 4;
                 float x = rnd.Next(-1, 6) * 0.1f;
@@ -939,31 +939,31 @@ namespace jalvaNex
                 }
             }
 
-            tIme += timE * (11+kaisuu);
+            seg_time += gap * (11+kaisuu);
 
             //左右攻撃
-            timE = 15;
-            if ((stage_timer >= tIme) && (stage_timer <= tIme + timE * 2) && (stage_timer - tIme) % timE == 0)
+            gap = 15;
+            if ((stage_timer >= seg_time) && (stage_timer <= seg_time + gap * 2) && (stage_timer - seg_time) % gap == 0)
             {
                 for (int i = -1; i < 2; i += 2)
                 {
-                    float k = (stage_timer - tIme) / timE;
-                    Vector3 vec = new Vector3(10 * (i * (((stage_timer - tIme) / timE) + 1)), 25 - (k * 10), 0);
+                    float k = (stage_timer - seg_time) / gap;
+                    Vector3 vec = new Vector3(10 * (i * (((stage_timer - seg_time) / gap) + 1)), 25 - (k * 10), 0);
 
                     e_01.set_obj_TP(new Vector3(0, -eyes.get_sand_box(2, 1), 0), vec, 1, 180 - 45 * i);
                 }
             }
 
-            tIme += timE * 3 + 180;
+            seg_time += gap * 3 + 180;
 
-            timE = 60;
+            gap = 60;
 
             if (all_e.get_hard() == 1f)
             {
-                timE = 40;
+                gap = 40;
             }
 
-            if ((stage_timer >= tIme) && (stage_timer <= tIme + timE * (4+kaisuu)) && (stage_timer - tIme) % timE == 0)
+            if ((stage_timer >= seg_time) && (stage_timer <= seg_time + gap * (4+kaisuu)) && (stage_timer - seg_time) % gap == 0)
             {
                 float mov = rnd.Next(-5, 6) * 4;
                 float x = rnd.Next(-1, 6) * 0.1f;
@@ -986,16 +986,16 @@ namespace jalvaNex
                 }
             }
 
-            tIme += timE * (4+kaisuu);
+            seg_time += gap * (4+kaisuu);
 
-            timE = 40;
+            gap = 40;
 
             if (all_e.get_hard() == 1f)
             {
-                timE = 30;
+                gap = 30;
             }
 
-            if ((stage_timer >= tIme) && (stage_timer <= tIme + timE * (12+kaisuu)) && (stage_timer - tIme) % timE == 0)
+            if ((stage_timer >= seg_time) && (stage_timer <= seg_time + gap * (12+kaisuu)) && (stage_timer - seg_time) % gap == 0)
             {
                 float mov = rnd.Next(-5, 6) * 4;
                 float x = rnd.Next(-1, 6) * 0.1f;
@@ -1021,15 +1021,15 @@ namespace jalvaNex
                 }
             }
 
-            tIme += timE * (12+kaisuu);
+            seg_time += gap * (12+kaisuu);
 
-            timE = 25;
+            gap = 25;
             if (all_e.get_hard() == 1f)
             {
-                timE = 20;
+                gap = 20;
             }
 
-            if ((stage_timer >= tIme) && (stage_timer <= tIme + timE * (10+kaisuu)) && (stage_timer - tIme) % timE == 0)
+            if ((stage_timer >= seg_time) && (stage_timer <= seg_time + gap * (10+kaisuu)) && (stage_timer - seg_time) % gap == 0)
             {
                 float mov = rnd.Next(-5, 6) * 4;
                 float x = rnd.Next(-1, 6) * 0.1f;
@@ -1053,15 +1053,15 @@ namespace jalvaNex
                 }
             }
 
-            tIme += timE * (10+kaisuu);
+            seg_time += gap * (10+kaisuu);
 
-            timE = 15;
+            gap = 15;
             if (all_e.get_hard() == 1f)
             {
-                timE = 10;
+                gap = 10;
             }
 
-            if ((stage_timer >= tIme) && (stage_timer <= tIme + timE * (7+kaisuu)) && (stage_timer - tIme) % timE == 0)
+            if ((stage_timer >= seg_time) && (stage_timer <= seg_time + gap * (7+kaisuu)) && (stage_timer - seg_time) % gap == 0)
             {
                 float mov = rnd.Next(-5, 6) * 4;
                 float x = rnd.Next(-1, 6) * 0.1f;
@@ -1085,11 +1085,11 @@ namespace jalvaNex
                 }
             }
 
-            tIme += timE * (7+kaisuu);
+            seg_time += gap * (7+kaisuu);
 
-            timE = 50;
+            gap = 50;
 
-            if (stage_timer == tIme + timE)
+            if (stage_timer == seg_time + gap)
             {
                 for (int j = -1; j < 2; j += 2)
                 {
@@ -1111,31 +1111,31 @@ namespace jalvaNex
                 }
             }
 
-            tIme += timE + 240;
+            seg_time += gap + 240;
 
             //ボス
-            if (stage_timer == tIme)
+            if (stage_timer == seg_time)
             {
                 map.set_target_eye_pos(new Vector3(0, 0, 30), 0.99f);//カメラ位置
                 map.set_target_eye_point(new Vector3(0, 0, 0), 0.99f);//カメラ目標
             }
 
-            timE = 240;
+            gap = 240;
 
-            if (stage_timer == tIme + timE - 120)
+            if (stage_timer == seg_time + gap - 120)
             {
                 //ミュージック停止
                 music_flg = -1;
             }
 
-            tIme += timE;
+            seg_time += gap;
 
-            timE = 180;
+            gap = 180;
 
             // Leaves come in phases: one every third frame, then two every second frame, then
             // three. Each appears at a random X across the sand box width, just above its top
             // (1.05). The modulo uses stage_timer itself, not the offset.
-            if ((stage_timer >= tIme) && (stage_timer <= tIme + timE) && (stage_timer % 3 == 0))
+            if ((stage_timer >= seg_time) && (stage_timer <= seg_time + gap) && (stage_timer % 3 == 0))
             {
                 for (int i = 0; i < 1; i++)
                 {
@@ -1144,9 +1144,9 @@ namespace jalvaNex
                 }
             }
 
-            timE = 180;
+            gap = 180;
 
-            if ((stage_timer >= tIme+ timE) && (stage_timer <= tIme + timE*3) && (stage_timer % 2 == 0))
+            if ((stage_timer >= seg_time+ gap) && (stage_timer <= seg_time + gap*3) && (stage_timer % 2 == 0))
             {
                 for (int i = 0; i < 2; i++)
                 {
@@ -1156,13 +1156,13 @@ namespace jalvaNex
             }
 
 
-            tIme += timE;
+            seg_time += gap;
 
-            timE = 180;
+            gap = 180;
 
-            // After tIme += 180 this phase runs from the earlier tIme + 360 to + 810. It overlaps
+            // After seg_time += 180 this phase runs from the earlier seg_time + 360 to + 810. It overlaps
             // the two-leaf phase up to + 540, giving five leaves per even frame there.
-            if ((stage_timer >= tIme + timE) && (stage_timer <= tIme + timE * 3 + 90) && (stage_timer % 2 == 0))
+            if ((stage_timer >= seg_time + gap) && (stage_timer <= seg_time + gap * 3 + 90) && (stage_timer % 2 == 0))
             {
                 for (int i = 0; i < 3; i++)
                 {
@@ -1171,38 +1171,38 @@ namespace jalvaNex
                 }
             }
 
-            timE = 90;
+            gap = 90;
 
-            if (stage_timer == tIme + timE)
+            if (stage_timer == seg_time + gap)
             {
                 //setでも代入でも可
                 music_flg = 2;
             }
 
-            tIme += 60;
+            seg_time += 60;
 
-            // Falls 150 frames after the previous tIme, one frame after the music change.
-            if (stage_timer == tIme + timE)
+            // Falls 150 frames after the previous seg_time, one frame after the music change.
+            if (stage_timer == seg_time + gap)
             {
                 all_e.tex.set_text_flg(0);
                 all_e.tex_bg.set_text_flg(6, 7);//黒
                 all_e.tex_bg.set_text_flg(0, 0);//白
             }
 
-            tIme += timE;//90
+            seg_time += gap;//90
 
-            if (stage_timer == tIme)
+            if (stage_timer == seg_time)
             {
                 map.set_target_eye_pos(new Vector3(0, -50, -45), 0.98f);//カメラ位置
                 map.set_target_eye_point(new Vector3(140, 0, 0), 0.995f);//カメラ目標
             }
 
-            tIme += 60;
+            seg_time += 60;
 
-            timE = 240;
+            gap = 240;
 
             //ボス
-            if (stage_timer == tIme + timE)
+            if (stage_timer == seg_time + gap)
             {
                 boss_flg = 1;
                 all_e.set_boss_flg(true);
@@ -1212,7 +1212,7 @@ namespace jalvaNex
                 all_e.set_limit_timer(boss.get_limit_timer());
             }
 
-            if (stage_timer > tIme + timE)
+            if (stage_timer > seg_time + gap)
             {
                 all_e.set_limit_timer(boss.get_limit_timer());
                 //ボス_組
@@ -1259,12 +1259,12 @@ namespace jalvaNex
             // With a 90000-frame gap, the rewind below only happens if the stage is never left
             // after the boss. It restarts stage_timer at 0 and cycles debug_x through 0, 10, 20
             // for the next arena and boss spawns.
-            tIme += timE * 2 + 90000;
+            seg_time += gap * 2 + 90000;
 
             // Called before the hit checks on every frame, the same order as in the hit-stop
             // branch.
             return_end();
-            if (stage_timer > tIme)
+            if (stage_timer > seg_time)
             {
                 if (debug_x < 20)
                 {

@@ -157,11 +157,11 @@ namespace jalvaNex
             }
 
             stage_timer++;
-            // tIme is a running cursor: each segment starts where the last one ended, so changing
+            // seg_time is a running cursor: each segment starts where the last one ended, so changing
             // one length shifts every later event.
-            int tIme = 0;
+            int seg_time = 0;
 
-            int timE = 0;
+            int gap = 0;
 
             // kaisuu adds spawns to the random waves on hard.
             int kaisuu = 0;
@@ -171,9 +171,9 @@ namespace jalvaNex
                 kaisuu = 4;
             }
 
-            tIme = 360;
+            seg_time = 360;
 
-            if (stage_timer == tIme - 340)
+            if (stage_timer == seg_time - 340)
             {
                 set_map_eye(new Vector3(0, -40, 50), 0.98f, new Vector3(40, 0, 0), 0.98f);
             }
@@ -183,7 +183,7 @@ namespace jalvaNex
                 music_flg = 1;
             }
 
-            if (stage_timer == tIme - 30)
+            if (stage_timer == seg_time - 30)
             {
                 all_e.st_tex.set_text_flg(3, 170,
                     new Vector3(180, 140, 0),
@@ -193,7 +193,7 @@ namespace jalvaNex
                     new Vector4(0, 0, 400, 100));
             }
 
-            if (stage_timer == tIme)
+            if (stage_timer == seg_time)
             {
                 all_e.st_tex.set_text_flg(3, 140,
                     new Vector3(350, 380, 0),
@@ -203,7 +203,7 @@ namespace jalvaNex
                     new Vector4(0, 200, 600, 200));
             }
 
-            if (stage_timer == tIme + 135)
+            if (stage_timer == seg_time + 135)
             {
                 all_e.se.play_se_voice(1);
 
@@ -215,20 +215,20 @@ namespace jalvaNex
                     new Vector4(0, 100, 400, 100));
             }
 
-            tIme += 285;
+            seg_time += 285;
 
-            if (stage_timer == tIme)
+            if (stage_timer == seg_time)
             {
                 set_map_eye(new Vector3(0, -40, 0), 0.96f, new Vector3(10, 0, 0), 0.96f);
             }
 
-            tIme += 60;
+            seg_time += 60;
 
             //左列
-            timE = 30;
+            gap = 30;
 
             // Eight small enemies rise on the left at offsets 0 to 210 and sink down the screen.
-            if ((stage_timer >= tIme) && (stage_timer <= tIme + timE * 7) && (stage_timer - tIme) % timE == 0)
+            if ((stage_timer >= seg_time) && (stage_timer <= seg_time + gap * 7) && (stage_timer - seg_time) % gap == 0)
             {
                 e_03.set_obj(new Vector3(-15, eyes.get_sand_box(2, 0.9f), -30), 1, new Vector3(0, 0, 180), 0);
 
@@ -238,10 +238,10 @@ namespace jalvaNex
                 }
             }
 
-            tIme += timE * 7 + 120;
+            seg_time += gap * 7 + 120;
 
             //右列
-            if ((stage_timer >= tIme) && (stage_timer <= tIme + timE * 7) && (stage_timer - tIme) % timE == 0)
+            if ((stage_timer >= seg_time) && (stage_timer <= seg_time + gap * 7) && (stage_timer - seg_time) % gap == 0)
             {
                 e_03.set_obj(new Vector3(15, eyes.get_sand_box(2, 0.9f), -30), -1, new Vector3(0, 0, 180), 0);
 
@@ -251,18 +251,18 @@ namespace jalvaNex
                 }
             }
 
-            tIme += timE * 7 + 180;
+            seg_time += gap * 7 + 180;
 
-            if (stage_timer == tIme - 60)
+            if (stage_timer == seg_time - 60)
             {
                 set_map_eye(new Vector3(0, -50, 0), 0.98f, new Vector3(70, 0, 0), 0.98f);
             }
 
             //刀攻撃
-            timE = 40;
+            gap = 40;
 
             // Three pairs of blade carriers. Each turns from straight down toward the middle.
-            if ((stage_timer >= tIme) && (stage_timer <= tIme + timE * 2) && (stage_timer - tIme) % timE == 0)
+            if ((stage_timer >= seg_time) && (stage_timer <= seg_time + gap * 2) && (stage_timer - seg_time) % gap == 0)
             {
                 for (int i = -1; i < 2; i += 2)
                 {
@@ -270,19 +270,19 @@ namespace jalvaNex
                 }
             }
 
-            tIme += timE * 2 + 240;
+            seg_time += gap * 2 + 240;
 
             if (all_e.get_hard() == 1f)
             {
-                tIme -= 120;
+                seg_time -= 120;
             }
 
             //回転攻撃
-            timE = 30;
+            gap = 30;
 
             // Four per side. Mode 2 circles at 2 degrees a frame, the two sides turning opposite
             // ways.
-            if ((stage_timer >= tIme) && (stage_timer <= tIme + timE * 3) && (stage_timer - tIme) % timE == 0)
+            if ((stage_timer >= seg_time) && (stage_timer <= seg_time + gap * 3) && (stage_timer - seg_time) % gap == 0)
             {
                 for (int i = -1; i < 2; i += 2)
                 {
@@ -290,49 +290,49 @@ namespace jalvaNex
                 }
             }
 
-            tIme += timE * 3 + 300;
+            seg_time += gap * 3 + 300;
 
-            if (stage_timer == tIme - 60)
+            if (stage_timer == seg_time - 60)
             {
                 set_map_eye(new Vector3(0, -50, -45), 0.975f, new Vector3(120, 0, 0), 0.99f);
             }
 
             //砲台
-            timE = 45;
+            gap = 45;
 
             // A turret rises in the middle and is pulled toward its target. It withdraws by itself
             // after about 550 frames. Small enemies come from the sides meanwhile.
-            if (stage_timer == tIme)
+            if (stage_timer == seg_time)
             {
                 e_02.set_obj_TP(new Vector3(0, eyes.get_sand_box(2, 0.6f), -40), new Vector3(0, eyes.get_sand_box(2, 0.3f), 0), 0);
             }
 
-            if ((stage_timer >= tIme + 120) && (stage_timer <= tIme + 120 + timE * 7) && (stage_timer - tIme) % timE == 0)
+            if ((stage_timer >= seg_time + 120) && (stage_timer <= seg_time + 120 + gap * 7) && (stage_timer - seg_time) % gap == 0)
             {
                 e_03.set_obj(new Vector3(-25, eyes.get_sand_box(2, 0.9f), -30), 1, new Vector3(0, 0, 200), 1);
                 e_03.set_obj(new Vector3(25, eyes.get_sand_box(2, 0.9f), -30), -1, new Vector3(0, 0, 160), -1);
             }
 
-            tIme += 600;
+            seg_time += 600;
 
             if (all_e.get_hard() == 1f)
             {
-                tIme -= 120;
+                seg_time -= 120;
             }
 
-            if (stage_timer == tIme)
+            if (stage_timer == seg_time)
             {
                 set_map_eye(new Vector3(-25, -50, -40), 0.98f, new Vector3(120, -30, 0), 0.98f);
             }
 
-            tIme += 60;
+            seg_time += 60;
 
             //追尾攻撃
-            timE = 50;
+            gap = 50;
 
             // Mode 3 homes on the centre for 90 frames from a heading 30 degrees off straight
             // down, firing blades.
-            if ((stage_timer >= tIme) && (stage_timer <= tIme + timE * 3) && (stage_timer - tIme) % timE == 0)
+            if ((stage_timer >= seg_time) && (stage_timer <= seg_time + gap * 3) && (stage_timer - seg_time) % gap == 0)
             {
                 for (int i = -1; i < 2; i += 2)
                 {
@@ -340,17 +340,17 @@ namespace jalvaNex
                 }
             }
 
-            tIme += timE * 3 + 240;
+            seg_time += gap * 3 + 240;
 
-            if (stage_timer == tIme)
+            if (stage_timer == seg_time)
             {
                 set_map_eye(new Vector3(0, -60, -40), 0.99f, new Vector3(80, 0, 0), 0.99f);
             }
 
-            tIme += 280;
+            seg_time += 280;
 
             //アリーナ
-            if ((stage_timer == tIme - 60) && (all_e.get_no_miss_flg()) && (all_e.get_jiki_HP() >= 0))
+            if ((stage_timer == seg_time - 60) && (all_e.get_no_miss_flg()) && (all_e.get_jiki_HP() >= 0))
             {
                 set_map_eye(new Vector3(0, -20, 40), 0.99f, new Vector3(20, 0, 0), 0.99f);
 
@@ -367,20 +367,20 @@ namespace jalvaNex
             {
                 all_e.set_repear_HP(0.6f);
 
-                if (stage_timer == tIme - 50)
+                if (stage_timer == seg_time - 50)
                 {
                     all_e.se.play_se_gia(2);//が
                 }
 
-                if ((stage_timer >= tIme) && (stage_timer <= tIme + 180) && (stage_timer - tIme) % 180 == 0)
+                if ((stage_timer >= seg_time) && (stage_timer <= seg_time + 180) && (stage_timer - seg_time) % 180 == 0)
                 {
                     all_e.se.play_se_gia(1);//ぎ
                 }
             }
 
-            tIme += 210;
+            seg_time += 210;
 
-            if ((arena_flg == 1) && (stage_timer == tIme))
+            if ((arena_flg == 1) && (stage_timer == seg_time))
             {
                 // Undoing the increment holds stage_timer here while the intro plays; states 2
                 // and 3 hold it the same way, and only state 4 lets the clock run on.
@@ -468,22 +468,22 @@ namespace jalvaNex
             // script is pulled 180 frames earlier.
             if (arena_flg > 0)
             {
-                tIme += 180;
+                seg_time += 180;
             }
             else
             {
-                tIme -= 180;
+                seg_time -= 180;
             }
 
-            if (stage_timer == tIme)
+            if (stage_timer == seg_time)
             {
                 set_map_eye(new Vector3(0, -60, -32), 0.97f, new Vector3(120, 0, 0), 0.97f);
             }
 
-            tIme += 60;
+            seg_time += 60;
 
             //砲台x2
-            if (stage_timer == tIme)
+            if (stage_timer == seg_time)
             {
                 for (int i = -1; i < 2; i += 2)
                 {
@@ -491,54 +491,54 @@ namespace jalvaNex
                 }
             }
 
-            timE = 40;
+            gap = 40;
 
-            if ((stage_timer >= tIme + 200) && (stage_timer <= tIme + 200 + timE * 4) && (stage_timer - tIme) % timE == 0)
+            if ((stage_timer >= seg_time + 200) && (stage_timer <= seg_time + 200 + gap * 4) && (stage_timer - seg_time) % gap == 0)
             {
                 e_01.set_obj_TP(new Vector3(0, eyes.get_sand_box(2, 1), -20), 1, new Vector3(0, 0, 180), new Vector3(0, 3, 0), 1);
             }
 
-            tIme += 600;
+            seg_time += 600;
 
             if (all_e.get_hard() == 1f)
             {
-                tIme -= 120;
+                seg_time -= 120;
             }
 
             //ランダム
-            timE = 40;
+            gap = 40;
 
             if (all_e.get_hard() == 1f)
             {
-                timE = 30;
+                gap = 30;
             }
 
             // mov is -25 to 25 in steps of 5, the heading 160 to 200 in steps of 10, and the wobble
             // side -1, 0 or 1.
-            if ((stage_timer >= tIme) && (stage_timer <= tIme + timE * (12 + kaisuu)) && (stage_timer - tIme) % timE == 0)
+            if ((stage_timer >= seg_time) && (stage_timer <= seg_time + gap * (12 + kaisuu)) && (stage_timer - seg_time) % gap == 0)
             {
                 float mov = rnd.Next(-5, 6) * 5;
 
                 e_03.set_obj(new Vector3(mov, eyes.get_sand_box(2, 0.9f), -30), rnd.Next(-1, 2), new Vector3(0, 0, 180 + rnd.Next(-2, 3) * 10), 0);
             }
 
-            tIme += timE * (12 + kaisuu) + 120;
+            seg_time += gap * (12 + kaisuu) + 120;
 
-            if (stage_timer == tIme - 60)
+            if (stage_timer == seg_time - 60)
             {
                 set_map_eye(new Vector3(30, -40, 20), 0.99f, new Vector3(30, 0, 0), 0.99f);
             }
 
             //大型
             // A large blade carrier circles once in the middle; small enemies flank it.
-            if (stage_timer == tIme)
+            if (stage_timer == seg_time)
             {
                 e_01.set_obj_TP(new Vector3(0, eyes.get_sand_box(2, 1), -30), 3, Vector3.Zero, new Vector3(0, 1, 1.5f), 12);
             }
 
-            timE = 60;
+            gap = 60;
 
-            if ((stage_timer >= tIme + 120) && (stage_timer <= tIme + 120 + timE * 4) && (stage_timer - tIme) % timE == 0)
+            if ((stage_timer >= seg_time + 120) && (stage_timer <= seg_time + 120 + gap * 4) && (stage_timer - seg_time) % gap == 0)
             {
                 for (int i = -1; i < 2; i += 2)
                 {
@@ -546,64 +546,64 @@ namespace jalvaNex
                 }
             }
 
-            tIme += 600;
+            seg_time += 600;
 
             if (all_e.get_hard() == 1f)
             {
-                tIme -= 120;
+                seg_time -= 120;
             }
 
             //ボス
-            if (stage_timer == tIme)
+            if (stage_timer == seg_time)
             {
                 set_map_eye(new Vector3(0, 0, 30), 0.99f, new Vector3(0, 0, 0), 0.99f);
             }
 
-            timE = 240;
+            gap = 240;
 
-            if (stage_timer == tIme + timE - 120)
+            if (stage_timer == seg_time + gap - 120)
             {
                 //ミュージック停止
                 music_flg = -1;
             }
 
             // Warning voice on each multiple of 90 inside this window.
-            if ((stage_timer >= tIme + timE - 210) && (stage_timer <= tIme + timE + 60) && (stage_timer % 90 == 0))
+            if ((stage_timer >= seg_time + gap - 210) && (stage_timer <= seg_time + gap + 60) && (stage_timer % 90 == 0))
             {
                 all_e.se.play_se_voice(3);
             }
 
-            tIme += timE;
+            seg_time += gap;
 
-            timE = 60;
+            gap = 60;
 
-            if (stage_timer == tIme + timE)
+            if (stage_timer == seg_time + gap)
             {
                 music_flg = 2;
             }
 
-            tIme += timE;
+            seg_time += gap;
 
-            if (stage_timer == tIme + timE)
+            if (stage_timer == seg_time + gap)
             {
                 all_e.tex.set_text_flg(0);
                 all_e.tex_bg.set_text_flg(6, 7);//黒
                 all_e.tex_bg.set_text_flg(0, 0);//白
             }
 
-            tIme += timE;
+            seg_time += gap;
 
-            if (stage_timer == tIme)
+            if (stage_timer == seg_time)
             {
                 set_map_eye(new Vector3(0, -50, -45), 0.98f, new Vector3(140, 0, 0), 0.995f);
             }
 
-            tIme += 60;
+            seg_time += 60;
 
-            timE = 240;
+            gap = 240;
 
             //ボス
-            if (stage_timer == tIme + timE)
+            if (stage_timer == seg_time + gap)
             {
                 boss_flg = 1;
                 all_e.set_boss_flg(true);
@@ -613,7 +613,7 @@ namespace jalvaNex
                 all_e.set_limit_timer(boss.get_limit_timer());
             }
 
-            if (stage_timer > tIme + timE)
+            if (stage_timer > seg_time + gap)
             {
                 all_e.set_limit_timer(boss.get_limit_timer());
                 //ボス_組
@@ -656,10 +656,10 @@ namespace jalvaNex
 
             // The rewind only happens if the stage is never left after the boss. It cycles
             // debug_x through 0, 10, 20 for the next arena and boss spawns.
-            tIme += timE * 2 + 90000;
+            seg_time += gap * 2 + 90000;
 
             return_end();
-            if (stage_timer > tIme)
+            if (stage_timer > seg_time)
             {
                 if (debug_x < 20)
                 {

@@ -401,23 +401,23 @@ namespace jalvaNex
             // Player contact is only tested while the star timer is 0.
             if (all_e.get_star_timer() == 0f)
             {
-                float ohit = e.hit_check(jiki.get_pos(0), jiki.get_hit_size(0), 0f);
+                float ji_dmg = e.hit_check(jiki.get_pos(0), jiki.get_hit_size(0), 0f);
 
-                jiki.hit_damage(0, ohit);
+                jiki.hit_damage(0, ji_dmg);
 
-                if (ohit > 0f)
+                if (ji_dmg > 0f)
                 {
                     all_e.se.play_se_bom(4);
                 }
 
                 // A second test for grazing uses hit radius X widened 6.5 times, W set to 999 and
                 // zero damage. One tenth of the result goes to the graze total.
-                Vector4 ojam = jiki.get_hit_size(0);
-                ojam.W = 999f;
+                Vector4 hit_siz = jiki.get_hit_size(0);
+                hit_siz.W = 999f;
 
-                ojam.X = ojam.X * 6.5f;
+                hit_siz.X = hit_siz.X * 6.5f;
 
-                all_e.add_kasuri(e.hit_check(jiki.get_pos(0), ojam, 0f) * 0.1f);
+                all_e.add_kasuri(e.hit_check(jiki.get_pos(0), hit_siz, 0f) * 0.1f);
             }
 
 

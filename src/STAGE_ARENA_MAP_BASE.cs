@@ -222,9 +222,9 @@ namespace jalvaNex
             {
                 if (gameObjectCount < targetObjectCount)
                 {
-                    Vector3 ro = Vector3.Zero;
+                    Vector3 move_vec = Vector3.Zero;
 
-                    gameObjects[gameObjectCount++].set_obj(P, 1000, S, 0, ro, R, RS, col);
+                    gameObjects[gameObjectCount++].set_obj(P, 1000, S, 0, move_vec, R, RS, col);
                 }
             }
         }

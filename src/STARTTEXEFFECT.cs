@@ -207,14 +207,14 @@ namespace jalvaNex
                     {
                         tex = TXT_FONT[tex_num[i]];
 
-                        Vector4 scl;
+                        Vector4 col;
                         if (i2 == 0)
                         {
-                            scl = color[i];
+                            col = color[i];
                         }
                         else
                         {
-                            scl = color_add[i];
+                            col = color_add[i];
                         }
 
                         {
@@ -228,7 +228,7 @@ namespace jalvaNex
                                 tex,
                                 new Vector2(pos[i].X, pos[i].Y),
                                 new Rectangle(ui_u, ui_v, ui_w, ui_h),
-                                new Color(scl),
+                                new Color(col),
                                 0,
                                 new Vector2(ui_w / 2, ui_h / 2),
                                 new Vector2(scale[i].X, scale[i].Y),

@@ -509,15 +509,15 @@ namespace jalvaNex
         /// </summary>
         public void set_obj(Vector3 P,float S, Vector4 R, Vector3 RS)
         {
-            Vector4 V = new Vector4(0.6f, 0.6f, 0.6f, 1);
+            Vector4 col = new Vector4(0.6f, 0.6f, 0.6f, 1);
             for (float i = 0; i < 1; i++)
             {
                 // When the count is at targetObjectCount the request is dropped without notice.
                 // The array (MAX = 110) is larger than the cap, so indexing stays in range.
                 if (gameObjectCount < targetObjectCount)
                 {
-                    Vector3 XP = Vector3.Zero;
-                    gameObjects[gameObjectCount++].set_obj(P, 1000f,S,0f, XP, R,RS ,V);
+                    Vector3 move_vec = Vector3.Zero;
+                    gameObjects[gameObjectCount++].set_obj(P, 1000f,S,0f, move_vec, R,RS ,col);
                 }
             }
         }
@@ -537,12 +537,12 @@ namespace jalvaNex
             // ef2 and ef.
             if (all_e.get_render_flg())
             {
-                Vector4 alfa_vec = new Vector4(0.25f, 0.25f, 0.25f, 0);
+                Vector4 back_color = new Vector4(0.25f, 0.25f, 0.25f, 0);
                 all_e.render.being();
-                all_e.render.clear(alfa_vec);
+                all_e.render.clear(back_color);
                 DrawGameObjects();
                 all_e.render.end();
-                all_e.render.clear(alfa_vec);
+                all_e.render.clear(back_color);
 
                 sprite.Begin();
                 sprite.Draw(tex, Vector2.Zero, new Color(new Vector4(0.8f, 0.8f, 0.8f, 1)));

@@ -79,9 +79,9 @@ namespace jalvaNex
                     // the number of updates.
                     text_flg[i]+=10;
 
-                    Vector4 alpha = new Vector4(1, 1, 1, 1) * 0.4f;
-                    alpha.W = 1;
-                    Vector4 new_col = new Vector4(0.2f, 0.4f, 0.6f, 1);
+                    Vector4 col = new Vector4(1, 1, 1, 1) * 0.4f;
+                    col.W = 1;
+                    Vector4 add_col = new Vector4(0.2f, 0.4f, 0.6f, 1);
 
                     //200FRAME
                     float a = 200;
@@ -111,8 +111,8 @@ namespace jalvaNex
                     // last fade-in step stay in place.
                     if (text_flg[i] < a)
                     {
-                        color[i] = alpha * text_flg[i]/a;
-                        color_add[i] = new_col * text_flg[i] / a;
+                        color[i] = col * text_flg[i]/a;
+                        color_add[i] = add_col * text_flg[i] / a;
                         scale[i] = new Vector3(1, 1, 1);
                         scale[i].X *= (text_flg[i] /a);
                         scale[i].Z *= ((a * 5 - text_flg[i] * 4)/a);
@@ -146,8 +146,8 @@ namespace jalvaNex
                     //100それ以下
                     if (text_flg[i] > a)
                     {                        
-                        color[i] = alpha * ((a + 100) - text_flg[i])/100;
-                        color_add[i] = new_col * ((a + 100) - text_flg[i]) / 100;
+                        color[i] = col * ((a + 100) - text_flg[i])/100;
+                        color_add[i] = add_col * ((a + 100) - text_flg[i]) / 100;
                         scale[i] = new Vector3(1, 1, 1);
                         scale[i].X *= ((text_flg[i] - a) * 5 / 100);
                         scale[i].Z *= (((a + 100) - text_flg[i])/ 100);

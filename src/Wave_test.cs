@@ -114,9 +114,9 @@ namespace jalvaNex
                 Vector3 sp = Vector3.Zero;
                 Vector4 r = Vector4.Zero;
                 r.Z = rnd.Next(-180, 180);
-                Vector3 P2 = Vector3.Zero;
+                Vector3 spin = Vector3.Zero;
 
-                gameObjects[gameObjectCount++].set_obj(P, LT, SC, SCV, sp, r, P2, COL);
+                gameObjects[gameObjectCount++].set_obj(P, LT, SC, SCV, sp, r, spin, COL);
             }
         }
 

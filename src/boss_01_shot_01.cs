@@ -138,17 +138,17 @@ namespace jalvaNex
                     // begins in phase with the orbit.
                     Vector4 add_ang = new Vector4(r.X, r.Y, r.Z + ID_timer[id], 0);
 
-                    Vector3 move = new Vector3(0, 0, (float)rnd.NextDouble() - 0.5f);
+                    Vector3 spin = new Vector3(0, 0, (float)rnd.NextDouble() - 0.5f);
 
                     // Bullets start without motion. The rnd draw above still happens, so the
                     // random sequence advances once per spawn.
-                    move *= 0;
+                    spin *= 0;
 
                     for (float s_loop = 0; s_loop < 1; s_loop++)
                     {
                         if (gameObjectCount < targetObjectCount)
                         {
-                            gameObjects[gameObjectCount++].set_obj(id, shot_ID_count[id], P, 100, 1.5f + d, 0, s, add_ang, move, new Vector4(1.0f, 0.6f, 0.2f, 1));
+                            gameObjects[gameObjectCount++].set_obj(id, shot_ID_count[id], P, 100, 1.5f + d, 0, s, add_ang, spin, new Vector4(1.0f, 0.6f, 0.2f, 1));
 
                             float HP = 50;
                             HP *= d;
@@ -510,11 +510,11 @@ namespace jalvaNex
 
             if (ht == 999)
             {
-                Vector3 move = TP - gameObjects[i].Position;
+                Vector3 mid_pos = TP - gameObjects[i].Position;
                 // The midpoint between the bullet and TP: (TP - pos) * 0.5 + pos = (pos + TP) / 2.
-                move = move * 0.5f + gameObjects[i].Position;
+                mid_pos = mid_pos * 0.5f + gameObjects[i].Position;
 
-                all_e.bom_ef_2.set_obj_2(move, 1, 15, new Vector2(1, 1), 0.1f, 0.05f, 0.8f, -0.02f, col);
+                all_e.bom_ef_2.set_obj_2(mid_pos, 1, 15, new Vector2(1, 1), 0.1f, 0.05f, 0.8f, -0.02f, col);
             }
         }
 

@@ -125,14 +125,14 @@ namespace jalvaNex
             // When 800 objects are live further requests are dropped.
             if (gameObjectCount < targetObjectCount)
             {
-                Vector3 roll_v = new Vector3(0f, 0f, 0f);
+                Vector3 vel = new Vector3(0f, 0f, 0f);
 
 
                 Vector4 rotval = new Vector4(r.X,r.Y,r.Z,0f);
                 // RS.Z comes in as degrees and is stored as radians. get_roll converts it back.
                 RS.Z = MathHelper.ToRadians(RS.Z);
 
-                gameObjects[gameObjectCount++].set_obj(P, LT, scal,scal_v, roll_v, rotval, RS, COL);
+                gameObjects[gameObjectCount++].set_obj(P, LT, scal,scal_v, vel, rotval, RS, COL);
                 //Hitサイズを無限に設定
                 float hp = 1000f;
                 gameObjects[gameObjectCount - 1].set_HP(hp);

@@ -98,16 +98,16 @@ namespace jalvaNex
                     vel = new Vector3(0, 0.45f + d * 0.05f + all_e.get_dif() * 0.05f, 0);
 
                     Vector4 rot = new Vector4(r.X, r.Y, r.Z, 0);
-                    Vector3 PM;
+                    Vector3 spin;
                     // This is a random value in [-5, 5) on Z only.
-                    PM = new Vector3(0, 0, ((float)rnd.NextDouble() - 0.5f));
-                    PM *= 10;
+                    spin = new Vector3(0, 0, ((float)rnd.NextDouble() - 0.5f));
+                    spin *= 10;
 
                     for (float i = 0; i < 1; i++)
                     {
                         if (gameObjectCount < targetObjectCount)
                         {
-                            gameObjects[gameObjectCount++].set_obj(M, P, 240, 1.0f + d, 0, vel * s, rot, PM, new Vector4(1.25f, 0.2f, 0.7f, 1));
+                            gameObjects[gameObjectCount++].set_obj(M, P, 240, 1.0f + d, 0, vel * s, rot, spin, new Vector4(1.25f, 0.2f, 0.7f, 1));
 
                             float MHP;
                             // With d = 1 and difficulty 2, HP is 30 + 30 = 60.
@@ -210,9 +210,9 @@ namespace jalvaNex
             // (0,0,0), TP at (4,2,0) gives a spark at (2,1,0).
             if (ht == 999)
             {
-                Vector3 sps = TP - gameObjects[i].Position;
-                sps = sps * 0.5f + gameObjects[i].Position;
-                all_e.bom_ef_2.set_obj_2(sps, 1, 15, new Vector2(1, 1), 0.1f, 0.05f, 0.8f, -0.02f, cor);
+                Vector3 mid_pos = TP - gameObjects[i].Position;
+                mid_pos = mid_pos * 0.5f + gameObjects[i].Position;
+                all_e.bom_ef_2.set_obj_2(mid_pos, 1, 15, new Vector2(1, 1), 0.1f, 0.05f, 0.8f, -0.02f, cor);
  
             }
  

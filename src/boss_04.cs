@@ -2407,10 +2407,10 @@ namespace jalvaNex
 		{
 			for (int o = 0; o < M_MAX; o++)
 			{
-				int productType = 0;
-				int techniqueType_temp = 0;
+				int part_num = 0;
+				int tec_num = 0;
 
-				// productType is the part index within the model. Part 1 draws with technique 0
+				// part_num is the part index within the model. Part 1 draws with technique 0
 				// and every other part with technique 1. Parts from index 2 up also receive
 				// slide_roll as extra rotation, while parts 0 and 1 get zero.
 				foreach (InstancedModelPart part in instancedModel[o].ModelParts)
@@ -2427,18 +2427,18 @@ namespace jalvaNex
 
 					float c = 1;
 
-					if (productType == 1)
+					if (part_num == 1)
 					{
-						techniqueType_temp = 0;
+						tec_num = 0;
 					}
 					else
 					{
-						techniqueType_temp = 1;
+						tec_num = 1;
 					}
 
 					effect.Parameters["timer"].SetValue(MathHelper.ToRadians(wave_timer));
 					effect.Parameters["add_color"].SetValue(add_color);
-					part.Begin_tec(eye.get_view(), eye.get_projection(), eye.get_eye_pos(), techniqueType_temp);
+					part.Begin_tec(eye.get_view(), eye.get_projection(), eye.get_eye_pos(), tec_num);
 
 					for (int w = 0; w < gameObjectCount; )
 					{
@@ -2458,7 +2458,7 @@ namespace jalvaNex
 							instanceParam1[k].Z = gameObjects[w].RotateAxis.Z;
 							instanceParam1[k].W = -9;
 
-							if (productType < 2)
+							if (part_num < 2)
 							{
 								instanceParam2[k].X = 0;
 								instanceParam2[k].Y = 0;
@@ -2484,9 +2484,9 @@ namespace jalvaNex
 					}
 
 
-					part.End_tec(techniqueType_temp);
+					part.End_tec(tec_num);
 
-					productType++;
+					part_num++;
 				}
 			}
 

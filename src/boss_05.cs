@@ -1154,16 +1154,16 @@ namespace jalvaNex
             if (all_e.get_hard() == 1)
             {
                 // Hard difficulty only. Pairs fire at frames 100, 120 and 140, mirrored at R.Z ±
-                // (135 - pos_z). pos_z is 0 to 60 in steps of 15, so pos_z 30 gives ±105 degrees.
+                // (135 - angle_cut). angle_cut is 0 to 60 in steps of 15, so angle_cut 30 gives ±105 degrees.
                 // The second argument runs from 0.3 to 1.2 in steps of 0.1.
                 if (act > 90 && act < 160 && act % 20 == 0)
                 {
-                    float pos_z = rnd.Next(0, 5) * 15;
+                    float angle_cut = rnd.Next(0, 5) * 15;
                     for (float j = -1; j < 2; j += 2)
                     {
                         shot03.set_obj(gameObjects[i].Position,
                             rnd.Next(3, 13) * 0.1f,
-                            new Vector3(0, 0, R.Z + j * (135 - pos_z)),
+                            new Vector3(0, 0, R.Z + j * (135 - angle_cut)),
                             1.0f);
                     }
                 }
@@ -1185,7 +1185,7 @@ namespace jalvaNex
                 {
                     float re = 5 * rnd.Next(2, 5);
 
-                    float ran_z = rnd.Next(-10, 5);
+                    float ran_y = rnd.Next(-10, 5);
 
                     Vector3 R1 = R;
                     R1.X = 0;
@@ -1198,12 +1198,12 @@ namespace jalvaNex
                         for (int j = 0; j < 2; j++)
                         {
                             // rev is +1 for j 0 and -1 for j 1, mirroring the side shots. re is
-                            // 10, 15 or 20, and ran_z is -10 to 4.
+                            // 10, 15 or 20, and ran_y is -10 to 4.
                             float rev = (-j * 2 + 1);
                             float ran = rnd.Next(-1, 2);
                             shot05.set_obj(rev,
                                 arm_shot_pos[0, j],
-                                arm_shot_pos[0, j] + new Vector3(rev * re, ran_z, 0),
+                                arm_shot_pos[0, j] + new Vector3(rev * re, ran_y, 0),
                                 R1,
                                 4,1);
                         }
@@ -1308,12 +1308,12 @@ namespace jalvaNex
             {
                 if (act > 90 && act < 160 && act % 20 == 0)
                 {
-                    float pos_z = rnd.Next(0, 5) * 15;
+                    float angle_cut = rnd.Next(0, 5) * 15;
                     for (float j = -1; j < 2; j += 2)
                     {
                         shot03.set_obj(gameObjects[i].Position,
                             rnd.Next(3, 13) * 0.1f,
-                            new Vector3(0, 0, R.Z + j * (135 - pos_z)),
+                            new Vector3(0, 0, R.Z + j * (135 - angle_cut)),
                             1.0f);
                     }
                 }
@@ -1784,11 +1784,11 @@ namespace jalvaNex
             int ray = 1;
             for (int j = 0; j < ray; j++)
             {
-                float angle = 15;
+                float scl = 15;
                 all_e.light_01.set_obj(head_pos, 7,
                     new Vector3(0, 0, 0),
                     new Vector3(0, 0, 90),
-                    Vector3.Zero, angle, 2.5f, new Vector4(1.5f, 0.3f, 0.1f, 0.9f));
+                    Vector3.Zero, scl, 2.5f, new Vector4(1.5f, 0.3f, 0.1f, 0.9f));
             }
         }
         // 目の光
@@ -1813,10 +1813,10 @@ namespace jalvaNex
         //行動選択
         int chose_act(int old_act)
         {
-            int[] act_max = new int[ACT_MAX];
+            int[] act_list = new int[ACT_MAX];
             for (int j = 0; j < ACT_MAX; j++)
             {
-                act_max[j] = -1;
+                act_list[j] = -1;
             }
 
             int counter_min = 99999;
@@ -1832,14 +1832,14 @@ namespace jalvaNex
             for (int j = 0; j < ACT_MAX; j++)
             {
                 // Using `<=` against the minimum keeps only the least-used slots. The inner loop
-                // puts j into the first free place of act_max, then forces k to ACT_MAX to stop.
+                // puts j into the first free place of act_list, then forces k to ACT_MAX to stop.
                 if (act_counter[j] <= counter_min && act_counter[j] > -1)
                 {
                     for (int k = 0; k < ACT_MAX; k++)
                     {
-                        if (act_max[k] == -1)
+                        if (act_list[k] == -1)
                         {
-                            act_max[k] = j;
+                            act_list[k] = j;
                             k = ACT_MAX;
                             num++;
                         }
@@ -1850,11 +1850,11 @@ namespace jalvaNex
             if (num > 0)
             {
                 int ran = rnd.Next(0, num);
-                if (old_act == act_max[ran])
+                if (old_act == act_list[ran])
                 {
                     ran = rnd.Next(0, num);
                 }
-                return act_max[ran];
+                return act_list[ran];
             }
 
             return 4;

@@ -475,9 +475,9 @@ namespace jalvaNex
         // ------------------------------------------------------
         private void DrawGameObjectsWithShaderInstancing(float scl, int mode)
         {
-            // count is the index of the model part being drawn. Parts 2 to 5 are the ones scaled
+            // part_num is the index of the model part being drawn. Parts 2 to 5 are the ones scaled
             // and turned by target_pos.
-            int count = 0;
+            int part_num = 0;
             foreach (InstancedModelPart part in instancedModel.ModelParts)
             {
                 // The arrays grow if a part takes more than 50 instances per draw, and they are
@@ -505,7 +505,7 @@ namespace jalvaNex
                         instanceParam0[i].Y = gameObjects[cnt].Position.Y;
                         instanceParam0[i].Z = gameObjects[cnt].Position.Z;
 
-                        if (count == 2 || count == 3)
+                        if (part_num == 2 || part_num == 3)
                         {
                             instanceParam1[i].X = 0;
                             instanceParam1[i].W = 0;
@@ -524,7 +524,7 @@ namespace jalvaNex
 
                             instanceParam0[i].W = gameObjects[cnt].Scale * scl * bai;
                         }
-                        else if (count == 4)
+                        else if (part_num == 4)
                         {
                             instanceParam1[i].X = MathHelper.ToRadians(gameObjects[cnt].target_pos.X);
                             instanceParam1[i].W = MathHelper.ToRadians(gameObjects[cnt].target_pos.Z);
@@ -533,7 +533,7 @@ namespace jalvaNex
                             instanceParam1[i].Z = gameObjects[cnt].RotateAxis.Z;
                             instanceParam0[i].W = gameObjects[cnt].Scale * scl * gameObjects[cnt].target_pos.Y;
                         }
-                        else if (count == 5)
+                        else if (part_num == 5)
                         {
                             instanceParam1[i].X = MathHelper.ToRadians(gameObjects[cnt].target_pos.X);
                             // Part 5 uses the negated Z angle, mirroring part 4.
@@ -573,7 +573,7 @@ namespace jalvaNex
 
                 part.End();
 
-                ++count;
+                ++part_num;
             }
         }
         // ------------------------------------------------------

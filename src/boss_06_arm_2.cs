@@ -284,27 +284,27 @@ namespace jalvaNex
                     for (int ff = 0; ff < 2; ff++)
                     {
                         // +1 for the left wing and -1 for the right, so the flap is mirrored.
-                        float ff2 = (-ff * 2 + 1);
+                        float sign = (-ff * 2 + 1);
 
                         // The shoulder offset is mirrored in X for the right wing and turned by
                         // the player roll in the order Y, X, Z. Changing that order changes where
                         // the shoulders sit.
-                        Vector3 blan = new Vector3(-10, -1, -1);
-                        blan += shol_pos_add;
+                        Vector3 shol_ofs = new Vector3(-10, -1, -1);
+                        shol_ofs += shol_pos_add;
 
                         if (ff == 1)
                         {
-                            blan.X *= -1.0f;
+                            shol_ofs.X *= -1.0f;
                         }
-                        blan = Vector3.Transform(blan, Matrix.CreateRotationY(MathHelper.ToRadians(arm_jiki_roll.Y)));
-                        blan = Vector3.Transform(blan, Matrix.CreateRotationX(MathHelper.ToRadians(arm_jiki_roll.X)));
-                        blan = Vector3.Transform(blan, Matrix.CreateRotationZ(MathHelper.ToRadians(arm_jiki_roll.Z)));
+                        shol_ofs = Vector3.Transform(shol_ofs, Matrix.CreateRotationY(MathHelper.ToRadians(arm_jiki_roll.Y)));
+                        shol_ofs = Vector3.Transform(shol_ofs, Matrix.CreateRotationX(MathHelper.ToRadians(arm_jiki_roll.X)));
+                        shol_ofs = Vector3.Transform(shol_ofs, Matrix.CreateRotationZ(MathHelper.ToRadians(arm_jiki_roll.Z)));
 
                         // Keeps 80% of the remaining gap each frame: 10 units away becomes 8 on
                         // the next frame.
-                        shol_pos[ff] -= target_shol_pos[ff] + blan;
+                        shol_pos[ff] -= target_shol_pos[ff] + shol_ofs;
                         shol_pos[ff] *= 0.8f;
-                        shol_pos[ff] += target_shol_pos[ff] + blan;
+                        shol_pos[ff] += target_shol_pos[ff] + shol_ofs;
 
                         shol_roll[ff] = target_shol_roll[ff];
 
@@ -316,33 +316,33 @@ namespace jalvaNex
                         Vector3 arm_target = target_arm_roll[ff];
                         // The flap adds 22*(sin - 1), which ranges over [-44, 0] for the left wing
                         // and [0, 44] for the right. Y uses 25, giving [-50, 0] and [0, 50].
-                        arm_target.X += ((-22.0f+22.0f*(float)Math.Sin(MathHelper.ToRadians(wing_move_timer)))) * ff2;
-                        arm_target.Y += ((-25.0f+25.0f*(float)Math.Sin(MathHelper.ToRadians(wing_move_timer)))) * ff2;
+                        arm_target.X += ((-22.0f+22.0f*(float)Math.Sin(MathHelper.ToRadians(wing_move_timer)))) * sign;
+                        arm_target.Y += ((-25.0f+25.0f*(float)Math.Sin(MathHelper.ToRadians(wing_move_timer)))) * sign;
 
-                        Vector3 afs = arm_jiki_roll + arm_target;
+                        Vector3 abs_target = arm_jiki_roll + arm_target;
 
                         //Zの取りうる値を制限
-                        if (afs.Z - arm_roll[ff].Z > 180)
+                        if (abs_target.Z - arm_roll[ff].Z > 180)
                             arm_roll[ff].Z += 360;
 
-                        if (afs.Z - arm_roll[ff].Z < -180)
+                        if (abs_target.Z - arm_roll[ff].Z < -180)
                             arm_roll[ff].Z -= 360;
 
-                        if (afs.Y - arm_roll[ff].Y > 180)
+                        if (abs_target.Y - arm_roll[ff].Y > 180)
                             arm_roll[ff].Y += 360;
 
-                        if (afs.Y - arm_roll[ff].Y < -180)
+                        if (abs_target.Y - arm_roll[ff].Y < -180)
                             arm_roll[ff].Y -= 360;
 
-                        if (afs.X - arm_roll[ff].X > 180)
+                        if (abs_target.X - arm_roll[ff].X > 180)
                             arm_roll[ff].X += 360;
 
-                        if (afs.X - arm_roll[ff].X < -180)
+                        if (abs_target.X - arm_roll[ff].X < -180)
                             arm_roll[ff].X -= 360;
 
-                        arm_roll[ff] -= afs;
+                        arm_roll[ff] -= abs_target;
                         arm_roll[ff] *= speed;
-                        arm_roll[ff] += afs;
+                        arm_roll[ff] += abs_target;
                     }
 
                     i++;

@@ -112,13 +112,13 @@ namespace jalvaNex
 
           Vector4 r_set_vec = new Vector4(r.X, r.Y + rnd.Next(-180, 180), r.Z, 0);
 
-          Vector3 off_set = new Vector3(0, rnd.Next(-5, 5 + 1), 0);
+          Vector3 spin = new Vector3(0, rnd.Next(-5, 5 + 1), 0);
 
           for (int i = 0; i < 1; i++)
           {
             if (gameObjectCount < targetObjectCount)
             {
-              gameObjects[gameObjectCount++].set_obj(P, 12, s * 3, 0, move_m * s, r_set_vec, off_set, COL);
+              gameObjects[gameObjectCount++].set_obj(P, 12, s * 3, 0, move_m * s, r_set_vec, spin, COL);
               gameObjects[gameObjectCount - 1].set_HP(300);
               gameObjects[gameObjectCount - 1].set_damage(d * 1f * 0.1f);
 

@@ -259,9 +259,9 @@ namespace jalvaNex
                 Vector4 roll = new Vector4(0, 0, 180, 0);
 
                 // Random vertical value within ±10.
-                Vector3 g_up_mov = new Vector3(0, ((float)rnd.NextDouble() - 0.5f) * 20, 0);
+                Vector3 spin = new Vector3(0, ((float)rnd.NextDouble() - 0.5f) * 20, 0);
 
-                gameObjects[gameObjectCount++].set_obj(P,TP,3,vel,roll,g_up_mov,new Vector4(1,1,1,1),ID_count);
+                gameObjects[gameObjectCount++].set_obj(P,TP,3,vel,roll,spin,new Vector4(1,1,1,1),ID_count);
                 ID_count++;
                 // ID_count cycles through 0 to 29.
                 if (ID_count >= 30)

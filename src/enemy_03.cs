@@ -321,7 +321,7 @@ namespace jalvaNex
 
 					Effect effect = part.Effect;
 
-					bool inc = false;
+					bool emis_flg = false;
 
 					Vector3   EMIS = effect.Parameters["EmissiveColor"].GetValueVector3();
 					int       tec_num = 0;
@@ -330,7 +330,7 @@ namespace jalvaNex
 					// second, additive glow pass.
 					if(EMIS.Length() != 0)
 					{
-						inc = true;
+						emis_flg = true;
 						tec_num = 1;
 						sc = 0.5f;
 					}
@@ -368,7 +368,7 @@ namespace jalvaNex
 
 					// The glow pass scale factor is shot_motion/100*0.8+0.5, from 0.5 at 0 up to
 					// 1.3 at 100.
-					if(inc == true)
+					if(emis_flg == true)
 					{
 						GraphicsDevice.RenderState.DestinationBlend = Blend.One;
 						for (int i = 0; i < gameObjectCount; )

@@ -112,17 +112,17 @@ namespace jalvaNex
                 {
                     Vector4 col = new Vector4(1.5f, 0.5f, 0.25f, 1);
 
-                    Vector3 re = new Vector3(0, 1.25f, 0);
-                    Vector4 rrr = Vector4.Zero;
+                    Vector3 vel = new Vector3(0, 1.25f, 0);
+                    Vector4 roll = Vector4.Zero;
                     // The angle is r.Z plus a random offset in [-2.5, 2.5).
-                    rrr.Z += r.Z + (((float)rnd.NextDouble() - 0.5f) * 5);
+                    roll.Z += r.Z + (((float)rnd.NextDouble() - 0.5f) * 5);
 
-                    Vector3 spp = new Vector3(0, ((float)rnd.NextDouble() * 30), 0);
+                    Vector3 spin = new Vector3(0, ((float)rnd.NextDouble() * 30), 0);
                     if (gameObjectCount < targetObjectCount)
                     {
                         // The post-increment claims the slot. The calls after it use
                         // gameObjectCount - 1 to reach the same shot.
-                        gameObjects[gameObjectCount++].set_obj(P, 600, 2f, 0f, re, rrr, spp, col);
+                        gameObjects[gameObjectCount++].set_obj(P, 600, 2f, 0f, vel, roll, spin, col);
                         gameObjects[gameObjectCount - 1].set_HP(1);
                         gameObjects[gameObjectCount - 1].set_damage(300);
                         //大爆発の判定用
@@ -238,10 +238,10 @@ namespace jalvaNex
             col.W = 0.8f;
             for (int j = 0; j < 3; j++)
             {
-                // aa is 180 ± 72.5, so the chip angles fall in [107.5, 252.5).
-                float aa = 180 + (((float)rnd.NextDouble() - 0.5f) * 145);
+                // chip_roll is 180 ± 72.5, so the chip angles fall in [107.5, 252.5).
+                float chip_roll = 180 + (((float)rnd.NextDouble() - 0.5f) * 145);
                 // rnd.Next(0, 21) excludes 21, so this argument runs from 15 to 35.
-                chip.set_obj(gameObjects[i].Position, 1, 15 + rnd.Next(0, 21), 1.5f + (float)rnd.NextDouble() * 1.2f, -0.01f, new Vector3(0, 0.3f + (float)rnd.NextDouble() * 0.45f, 0), new Vector4(0, 0, aa, 0), col);
+                chip.set_obj(gameObjects[i].Position, 1, 15 + rnd.Next(0, 21), 1.5f + (float)rnd.NextDouble() * 1.2f, -0.01f, new Vector3(0, 0.3f + (float)rnd.NextDouble() * 0.45f, 0), new Vector4(0, 0, chip_roll, 0), col);
                 
             }
         }
@@ -262,21 +262,21 @@ namespace jalvaNex
                 {
                     // A cheap reject on Z alone, using the same squared threshold as the XY test,
                     // get_hit_range() + H.X².
-                    float zzz = P.Z - gameObjects[i].Position.Z;
-                    if (zzz * zzz > gameObjects[i].get_hit_range() + H.X * H.X)
+                    float dz = P.Z - gameObjects[i].Position.Z;
+                    if (dz * dz > gameObjects[i].get_hit_range() + H.X * H.X)
                     {
                         continue;
                     }
                 }
-                Vector3 vvv = gameObjects[i].Position - P;
+                Vector3 diff = gameObjects[i].Position - P;
 
-                Vector2 vvv2 = new Vector2(vvv.X, vvv.Y);
+                Vector2 diff_xy = new Vector2(diff.X, diff.Y);
 
 
 
                 // The final test uses X and Y only. Every overlapping shot counts, so the damage
                 // is summed over all shots hit.
-                if (vvv2.LengthSquared() < gameObjects[i].get_hit_range() + H.X * H.X)
+                if (diff_xy.LengthSquared() < gameObjects[i].get_hit_range() + H.X * H.X)
                 {
                     // A hit shot bursts chips and loses D HP, but it stays live until its own
                     // Update returns false.
@@ -310,13 +310,13 @@ namespace jalvaNex
         public Vector3 get_pos(int i)
         {
 
-            Vector3 rr = Vector3.Zero;
+            Vector3 pos = Vector3.Zero;
             if (i <= gameObjectCount)
             {
-                rr = gameObjects[i].Position;
+                pos = gameObjects[i].Position;
 
             }
-            return rr;
+            return pos;
         }
 
 

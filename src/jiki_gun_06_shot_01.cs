@@ -107,22 +107,22 @@ namespace jalvaNex
             {
                     Vector4 color = new Vector4(1.5f,0.5f,0.25f,1f);
 
-                    Vector3 wind = new Vector3(0, 0.8f, 0);
+                    Vector3 vel = new Vector3(0, 0.8f, 0);
 
                     Vector4 rotate = Vector4.Zero;
                     rotate.Z += r.Z;
 
 
 
-                    Vector3 vec = new Vector3(0, (float)rnd.NextDouble() * 30, 0);
+                    Vector3 spin = new Vector3(0, (float)rnd.NextDouble() * 30, 0);
 
                         this.gameObjects[this.gameObjectCount++].set_obj(P,
                             600f,
                             1,
                             0,
-                            wind,
+                            vel,
                             rotate,
-                            vec,
+                            spin,
                             color);
                             this.gameObjects[this.gameObjectCount-1].set_HP(0);
                             this.gameObjects[this.gameObjectCount-1].set_damage(120);
@@ -262,9 +262,9 @@ namespace jalvaNex
                 }
 
 
-                Vector3 s1_sub = this.gameObjects[i].Position - P;
-                Vector2 a_sub = new Vector2(s1_sub.X, s1_sub.Y);
-                if (a_sub.LengthSquared() < this.gameObjects[i].get_hit_range() + H.X * H.X)
+                Vector3 diff = this.gameObjects[i].Position - P;
+                Vector2 diff_xy = new Vector2(diff.X, diff.Y);
+                if (diff_xy.LengthSquared() < this.gameObjects[i].get_hit_range() + H.X * H.X)
                 {
                     // Every overlapping shot bursts and adds its damage, so one call can sum
                     // several hits.

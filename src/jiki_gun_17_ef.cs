@@ -79,18 +79,18 @@ namespace jalvaNex
                 {
 
                     // side mirrors the X offset between the two sides.
-                    Vector3 rot_pos = new Vector3(0.75f * side, -0.45f, 0.4f);
+                    Vector3 vel = new Vector3(0.75f * side, -0.45f, 0.4f);
                     Vector4 rot_all = Vector4.Zero;
                     //左右の向きに角度処理
                     rot_all.Z += ((float)rnd.NextDouble() - 0.50f) * 8 + r.Z;
 
                     // Random.Next excludes its upper bound, so X and Y fall in -10..10 and Z in
                     // -2..2.
-                    Vector3 mat = new Vector3(rnd.Next(-10, 11), rnd.Next(-10, 11), rnd.Next(-2, 3));
+                    Vector3 spin = new Vector3(rnd.Next(-10, 11), rnd.Next(-10, 11), rnd.Next(-2, 3));
 
                     if (gameObjectCount < targetObjectCount)
                     {
-                        gameObjects[gameObjectCount++].set_obj(P, 25.0f, 3.5f, 0, rot_pos, rot_all, mat,
+                        gameObjects[gameObjectCount++].set_obj(P, 25.0f, 3.5f, 0, vel, rot_all, spin,
                                                                new Vector4(1, 1, 1, 1));
                         gameObjects[gameObjectCount - 1].set_HP(1.0f);
                         gameObjects[gameObjectCount - 1].set_damage(55);

@@ -253,10 +253,10 @@ namespace jalvaNex
 
             for (int i = 0; i < gameObjectCount; i++)
             {
-                float abs = P.Z - gameObjects[i].Position.Z;
+                float dz = P.Z - gameObjects[i].Position.Z;
                 // Cheap reject on Z first. Both tests compare squared distances against
                 // get_hit_range() plus the squared radius H.X.
-                if (abs * abs > (gameObjects[i].get_hit_range() + H.X * H.X))
+                if (dz * dz > (gameObjects[i].get_hit_range() + H.X * H.X))
                 {
                     continue;
                 }

@@ -488,13 +488,13 @@ namespace jalvaNex
                     {
 
                         //エコータイプ
-                        float eco_type = H.W;
-                        float eco_ntype = all_e.get_hit_type(0, eco_type);
+                        float ht = H.W;
+                        float hit_type = all_e.get_hit_type(0, ht);
 
                         // For hit type 1 the missile explodes, shakes the view, returns its full
                         // damage (1000) and is removed. Any other type costs the missile D HP and
                         // returns 1% of its damage (10).
-                        if (eco_ntype == 1.0f)
+                        if (hit_type == 1.0f)
                         {
                             //エコー範囲を表示
                             this.set_bom(i, 1);

@@ -104,13 +104,13 @@ namespace jalvaNex
                                 P, 10f, 0.5f, 0f, Mo * s, Ro, dR, new Vector4(1f, 0.1f, 0.5f, 1f));
                             gameObjects[gameObjectCount - 1].set_HP(300f);
 
-                            float z = 100f;
-                            gameObjects[gameObjectCount - 1].set_damage(z);
+                            float damage = 100f;
+                            gameObjects[gameObjectCount - 1].set_damage(damage);
 
-                            float y = gameObjects[gameObjectCount - 1].Scale;
-                            y *= 2.5f;
+                            float sz = gameObjects[gameObjectCount - 1].Scale;
+                            sz *= 2.5f;
                             // Hit box: X is Scale*2.5, Y half of that, Z the starting angle.
-                            gameObjects[gameObjectCount - 1].set_hit_size(new Vector4(y,y*0.5f , Ro.Z, 50150.5f));
+                            gameObjects[gameObjectCount - 1].set_hit_size(new Vector4(sz,sz*0.5f , Ro.Z, 50150.5f));
 
 
                         }
@@ -304,12 +304,12 @@ namespace jalvaNex
                             Damage += gameObjects[i].damage;
 
 
-                            float hit_type = H.W;
+                            float ht = H.W;
 
                             // A hit type of 1 plays the ricochet sound and a larger spark with a
                             // wider ±35 degree tilt.
-                            float hit_flag = all_e.get_hit_type(0, hit_type);
-                            if (hit_flag == 1)
+                            float hit_type = all_e.get_hit_type(0, ht);
+                            if (hit_type == 1)
                             {
                                 // 跳弾
                                 all_e.se.play_se_hit(3);
@@ -325,7 +325,7 @@ namespace jalvaNex
                             MOM = Vector3.Zero;
 
 
-                            if (hit_flag == 1)
+                            if (hit_type == 1)
                             {
 
 

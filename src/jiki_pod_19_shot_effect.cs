@@ -123,12 +123,12 @@ namespace jalvaNex
                     roll.Z += r.Z;
 
                     // The offset spans ±12.5 in X and ±40 in Y.
-                    Vector3 add_p = new Vector3(((float)rnd.NextDouble()-0.5f)*25, ((float)rnd.NextDouble() - 0.5f) * 80, 0);
+                    Vector3 spin = new Vector3(((float)rnd.NextDouble()-0.5f)*25, ((float)rnd.NextDouble() - 0.5f) * 80, 0);
 
                     // Alpha 2 holds only until the first Update pass overwrites color.W.
                     def_color = new Vector4( 1,0.1f,1, 2);
                     // rnd.Next(-2,1) yields −2 to 0, so this argument is 8 to 10.
-                    gameObjects[gameObjectCount++].set_obj(P, 10+rnd.Next(-2,1), 1+0.5f*i,0,a, roll, add_p, def_color);
+                    gameObjects[gameObjectCount++].set_obj(P, 10+rnd.Next(-2,1), 1+0.5f*i,0,a, roll, spin, def_color);
                     gameObjects[gameObjectCount - 1].set_HP(2000);
                     
                 }
@@ -151,10 +151,10 @@ namespace jalvaNex
                     Vector4 roll = Vector4.Zero;
                     roll.Z += r.Z;
 
-                    Vector3 add_p = new Vector3(((float)rnd.NextDouble() - 0.5f) * 25, ((float)rnd.NextDouble() - 0.5f) * 80, 0);
+                    Vector3 spin = new Vector3(((float)rnd.NextDouble() - 0.5f) * 25, ((float)rnd.NextDouble() - 0.5f) * 80, 0);
 
                     def_color = new Vector4( 1,0.1f,1, 2);
-                    gameObjects[gameObjectCount++].set_obj(P, 10, 5.5f + 1f * i, 0, a, roll, add_p, def_color);
+                    gameObjects[gameObjectCount++].set_obj(P, 10, 5.5f + 1f * i, 0, a, roll, spin, def_color);
                     gameObjects[gameObjectCount - 1].set_HP(2000);
                     
                 }

@@ -433,14 +433,14 @@ namespace jalvaNex
                         //シンプルだよ～
                         Vector3 A = pos; Vector3 V = P - gameObjects[b].Position;
                         float into = Vector3.Dot(A, V);//内積
-                        // speed is where the target's offset V projects onto the blade arm A, as a
+                        // t is where the target's offset V projects onto the blade arm A, as a
                         // fraction of the arm: 0 at the body centre, 1 at the tip. Only
                         // projections strictly between them count, so the arm acts as a line
                         // segment and not an infinite line.
-                        float speed = into / Vector3.Dot(A, A);
-                        if (speed > 0f && speed < 1f)
+                        float t = into / Vector3.Dot(A, A);
+                        if (t > 0f && t < 1f)
                         {
-                            Vector3 H_P = A * speed;
+                            Vector3 H_P = A * t;
 
                             // This compares squared perpendicular distance with H.X² + 4. For H.X
                             // = 1.5 the bound is 6.25, so a hit needs a distance under 2.5.
@@ -455,7 +455,7 @@ namespace jalvaNex
                                     {
                                         float u = ((float)rnd.NextDouble() - 0.5f) * 90f;
                                         float hso = (2f + (float)rnd.NextDouble() * 2f) * 2f;
-                                        all_e.light_01.set_obj(gameObjects[b].Position + pos * speed, 10f,
+                                        all_e.light_01.set_obj(gameObjects[b].Position + pos * t, 10f,
                                             new Vector3(0f, 0.35f, 0f),
                                             new Vector3(0f, 0f, u), Vector3.Zero,
                                             hso, -hso * 0.08f,

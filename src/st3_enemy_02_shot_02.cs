@@ -112,9 +112,9 @@ namespace jalvaNex
                             float sitHP = 30 * d + all_e.get_dif() * 15;  // ここでHP決めてます
                             gameObjects[gameObjectCount - 1].set_HP(sitHP);
 
-                            float w_tmp = 1.5f + 1.5f * d + all_e.get_dif() * 1.5f;
+                            float damage = 1.5f + 1.5f * d + all_e.get_dif() * 1.5f;
                             // Same case: damage is (1.5 + 1.5 + 3) * 0.15 = 0.9.
-                            gameObjects[gameObjectCount - 1].set_damage((w_tmp) * 0.15f);
+                            gameObjects[gameObjectCount - 1].set_damage((damage) * 0.15f);
                             float kijun_scl = gameObjects[gameObjectCount - 1].Scale;
                             kijun_scl *= 2.5f;
                             // The hit shape is a segment 2.5 times the stored scale long, pointing
@@ -267,13 +267,13 @@ namespace jalvaNex
                 // hits.
                 if (dot_ty > 0 && dot_ty < 1)
                 {
-                    Vector3 tyded;
-                    tyded.X = dot_ty * X.X;
-                    tyded.Y = dot_ty * X.Y;
-                    tyded.Z = dot_ty * X.Z;
+                    Vector3 foot;
+                    foot.X = dot_ty * X.X;
+                    foot.Y = dot_ty * X.Y;
+                    foot.Z = dot_ty * X.Z;
 
                     // Hits when P lies within H.X of the segment.
-                    if ((b - tyded).LengthSquared() < H.X * H.X)
+                    if ((b - foot).LengthSquared() < H.X * H.X)
                     {
                         if (H.W != 999)
                         {

@@ -408,25 +408,25 @@ namespace jalvaNex
                     instancedPart.Begin_tec(eye.get_view(), eye.get_projection(), eye.get_eye_pos(), tec_n);
 
                     // Ships are sent in batches of at most MaxInstances per draw call.
-                    for (int data = 0; data < gameObjectCount; )
+                    for (int index = 0; index < gameObjectCount; )
                     {
-                        int numInstances = Math.Min(gameObjectCount - data, instancedPart.MaxInstances);
+                        int numInstances = Math.Min(gameObjectCount - index, instancedPart.MaxInstances);
                         for (int i = 0; i < numInstances; i++)
                         {
                             // Parts are told apart by their order in ModelParts. Parts 2 to 5 sink
                             // back in Z while shot_timer is low, 5 and 6 scale with it, 3 to 6
                             // turn with the aim, and part 1 is pushed out along -Y and tilts.
-                            instanceParam0[i].X = gameObjects[data].Position.X;
-                            instanceParam0[i].Y = gameObjects[data].Position.Y;
-                            instanceParam0[i].Z = gameObjects[data].Position.Z;
+                            instanceParam0[i].X = gameObjects[index].Position.X;
+                            instanceParam0[i].Y = gameObjects[index].Position.Y;
+                            instanceParam0[i].Z = gameObjects[index].Position.Z;
 
                             //発射時の弾カウンタアニメ(Z移動)
                             if (parts_id >= 2 && parts_id <= 5)
                             {
                                 float pz;
-                                pz = gameObjects[data].shot_timer * 1.0f;
+                                pz = gameObjects[index].shot_timer * 1.0f;
                                 if (pz > 100) { pz = 100; }
-                                Vector3 a = new Vector3(0, 0, -1.3f * gameObjects[data].Scale * (gameObjects[data].shot_motion / 100.0f));
+                                Vector3 a = new Vector3(0, 0, -1.3f * gameObjects[index].Scale * (gameObjects[index].shot_motion / 100.0f));
                                 a.Z *= ((100.0f - pz) / 100.0f);
                                 instanceParam0[i].Z += a.Z;
                             }
@@ -435,38 +435,38 @@ namespace jalvaNex
                             if (parts_id == 5 || parts_id == 6)
                             {
                                 float pz;
-                                pz = gameObjects[data].shot_timer * 1.0f;
+                                pz = gameObjects[index].shot_timer * 1.0f;
                                 if (pz > 100) { pz = 100; }
                                 float rate;
                                 // Parts 5 and 6 are hidden while shot_timer is at or below 50 and
                                 // reach full size at 100.
                                 rate = (pz - 50) / 50.0f;
                                 if (rate < 0) { rate = 0; }
-                                instanceParam0[i].W = gameObjects[data].Scale * (gameObjects[data].shot_motion / 100.0f) * rate;
+                                instanceParam0[i].W = gameObjects[index].Scale * (gameObjects[index].shot_motion / 100.0f) * rate;
                             }
                             else
                             {
-                                instanceParam0[i].W = gameObjects[data].Scale * (gameObjects[data].shot_motion / 100.0f);
+                                instanceParam0[i].W = gameObjects[index].Scale * (gameObjects[index].shot_motion / 100.0f);
                             }
 
-                            instanceParam1[i].X = gameObjects[data].RotateAxis.X;
-                            instanceParam1[i].Y = gameObjects[data].RotateAxis.Y;
-                            instanceParam1[i].Z = gameObjects[data].RotateAxis.Z;
-                            instanceParam1[i].W = gameObjects[data].Rotation;
+                            instanceParam1[i].X = gameObjects[index].RotateAxis.X;
+                            instanceParam1[i].Y = gameObjects[index].RotateAxis.Y;
+                            instanceParam1[i].Z = gameObjects[index].RotateAxis.Z;
+                            instanceParam1[i].W = gameObjects[index].Rotation;
 
                             if (parts_id >= 3 && parts_id <= 6)
                             {
-                                instanceParam1[i].Z = MathHelper.ToRadians(gameObjects[data].shot_roll.Z);
+                                instanceParam1[i].Z = MathHelper.ToRadians(gameObjects[index].shot_roll.Z);
                             }
 
                             //発射前後の動作(カウンタの移動先の緩急)
                             if (parts_id == 1)
                             {
                                 float counter;
-                                counter = gameObjects[data].shot_timer * 1.0f;
+                                counter = gameObjects[index].shot_timer * 1.0f;
                                 if (counter > 100) { counter = 100; }
-                                Vector3 a = new Vector3(0, -1.3f * gameObjects[data].Scale * (gameObjects[data].shot_motion / 100.0f), 0);
-                                a = Vector3.Transform(a, Matrix.CreateRotationZ(gameObjects[data].RotateAxis.Z));
+                                Vector3 a = new Vector3(0, -1.3f * gameObjects[index].Scale * (gameObjects[index].shot_motion / 100.0f), 0);
+                                a = Vector3.Transform(a, Matrix.CreateRotationZ(gameObjects[index].RotateAxis.Z));
                                 instanceParam0[i].X += a.X;
                                 instanceParam0[i].Y += a.Y;
 
@@ -480,18 +480,18 @@ namespace jalvaNex
                                 //発射後はカウンタを遠ざける
                                 if (counter > 60)
                                 {
-                                    instanceParam0[i].Z += -2.5f * gameObjects[data].Scale * ((counter - 60) / 40.0f);
+                                    instanceParam0[i].Z += -2.5f * gameObjects[index].Scale * ((counter - 60) / 40.0f);
                                 }
                             }
 
-                            instanceParam2[i].X = gameObjects[data].color.X;
-                            instanceParam2[i].Y = gameObjects[data].color.Y;
-                            instanceParam2[i].Z = gameObjects[data].color.Z;
+                            instanceParam2[i].X = gameObjects[index].color.X;
+                            instanceParam2[i].Y = gameObjects[index].color.Y;
+                            instanceParam2[i].Z = gameObjects[index].color.Z;
 
                             // Alpha runs from 20% of color.W at shot_motion 0 to the full value at
                             // 100.
-                            instanceParam2[i].W = gameObjects[data].color.W * (1.0f - (100 - gameObjects[data].shot_motion) / 100.0f * 0.8f);
-                            data++;
+                            instanceParam2[i].W = gameObjects[index].color.W * (1.0f - (100 - gameObjects[index].shot_motion) / 100.0f * 0.8f);
+                            index++;
                         }
                         effect.Parameters["ShaderInstanceParams0"].SetValue(instanceParam0);
                         effect.Parameters["ShaderInstanceParams1"].SetValue(instanceParam1);

@@ -280,7 +280,7 @@ namespace jalvaNex
         /// </summary>
         public float hit_check_damage_sord(Vector3 P, Vector4 H, float D)
         {
-            float if_hit = 0;
+            float damage = 0;
             for (int i = 0; i < gameObjectCount; i++)
             {
                 // The segment shortens as LifeTime runs down: a hit length of 5 at half life gives
@@ -336,7 +336,7 @@ namespace jalvaNex
                         }
 
 
-                        if_hit += gameObjects[i].get_damage();
+                        damage += gameObjects[i].get_damage();
 
 
                     }
@@ -344,9 +344,9 @@ namespace jalvaNex
             }
             
 
-            if (if_hit > 0)
+            if (damage > 0)
             {
-                return if_hit;
+                return damage;
             }
 
             return 0;

@@ -113,9 +113,9 @@ namespace jalvaNex
                     gameObjects[i].RotateAxis.Z = FastMath.NormalizeRotation(gameObjects[i].move_roll.Z);
                     gameObjects[i].hit_size.Z = gameObjects[i].RotateAxis.Z;
 
-                    Vector3 tera = new Vector3(0f, 150f, 0f);
-                    tera = Vector3.Transform(tera, Matrix.CreateRotationZ(gameObjects[i].hit_size.Z));
-                    gameObjects[i].sord_vector = tera;
+                    Vector3 sord_vect = new Vector3(0f, 150f, 0f);
+                    sord_vect = Vector3.Transform(sord_vect, Matrix.CreateRotationZ(gameObjects[i].hit_size.Z));
+                    gameObjects[i].sord_vector = sord_vect;
 
                     if (gameObjects[i].Scale < 15)
                     {
@@ -163,41 +163,41 @@ namespace jalvaNex
         }
         public float hit_check_damage_sord(Vector3 P, Vector4 H, float D)
         {
-            float gd = 0f;
+            float damage = 0f;
             for (int w = 0; w < gameObjectCount; w++)
             {
                 if (gameObjects[w].LifeTime > gameObjects[w].LifeTime_def * 0.8f)
                 {
                     Vector3 p = gameObjects[w].sord_vector;
                     Vector3 c = P - gameObjects[w].Position;
-                    float css = (p.X * c.X + p.Y * c.Y + p.Z * c.Z) / (p.X * p.X + p.Y * p.Y + p.Z * p.Z);
-                    if (css > 0 && css < 1)
+                    float t = (p.X * c.X + p.Y * c.Y + p.Z * c.Z) / (p.X * p.X + p.Y * p.Y + p.Z * p.Z);
+                    if (t > 0 && t < 1)
                     {
-                        Vector3 ppp;
-                        ppp.X = css * p.X;
-                        ppp.Y = css * p.Y;
-                        ppp.Z = css * p.Z;
-                        if ((c - ppp).LengthSquared() < (H.X * H.X) + (gameObjects[w].Scale * gameObjects[w].Scale * 0.05f))
+                        Vector3 foot;
+                        foot.X = t * p.X;
+                        foot.Y = t * p.Y;
+                        foot.Z = t * p.Z;
+                        if ((c - foot).LengthSquared() < (H.X * H.X) + (gameObjects[w].Scale * gameObjects[w].Scale * 0.05f))
                         {
-                            gd += gameObjects[w].damage;
+                            damage += gameObjects[w].damage;
                             float DT1 = H.W;
                             all_e.get_hit_type(0, DT1);
-                            Vector3 xx = P - (gameObjects[w].Position + p * css);
+                            Vector3 xx = P - (gameObjects[w].Position + p * t);
                             xx *= 0.5f;
                             float ii = 1;
                             float ang = ((float)rnd.NextDouble() - 0.5f) * 45.0f;
                             for (float j = 0; j < ii; j++)
                             {
                                 float scl = (2f + (float)rnd.NextDouble() * 2f) * 2f;
-                                all_e.light_01.set_obj(gameObjects[w].Position + p * css + xx, 1, new Vector3(0, 0.35f, 0f), new Vector3(0f, 0f, ang + MathHelper.ToDegrees(gameObjects[w].move_roll.Z)), Vector3.Zero, scl, -scl * 0.08f, new Vector4(1.0f, 0.4f, 0.15f, 0.2f));
+                                all_e.light_01.set_obj(gameObjects[w].Position + p * t + xx, 1, new Vector3(0, 0.35f, 0f), new Vector3(0f, 0f, ang + MathHelper.ToDegrees(gameObjects[w].move_roll.Z)), Vector3.Zero, scl, -scl * 0.08f, new Vector4(1.0f, 0.4f, 0.15f, 0.2f));
                             }
                         }
                     }
                 }
             }
-            if (gd > 0)
+            if (damage > 0)
             {
-                return gd;
+                return damage;
             }
             else return 0f;
         }

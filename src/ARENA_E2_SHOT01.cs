@@ -215,7 +215,7 @@ namespace jalvaNex
         {
             if (gameObjectCount == 0) return 0;
             
-            float tt = 0f;
+            float damage = 0f;
 
             for (int k = 0; k < gameObjectCount; k++)
             {
@@ -226,7 +226,7 @@ namespace jalvaNex
                 {
                     all_e.get_hit_type(0, H.W);
 
-                    tt += gameObjects[k].get_damage();
+                    damage += gameObjects[k].get_damage();
 
                     // An H.W of 999 still counts damage and the speed floor, but skips sparks, HP
                     // loss, slowdown and growth.
@@ -253,7 +253,7 @@ namespace jalvaNex
                 gameObjectCount = targetObjectCount;
             }
 
-            if (tt > 0) return tt;
+            if (damage > 0) return damage;
 
             return 0f;
         }

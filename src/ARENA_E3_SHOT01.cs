@@ -119,15 +119,15 @@ namespace jalvaNex
                             c
                         );
 
-                        float hoge_H = 500;
+                        float shot_hp = 500;
 
                         // Hard mode doubles bullet HP, from 500 to 1000.
                         if (all_e.get_hard() == 1.0f)
                         {
-                            hoge_H = 1000;
+                            shot_hp = 1000;
                         }
 
-                        gameObjects[gameObjectCount - 1].set_HP(hoge_H);
+                        gameObjects[gameObjectCount - 1].set_HP(shot_hp);
                         gameObjects[gameObjectCount - 1].set_damage(1f);
 
                         gameObjects[gameObjectCount - 1].set_hit_size(new Vector4(2.0f, 0f, 0f, 50000.0f + 350.1f));

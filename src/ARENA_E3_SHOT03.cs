@@ -321,38 +321,38 @@ namespace jalvaNex
         //========================
         public override float hit_check(Vector3 P, Vector4 H, float D)//当たり判定・Pが弾の現在座標
         {
-            float temp = 0f;
+            float damage = 0f;
 
             // Damage is only possible while selected and get_jiki_flg is true.
             if (selected_flg == true)
             {
                 if(all_e.get_jiki_flg() == true)
                 {
-                    temp += hit_check_damage_sord(P, H, D, Vector3.Zero, 0);
+                    damage += hit_check_damage_sord(P, H, D, Vector3.Zero, 0);
                 }
             }
 
-            return temp;
+            return damage;
         }
 
         public override float hit_check_EX(Vector3 P, Vector4 H, float D, Vector3 EX_V, int EX_N)
         {
-            float temp = 0f;
+            float damage = 0f;
 
             if (selected_flg == true)
             {
                 if (all_e.get_jiki_flg() == true)
                 {
-                    temp += hit_check_damage_sord(P, H, D, EX_V, EX_N);
+                    damage += hit_check_damage_sord(P, H, D, EX_V, EX_N);
                 }
             }
 
-            return temp;
+            return damage;
         }
 
         private float hit_check_damage_sord(Vector3 P, Vector4 H, float D, Vector3 EX_V, int EX_N)
         {
-            float temp = 0f;
+            float damage = 0f;
 
             for (int l = 0; l < MAX; l++)
             {
@@ -371,19 +371,19 @@ namespace jalvaNex
                 Vector3 v1 = col_vect2;
                 Vector3 v2 = col_vect;
                 Vector3 v3 = P - (pos[l] + sord_pos[l]);//剣の置いてある場所からのベースの座標をプレイヤーの座標を引いて計算して剣のスタート座標を原点としたプレイヤー座標を作る
-                float ddd_1 = (v1.X * v3.X + v1.Y * v3.Y + v1.Z * v3.Z) / (v1.X * v1.X + v1.Y * v1.Y + v1.Z * v1.Z);
-                float ddd_2 = (v2.X * v3.X + v2.Y * v3.Y + v2.Z * v3.Z) / (v2.X * v2.X + v2.Y * v2.Y + v2.Z * v2.Z);
+                float t_sord = (v1.X * v3.X + v1.Y * v3.Y + v1.Z * v3.Z) / (v1.X * v1.X + v1.Y * v1.Y + v1.Z * v1.Z);
+                float t_hit = (v2.X * v3.X + v2.Y * v3.Y + v2.Z * v3.Z) / (v2.X * v2.X + v2.Y * v2.Y + v2.Z * v2.Z);
 
-                // ddd_1 is where the hit point projects along the blade lengthened by the hit
-                // radius, with 0 at the root and 1 at the tip. ddd_2 is the same projection on the
+                // t_sord is where the hit point projects along the blade lengthened by the hit
+                // radius, with 0 at the root and 1 at the tip. t_hit is the same projection on the
                 // radius vector alone, so (-1, 0) accepts points up to one radius behind the root.
-                // With H.X zero, ddd_2 is NaN and that half of the test never passes.
-                if ((ddd_1 > 0f && ddd_1 < 1f) || (ddd_2 > -1f && ddd_2 < 0f))
+                // With H.X zero, t_hit is NaN and that half of the test never passes.
+                if ((t_sord > 0f && t_sord < 1f) || (t_hit > -1f && t_hit < 0f))
                 {
                     Vector3 xx = new Vector3(0f, 0f, 0f);
-                    xx.X = ddd_1 * v1.X;//プレイヤーと原点(根本）から伸ばした線上からプレイヤーへの垂線の交点
-                    xx.Y = ddd_1 * v1.Y;
-                    xx.Z = ddd_1 * v1.Z;
+                    xx.X = t_sord * v1.X;//プレイヤーと原点(根本）から伸ばした線上からプレイヤーへの垂線の交点
+                    xx.Y = t_sord * v1.Y;
+                    xx.Z = t_sord * v1.Z;
                     // Squared distance from the blade line compared with H.X squared plus the
                     // blade thickness term scale.Y*d_scl*0.25, which is added as is, unsquared.
                     // Example: H.X 0.5, scale.Y 2 gives 0.25 + 1.075 = 1.325.
@@ -392,7 +392,7 @@ namespace jalvaNex
                         eye.set_shake(0.4f, 0.9f);
                         // Each hit pays the current value, then keeps 30% of it, never below 0.5.
                         // Example: 12, then 3.6, then 1.08, then 0.5.
-                        temp += damage_sorce;
+                        damage += damage_sorce;
                         damage_sorce *= 0.3f;
                         if (damage_sorce < 0.5f)
                         {
@@ -423,16 +423,16 @@ namespace jalvaNex
                         {
                             hit_power *= 0.8f;
                         }
-                        // temp already holds damage from any arm checked earlier in this call, so
+                        // damage already holds hits from any arm checked earlier in this call, so
                         // type 6 also cuts that to 20% and type 7 clears it. damage_sorce has
                         // decayed either way.
                         if (HIT_TYPE == 6f)
                         {
-                            temp *= 0.2f;
+                            damage *= 0.2f;
                         }
                         if (HIT_TYPE == 7f)
                         {
-                            temp = 0f;
+                            damage = 0f;
                         }
                         if (HIT_TYPE == 1f)
                         {
@@ -448,12 +448,12 @@ namespace jalvaNex
                                 // The first batch of sparks spreads 180 ± 60 degrees. The second
                                 // batch is lighter and faster and spreads 180 ± 120.
                                 float world_z = 180f + ((float)rnd.NextDouble() - 0.5f) * 120f;
-                                chip.set_obj(pos[l] + sord_pos[l] + sord_col_vect[l] * ddd_1, 1, 40 + rnd.Next(0, 20), 1.5f + (float)rnd.NextDouble(), -0.01f, new Vector3(0f, 0.2f + (float)rnd.NextDouble() * 0.2f, 0f), new Vector4(0f, 0f, world_z, 0f), new Vector4(1f, 0.4f, 0f, 1f));
+                                chip.set_obj(pos[l] + sord_pos[l] + sord_col_vect[l] * t_sord, 1, 40 + rnd.Next(0, 20), 1.5f + (float)rnd.NextDouble(), -0.01f, new Vector3(0f, 0.2f + (float)rnd.NextDouble() * 0.2f, 0f), new Vector4(0f, 0f, world_z, 0f), new Vector4(1f, 0.4f, 0f, 1f));
                             }
                             for (int i = 0; i < 4; i++)
                             {
                                 float world_z = 180f + ((float)rnd.NextDouble() - 0.5f) * 240f;
-                                chip.set_obj(pos[l] + sord_pos[l] + sord_col_vect[l] * ddd_1, 1, 20 + rnd.Next(0, 20), 0.8f + (float)rnd.NextDouble(), -0.00f, new Vector3(0f, 0.4f + (float)rnd.NextDouble() * 0.4f, 0f), new Vector4(0f, 0f, world_z, 0f), new Vector4(1f, 0.8f, 0f, 1f));
+                                chip.set_obj(pos[l] + sord_pos[l] + sord_col_vect[l] * t_sord, 1, 20 + rnd.Next(0, 20), 0.8f + (float)rnd.NextDouble(), -0.00f, new Vector3(0f, 0.4f + (float)rnd.NextDouble() * 0.4f, 0f), new Vector4(0f, 0f, world_z, 0f), new Vector4(1f, 0.8f, 0f, 1f));
                             }
 
                             float num = 1f;//水平面に出す角度の数なんだけどここは1で強制で・・・1面だけ斬れてるようにしとけば良いんじゃない？
@@ -464,7 +464,7 @@ namespace jalvaNex
                             for (float j = 0; j < num; j++)
                             {
                                 float scl1 = (2f + (float)rnd.NextDouble() * 2f) * 3.2f;
-                                all_e.light_01.set_obj(pos[l] + sord_pos[l] + sord_col_vect[l] * ddd_1, 15f, new Vector3(0f, 0.35f, 0f), roll[l] + new Vector3(0f, 0f, ofr), Vector3.Zero, scl1, -scl1 * 0.08f, new Vector4(1f, 0.4f, 0.15f, 0.2f));
+                                all_e.light_01.set_obj(pos[l] + sord_pos[l] + sord_col_vect[l] * t_sord, 15f, new Vector3(0f, 0.35f, 0f), roll[l] + new Vector3(0f, 0f, ofr), Vector3.Zero, scl1, -scl1 * 0.08f, new Vector4(1f, 0.4f, 0.15f, 0.2f));
                             }
                         }
                         else
@@ -474,7 +474,7 @@ namespace jalvaNex
                             for (float j = 0; j < num; j++)
                             {
                                 float scl1 = (1f + (float)rnd.NextDouble() * 1.5f) * 1.2f;//ここ機体の大きさ依存
-                                all_e.light_01.set_obj(pos[l] + sord_pos[l] + sord_col_vect[l] * ddd_1, 10f, new Vector3(0f, 0.35f, 0f), new Vector3(0f, 0f, (360f / num) * j + r_ofr), Vector3.Zero, scl1, -scl1 * 0.05f, new Vector4(1f, 0.4f, 0.15f, 0.2f));
+                                all_e.light_01.set_obj(pos[l] + sord_pos[l] + sord_col_vect[l] * t_sord, 10f, new Vector3(0f, 0.35f, 0f), new Vector3(0f, 0f, (360f / num) * j + r_ofr), Vector3.Zero, scl1, -scl1 * 0.05f, new Vector4(1f, 0.4f, 0.15f, 0.2f));
                             }
                         }
                     }
@@ -482,9 +482,9 @@ namespace jalvaNex
             }
 
             // A sum that is not positive, including NaN, returns 0.
-            if (temp > 0f)
+            if (damage > 0f)
             {
-                return temp;
+                return damage;
             }
             return 0f;
         }

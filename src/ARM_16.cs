@@ -405,23 +405,23 @@ namespace jalvaNex {
         /// by get_resist().Y.
         /// </summary>
         public override float hit_check( Vector3 P, Vector4 H, float D ) {
-            float resist = 0;
+            float damage = 0;
             if ( selected_flg && all_e.get_jiki_flg() ) {
-                resist += hit_check_damage_sord( P, H, D, Vector3.Zero, 0 );
+                damage += hit_check_damage_sord( P, H, D, Vector3.Zero, 0 );
             }
-            resist *= all_e.get_resist().Y;
-            return resist;
+            damage *= all_e.get_resist().Y;
+            return damage;
         }
         public override float hit_check_EX( Vector3 P, Vector4 H, float D, Vector3 EX_V, int EX_N ) {
-            float resist = 0;
+            float damage = 0;
             if ( selected_flg && all_e.get_jiki_flg() ) {
-                resist += hit_check_damage_sord( P, H, D, EX_V, EX_N );
+                damage += hit_check_damage_sord( P, H, D, EX_V, EX_N );
             }
-            resist *= all_e.get_resist().Y;
-            return resist;
+            damage *= all_e.get_resist().Y;
+            return damage;
         }
         float hit_check_damage_sord( Vector3 P, Vector4 H, float D, Vector3 EX_V, int EX_N ) {
-            float resist = 0;
+            float damage = 0;
             for ( int i = 0; i < MAX; i++ ) {
                 float j_r = -i * 2 + 1;
 
@@ -509,13 +509,13 @@ namespace jalvaNex {
                         if ( act_mode == 5 ) {
                             size_check_add = 0;
                         }
-                        // resist accumulates across both arms. The boost multiplier and the type
+                        // damage accumulates across both arms. The boost multiplier and the type
                         // 6/7/8 factors below act on the running total, including a hit already
                         // counted from the other arm.
-                        resist += 40f + size_check_add;
+                        damage += 40f + size_check_add;
 
                         if ( all_e.get_jiki_boost_roll_flg() ) {
-                            resist *= 1.5f;
+                            damage *= 1.5f;
                         }
 
                         // H.W holds several packed fields. Each is read with get_hit_type and
@@ -542,13 +542,13 @@ namespace jalvaNex {
                         all_e.set_hit_stop( new Vector4( hit_stop_time, back_jump_speed, jump_speed, 0 ) );
 
                         if ( jump_hit_type == 6 ) {
-                            resist *= 0.2f;
+                            damage *= 0.2f;
                         }
                         if ( jump_hit_type == 7 ) {
-                            resist = 0;
+                            damage = 0;
                         }
                         if ( jump_hit_type == 8 ) {
-                            resist *= 5;
+                            damage *= 5;
                         }
 
                         // Knock-back points from the target toward the contact point, flattened to
@@ -644,8 +644,8 @@ namespace jalvaNex {
             }
 
             // Only a positive total is returned; otherwise the result is 0.
-            if ( resist > 0 ) {
-                return resist;
+            if ( damage > 0 ) {
+                return damage;
             }
             return 0;
         }

@@ -261,17 +261,17 @@ namespace jalvaNex
                 {
                     foreach (ModelMeshPart part in mesh.MeshParts)
                     {
-                        int mesh_num = 1;
+                        int pass = 1;
 
                         // Parts whose emissive colour has length above 1 use pass 0; the others
                         // use pass 1.
                         if (part.Effect.Parameters["EmissiveColor"].GetValueVector4().Length() > 1f)
                         {
-                            mesh_num = 0;
+                            pass = 0;
                         }
 
                         part.Effect.Begin();
-                        part.Effect.CurrentTechnique.Passes[mesh_num].Begin();
+                        part.Effect.CurrentTechnique.Passes[pass].Begin();
 
 
                         //ここから
@@ -321,7 +321,7 @@ namespace jalvaNex
                         this.GraphicsDevice.DrawIndexedPrimitives(PrimitiveType.TriangleList, part.BaseVertex, 0, part.NumVertices, part.StartIndex, part.PrimitiveCount);
 
 
-                        part.Effect.CurrentTechnique.Passes[mesh_num].End();
+                        part.Effect.CurrentTechnique.Passes[pass].End();
                         part.Effect.End();
 
 

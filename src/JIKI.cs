@@ -479,17 +479,17 @@ namespace jalvaNex
             Vector3 vect = new Vector3(0, 0, 0);
             // Boost light angle in degrees: 0 up, 180 down, negative to +X, positive to -X, with
             // diagonals at plus or minus 45 or 135. 360 means no vertical input.
-            float sbstr = 360;
+            float boost_angle = 360;
             //方向
             if ((all_e.key.get_key_log(1) & 0x01) == 0x01)
             {
                 vect.Y += 1.0f;
-                sbstr = 0;
+                boost_angle = 0;
             }
             if ((all_e.key.get_key_log(1) & 0x02) == 0x02)
             {
                 vect.Y -= 1.0f;
-                sbstr = 180;
+                boost_angle = 180;
             }
 
             if ((all_e.key.get_key_log(1) & 0x08) == 0x08)
@@ -501,9 +501,9 @@ namespace jalvaNex
                     roll[i].Y += 2.0f;
                 }
                 vect.X += 1.0f;
-                if (sbstr == 180) { sbstr = -135; }
-                else if (sbstr == 0) { sbstr = -45; }
-                else { sbstr = -90; }
+                if (boost_angle == 180) { boost_angle = -135; }
+                else if (boost_angle == 0) { boost_angle = -45; }
+                else { boost_angle = -90; }
             }
             if ((all_e.key.get_key_log(1) & 0x04) == 0x04)
             {
@@ -512,9 +512,9 @@ namespace jalvaNex
                     roll[i].Y -= 2.0f;
                 }
                 vect.X -= 1.0f;
-                if (sbstr == 180) { sbstr = 135; }
-                else if (sbstr == 0) { sbstr = 45; }
-                else { sbstr = 90; }
+                if (boost_angle == 180) { boost_angle = 135; }
+                else if (boost_angle == 0) { boost_angle = 45; }
+                else { boost_angle = 90; }
             }
             if (vect.X == 0)
             {
@@ -573,7 +573,7 @@ namespace jalvaNex
                         // Each boost sets, not adds, the burst, so repeated presses don't stack.
                         boost_speed = vect * 2.75f;
 
-                        boost_light_effect(i, sbstr);
+                        boost_light_effect(i, boost_angle);
                     }
 
                     boost_push = true;
@@ -675,26 +675,26 @@ namespace jalvaNex
         {
             // 0.85 is passed to every get_sand_box call. Indices 0..3 are used as max X, min X,
             // max Y and min Y. Z is never clamped here.
-            float sbstr = 0.85f;
+            float area_scale = 0.85f;
 
-            if (pos[i].X > eye.get_sand_box(0, sbstr))
+            if (pos[i].X > eye.get_sand_box(0, area_scale))
             {
-                pos[i].X = eye.get_sand_box(0, sbstr);
+                pos[i].X = eye.get_sand_box(0, area_scale);
             }
 
-            if (pos[i].X < eye.get_sand_box(1, sbstr))
+            if (pos[i].X < eye.get_sand_box(1, area_scale))
             {
-                pos[i].X = eye.get_sand_box(1, sbstr);
+                pos[i].X = eye.get_sand_box(1, area_scale);
             }
 
-            if (pos[i].Y > eye.get_sand_box(2, sbstr))
+            if (pos[i].Y > eye.get_sand_box(2, area_scale))
             {
-                pos[i].Y = eye.get_sand_box(2, sbstr);
+                pos[i].Y = eye.get_sand_box(2, area_scale);
             }
 
-            if (pos[i].Y < eye.get_sand_box(3, sbstr))
+            if (pos[i].Y < eye.get_sand_box(3, area_scale))
             {
-                pos[i].Y = eye.get_sand_box(3, sbstr);
+                pos[i].Y = eye.get_sand_box(3, area_scale);
             }
 
         }
@@ -723,7 +723,7 @@ namespace jalvaNex
         }
 
         //ブースト影の光
-        private void boost_light_effect(int i, float sbstr)
+        private void boost_light_effect(int i, float boost_angle)
         {
             float scale = 0.8f;
             // sum is a float, so 360 / sum is 5.0 degrees between particles rather than an integer
@@ -735,13 +735,13 @@ namespace jalvaNex
             {
                 Vector3 sbstr_vect = new Vector3(0, 0, -8) * scale;
                 sbstr_vect = Vector3.Transform(sbstr_vect, Matrix.CreateRotationY(MathHelper.ToRadians(360 / sum * a + random)));
-                sbstr_vect = Vector3.Transform(sbstr_vect, Matrix.CreateRotationZ(MathHelper.ToRadians(sbstr)));
+                sbstr_vect = Vector3.Transform(sbstr_vect, Matrix.CreateRotationZ(MathHelper.ToRadians(boost_angle)));
                 //表示
                 all_e.light_01.set_obj(
                     pos[i] + sbstr_vect, //位置
                     15, //スケール
                     new Vector3(0, 0.3f, 0),
-                    new Vector3(-155, 360 / sum * a + random, sbstr), //ロール
+                    new Vector3(-155, 360 / sum * a + random, boost_angle), //ロール
                     Vector3.Zero, //ムーブ
                     (1.0f + (float)rnd.NextDouble() * 1.0f) * 1.0f, //スピード
                     -(float)rnd.NextDouble() * 0.05f, //加速
@@ -752,13 +752,13 @@ namespace jalvaNex
             {
                 Vector3 sbstr_vect = new Vector3(0, 2.0f, -4) * scale;
                 sbstr_vect = Vector3.Transform(sbstr_vect, Matrix.CreateRotationY(MathHelper.ToRadians(360 / sum * a + random)));
-                sbstr_vect = Vector3.Transform(sbstr_vect, Matrix.CreateRotationZ(MathHelper.ToRadians(sbstr)));
+                sbstr_vect = Vector3.Transform(sbstr_vect, Matrix.CreateRotationZ(MathHelper.ToRadians(boost_angle)));
                 //表示
                 all_e.light_01.set_obj(
                     pos[i] + sbstr_vect, //位置
                     25, //スケール
                     new Vector3(0, 0.4f, 0),
-                    new Vector3(-155 - 20, 360 / sum * a + random, sbstr), //ロール
+                    new Vector3(-155 - 20, 360 / sum * a + random, boost_angle), //ロール
                     Vector3.Zero, //ムーブ
                     (0.2f + (float)rnd.NextDouble() * 2.0f) * 0.5f, //スピード
                     (float)rnd.NextDouble() * 0.2f, //加速

@@ -538,11 +538,11 @@ namespace jalvaNex
             {
 
                 Vector3 Velo = new Vector3(0, 0.23f, 0);
-                Vector4 Collision = new Vector4(0f, 0, 180, 0f);
+                Vector4 Roll = new Vector4(0f, 0, 180, 0f);
                 Vector3 RollV = new Vector3(0, 0, ((float)rnd.NextDouble() - 0.5f) * 5f);
 
                 // Spawn IDs cycle 0 to 29 and then repeat.
-                gameObjects[gameObjectCount++].set_obj(P, 6f, Velo, Collision, RollV, new Vector4(1, 1, 1, 1), ID_count);
+                gameObjects[gameObjectCount++].set_obj(P, 6f, Velo, Roll, RollV, new Vector4(1, 1, 1, 1), ID_count);
 
                 ID_count++;
                 if (ID_count >= 30)

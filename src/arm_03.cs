@@ -463,33 +463,33 @@ namespace jalvaNex
                     {
                         // H.W is taken apart in steps. Each get_hit_type result is read from what
                         // remains, and its weighted value (10000, then 100, then 100) is taken
-                        // off. The remainder becomes damage_PW, which only feeds set_hit_stop; the
+                        // off. The remainder becomes stop_power, which only feeds set_hit_stop; the
                         // returned damage comes from the fixed amounts below.
-                        float afiliation = H.W;
+                        float hit_type = H.W;
 
-                        float type_A = all_e.get_hit_type(0, afiliation);
-                        afiliation -= type_A * 10000;
+                        float type_A = all_e.get_hit_type(0, hit_type);
+                        hit_type -= type_A * 10000;
 
-                        float type_B = all_e.get_hit_type(1, afiliation);
-                        afiliation -= type_B * 100;
+                        float type_B = all_e.get_hit_type(1, hit_type);
+                        hit_type -= type_B * 100;
 
-                        float type_C = all_e.get_hit_type(2, afiliation);
-                        afiliation -= type_C * 100;
+                        float type_C = all_e.get_hit_type(2, hit_type);
+                        hit_type -= type_C * 100;
 
-                        float damage_PW = afiliation;
+                        float stop_power = hit_type;
                         if (type_A == 1)
                         {
-                            damage_PW *= 2;
+                            stop_power *= 2;
                         }
                         else if (type_A >= 5)
                         {
                             if (type_A < 9)
                             {
-                                damage_PW *= 0.5f;
+                                stop_power *= 0.5f;
                             }
                         }
 
-                        all_e.set_hit_stop(new Vector4(damage_PW, type_C, type_B, 0));
+                        all_e.set_hit_stop(new Vector4(stop_power, type_C, type_B, 0));
 
                         if (shot_flg)
                         {

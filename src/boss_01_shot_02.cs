@@ -87,9 +87,9 @@ namespace jalvaNex
                 if (gameObjectCount < targetObjectCount)
                 {
                     // With d 1 and difficulty 0, Y is 0.45 + 0.05 = 0.5, then scaled by s.
-                    Vector3 pos_uv = new Vector3(0, 0.45f + d * 0.05f + all_e.get_dif() * 0.05f, 0);
+                    Vector3 vel = new Vector3(0, 0.45f + d * 0.05f + all_e.get_dif() * 0.05f, 0);
 
-                    pos_uv *= s;
+                    vel *= s;
 
 
 
@@ -97,19 +97,19 @@ namespace jalvaNex
                     // Shots are kept in the z = 0 plane.
                     P.Z = 0;
 
-                    Vector4 pos2 = new Vector4(r.X, r.Y, r.Z, 0);
+                    Vector4 rot = new Vector4(r.X, r.Y, r.Z, 0);
 
              
-                    Vector3 sety = new Vector3(0, 0, (float)rnd.NextDouble() - 0.5f);
+                    Vector3 spin = new Vector3(0, 0, (float)rnd.NextDouble() - 0.5f);
                   
-                    sety *= 10f;
+                    spin *= 10f;
 
 
                     for (float i = 0; i < 1; i++)
                     {
                         if (gameObjectCount < targetObjectCount)
                         {
-                            gameObjects[gameObjectCount++].set_obj(M, P, 240 , 1.0f + d, 0, pos_uv, pos2, sety, new Vector4(1.2f, 0.5f, 0.250f, 1));
+                            gameObjects[gameObjectCount++].set_obj(M, P, 240 , 1.0f + d, 0, vel, rot, spin, new Vector4(1.2f, 0.5f, 0.250f, 1));
                             {
                                 // With d 1 and difficulty 2, HP is 30 + 30 = 60.
                                 float set_HP = 30.0f * d + all_e.get_dif() * 15;
@@ -124,7 +124,7 @@ namespace jalvaNex
 
                                 // Hit length is 2.5 times the scale and width is half that.
                                 si *= 2.5f;
-                                Vector4 h = new Vector4(si, si * 0.5f, pos2.Z, 50150.5f);
+                                Vector4 h = new Vector4(si, si * 0.5f, rot.Z, 50150.5f);
                                 gameObjects[gameObjectCount - 1].set_hit_size(h);
 
                             }

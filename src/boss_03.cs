@@ -591,31 +591,31 @@ namespace jalvaNex
                     {
                         // Side-bullet interval: 20 updates, 15 on hard, and 5 fewer in the second
                         // phase, so 10 at the fastest.
-                        int ggg=20;
+                        int side_shot_interval=20;
                         if (all_e.get_hard() == 1)
                         {
-                            ggg = 15;
+                            side_shot_interval = 15;
                         }
 
                         if (gameObjects[i].dead_flg > 0)
                         {
-                            ggg -= 5;
+                            side_shot_interval -= 5;
                         }
-                        if (act % ggg == 0)
+                        if (act % side_shot_interval == 0)
                         {
                             //小型弾発射
-                            float roll;
-                            // roll is 0 or 1 and picks which get_sand_box value sets X. MOVE = 1 +
-                            // 2*roll gives 1 or 3, a heading of 90 or 270 degrees.
-                            roll = rnd.Next(0, 2);
+                            float side;
+                            // side is 0 or 1 and picks which get_sand_box value sets X. MOVE = 1 +
+                            // 2*side gives 1 or 3, a heading of 90 or 270 degrees.
+                            side = rnd.Next(0, 2);
                             float hab;
                             // hab runs from -0.9 to 0.7 because the upper bound of Next is
                             // exclusive.
                             hab = rnd.Next(-9, 8) * 0.1f;
 
                             float MOVE;
-                            MOVE = 1 - roll * -2;
-                            Vector3 POS = new Vector3(eye.get_sand_box((int)roll, 1), eye.get_sand_box(2, hab), 0);
+                            MOVE = 1 - side * -2;
+                            Vector3 POS = new Vector3(eye.get_sand_box((int)side, 1), eye.get_sand_box(2, hab), 0);
 
                             shot01.set_obj_2(POS, new Vector3(0, 0, MOVE * 90), 1.2f, -0.05f, new Vector4(0.1f, 0.4f, 2.5f, 1));
                             for (float jj = 0; jj < 2; jj++)
@@ -820,27 +820,27 @@ namespace jalvaNex
 
                     if (act > max * 2 + 30)
                     {
-                        int ggg = 20;
+                        int side_shot_interval = 20;
                         if (all_e.get_hard() == 1)
                         {
-                            ggg = 15;
+                            side_shot_interval = 15;
                         }
 
                         if (gameObjects[i].dead_flg > 0)
                         {
-                            ggg -= 5;
+                            side_shot_interval -= 5;
                         }
-                        if (act % ggg == 0)
+                        if (act % side_shot_interval == 0)
                         {
                             //小型弾発射
-                            float roll;
-                            roll = rnd.Next(0, 2);
+                            float side;
+                            side = rnd.Next(0, 2);
                             float hab;
                             hab = rnd.Next(-9, 8) * 0.1f;
 
                             float MOVE;
-                            MOVE = 1 - roll * -2;
-                            Vector3 POS = new Vector3(eye.get_sand_box((int)roll, 1), eye.get_sand_box(2, hab), 0);
+                            MOVE = 1 - side * -2;
+                            Vector3 POS = new Vector3(eye.get_sand_box((int)side, 1), eye.get_sand_box(2, hab), 0);
 
                             shot01.set_obj_2(POS, new Vector3(0, 0, MOVE * 90), 1.2f, -0.05f, new Vector4(0.1f, 0.4f, 2.5f, 1));
                             for (float jj = 0; jj < 2; jj++)

@@ -299,14 +299,14 @@ namespace jalvaNex
                 for (float i2 = 0; i2 < CNT; i2++)
                 {
                     // Spark speed is 12..16. The value passed after it is -8% of the speed.
-                    float vel = (3 + (float)rnd.NextDouble() ) * 4;
+                    float light_scale = (3 + (float)rnd.NextDouble() ) * 4;
                     all_e.light_01.set_obj(gameObjects[i].Position + LP,
                                                 5,
                                                 new Vector3(0, 0, 0),
                                                 GPrt_roll,
                                                 Vector3.Zero,
-                                                vel,
-                                                -vel * 0.080f,
+                                                light_scale,
+                                                -light_scale * 0.080f,
                                                 new Vector4(1.5f, 0.3f, 0.1f, 0.4f));
                 }
 
@@ -452,14 +452,14 @@ namespace jalvaNex
                             float G_roll2 = ((float)rnd.NextDouble() - 0.5f) * 45;
                             for (float i3 = 0; i3 < CNT2; i3++)
                             {
-                                float vel = (2 + (float)rnd.NextDouble() * 2) * 2;
+                                float light_scale = (2 + (float)rnd.NextDouble() * 2) * 2;
                                 all_e.light_01.set_obj(gameObjects[i].Position + ( La * length) + VECC,
                                                         1,
                                                         new Vector3(0,0.35f,0),
                                                         new Vector3(0, 0, G_roll2 + MathHelper.ToDegrees(gameObjects[i].move_roll.Z)),
                                                         Vector3.Zero,
-                                                        vel,
-                                                        -vel * 0.080f,
+                                                        light_scale,
+                                                        -light_scale * 0.080f,
                                                         new Vector4(1.0f, 0.4f, 0.15f, 0.2f));
                             }
 

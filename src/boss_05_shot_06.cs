@@ -461,7 +461,7 @@ namespace jalvaNex
 
                 
                 float num = 1.0f;
-                float now = (float)rnd.NextDouble() * 180.0f;
+                float start_angle = (float)rnd.NextDouble() * 180.0f;
 
                 for (int p = 0; p < num; p++)
                 {
@@ -469,7 +469,7 @@ namespace jalvaNex
                     all_e.light_01.set_obj(
                         gameObjects[i].Position, 15.0f,
                         new Vector3(0.0f, 0.35f, 0.0f),
-                        new Vector3(0.0f, 0.0f, ((360.0f / num) * p) + now),
+                        new Vector3(0.0f, 0.0f, ((360.0f / num) * p) + start_angle),
                         Vector3.Zero,
                         size,
                         -size * 0.05f,
@@ -489,7 +489,7 @@ namespace jalvaNex
                 
 
                 float num = 1;
-                float now = (float)rnd.NextDouble() * 180.0f;
+                float start_angle = (float)rnd.NextDouble() * 180.0f;
 
                 for (int p = 0; p < num; p++)
                 {
@@ -497,7 +497,7 @@ namespace jalvaNex
                     all_e.light_01.set_obj(
                         gameObjects[i].Position, 4.0f,
                         new Vector3(0.0f, 0.35f, 0.0f),
-                        new Vector3(0.0f, 0.0f, ((360.0f / num) * p) + now),
+                        new Vector3(0.0f, 0.0f, ((360.0f / num) * p) + start_angle),
                         Vector3.Zero,
                         size,
                         -size*0.05f,

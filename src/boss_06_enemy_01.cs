@@ -286,12 +286,12 @@ namespace jalvaNex
                             else
                             {
                                 // Fires every 6th count, or every 4th on hard.
-                                int aa = 6;
+                                int shot_interval = 6;
                                 if (all_e.get_hard() == 1)
                                 {
-                                    aa = 4;
+                                    shot_interval = 4;
                                 }
-                                if (gameObjects[i].action_mode % aa == 0)
+                                if (gameObjects[i].action_mode % shot_interval == 0)
                                 {
                                     for (float j = -1; j < 1.5; j += 2)
                                     {

@@ -202,7 +202,7 @@ namespace jalvaNex
 
 
             //対象めがけて反転（特殊なホーミングを使用　容量の都合上数回のみ）
-            float bbbb_angle = all_e.homing_get_roll(
+            float normal_angle = all_e.homing_get_roll(
                 gameObjects[i].Position,
                 gameObjects[i].move_roll,
                 gameObjects[i].Position + noml,
@@ -212,7 +212,7 @@ namespace jalvaNex
 
             // Adds twice the angle to the outward normal plus 180 degrees, turning the heading
             // back off the ring wall.
-            gameObjects[i].move_roll.Z += bbbb_angle * 2 + 180;
+            gameObjects[i].move_roll.Z += normal_angle * 2 + 180;
 
             // If the new heading is still more than 45 degrees off the ring centre, homing_EX
             // steers it further toward the centre.
@@ -532,7 +532,7 @@ namespace jalvaNex
                 int ccnt = 1;
 
                 //だいたいの昔からの向き
-                float ooo = (((float)rnd.NextDouble()) * 180);
+                float start_angle = (((float)rnd.NextDouble()) * 180);
 
                 // ccnt 1 gives a single flash at a random angle between 0 and 180 degrees.
                 for (float j = 0; j < ccnt; j++)
@@ -544,7 +544,7 @@ namespace jalvaNex
                         gameObjects[i].Position, 
                         5.0f,
                         new Vector3(0,0.35f,0),
-                        new Vector3(0, 0, (360 / ccnt * j) + ooo),
+                        new Vector3(0, 0, (360 / ccnt * j) + start_angle),
                         Vector3.Zero,
                         s,
                         -s * 0.05f,
@@ -609,7 +609,7 @@ namespace jalvaNex
                             int ccnt = 1;
 
                             //だいたいの昔からの向き
-                            float ooo = (((float)rnd.NextDouble()) * 180);
+                            float start_angle = (((float)rnd.NextDouble()) * 180);
 
                             for (float j = 0; j < ccnt; j++)
                             {
@@ -620,7 +620,7 @@ namespace jalvaNex
                                     gameObjects[i].Position - (P1 * 0.5f),
                                     4.0f,
                                     new Vector3(0, 0.35f, 0),
-                                    new Vector3(0, 0, (360 / ccnt * j) + ooo),
+                                    new Vector3(0, 0, (360 / ccnt * j) + start_angle),
                                     Vector3.Zero,
                                     s,
                                     -s * 0.05f,

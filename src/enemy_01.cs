@@ -244,11 +244,11 @@ namespace jalvaNex
 		{
 			if (gameObjectCount < targetObjectCount)
 			{
-				Vector3 SC = new Vector3(0.0f, 0.1f, 0.0f);
-				Vector4 MM = new Vector4(0.0f, 0.0f, 180.0f, 0);
-				Vector3 OP = new Vector3(0.0f, (float)(rnd.NextDouble() - 0.5) * 20, 0.0f);
+				Vector3 VEL = new Vector3(0.0f, 0.1f, 0.0f);
+				Vector4 ROT = new Vector4(0.0f, 0.0f, 180.0f, 0);
+				Vector3 SPIN = new Vector3(0.0f, (float)(rnd.NextDouble() - 0.5) * 20, 0.0f);
 
-				gameObjects[gameObjectCount++].set_obj(P, Vector3.Zero, 3.0f, SC, MM, OP, new Vector4(1.0f, 1.0f, 1.0f, 1.0f), ID_count);
+				gameObjects[gameObjectCount++].set_obj(P, Vector3.Zero, 3.0f, VEL, ROT, SPIN, new Vector4(1.0f, 1.0f, 1.0f, 1.0f), ID_count);
 				ID_count++;
 				if (ID_count >= 30) { ID_count = 0; }
 				gameObjects[gameObjectCount - 1].action_mode = act;

@@ -73,22 +73,22 @@ namespace jalvaNex    {
             P.Z = 0f;
             float X = 1f;
             // Both loops run exactly once, so each call spawns at most one shot.
-            for (float alf = 0; alf < X; alf++)
+            for (float i = 0; i < X; i++)
             {
                 if (gameObjectCount < targetObjectCount)
                 {
                     // Size grows with d and difficulty. With d = 1 and dif = 2 it is 0.45+0.05+0.1
                     // = 0.6, then multiplied by s.
-                    Vector3 sc = new Vector3(0f, 0.45f + (d * 0.05f) + (all_e.get_dif() * 0.05f), 0f);
+                    Vector3 vel = new Vector3(0f, 0.45f + (d * 0.05f) + (all_e.get_dif() * 0.05f), 0f);
                     Vector4 R = new Vector4(r.X, r.Y, r.Z, 0f);
                     // Random spin about Z in [-5, 5).
                     Vector3 rr = new Vector3(0, 0,((float)rnd.NextDouble() - 0.5f));
                     rr *= 10f;
-                    for (float alfa = 0f; alfa < 1; alfa++)
+                    for (float j = 0f; j < 1; j++)
                     {
                         if (gameObjectCount < targetObjectCount)
                         {
-                            gameObjects[gameObjectCount++].set_obj(P, 120f, 1f + d, 0f, sc * s, R, rr,new Vector4(0f,1f,0.3f,1f));
+                            gameObjects[gameObjectCount++].set_obj(P, 120f, 1f + d, 0f, vel * s, R, rr,new Vector4(0f,1f,0.3f,1f));
                             // HP = 30d + 15·dif, and damage = 0.2·(1+d+dif). With d = 1 and dif =
                             // 2 that gives HP 60 and damage 0.8.
                             float sk = 30f * d + all_e.get_dif() * 15f;

@@ -102,7 +102,7 @@ namespace jalvaNex
 
         /// <summary>
         /// Spawns one shot at P, flattened to Z = 0 and turned by r.Z, with a random 0 to 30 in the
-        /// Y of its move vector. Each shot gets HP 5, damage 180 and hit radius 2.5, plus a flash
+        /// Y of its spin vector. Each shot gets HP 5, damage 180 and hit radius 2.5, plus a flash
         /// and a burst at its position. Nothing happens when the pool is full.
         /// </summary>
         public void set_obj(Vector3 P, Vector3 r, Vector4 COL)
@@ -120,14 +120,14 @@ namespace jalvaNex
                     Vector4 add_ang = Vector4.Zero;
                     add_ang.Z += r.Z;
 
-                      Vector3 move = new Vector3(0, (float)rnd.NextDouble() * 30, 0);
+                      Vector3 spin = new Vector3(0, (float)rnd.NextDouble() * 30, 0);
 
 
                     if (gameObjectCount < targetObjectCount)
                     {
                         // Post-increment: the new shot sits at gameObjectCount - 1 for the calls
                         // below.
-                        gameObjects[gameObjectCount++].set_obj(P, 600, 4, 0, s, add_ang, move, COL);
+                        gameObjects[gameObjectCount++].set_obj(P, 600, 4, 0, s, add_ang, spin, COL);
 
                         gameObjects[gameObjectCount - 1].set_HP(5.0f);
                         gameObjects[gameObjectCount - 1].set_damage(180.0f);

@@ -155,8 +155,8 @@ namespace jalvaNex
                         //火花？
                         int max1 = 1;
                         // With max1 = 1 the 360 / max1 * i term is 0, so the spark angle is just
-                        // tim, in [0, 180) degrees.
-                        float tim = (float)rnd.NextDouble()* 180;
+                        // start_angle, in [0, 180) degrees.
+                        float start_angle = (float)rnd.NextDouble()* 180;
                         for (float i = 0; i < max1; i++)
                         {
                             // After the 0.4 factor, speed is in [0.2, 2.6), and the spark
@@ -168,7 +168,7 @@ namespace jalvaNex
                                    gameObjects[gameObjectCount - 1].Position, 3f,
 
                                    new Vector3(0f, 0f, 0f),
-                                   new Vector3(0, 0, 360 / max1 * i + tim),//角度
+                                   new Vector3(0, 0, 360 / max1 * i + start_angle),//角度
                                    Vector3.Zero,
 
                                    speed, -0.1f * speed,
@@ -206,9 +206,9 @@ namespace jalvaNex
         public override void Update(GameTime gameTime)
         {
 
-            float msec = (float)gameTime.ElapsedGameTime.TotalSeconds;
+            float dt = (float)gameTime.ElapsedGameTime.TotalSeconds;
 
-            UpdateGameObjects(msec);
+            UpdateGameObjects(dt);
         }
         /// <summary>
         /// ゲームオブジェクト更新

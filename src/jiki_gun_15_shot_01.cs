@@ -255,17 +255,17 @@ namespace jalvaNex
                         hit += gameObjects[i].damage;
                         //エフェクト
 
-                        float rotasize = H.W;
+                        float hit_value = H.W;
                         //hit_checkの角度
-                        float a_z = all_e.get_hit_type(0, rotasize);
+                        float type_0 = all_e.get_hit_type(0, hit_value);
                         //詳細
                         Vector3 atari_pos = P - (gameObjects[i].Position + V * t);
                         //向きベクトル
                         Vector3 se = Vector3.Zero;
                         /////////
-                        if (a_z == 1.0F)
+                        if (type_0 == 1.0F)
                         {
-                            // Heavy burst when a_z is exactly 1.0: 10 + 20 + 15 chips and two
+                            // Heavy burst when type_0 is exactly 1.0: 10 + 20 + 15 chips and two
                             // large flashes. Any other value gives two small flashes only.
                             for (int j = 0; j < 10; j++)
                             {
@@ -297,9 +297,9 @@ namespace jalvaNex
                                     new Vector4(0, 0, set_z, 0),
                                     new Vector4(1.0f, 0.8f, 0, 1));
                             }
-                            float sifter = 2;
+                            float cnt = 2;
                             float sz_rnd = (((float)rnd.NextDouble() - 0.5f) * 45.0f);
-                            for (float c = 0; c < sifter; c++)
+                            for (float c = 0; c < cnt; c++)
                             {
                                 float sz = (1.5f + (float)rnd.NextDouble() * 1.0f) * 4.5f;
                                 all_e.light_01.set_obj(gameObjects[i].Position + V * t,  //スケール/fps倍率
@@ -310,9 +310,9 @@ namespace jalvaNex
                         }
                         else
                         {
-                            float sifter = 2;
+                            float cnt = 2;
                             float sz_rnd = (((float)rnd.NextDouble() - 0.5f) * 45.0f);
-                            for (float c = 0; c < sifter; c++)
+                            for (float c = 0; c < cnt; c++)
                             {
                                 float sz = (1.5f + (float)rnd.NextDouble() * 1.0f) * 1.0f;
                                 all_e.light_01.set_obj(gameObjects[i].Position + V*t,  //スケール/fps倍率

@@ -106,7 +106,7 @@ namespace jalvaNex
         public void set_obj(Vector3 P,Vector3 R)
         {
 
-            Vector3 axis = new Vector3(0f, 0.7f, 0f);
+            Vector3 vel = new Vector3(0f, 0.7f, 0f);
 
             // Shots are pinned to the Z = 0 plane whatever the spawn position.
             P.Z = 0;
@@ -114,11 +114,11 @@ namespace jalvaNex
             if (gameObjectCount >= targetObjectCount)
                 return;
 
-            Vector4 qua = new Vector4(R.X, R.Y, R.Z, 0f);
+            Vector4 rot = new Vector4(R.X, R.Y, R.Z, 0f);
 
-            Vector3 angl = Vector3.Zero;
+            Vector3 spin = Vector3.Zero;
             // Random spin between -7.5 and 7.5 per shot.
-            angl.Y = ((float)rnd.NextDouble() - 0.5f) * 15f;
+            spin.Y = ((float)rnd.NextDouble() - 0.5f) * 15f;
 
             if (gameObjectCount < targetObjectCount)
             {
@@ -127,7 +127,7 @@ namespace jalvaNex
                 col.W = 1f;
 
                 // rnd.Next(-10,10) yields -10 to 9 because the upper bound is exclusive.
-                gameObjects[gameObjectCount++].set_obj(P, 380f, 2.0f, 0f, axis, qua, angl, col, rnd.Next(-10,10));
+                gameObjects[gameObjectCount++].set_obj(P, 380f, 2.0f, 0f, vel, rot, spin, col, rnd.Next(-10,10));
 
                 gameObjects[gameObjectCount - 1].set_HP(10f);
 

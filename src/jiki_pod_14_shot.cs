@@ -294,7 +294,7 @@ namespace jalvaNex
             // shots.
             if (gameObjectCount == 0) return (0);
 
-            float get_damage = 0;
+            float damage = 0;
 
             for (int j = 0; j < gameObjectCount; j++)
             {
@@ -311,7 +311,7 @@ namespace jalvaNex
                         // HP falls below zero.
                         set_bom(j);
 
-                        get_damage = get_damage + gameObjects[j].get_damage();
+                        damage = damage + gameObjects[j].get_damage();
 
                         float hit_type = all_e.get_hit_type(0, H.W);
                         // Hit type 1 costs the shot ten times D in HP. Shots start at 100 HP.
@@ -332,9 +332,9 @@ namespace jalvaNex
                 gameObjectCount = targetObjectCount;
             }
 
-            if (get_damage > 0)
+            if (damage > 0)
             {
-                return (get_damage);//hit
+                return (damage);//hit
             }
             else
             {

@@ -121,13 +121,13 @@ namespace jalvaNex
                 }
             }
             loop = 3;
-            float speed_2 = (float)rnd.NextDouble() * 180f;
+            float start_angle = (float)rnd.NextDouble() * 180f;
             for (i = 0; i < loop; i++)
             {
                 float scl = (0.5f + (float)rnd.NextDouble() * 6f)*0.8f;
                 // Three lights 120 degrees apart (0, 120, 240), all turned by one random 0 to 180
                 // offset. Their scale runs from 0.4 to 5.2.
-                all_e.light_01.set_obj(P, 3, new Vector3(0, 0, 0), new Vector3(0, 0, 360 / loop * i + speed_2), Vector3.Zero, scl, -scl * 0.1f, def_color);
+                all_e.light_01.set_obj(P, 3, new Vector3(0, 0, 0), new Vector3(0, 0, 360 / loop * i + start_angle), Vector3.Zero, scl, -scl * 0.1f, def_color);
             }
             all_e.bom_ef_2.set_obj_3(P, 2, 0.3f, 2,-0.1f, def_color);
             all_e.bom_ef_3.set_obj(P, 30, 4, -0.5f, def_color);

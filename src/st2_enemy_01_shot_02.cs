@@ -80,19 +80,19 @@ namespace jalvaNex
             {
                 if (gameObjectCount < targetObjectCount)
                 {
-                    float aaa = xx;
-                    if (aaa < 0) { aaa *= -1; }
+                    float abs_xx = xx;
+                    if (abs_xx < 0) { abs_xx *= -1; }
                     // Each step out from the centre spreads the bullet by 0.03 sideways and pulls
                     // it back by 0.1. For s = 1, xx = ±4 gives (±0.12, 0.6) and xx = 0 gives (0,
                     // 1), which forms a V.
-                    Vector3 MP = new Vector3(xx * 0.03f, s - aaa * 0.1f, 0);
+                    Vector3 VELO = new Vector3(xx * 0.03f, s - abs_xx * 0.1f, 0);
                     Vector4 ROTA = new Vector4(r.X, r.Y, r.Z, 0);
-                    Vector3 VELO = new Vector3(0, 0f, 0);
+                    Vector3 SPIN = new Vector3(0, 0f, 0);
                     if (gameObjectCount < targetObjectCount)
                     {
                         // The post-increment leaves the new bullet at gameObjectCount - 1 for the
                         // setters that follow.
-                        gameObjects[gameObjectCount++].set_obj(P, LT, 1 + d, 0, MP, ROTA, VELO, COL);
+                        gameObjects[gameObjectCount++].set_obj(P, LT, 1 + d, 0, VELO, ROTA, SPIN, COL);
                         const float Enemy_MAX_HP = 80f;
                         gameObjects[gameObjectCount - 1].set_HP(Enemy_MAX_HP);
                         const float O_damage = 2f;
@@ -191,9 +191,9 @@ namespace jalvaNex
             }
             if (ht == 999)
             {
-                Vector3 TTT = TP - gameObjects[i].Position;
-                TTT = TTT * 0.5f + gameObjects[i].Position;
-                all_e.bom_ef_2.set_obj_2(TTT, 1, 15f, new Vector2(1.00f, 1.00f), 0.10f, 0.05f, 0.8f, -0.02f, TMP_COL);
+                Vector3 mid_pos = TP - gameObjects[i].Position;
+                mid_pos = mid_pos * 0.5f + gameObjects[i].Position;
+                all_e.bom_ef_2.set_obj_2(mid_pos, 1, 15f, new Vector2(1.00f, 1.00f), 0.10f, 0.05f, 0.8f, -0.02f, TMP_COL);
             }
         }
         /// <summary>
@@ -245,12 +245,12 @@ namespace jalvaNex
         public int get_max() { return gameObjectCount; }
         public Vector3 get_pos(int i)
         {
-            Vector3 TTT = Vector3.Zero;
+            Vector3 pos = Vector3.Zero;
             if (i <= gameObjectCount)
             {
-                TTT = gameObjects[i].Position;
+                pos = gameObjects[i].Position;
             }
-            return TTT;
+            return pos;
         }
         public Vector4 get_hit_size(int i)
         {

@@ -259,7 +259,7 @@ namespace jalvaNex
         /// </summary>
         public float hit_check_damage_sord(Vector3 P, Vector4 H, float D)
         {
-            float if_hit = 0;
+            float damage = 0;
             for (int i = 0; i < gameObjectCount; i++)
             {
                 // Segment length falls with remaining life. At a quarter of life, a length of 4
@@ -314,7 +314,7 @@ namespace jalvaNex
                         }
 
 
-                        if_hit += gameObjects[i].get_damage();
+                        damage += gameObjects[i].get_damage();
 
 
                     }
@@ -322,9 +322,9 @@ namespace jalvaNex
             }
 
 
-            if (if_hit > 0)
+            if (damage > 0)
             {
-                return if_hit;
+                return damage;
             }
 
             return 0;

@@ -114,8 +114,8 @@ namespace jalvaNex
                                 // and is never reset here. Starting at 1, the offsets are 8, 16,
                                 // 24, then 32 in the next burst. Zero stays zero, so every shot
                                 // leaves straight along the aim.
-                                Vector3 testttt = new Vector3(0f, 0f, gameObjects[i].shot_motion * 8f);
-                                shot01.set_obj(gameObjects[i].Position + sv, gameObjects[i].shot_roll + testttt, 1f);
+                                Vector3 roll_offset = new Vector3(0f, 0f, gameObjects[i].shot_motion * 8f);
+                                shot01.set_obj(gameObjects[i].Position + sv, gameObjects[i].shot_roll + roll_offset, 1f);
                             }
 
                             if (gameObjects[i].shot_motion > 0)

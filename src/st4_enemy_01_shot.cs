@@ -121,7 +121,7 @@ namespace jalvaNex
                 {
 
                     Vector3 S = new Vector3(0,0.4f,0);
-                    Vector4 color = new Vector4(r.X,r.Y,r.Z,0);
+                    Vector4 rot = new Vector4(r.X,r.Y,r.Z,0);
 
                     // Gives a random Z in -5..5 after the *10 below.
                     Vector3 ud_v = new Vector3(0, 0, (float)rnd.NextDouble() - 0.5f);
@@ -132,7 +132,7 @@ namespace jalvaNex
                     {
                         if (gameObjectCount < targetObjectCount)
                         {
-                            gameObjects[gameObjectCount++].set_obj(P, 600, 1+d , 0, S, color, ud_v,new Vector4(1,0.5f,0,1));
+                            gameObjects[gameObjectCount++].set_obj(P, 600, 1+d , 0, S, rot, ud_v,new Vector4(1,0.5f,0,1));
 
                             // Stats scale with d. With d = 1 and get_dif() = 2: HP 30, damage 1 +
                             // 0.8 + 2 = 3.8, hit size X 0.75, scale 2.

@@ -204,8 +204,8 @@ namespace jalvaNex
 
 
                 // Toughness grows with difficulty, e.g. get_dif() = 2 gives 20000 HP.
-                float dif = 10000f + (all_e.get_dif() * 5000);
-                gameObjects[gameObjectCount - 1].set_HP(dif);
+                float hp = 10000f + (all_e.get_dif() * 5000);
+                gameObjects[gameObjectCount - 1].set_HP(hp);
             }
         }
 

@@ -113,14 +113,14 @@ namespace jalvaNex {
 					// Hit radius 1, so get_hit_range gives 1.
 					gameObjects[gameObjectCount-1].set_hit_size(new Vector4(1.0f, 0, 0, 50350.1f));
 
-					float ccc = 1f;
-					// With ccc = 1 the loop runs once, and the light angle is just rrr, from 0 up
+					float max_bom = 1f;
+					// With max_bom = 1 the loop runs once, and the light angle is just bom_roll, from 0 up
 					// to 180 degrees.
-					float rrr = (float)rnd.NextDouble() * 180.0f;
-					for(float f1=0;f1<ccc;f1+=1.0f){
+					float bom_roll = (float)rnd.NextDouble() * 180.0f;
+					for(float f1=0;f1<max_bom;f1+=1.0f){
 						// f2 lies from 0.2 up to 2.6.
 						float f2 = (0.5f + (float)rnd.NextDouble() * 6.0f) * 0.4f;
-						all_e.light_01.set_obj(gameObjects[gameObjectCount-1].Position, 3.0f, new Vector3(0,0,0), new Vector3(0,0, 360.0f/ccc * f1 + rrr), 
+						all_e.light_01.set_obj(gameObjects[gameObjectCount-1].Position, 3.0f, new Vector3(0,0,0), new Vector3(0,0, 360.0f/max_bom * f1 + bom_roll), 
 									Vector3.Zero, f2, -f2*0.1f, new Vector4(0.4f, 0.4f, 0.6f, 0.4f)); 
 					}
 					all_e.bom_ef_2.set_obj_3(gameObjects[gameObjectCount-1].Position, 1, 
@@ -187,7 +187,7 @@ namespace jalvaNex {
 		public float hit_check_damage(Vector3 P, Vector4 H, float D) {
 
 			if (gameObjectCount == 0) { return 0f; }
-			float ff = 0f;
+			float damage = 0f;
 			for (int i = 0; i < gameObjectCount; i++) {
 
 				// Only X and Y count. Squared distance is compared with the sum of both squared
@@ -202,7 +202,7 @@ namespace jalvaNex {
 						set_bom(i);
 						gameObjects[i].add_HP(-100.0f);
 					}
-					ff += gameObjects[i].get_damage();
+					damage += gameObjects[i].get_damage();
 				}
 			}
 			if(targetObjectCount < gameObjectCount){
@@ -210,7 +210,7 @@ namespace jalvaNex {
 			}
 					
 			// A zero or negative sum gives 0.
-			if (ff > 0.0f) { return ff; } else {
+			if (damage > 0.0f) { return damage; } else {
 				return 0f;
 			}
 		}
@@ -296,29 +296,29 @@ namespace jalvaNex {
 
 				// Bullets go in batches of at most MaxInstances. For example, 120 bullets with 50
 				// per batch draw as 50, 50 and 20. The inner loop advances
-				// photoCoveredGroundStart.
-				for (int photoCoveredGroundStart = 0; photoCoveredGroundStart < gameObjectCount;) {
-					int instanceCount = Math.Min(gameObjectCount - photoCoveredGroundStart, InstancedModelPart.MaxInstances);
+				// objectIndex.
+				for (int objectIndex = 0; objectIndex < gameObjectCount;) {
+					int instanceCount = Math.Min(gameObjectCount - objectIndex, InstancedModelPart.MaxInstances);
 					for (int i = 0; i < instanceCount; i++) {
 
 						// Param0 packs position and scaled size, Param1 rotation axis and angle,
 						// and Param2 colour.
-						instanceParam0[i].X = gameObjects[photoCoveredGroundStart].Position.X;
-						instanceParam0[i].Y = gameObjects[photoCoveredGroundStart].Position.Y;
-						instanceParam0[i].Z = gameObjects[photoCoveredGroundStart].Position.Z;
-						instanceParam0[i].W = gameObjects[photoCoveredGroundStart].Scale * scl;
+						instanceParam0[i].X = gameObjects[objectIndex].Position.X;
+						instanceParam0[i].Y = gameObjects[objectIndex].Position.Y;
+						instanceParam0[i].Z = gameObjects[objectIndex].Position.Z;
+						instanceParam0[i].W = gameObjects[objectIndex].Scale * scl;
 
-						instanceParam1[i].X = gameObjects[photoCoveredGroundStart].RotateAxis.X;
-						instanceParam1[i].Y = gameObjects[photoCoveredGroundStart].RotateAxis.Y;
-						instanceParam1[i].Z = gameObjects[photoCoveredGroundStart].RotateAxis.Z;
-						instanceParam1[i].W = gameObjects[photoCoveredGroundStart].Rotation;
+						instanceParam1[i].X = gameObjects[objectIndex].RotateAxis.X;
+						instanceParam1[i].Y = gameObjects[objectIndex].RotateAxis.Y;
+						instanceParam1[i].Z = gameObjects[objectIndex].RotateAxis.Z;
+						instanceParam1[i].W = gameObjects[objectIndex].Rotation;
 
-						instanceParam2[i].X = gameObjects[photoCoveredGroundStart].color.X;
-						instanceParam2[i].Y = gameObjects[photoCoveredGroundStart].color.Y;
-						instanceParam2[i].Z = gameObjects[photoCoveredGroundStart].color.Z;
-						instanceParam2[i].W = gameObjects[photoCoveredGroundStart].color.W;
+						instanceParam2[i].X = gameObjects[objectIndex].color.X;
+						instanceParam2[i].Y = gameObjects[objectIndex].color.Y;
+						instanceParam2[i].Z = gameObjects[objectIndex].color.Z;
+						instanceParam2[i].W = gameObjects[objectIndex].color.W;
 
-						photoCoveredGroundStart++;
+						objectIndex++;
 					}
 
 

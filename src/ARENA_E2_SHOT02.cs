@@ -374,13 +374,13 @@ namespace jalvaNex
             }
             else
             {
-                Vector4 BUN = (gameObjects[i].color);
-                BUN.W = 0.5f;
+                Vector4 bom_col = (gameObjects[i].color);
+                bom_col.W = 0.5f;
                 all_e.bom_ef.set_obj(           //王冠の爆発エフェクト
                     gameObjects[i].Position,
                     2,//1:時間。
                     0,
-                    BUN
+                    bom_col
                     );
             }
         }

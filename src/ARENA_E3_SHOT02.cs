@@ -360,13 +360,13 @@ namespace jalvaNex
                 col.W = 1;
                 all_e.bom_ef_2.set_obj_3(gameObjects[i].Position, 8, 1.1f, 3, 1.8f, col);
 
-                float LNG = 4.0f; float spd_def = (float)rnd.NextDouble() * 180;
+                float LNG = 4.0f; float start_roll = (float)rnd.NextDouble() * 180;
                 for (float u = 0; u < LNG; u++)
                 {
                     // Ray speed is 3.6 to 5.4.
                     float speed = (3 + (((float)rnd.NextDouble() * 1.5f))) * 1.2f;
                     all_e.light_01.set_obj(gameObjects[i].Position, 15, new Vector3(0, 0.35f, 0),
-                        new Vector3(0, 0, (360 / LNG) * u + spd_def), Vector3.Zero, speed, -speed * 0.05f, col);
+                        new Vector3(0, 0, (360 / LNG) * u + start_roll), Vector3.Zero, speed, -speed * 0.05f, col);
                 }
             }
             else

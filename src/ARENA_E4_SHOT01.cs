@@ -172,14 +172,14 @@ namespace jalvaNex
                             gameObjects[gameObjectCount - 1].set_hit_size(new Vector4(2.0f, 0.0f, 0.0f, 50350.1f));
 
                             {
-                                float n, i2;
+                                float n, start_roll;
                                 n = 1.0f;
-                                i2 = (float)rnd.NextDouble() * 180.0f;
+                                start_roll = (float)rnd.NextDouble() * 180.0f;
                                 for (float k = 0.0f; k < n; ++k)
                                 {
                                     // One light per shot, with radius in [0.2, 2.6).
                                     float cr = (0.5f + (float)rnd.NextDouble() * 6.0f) * 0.4f;
-                                    all_e.light_01.set_obj(gameObjects[gameObjectCount - 1].Position, 3.0f, new Vector3(0.0f, 0.0f, 0.0f), new Vector3(0.0f, 0.0f, 360.0f / n * k + i2), Vector3.Zero, cr, -cr * 0.1f, new Vector4(0.4f, 0.4f, 0.6f, 0.4f));
+                                    all_e.light_01.set_obj(gameObjects[gameObjectCount - 1].Position, 3.0f, new Vector3(0.0f, 0.0f, 0.0f), new Vector3(0.0f, 0.0f, 360.0f / n * k + start_roll), Vector3.Zero, cr, -cr * 0.1f, new Vector4(0.4f, 0.4f, 0.6f, 0.4f));
                                 }
                             }
 
@@ -290,8 +290,8 @@ namespace jalvaNex
                 {
                     // Cheap Z-only rejection before the XY distance test. Both compare squared
                     // values, so no square root is needed.
-                    float x2 = P.Z - gameObjects[i].Position.Z;
-                    if (x2 * x2 <= gameObjects[i].get_hit_range() + H.X * H.X)
+                    float z_gap = P.Z - gameObjects[i].Position.Z;
+                    if (z_gap * z_gap <= gameObjects[i].get_hit_range() + H.X * H.X)
                     {
                         Vector3 x = gameObjects[i].Position - P;
                         Vector2 d = new Vector2(x.X, x.Y);

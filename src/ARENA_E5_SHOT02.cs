@@ -108,10 +108,10 @@ namespace jalvaNex
                 gameObjects[gameObjectCount - 1].set_hit_size(new Vector4(3f, 0, 0, 10550.5f));
 
 
-                int lowest_score_i_num = all_e.target.get_ID();
+                int target_id = all_e.target.get_ID();
                 // The target position is taken at spawn time. Later calls to set_target_pos only
                 // steer through the per-phase updates.
-                gameObjects[gameObjectCount - 1].set_target(lowest_score_i_num, target_pos);
+                gameObjects[gameObjectCount - 1].set_target(target_id, target_pos);
             }
         }
 

@@ -209,20 +209,20 @@ namespace jalvaNex
 
         //位置計算の補助
         arm_set_pos[i] = new Xna.Vector3( sig + sig * action_timer / 100f * 0.5f, 0f, 0f );
-        Xna.Vector3 titi = arm_set_pos[i];
+        Xna.Vector3 arm_pos = arm_set_pos[i];
 
         //自機本体が動くときに少しついてくる
-        titi.X -= sig * 0.7f * (100f - action_timer) / 100f;
+        arm_pos.X -= sig * 0.7f * (100f - action_timer) / 100f;
         // With both timers at 100 these pull-ins vanish; with the blade held (action 0) and fully
         // selected, X ends at 0.3*sig.
-        titi.X -= sig * 0.2f * (100f - selected_timer) / 100f;
+        arm_pos.X -= sig * 0.2f * (100f - selected_timer) / 100f;
 
         //自機の姿勢に合わせて
-        titi = Xna.Vector3.Transform( titi, Xna.Matrix.CreateRotationZ( Xna.MathHelper.ToRadians( jiki_roll.Z ) ) );
-        titi = Xna.Vector3.Transform( titi, Xna.Matrix.CreateRotationZ( Xna.MathHelper.ToRadians( arm_set_roll[i].Z ) ) );
+        arm_pos = Xna.Vector3.Transform( arm_pos, Xna.Matrix.CreateRotationZ( Xna.MathHelper.ToRadians( jiki_roll.Z ) ) );
+        arm_pos = Xna.Vector3.Transform( arm_pos, Xna.Matrix.CreateRotationZ( Xna.MathHelper.ToRadians( arm_set_roll[i].Z ) ) );
 
         //基本設定
-        pos[i] = jiki_pos + titi;
+        pos[i] = jiki_pos + arm_pos;
 
         //回転
         roll[i] = arm_set_roll[i];
@@ -254,25 +254,25 @@ namespace jalvaNex
 
     float hit_check_damage_sord( Xna.Vector3 P , Xna.Vector4 H , float D , Xna.Vector3 EX_V , int EX_N  )
     {
-      float ff = 0f;
+      float damage = 0f;
 
       for ( int i = 0 ; i < MAX ; i++ )
       {
         int sig = -i * 2 + 1;
 
-        // tttt lengthens the blade line by the target radius H.X, turned by the body and arm Z
+        // radius_vect lengthens the blade line by the target radius H.X, turned by the body and arm Z
         // roll only.
-        Xna.Vector3 tttt = new Xna.Vector3( H.X * sig, 0f, 0f );
-        tttt = Xna.Vector3.Transform( tttt, Xna.Matrix.CreateRotationZ( Xna.MathHelper.ToRadians( jiki_roll.Z + roll[i].Z ) ) );
+        Xna.Vector3 radius_vect = new Xna.Vector3( H.X * sig, 0f, 0f );
+        radius_vect = Xna.Vector3.Transform( radius_vect, Xna.Matrix.CreateRotationZ( Xna.MathHelper.ToRadians( jiki_roll.Z + roll[i].Z ) ) );
 
-        Xna.Vector3 v1 = sord_col_vect[i] + tttt;
+        Xna.Vector3 v1 = sord_col_vect[i] + radius_vect;
         Xna.Vector3 v2 = v1;
         Xna.Vector3 v3 = P - ( pos[i] + sord_pos[i] );
         // t1 projects the target onto the lengthened blade, from its root, as a fraction of its
         // length; t2 projects it onto the radius extension alone. If H.X is 0, t2 is NaN and fails
         // both tests, so only t1 can pass.
         float t1 = ( v2.X * v3.X + v2.Y * v3.Y + v2.Z * v3.Z ) / ( v2.X * v2.X + v2.Y * v2.Y + v2.Z * v2.Z );
-        float t2 = ( tttt.X * v3.X + tttt.Y * v3.Y + tttt.Z * v3.Z ) / ( tttt.X * tttt.X + tttt.Y * tttt.Y + tttt.Z * tttt.Z );
+        float t2 = ( radius_vect.X * v3.X + radius_vect.Y * v3.Y + radius_vect.Z * v3.Z ) / ( radius_vect.X * radius_vect.X + radius_vect.Y * radius_vect.Y + radius_vect.Z * radius_vect.Z );
 
         //0?1に含まれれるかどうか
         if ( ( t1 > 0f && t1 < 1f )
@@ -287,11 +287,11 @@ namespace jalvaNex
           if ( ( v3 - v4 ).LengthSquared() < H.X * H.X + scale[i].Y * d_scl * 0.25f )
           {
             eye.set_shake( 0.4f , 0.9f );
-            // ff is summed over both arms, and the boost and material factors below multiply the
+            // damage is summed over both arms, and the boost and material factors below multiply the
             // running total, so a hit by the second arm also rescales the first arm's damage.
-            ff += 30f;
+            damage += 30f;
 
-            if ( all_e.get_jiki_boost_roll_flg() ) ff *= 1.5f;
+            if ( all_e.get_jiki_boost_roll_flg() ) damage *= 1.5f;
 
             //最後の１桁目を見てフラグ変換
             float w = H.W;
@@ -311,23 +311,23 @@ namespace jalvaNex
 
             all_e.set_hit_stop( new Xna.Vector4( q4 , q3 , q2 , 0f ) );
 
-            if ( q1 == 6f ) ff *= 0.2f;    //鉄は効きにくい
-            if ( q1 == 7f ) ff = 0f;   //木は効かない
-            if ( q1 == 8f ) ff *= 4f; //ゼリーは非常に効く
+            if ( q1 == 6f ) damage *= 0.2f;    //鉄は効きにくい
+            if ( q1 == 7f ) damage = 0f;   //木は効かない
+            if ( q1 == 8f ) damage *= 4f; //ゼリーは非常に効く
 
 
             if ( EX_N == 1 )
             {
               //衝突した場所を出す
-              Xna.Vector3 qqqq = pos[i] + sord_pos[i] + sord_col_vect[i] * t1;
+              Xna.Vector3 hit_back_vect = pos[i] + sord_pos[i] + sord_col_vect[i] * t1;
               // Knockback is pushed only in the XY plane; when the hit point is under 0.5 from the
               // target, the direction falls back to straight down.
-              qqqq -= P;
-              qqqq.Z = 0f;
-              if ( qqqq.Length() < 0.5f ) qqqq = new Xna.Vector3( 0f, -1f, 0f );
-              else qqqq.Normalize();
+              hit_back_vect -= P;
+              hit_back_vect.Z = 0f;
+              if ( hit_back_vect.Length() < 0.5f ) hit_back_vect = new Xna.Vector3( 0f, -1f, 0f );
+              else hit_back_vect.Normalize();
 
-              all_e.add_hit_back( qqqq * EX_V.X , EX_V.Y );
+              all_e.add_hit_back( hit_back_vect * EX_V.X , EX_V.Y );
 
               //エフェクト生成
               float ff1 = ( (float)rnd.NextDouble() - 0.5f ) * 360f;
@@ -392,8 +392,8 @@ namespace jalvaNex
         }
       }
 
-      // ff is never negative here, so the caller gets 0 when nothing hit.
-      if ( ff > 0f ) return ff;
+      // damage is never negative here, so the caller gets 0 when nothing hit.
+      if ( damage > 0f ) return damage;
       return 0f;
 
     }

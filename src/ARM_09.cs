@@ -508,12 +508,12 @@ namespace jalvaNex
                             {
                                 rot_plus += (((float)rnd.NextDouble() - 0.5f) * 30);
                                 // The duration ranges from 4 to 8.
-                                float time = (2 + (float)rnd.NextDouble() * 2) * 2;
+                                float light_scl = (2 + (float)rnd.NextDouble() * 2) * 2;
                                 all_e.light_01.set_obj(pos[i] + sord_pos[i] + sord_col_vect[i] * t,
                                                         15,
                                                         new Vector3(0, 0.35f, 0),
                                                         roll[i] + new Vector3(0, 0, rot_plus),
-                                                        Vector3.Zero, time, -time * 0.08f,
+                                                        Vector3.Zero, light_scl, -light_scl * 0.08f,
                                                         new Vector4(1f, 0.2f, 0.2f, 0.8f));
 
                                 //爆発
@@ -542,24 +542,24 @@ namespace jalvaNex
                             {
                                 // Speeds are 180±60 here and 180±120 in the second burst.
                                 // rnd.Next(0, 20) returns 0 to 19.
-                                float speed = 180 + (((float)rnd.NextDouble() - 0.5f) * 120);
+                                float chip_r = 180 + (((float)rnd.NextDouble() - 0.5f) * 120);
                                 chip.set_obj(
                                     pos[i] + sord_pos[i] + sord_col_vect[i] * t, 1,
                                     40 + rnd.Next(0, 20),
                                     1.5f + (float)rnd.NextDouble(), -0.01f,
                                     new Vector3(0, 0.2f + (float)rnd.NextDouble() * 0.2f, 0),
-                                    new Vector4(0, 0, speed, 0),
+                                    new Vector4(0, 0, chip_r, 0),
                                     new Vector4(1.0f, 0.4f, 0.0f, 1.0f));
                             }
                             for (int l_l = 0; l_l < 4; l_l++)
                             {
-                                float speed = 180 + (((float)rnd.NextDouble() - 0.5f) * 240);
+                                float chip_r = 180 + (((float)rnd.NextDouble() - 0.5f) * 240);
                                 chip.set_obj(
                                     pos[i] + sord_pos[i] + sord_col_vect[i] * t, 1,
                                     20 + rnd.Next(0, 20),
                                     0.8f + (float)rnd.NextDouble(), -0.0f,
                                     new Vector3(0, 0.4f + (float)rnd.NextDouble() * 0.4f, 0),
-                                    new Vector4(0, 0, speed, 0),
+                                    new Vector4(0, 0, chip_r, 0),
                                     new Vector4(1.0f, 0.8f, 0.0f, 1.0f));
                             }
 
@@ -573,11 +573,11 @@ namespace jalvaNex
                             {
                                 // The duration ranges from 2.4 to 4.8, and is six times that while
                                 // extending.
-                                float time = (2 + (float)rnd.NextDouble() * 2) * 1.2f;
+                                float light_scl = (2 + (float)rnd.NextDouble() * 2) * 1.2f;
 
                                 if (arm_shot_flg == 1)
                                 {
-                                    time *= 6;
+                                    light_scl *= 6;
                                 }
 
                                 all_e.light_01.set_obj(
@@ -585,7 +585,7 @@ namespace jalvaNex
                                     15,
                                     new Vector3(0, 0.35f, 0),
                                     roll[i] + new Vector3(0, 0, line_r),
-                                    Vector3.Zero, time, -time * 0.08f,
+                                    Vector3.Zero, light_scl, -light_scl * 0.08f,
                                     new Vector4(1f, 0.4f, 0.15f, 0.2f));
                             }
                         }
@@ -595,13 +595,13 @@ namespace jalvaNex
                             float line_r = (float)rnd.NextDouble() * 180;
                             for (float l_l = 0; l_l < count_2; l_l++)
                             {
-                                float time = (1 + (float)rnd.NextDouble() * 1.5f) * 1.2f;
+                                float light_scl = (1 + (float)rnd.NextDouble() * 1.5f) * 1.2f;
                                 all_e.light_01.set_obj(
                                     pos[i] + sord_pos[i] + sord_col_vect[i] * t,
                                     10,
                                     new Vector3(0, 0.35f, 0),
                                     new Vector3(0, 0, (360 / count_2) * l_l + line_r),
-                                    Vector3.Zero, time, -time * 0.05f,
+                                    Vector3.Zero, light_scl, -light_scl * 0.05f,
                                     new Vector4(1f, 0.4f, 0.15f, 0.2f));
                             }
                         }

@@ -75,7 +75,7 @@ namespace jalvaNex {
         protected override void move() {//動く
             for (int i = 0; i < MAX; i++) {//動作
                 // Index 0 gives 1, index 1 would give -1, mirroring the side.
-                float flag = -i * 2 + 1;
+                float sig = -i * 2 + 1;
                 timer[i]++;
                 // timer cycles through 0 to 99.
                 if (timer[i] >= 100) {
@@ -106,15 +106,15 @@ namespace jalvaNex {
                             action_timer -= 5;
                             if (action_timer < 0) { action_timer = 0; }
                             //攻撃-----------------------------------------------------
-                            arm_set_roll[i].Z += flag * 20 * all_e.get_hit_stop();
+                            arm_set_roll[i].Z += sig * 20 * all_e.get_hit_stop();
                             if (arm_set_roll[i].Z > 270) { arm_set_roll[i].Z = 270; }
                             if (arm_set_roll[i].Z > 180) { slash_flg = 2; }
                         } else if (slash_flg == 3 || slash_flg == 0) {
                             action_timer += 5;
                             if (action_timer > 100) { action_timer = 100; }
                             //戻り-----------------------------------------------------
-                            arm_set_roll[i].Z -= flag * 20 * all_e.get_hit_stop();
-                            if (arm_set_roll[i].Z < -90 && flag > 0) { arm_set_roll[i].Z = -90; }
+                            arm_set_roll[i].Z -= sig * 20 * all_e.get_hit_stop();
+                            if (arm_set_roll[i].Z < -90 && sig > 0) { arm_set_roll[i].Z = -90; }
                             // Returning ends in state 0 once Z goes below 0, but state 0 keeps
                             // lowering the arm until the -90 clamp.
                             if (arm_set_roll[i].Z < 0) { slash_flg = 0; }
@@ -134,11 +134,11 @@ namespace jalvaNex {
                         if (selected_timer < 0) { selected_timer = 0; }
                         action_timer += 5;
                         if (action_timer > 100) { action_timer = 100; }
-                        // Eases the rest pose toward (-90, 0, -90 * flag), 10 percent of the
+                        // Eases the rest pose toward (-90, 0, -90 * sig), 10 percent of the
                         // remaining gap per frame.
-                        arm_set_roll[i] -= new Vector3(-90, 0, -90 * flag);
+                        arm_set_roll[i] -= new Vector3(-90, 0, -90 * sig);
                         arm_set_roll[i] *= 0.9f;
-                        arm_set_roll[i] += new Vector3(-90, 0, -90 * flag);
+                        arm_set_roll[i] += new Vector3(-90, 0, -90 * sig);
                         // X settles faster (20 percent a frame) than Y and Z (5 percent), all
                         // toward three times the default.
                         scale[i].X -= scale_def[i].X * 3;
@@ -155,7 +155,7 @@ namespace jalvaNex {
                     // in.
                     if (selected_timer > 0) {
                         //武器の当たり判定
-                        sord_col_vect[i] = new Vector3(scale[i].X * d_scl * flag, 0, 0);
+                        sord_col_vect[i] = new Vector3(scale[i].X * d_scl * sig, 0, 0);
                         sord_col_vect[i] = Vector3.Transform(sord_col_vect[i], Matrix.CreateRotationX(MathHelper.ToRadians(roll[i].X)));
                         sord_col_vect[i] = Vector3.Transform(sord_col_vect[i], Matrix.CreateRotationY(MathHelper.ToRadians(roll[i].Y)));
                         sord_col_vect[i] = Vector3.Transform(sord_col_vect[i], Matrix.CreateRotationZ(MathHelper.ToRadians(roll[i].Z)));
@@ -163,7 +163,7 @@ namespace jalvaNex {
                         sord_col_vect[i] = Vector3.Transform(sord_col_vect[i], Matrix.CreateRotationY(MathHelper.ToRadians(jiki_roll.Y)));
                         sord_col_vect[i] = Vector3.Transform(sord_col_vect[i], Matrix.CreateRotationZ(MathHelper.ToRadians(jiki_roll.Z)));
                         // The blade base starts 0.4 of a blade length out from the arm position.
-                        Vector3 v = new Vector3(scale[i].X * d_scl * flag * 0.4f, 0, 0);
+                        Vector3 v = new Vector3(scale[i].X * d_scl * sig * 0.4f, 0, 0);
                         Vector3 sord_pos_t = v;
                         sord_pos_t = Vector3.Transform(sord_pos_t, Matrix.CreateRotationX(MathHelper.ToRadians(roll[i].X)));
                         sord_pos_t = Vector3.Transform(sord_pos_t, Matrix.CreateRotationY(MathHelper.ToRadians(roll[i].Y)));
@@ -229,8 +229,8 @@ namespace jalvaNex {
             // between two frames' blade positions.
             for (float kk = -1.5f; kk <= 1.5f; kk += 0.5f) {
                 for (int i = 0; i < MAX; i++) {//動作
-                    float flag = -i * 2 + 1;
-                    Vector3 sord_col_vect2 = new Vector3(H.X * flag, 0, 0);
+                    float sig = -i * 2 + 1;
+                    Vector3 sord_col_vect2 = new Vector3(H.X * sig, 0, 0);
                     sord_col_vect2 = Vector3.Transform(sord_col_vect2, Matrix.CreateRotationZ(MathHelper.ToRadians(jiki_roll.Z + roll[i].Z)));
                     Vector3 sord_col_vect3 = sord_col_vect[i];
                     sord_col_vect3 = Vector3.Transform(sord_col_vect3, Matrix.CreateRotationZ(MathHelper.ToRadians(-arm_set_roll_d[i].Z * kk)));
@@ -251,10 +251,10 @@ namespace jalvaNex {
                         Temp.Y = hit * vect.Y;
                         Temp.Z = hit * vect.Z;
                         //武器当たり検査
-                        float cbc = (p - Temp).LengthSquared();
+                        float dist_sq = (p - Temp).LengthSquared();
                         // Hit when the squared distance to the blade line is under H.X squared
                         // plus 0.4 of the blade width scale.
-                        if (cbc < (H.X * H.X + scale[i].Y * d_scl * (0.4f))) {
+                        if (dist_sq < (H.X * H.X + scale[i].Y * d_scl * (0.4f))) {
                             //衝撃値
                             eye.set_shake(0.3f, 0.8f);
 
@@ -336,7 +336,7 @@ namespace jalvaNex {
                                 }
                                 float num_max = 1;
                                 float rr = ((float)rnd.NextDouble() - 0.5f) * 45;
-                                rr += 90 * flag;
+                                rr += 90 * sig;
                                 for (float ii = 0f; ii < num_max; ii += 1f) {
                                     float tama_speed = (2 + (float)rnd.NextDouble() * 2) * 3.2f;
                                     all_e.light_01.set_obj(pos[i] + sord_pos[i] + sord_col_vect[i] * hit, 15, new Vector3(0, 0.35f, 0), roll[i] + new Vector3(0, 0, rr), Vector3.Zero,
@@ -413,7 +413,7 @@ namespace jalvaNex {
 
 
                             Matrix world = Matrix.Identity;
-                            Matrix view = Matrix.Identity;
+                            Matrix world_inverse = Matrix.Identity;
                             // The first two parts of each mesh are the arm: scaled, rolled and
                             // placed at pos[i]; later parts follow only the machine's roll and sit
                             // at jiki_pos.
@@ -435,7 +435,7 @@ namespace jalvaNex {
                             world *= Matrix.CreateRotationY(MathHelper.ToRadians(jiki_roll.Y));
                             world *= Matrix.CreateRotationZ(MathHelper.ToRadians(jiki_roll.Z));
                             // Taken before translation, so it inverts scale and rotation only.
-                            view = Matrix.Invert(world);
+                            world_inverse = Matrix.Invert(world);
 
                             if (pp < 2) {
                                 world *= Matrix.CreateTranslation(pos[i]);
@@ -444,7 +444,7 @@ namespace jalvaNex {
                             }
 
                             part.Effect.Parameters["World"].SetValue(world);
-                            set_effect_paramater_Lumber_i(part, view);
+                            set_effect_paramater_Lumber_i(part, world_inverse);
 
                             // Parameters set after the pass began must be committed before
                             // drawing.

@@ -444,14 +444,14 @@ namespace jalvaNex
                 //判定
                 if (((naiseki > 0) && (naiseki < 1)) || ((naiseki2 > -1) && (naiseki2 < 0)))
                 {
-                    Vector3 pi;
-                    pi.X = naiseki * copy_V1.X;
-                    pi.Y = naiseki * copy_V1.Y;
-                    pi.Z = naiseki * copy_V1.Z;
+                    Vector3 near_pos;
+                    near_pos.X = naiseki * copy_V1.X;
+                    near_pos.Y = naiseki * copy_V1.Y;
+                    near_pos.Z = naiseki * copy_V1.Z;
                     // Even when only the naiseki2 test passed, the distance is taken from the
                     // point naiseki * S on the blade line. The limit is H.X squared plus scale Y *
                     // 1.4 * 0.25, e.g. 0.25 + 1.75 = 2.0 for H.X 0.5 and scale Y 5.
-                    if ((p - pi).LengthSquared() < ((H.X * H.X) + ((scale[i].Y * d_scl) * 0.25f)))
+                    if ((p - near_pos).LengthSquared() < ((H.X * H.X) + ((scale[i].Y * d_scl) * 0.25f)))
                     {
                         eye.set_shake(0.4f, 0.9f);   //カメラ振動 
 
@@ -558,16 +558,16 @@ namespace jalvaNex
                             float mx = 1;
                             // The streak leans up to 22.5 degrees either side of 90 * r, pointing
                             // away on each arm's side.
-                            float ride = (((float)rnd.NextDouble() - 0.5f) * 45);
-                            ride += 90 * r;
+                            float line_r = (((float)rnd.NextDouble() - 0.5f) * 45);
+                            line_r += 90 * r;
                             // With mx at 1 this loop runs exactly once.
                             for (float s = 0; s < mx; s += 1f)
                             {
-                                float all_team = (2 + (float)rnd.NextDouble() * 2) * 3.2f;
+                                float light_scl = (2 + (float)rnd.NextDouble() * 2) * 3.2f;
                                 all_e.light_01.set_obj(pos[i] + sord_pos[i] + sord_col_vect[i] * naiseki,
                                                        15.0f, new Vector3(0, 0.35f, 0),
-                                                       roll[i] + new Vector3(0, 0, ride), Vector3.Zero,
-                                                       all_team, -all_team * 0.08f, new Vector4(1, 0.4f, 0.15f, 0.2f));
+                                                       roll[i] + new Vector3(0, 0, line_r), Vector3.Zero,
+                                                       light_scl, -light_scl * 0.08f, new Vector4(1, 0.4f, 0.15f, 0.2f));
                             }
                         }
                         else
@@ -576,11 +576,11 @@ namespace jalvaNex
                             float rnd_z = ((float)rnd.NextDouble()) * 180;
                             for (float s = 0; s < mx; s += 1f)
                             {
-                                float all_team = (1 + (float)rnd.NextDouble() * 1.5f) * 1.2f;
+                                float light_scl = (1 + (float)rnd.NextDouble() * 1.5f) * 1.2f;
                                 all_e.light_01.set_obj(pos[i] + sord_pos[i] + sord_col_vect[i] * naiseki,
                                                        10.0f, new Vector3(0, 0.35f, 0),
                                                        new Vector3(0, 0, (360 / mx) * s + rnd_z), Vector3.Zero,
-                                                       all_team, -all_team * 0.05f, new Vector4(1, 0.4f, 0.15f, 0.2f));
+                                                       light_scl, -light_scl * 0.05f, new Vector4(1, 0.4f, 0.15f, 0.2f));
                             }
                         }
                     }

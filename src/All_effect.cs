@@ -1247,7 +1247,7 @@ namespace jalvaNex
             {
                 float x = 200;
                 float y = 100;
-                float loser = 40;
+                float line_space = 40;
                 float a = 0;
 
 
@@ -1262,7 +1262,7 @@ namespace jalvaNex
                     new Vector2(x, y),
                     new Color(new Vector4(1f, 1f, 1f, a))
                     );
-                y += loser;
+                y += line_space;
 
                 a = (boss_dead_timer - 200) / 100f;
                 if (a < 0) { a = 0; }
@@ -1272,7 +1272,7 @@ namespace jalvaNex
                     new Vector2(x, y),
                     new Color(new Vector4(1f, 1f, 1f, a))
                     );
-                y += loser;
+                y += line_space;
 
                 a = (boss_dead_timer - 300) / 100f;
                 if (a < 0) { a = 0; }
@@ -1282,7 +1282,7 @@ namespace jalvaNex
                     new Vector2(x, y),
                     new Color(new Vector4(1f, 1f, 1f, a))
                     );
-                y += loser;
+                y += line_space;
 
 
             }

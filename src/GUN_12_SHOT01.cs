@@ -95,10 +95,10 @@ namespace jalvaNex {
 
                     // Random start offset of up to ±12.5 in X and Y (a value in -0.5..0.5 times
                     // 25).
-                    Vector3 tmp_diff_pos = new Vector3((float)rnd.NextDouble() - 0.5f, (float)rnd.NextDouble() - 0.5f, 0f) * 25;
+                    Vector3 tmp_roll_spd = new Vector3((float)rnd.NextDouble() - 0.5f, (float)rnd.NextDouble() - 0.5f, 0f) * 25;
 
                     def_color = new Vector4(0.2f, 2.0f, 0.2f, 1f);
-                    gameObjects[gameObjectCount++].set_obj(P, 600f, 1.5f + 0.3f * i, 0f, tmp_def_speed, tmp_rot, tmp_diff_pos, def_color);
+                    gameObjects[gameObjectCount++].set_obj(P, 600f, 1.5f + 0.3f * i, 0f, tmp_def_speed, tmp_rot, tmp_roll_spd, def_color);
 
                     gameObjects[gameObjectCount - 1].set_HP(500f);
                     gameObjects[gameObjectCount - 1].set_damage(20f);

@@ -433,16 +433,16 @@ namespace jalvaNex
 
 
 
-                                float RRR = (float)rnd.NextDouble() - 0.5f;
-                                RRR *= 360;
+                                float rot_plus = (float)rnd.NextDouble() - 0.5f;
+                                rot_plus *= 360;
                                 // Runs twice, with ii 1 and 2.
                                 for (float ii = 1.0f; ii < 3.0f; ii++)
                                 {
-                                    RRR += (((float)rnd.NextDouble() - 0.5f) * 30);
+                                    rot_plus += (((float)rnd.NextDouble() - 0.5f) * 30);
 
                                     float size = 2.0f + (float)rnd.NextDouble() * 2.0f;
                                     size = size * 2;
-                                    all_e.light_01.set_obj(pos[0] + sord_pos[i] + sord_col_vect[i] * t1, 15, new Vector3(0, 0.35f, 0), roll[0] + new Vector3(0, 0, RRR), Vector3.Zero, size, -size * 0.08f, new Vector4(1.0f, 0.2f, 0.2f, 0.8f));
+                                    all_e.light_01.set_obj(pos[0] + sord_pos[i] + sord_col_vect[i] * t1, 15, new Vector3(0, 0.35f, 0), roll[0] + new Vector3(0, 0, rot_plus), Vector3.Zero, size, -size * 0.08f, new Vector4(1.0f, 0.2f, 0.2f, 0.8f));
 
                                     all_e.bom_ef_3.set_obj(pos[0] + sord_pos[i] + sord_col_vect[i] * t1, 10.0f * (ii + 1), 1.5f * (ii + 1), -0.4f, new Vector4(1.0f, 0.2f, 0.2f, 0.8f));
                                 }
@@ -478,28 +478,28 @@ namespace jalvaNex
 
                                 float MA = 1;
 
-                                float RRR = ((float)rnd.NextDouble() - 0.5f) * 45;
+                                float rot_plus = ((float)rnd.NextDouble() - 0.5f) * 45;
 
-                                RRR += 90 * mi;
+                                rot_plus += 90 * mi;
 
 
 
                                 for (float ii = 0; ii < MA; ii++)
                                 {
                                     float size = (2.0f + (float)rnd.NextDouble() * 2.0f) * 3.2f;
-                                    all_e.light_01.set_obj(pos[0] + sord_pos[i] + sord_col_vect[i] * t1, 15, new Vector3(0, 0.35f, 0), roll[0] + new Vector3(0, 0, RRR), Vector3.Zero, size, -size * 0.08f, new Vector4(1.0f, 0.4f, 0.15f, 0.2f));
+                                    all_e.light_01.set_obj(pos[0] + sord_pos[i] + sord_col_vect[i] * t1, 15, new Vector3(0, 0.35f, 0), roll[0] + new Vector3(0, 0, rot_plus), Vector3.Zero, size, -size * 0.08f, new Vector4(1.0f, 0.4f, 0.15f, 0.2f));
                                 }
                             }
                             else
                             {
                                 float MA = 1;
 
-                                float RRR = (float)rnd.NextDouble() * 180;
+                                float rot_plus = (float)rnd.NextDouble() * 180;
 
                                 for (float ii = 0; ii < MA; ii++)
                                 {
                                     float size = (1.0f + (float)rnd.NextDouble() * 1.5f) * 1.2f;
-                                    all_e.light_01.set_obj(pos[0] + sord_pos[i] + sord_col_vect[i] * t1, 10, new Vector3(0, 0.35f, 0), new Vector3(0, 0, (360.0f / MA) * ii + RRR), Vector3.Zero, size, -size * 0.05f, new Vector4(1.0f, 0.4f, 0.15f, 0.2f));
+                                    all_e.light_01.set_obj(pos[0] + sord_pos[i] + sord_col_vect[i] * t1, 10, new Vector3(0, 0.35f, 0), new Vector3(0, 0, (360.0f / MA) * ii + rot_plus), Vector3.Zero, size, -size * 0.05f, new Vector4(1.0f, 0.4f, 0.15f, 0.2f));
                                 }
                             }
                         }

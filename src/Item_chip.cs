@@ -92,17 +92,17 @@ namespace jalvaNex
                     else
                     {
                         gameObjects[i].root_timer += 1;
-                        Vector3 lll = gameObjects[i].Position;
-                        lll -= target_pos;
+                        Vector3 chip_pos = gameObjects[i].Position;
+                        chip_pos -= target_pos;
                         // Pull toward the target: the offset shrinks by 2%, then the chip steps
                         // 0.2 + root_timer * 0.005 toward it. After 20 frames the step is 0.3, and
                         // the pull keeps speeding up.
-                        lll = lll * 0.98f;
-                        lll += target_pos;
-                        Vector3 lok = target_pos - lll;
-                        lok.Normalize();
-                        lll += lok * (0.2f + gameObjects[i].root_timer * 0.005f);
-                        gameObjects[i].Position = lll;
+                        chip_pos = chip_pos * 0.98f;
+                        chip_pos += target_pos;
+                        Vector3 to_target = target_pos - chip_pos;
+                        to_target.Normalize();
+                        chip_pos += to_target * (0.2f + gameObjects[i].root_timer * 0.005f);
+                        gameObjects[i].Position = chip_pos;
                         // Switched off while pulled; set_obj switches it on.
                         gameObjects[i].set_alfa_able(false);
                     }
@@ -152,7 +152,7 @@ namespace jalvaNex
 
             if (gameObjectCount == 0) return 0;
 
-            float yy = 0;
+            float hp_sum = 0;
             for (int i = 0; i < gameObjectCount; i++)
             {
                 Vector3 yuka = gameObjects[i].Position - target_pos;
@@ -174,7 +174,7 @@ namespace jalvaNex
                     // The return value is the total HP of chips collected in this call. score adds
                     // color * Scale * K per channel: color (1, 0.5, 0, 1), Scale 2 and K 1 add (2,
                     // 1, 0, 2).
-                    yy += gameObjects[i].HP;
+                    hp_sum += gameObjects[i].HP;
                     score += gameObjects[i].color * gameObjects[i].Scale * K;
                     void_obj(i);
                 }
@@ -182,8 +182,8 @@ namespace jalvaNex
             // Reduce Count
             if (targetObjectCount < gameObjectCount) gameObjectCount = targetObjectCount;
 
-            if(yy > 0){
-                return yy;
+            if(hp_sum > 0){
+                return hp_sum;
             }
             return 0;
         }

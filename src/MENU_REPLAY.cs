@@ -379,7 +379,7 @@ namespace jalvaNex
 
             // Each rescan puts the cursor back on the first entry.
             rep_counter = 0;
-            int test_counter_1 = 0;
+            int rep_count = 0;
 
             System.IO.DirectoryInfo di = new System.IO.DirectoryInfo("./rep");
             string filter = "replay_*";
@@ -390,13 +390,13 @@ namespace jalvaNex
                 //ファイル名に一致するのが含まれていたら
                 if (f1.Name.Contains("_st" + replay_stage_selecter + ".txt") == true)
                 {
-                    RepFN_list[test_counter_1] = f1.Name;
-                    load_replay_point(test_counter_1);
-                    test_counter_1++;
+                    RepFN_list[rep_count] = f1.Name;
+                    load_replay_point(rep_count);
+                    rep_count++;
                 }
             }
 
-            rep_counter_MAX = test_counter_1;
+            rep_counter_MAX = rep_count;
 
             return;
         }
@@ -408,11 +408,11 @@ namespace jalvaNex
             if (repc > -1)
             {
 
-                string dir = "./rep/" + RepFN_list[repc];
+                string filename = "./rep/" + RepFN_list[repc];
                 // Expected layout: 7 header bytes, BF_MAX bytes of data, one length byte, then
                 // that many bytes whose first 4 are the score as an Int32. A shorter file or a
                 // length byte below 4 makes this read fail.
-                FileStream fs = new FileStream(dir, FileMode.Open, FileAccess.Read);
+                FileStream fs = new FileStream(filename, FileMode.Open, FileAccess.Read);
 
                 a = fs.ReadByte();//1
                 a = fs.ReadByte();//2
@@ -428,10 +428,10 @@ namespace jalvaNex
                 }
 
                 a = fs.ReadByte();
-                byte[] test1 = new byte[a];
-                fs.Read(test1, 0, a);
+                byte[] point_bytes = new byte[a];
+                fs.Read(point_bytes, 0, a);
                 // BitConverter uses the machine's byte order, little-endian on x86.
-                point = BitConverter.ToInt32(test1, 0);
+                point = BitConverter.ToInt32(point_bytes, 0);
 
                 RepFN_point[repc] = point;
 

@@ -142,19 +142,19 @@ namespace jalvaNex
                             for (int j = 0; j < 2; j++)
                             {
                                 // Random jitter in [-7.5, 7.5) degrees.
-                                float RRR = ((float)rnd.NextDouble() - 0.5f) * 15;
+                                float rand_roll = ((float)rnd.NextDouble() - 0.5f) * 15;
                                 Vector3 pl_1 = new Vector3(0.0f, 3, 0.0f);
 
                                 pl_1 = Vector3.Transform(pl_1, Matrix.CreateRotationZ(MathHelper.ToRadians(jiki_roll.Z)));
                                 // Two sparks per frame, at -230 and -130 degrees plus jitter. The
                                 // 3-unit offset is first turned by the ship's Z roll, then by the
                                 // spark angle.
-                                pl_1 = Vector3.Transform(pl_1, Matrix.CreateRotationZ(MathHelper.ToRadians(-230 + 100 * j + RRR)));
+                                pl_1 = Vector3.Transform(pl_1, Matrix.CreateRotationZ(MathHelper.ToRadians(-230 + 100 * j + rand_roll)));
 
                                 Vector3 pl_2 = new Vector3(0.0f, 0.5f, 0.0f);
                                 // Spark velocity is 0.5 long and turned only by the spark angle,
                                 // not by the ship roll.
-                                pl_2 = Vector3.Transform(pl_2, Matrix.CreateRotationZ(MathHelper.ToRadians(-230 + 100 * j + RRR)));
+                                pl_2 = Vector3.Transform(pl_2, Matrix.CreateRotationZ(MathHelper.ToRadians(-230 + 100 * j + rand_roll)));
 
                                 // This position is overwritten after the loop in the same frame,
                                 // so it does not move the drawn pod.

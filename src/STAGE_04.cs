@@ -85,9 +85,9 @@ namespace jalvaNex
             
             int pt = 0;
             map_timer++;
-            float set_z = 0.6f;
-            MAP_V +=set_z;
-            map.UpdateGameObjects(-set_z);
+            float map_v_speed = 0.6f;
+            MAP_V +=map_v_speed;
+            map.UpdateGameObjects(-map_v_speed);
 
             // Tile pitch of 42. Tiles are placed at scale 4.2.
             float ss = 6 * 7;
@@ -99,8 +99,8 @@ namespace jalvaNex
                 // never turned 180.
                 for (int i = 0; i < 600; i++)
                 {
-                    MAP_V +=set_z;
-                    map.UpdateGameObjects(-set_z);
+                    MAP_V +=map_v_speed;
+                    map.UpdateGameObjects(-map_v_speed);
                     if (MAP_V >= ss)
                     {
                         float spacex = ss, spacey = ss;
@@ -1083,11 +1083,11 @@ namespace jalvaNex
             tpt = (int)max * 20;
             if (stage_timer >= dstm && stage_timer <= dstm + tpt)
             {
-                int sss = 20;
+                int interval = 20;
                 // Blocks spawn every 20 frames across an inclusive window of max*20 frames, so
                 // max+1 blocks appear. With max 3 the offsets are 0, 20, 40 and 60; at offset tpt
                 // the `% tpt` gives 0.
-                if ((stage_timer - dstm) % tpt % sss == 0)
+                if ((stage_timer - dstm) % tpt % interval == 0)
                 {
                     int set_type = block_type;
                     if (block_type == 10)
@@ -1099,7 +1099,7 @@ namespace jalvaNex
                     }
                     if (block_type == 20)
                     {
-                        if (((stage_timer - dstm) / sss) % 2 == 0)
+                        if (((stage_timer - dstm) / interval) % 2 == 0)
                             set_type = 1;
                         else
                             set_type = 0;
@@ -1111,7 +1111,7 @@ namespace jalvaNex
                     Vector3 set_pos = new Vector3(eyes.get_sand_box(mode, 1.0f), 20, 40);
                     // Block rotations are 90, 180 or 270.
                     e_01.set_obj_TP(set_pos, new Vector3(0, 0, 180 + 90 * rnd.Next(-1, 2)),
-                        ds, new Vector3(0, 0, 0), new Vector3(0, 0, 0), set_type, rail_num + (stage_timer - dstm) / sss);
+                        ds, new Vector3(0, 0, 0), new Vector3(0, 0, 0), set_type, rail_num + (stage_timer - dstm) / interval);
                 }
             }
 
@@ -1192,16 +1192,16 @@ namespace jalvaNex
             // Player contact and graze are checked only while the star timer is 0.
             if (all_e.get_star_timer() == 0)
             {
-                float sss = e.hit_check(jiki.get_pos(0), jiki.get_hit_size(0), 0);
-                jiki.hit_damage(0, sss);
-                if(sss > 0)
+                float damage = e.hit_check(jiki.get_pos(0), jiki.get_hit_size(0), 0);
+                jiki.hit_damage(0, damage);
+                if(damage > 0)
                     all_e.se.play_se_bom(4);
-                Vector4 set_mode = jiki.get_hit_size(0);
-                set_mode.W = 999;
-                set_mode.X *= 6.5f;
+                Vector4 kasuri_size = jiki.get_hit_size(0);
+                kasuri_size.W = 999;
+                kasuri_size.X *= 6.5f;
                 // The graze reuses the contact check with zero damage and the hit size's X widened
                 // 6.5 times. A tenth of the result goes to add_kasuri.
-                all_e.add_kasuri(e.hit_check(jiki.get_pos(0), set_mode, 0) * 0.1f);
+                all_e.add_kasuri(e.hit_check(jiki.get_pos(0), kasuri_size, 0) * 0.1f);
             }
   
             for (int j = 0; j < e.get_max(); j++)

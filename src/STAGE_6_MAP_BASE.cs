@@ -248,16 +248,16 @@ namespace jalvaNex
 
 		public void set_obj(Vector3	 P, float S, Vector4 R, Vector3 RS)
 		{
-			Vector4 R3 = Vector4.One;
+			Vector4 col = Vector4.One;
 
 			for(float k = 0; k < 1; k++)
 			{
 
 				if(gameObjectCount < targetObjectCount)
 				{
-					Vector3 R2 = Vector3.Zero ;
+					Vector3 velocity = Vector3.Zero ;
 					// The life is 1000 and the color is all ones. The loop body runs exactly once.
-					gameObjects[gameObjectCount++].set_obj(P, 1000, S, 0f, R2, R, RS, R3);
+					gameObjects[gameObjectCount++].set_obj(P, 1000, S, 0f, velocity, R, RS, col);
 				}
 			}
 		}

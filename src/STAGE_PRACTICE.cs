@@ -187,9 +187,9 @@ namespace jalvaNex
         {
             e.set_target_pos(jiki.get_pos(0));
             //ボム当たり判定
-            for (int yes = 0; yes < all_e.atk_bom.get_max(); yes++)
+            for (int i = 0; i < all_e.atk_bom.get_max(); i++)
             {
-                e.hit_check(all_e.atk_bom.get_pos(yes), all_e.atk_bom.get_hit_size(yes), all_e.atk_bom.get_damage(yes));
+                e.hit_check(all_e.atk_bom.get_pos(i), all_e.atk_bom.get_hit_size(i), all_e.atk_bom.get_damage(i));
 
             }
             //本体
@@ -203,10 +203,10 @@ namespace jalvaNex
                 }
                 // A second pass with W = 999 and the radius scaled by 6.5 counts near misses; a
                 // tenth of the result goes to add_kasuri.
-                Vector4 TMPSIZE = jiki.get_hit_size(0);
-                TMPSIZE.W = 999;
-                TMPSIZE.X = TMPSIZE.X * 6.5f;
-                all_e.add_kasuri(e.hit_check(jiki.get_pos(0), TMPSIZE, 0) * 0.1f);
+                Vector4 kasuri_size = jiki.get_hit_size(0);
+                kasuri_size.W = 999;
+                kasuri_size.X = kasuri_size.X * 6.5f;
+                all_e.add_kasuri(e.hit_check(jiki.get_pos(0), kasuri_size, 0) * 0.1f);
             }
             for (int x = 0; x < e.get_max(); x++)
             {
@@ -228,9 +228,9 @@ namespace jalvaNex
             //敵弾
             for (int typ = 0; typ < e.get_shot_type(); typ++)
             {
-                for (int yes = 0; yes < e.get_shot_max(typ); yes++)
+                for (int j = 0; j < e.get_shot_max(typ); j++)
                 {
-                    e.hit_shot_damage(typ, yes, jiki.hit_check(e.get_shot_pos(typ, yes), e.get_shot_hit_size(typ, yes), e.get_shot_damage(typ, yes)));
+                    e.hit_shot_damage(typ, j, jiki.hit_check(e.get_shot_pos(typ, j), e.get_shot_hit_size(typ, j), e.get_shot_damage(typ, j)));
                 }
             }
         }

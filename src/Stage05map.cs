@@ -83,14 +83,14 @@ namespace jalvaNex
                 map_base.UpdateGameObjects(-dt);
                 if (time >= range)
                 {
-                    float KSPCE_XCOUNT = range;
-                    float KSPCE_YCOUNT = range;
+                    float spacex = range;
+                    float spacey = range;
                     // (int)(30 / 4.2) = 7, so each row has 7 tiles, and the y-count gives the same
                     // 7.
                     int x = (int)(30 / (range / 10));
                     int y = (int)(30 / (range / 10));
 
-                    float color = 0.0f;
+                    float set_rot_z = 0.0f;
 
 
                     for (int j = 0; j < y; j++)
@@ -99,9 +99,9 @@ namespace jalvaNex
                         // with scale 4.2. The (range - time) term shifts the row back by the time
                         // overshoot past the threshold.
                         map_base.set_obj(
-                        new Vector3(-(KSPCE_XCOUNT * (x / 2)) + KSPCE_XCOUNT * j, (KSPCE_YCOUNT * (y / 2)) + (range - time), 0),
+                        new Vector3(-(spacex * (x / 2)) + spacex * j, (spacey * (y / 2)) + (range - time), 0),
                         range / 10,
-                        new Vector4(0, 0, color, 0),
+                        new Vector4(0, 0, set_rot_z, 0),
                         new Microsoft.Xna.Framework.Vector3(0, 0, 0));
                     }
 

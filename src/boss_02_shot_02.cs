@@ -226,14 +226,14 @@ namespace jalvaNex
                     NR.Y = 0;
                     gameObjects[i].scall_vect += gameObjects[i].RollV.X;
 
-                    Vector3 no_speed = gameObjects[i].Velocity + NR;
+                    Vector3 move_v = gameObjects[i].Velocity + NR;
                     // Unlike in set_obj, move_roll.Z is passed straight to CreateRotationZ, so it
                     // is read as radians.
-                    no_speed = Vector3.Transform(no_speed, Matrix.CreateRotationZ(gameObjects[i].move_roll.Z));
-                    gameObjects[i].Position += no_speed;
+                    move_v = Vector3.Transform(move_v, Matrix.CreateRotationZ(gameObjects[i].move_roll.Z));
+                    gameObjects[i].Position += move_v;
 
                     // The model is turned to face the actual motion of this frame, swing included.
-                    gameObjects[i].RotateAxis.Z = (float)Math.Atan2(no_speed.Y, no_speed.X) + 1.57f;
+                    gameObjects[i].RotateAxis.Z = (float)Math.Atan2(move_v.Y, move_v.X) + 1.57f;
 
                     i++;
 
@@ -314,11 +314,11 @@ namespace jalvaNex
 
             if (ht == 999)
             {
-                Vector3 chip_dir = TP - gameObjects[i].Position;
+                Vector3 mid_pos = TP - gameObjects[i].Position;
                 // Midpoint between bullet and TP. A bullet at (0,0) and TP at (10,4) give (5,2).
-                chip_dir = chip_dir * 0.50f + gameObjects[i].Position;
+                mid_pos = mid_pos * 0.50f + gameObjects[i].Position;
 
-                all_e.bom_ef_2.set_obj_2(chip_dir, 1, 15, new Vector2(1, 1), 0.1f, 0.05f, 0.8f, -0.02f, who_col);
+                all_e.bom_ef_2.set_obj_2(mid_pos, 1, 15, new Vector2(1, 1), 0.1f, 0.05f, 0.8f, -0.02f, who_col);
             }
         }
 

@@ -161,16 +161,16 @@ namespace jalvaNex
         {
             // +1 for index 0 and -1 for index 1, mirroring both the X offset and the opening
             // angle.
-            float local = 1 - (i * 2);
+            float sig = 1 - (i * 2);
 
             //腕（根本）の位置
             Vector3 ret2 = arm_pos[i] - jiki_pos;
              
             //手（先端）開く
-            Vector3 AT = new Vector3(-25 * local, 0, 0);
+            Vector3 AT = new Vector3(-25 * sig, 0, 0);
             // Order matters: the hand opens about Y, then takes the arm's Z roll, then the boss's
             // Z and Y. Matrices don't commute, so reordering moves the tip.
-            AT = Vector3.Transform(AT, Matrix.CreateRotationY(MathHelper.ToRadians(open_timer[i] * local)));
+            AT = Vector3.Transform(AT, Matrix.CreateRotationY(MathHelper.ToRadians(open_timer[i] * sig)));
 
             //弾く場合の動き
             AT = Vector3.Transform(AT, Matrix.CreateRotationZ(MathHelper.ToRadians(arm_roll[i].Z)));
@@ -313,14 +313,14 @@ namespace jalvaNex
         {
             if (gameObjectCount < targetObjectCount)        //もし最大数以下なら
             {
-                Vector3 Scl = new Vector3(0, 0.23f, 0);      //向き
+                Vector3 V = new Vector3(0, 0.23f, 0);      //向き
                 Vector4 R = new Vector4(0,0,180, 0);     //回転向き
 
                 // Random Z spin of ±2.5.
                 Vector3 Rsp = new Vector3(0, 0, ((float)rnd.NextDouble() - 0.5f) * 5);      //回転方向
 
                 gameObjects[gameObjectCount++].set_obj(P, 6,
-                                        Scl,
+                                        V,
                                         R,
                                         Rsp,
                                         new Vector4(1f, 1f, 1f, 1.0f), ID_count);

@@ -257,10 +257,10 @@ namespace jalvaNex
 
             if (ht == 999)
             {
-                Vector3 bv = TP - gameObjects[i].Position;
-                bv = bv * 0.5f + gameObjects[i].Position;
+                Vector3 mid_pos = TP - gameObjects[i].Position;
+                mid_pos = mid_pos * 0.5f + gameObjects[i].Position;
                 all_e.bom_ef_2.set_obj_2(
-                    bv, 1, 15, new Vector2(1.0f, 1.0f),
+                    mid_pos, 1, 15, new Vector2(1.0f, 1.0f),
                     0.1f, 0.05f, 0.8f, -0.02f, col);
             }
         }

@@ -309,9 +309,9 @@ namespace jalvaNex
 
             if (ht == 999)
             {
-                Vector3 se = TP - gameObjects[i].Position;
-                se = (se * 0.5f) + gameObjects[i].Position;
-                all_e.bom_ef_2.set_obj_2(se, 1, 15, new Vector2(1f, 1f), 0.1f, 0.05f, 0.8f, -0.02f, c);
+                Vector3 mid_pos = TP - gameObjects[i].Position;
+                mid_pos = (mid_pos * 0.5f) + gameObjects[i].Position;
+                all_e.bom_ef_2.set_obj_2(mid_pos, 1, 15, new Vector2(1f, 1f), 0.1f, 0.05f, 0.8f, -0.02f, c);
             }
         }
 
@@ -321,17 +321,17 @@ namespace jalvaNex
         /// </summary>
         public float hit_check_damage(Vector3 P, Vector4 H, float D)
         {
-            float arg_D=0;
+            float damage=0;
 
-            if(gameObjectCount==0){return arg_D;}
+            if(gameObjectCount==0){return damage;}
 
             for (int i = 0; i < gameObjectCount; i++)
             {
                 Vector3 gen_pos = gameObjects[i].Position - P;
-                Vector2 int_pos = new Vector2(gen_pos.X, gen_pos.Y);
+                Vector2 xy_pos = new Vector2(gen_pos.X, gen_pos.Y);
                 // The test is 2D and Z is ignored. get_hit_range() is added directly to the
                 // squared other radius.
-                if (int_pos.LengthSquared() < gameObjects[i].get_hit_range() + H.X * H.X)
+                if (xy_pos.LengthSquared() < gameObjects[i].get_hit_range() + H.X * H.X)
                 {
                     if (H.W != 999)
                     {
@@ -366,7 +366,7 @@ namespace jalvaNex
                         set_bom(i, 999, P);
                     }
 
-                    arg_D += gameObjects[i].get_damage();
+                    damage += gameObjects[i].get_damage();
 
                     if (H.W != 999)
                     {
@@ -385,9 +385,9 @@ namespace jalvaNex
                 gameObjectCount = targetObjectCount;
             }
 
-            if (arg_D > 0)
+            if (damage > 0)
             {
-                return arg_D;
+                return damage;
             }
             else
             {

@@ -2336,21 +2336,21 @@ namespace jalvaNex
 
                     int rand3 = rnd.Next(0, 21);
 
-                    float rand_spd = rnd.Next(-45, 46);
+                    float rand_roll = rnd.Next(-45, 46);
 
                     for (float i2 = -1; i2 < 2; i2++)
                     {
-                        float rand = 120.0f * i2;
+                        float way_roll = 120.0f * i2;
 
                         Vector3 P = new Vector3(0, 2.5f + 0, 0);
-                        P = Vector3.Transform(P, Matrix.CreateRotationZ(MathHelper.ToRadians(180 + rand_spd + rand)));
+                        P = Vector3.Transform(P, Matrix.CreateRotationZ(MathHelper.ToRadians(180 + rand_roll + way_roll)));
 
                         //プレイヤーの手前から
                         for (int j = 0; j < 2; j++)
                         {
                             for (float i3 = -1; i3 < 2; i3++)
                             {
-                                shot05.set_obj(arm_shot_pos[((int)act_13_counter) % 3, j] + (P * i3), new Vector3(0, 0.5f, 0), new Vector3(0, 0, 180 + rand_spd + rand), 2, 0,
+                                shot05.set_obj(arm_shot_pos[((int)act_13_counter) % 3, j] + (P * i3), new Vector3(0, 0.5f, 0), new Vector3(0, 0, 180 + rand_roll + way_roll), 2, 0,
                                     get_shot_color(((int)act_13_counter) % 3));
                             }
                         }
@@ -3466,11 +3466,11 @@ namespace jalvaNex
         {
             if (gameObjectCount < targetObjectCount)
             {
-                Vector3 loop = new Vector3(0, 0.23f, 0);
+                Vector3 V = new Vector3(0, 0.23f, 0);
                 Vector4 roll = new Vector4(0, 0, 180, 0);
                 Vector3 spd = new Vector3(0, 0, ((float)rnd.NextDouble() - 0.5f) * 5);
 
-                gameObjects[gameObjectCount++].set_obj(P, 6, loop, roll, spd, new Vector4(1.0f, 1.0f, 1.0f, 1.0f), ID_count);
+                gameObjects[gameObjectCount++].set_obj(P, 6, V, roll, spd, new Vector4(1.0f, 1.0f, 1.0f, 1.0f), ID_count);
 
                 // IDs cycle from 0 to 29.
                 ID_count++;

@@ -122,8 +122,8 @@ namespace jalvaNex
 
 							// Stats grow with siz. For siz 2 this gives HP 60, damage 5 +
 							// get_dif(), and a hit radius value of 1.0.
-							float dam = 30 * siz;
-							gameObjects[gameObjectCount - 1].set_HP(dam);
+							float hp = 30 * siz;
+							gameObjects[gameObjectCount - 1].set_HP(hp);
 
 							float dm = (3 + 1 * siz + all_e.get_dif() * 1.0f);
 							gameObjects[gameObjectCount - 1].set_damage(dm);
@@ -245,7 +245,7 @@ namespace jalvaNex
 				return 0;
 			}
 
-			float hr = 0;
+			float damage = 0;
 			for (int i = 0; i < gameObjectCount; i++)
 			{				
 
@@ -257,7 +257,7 @@ namespace jalvaNex
 				// squared. Z is ignored.
 				if (To.LengthSquared() < gameObjects[i].get_hit_range() + H.X * H.X)
 				{
-					hr += gameObjects[i].get_damage();
+					damage += gameObjects[i].get_damage();
 
 					if (H.W != 999)
 					{
@@ -282,9 +282,9 @@ namespace jalvaNex
 			{
 				gameObjectCount = targetObjectCount;
 			}
-			if (hr > 0)
+			if (damage > 0)
 			{
-				return hr;
+				return damage;
 			}
 			return 0;
 		}

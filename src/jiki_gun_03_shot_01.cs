@@ -102,14 +102,14 @@ namespace jalvaNex
                     // d_col blends the color and stats: 0 gives (1,0,0.1,1), HP 0 and damage 30;
                     // 0.5 gives (0.5,1,0.1,1), HP 15 and damage 45.
                     Vector4 c = new Vector4(1 * (1 - d_col), 2 * d_col, 0.1f, 1);
-                    Vector3 size = new Vector3(0, 1.75f, 0);
+                    Vector3 vect = new Vector3(0, 1.75f, 0);
                     Vector4 rot = Vector4.Zero;
                     rot.Z += r.Z;
                     Vector3 qu = new Vector3(0, (float)rnd.NextDouble() * 30, 0);
 
                     if (gameObjectCount < targetObjectCount)
                     {
-                        gameObjects[gameObjectCount++].set_obj(P, 600, 2,0,size, rot, qu, c);
+                        gameObjects[gameObjectCount++].set_obj(P, 600, 2,0,vect, rot, qu, c);
                         gameObjects[gameObjectCount - 1].set_HP(0+d_col*30);
                         gameObjects[gameObjectCount - 1].set_damage(30+d_col*30);
                         gameObjects[gameObjectCount - 1].set_hit_size(new Vector4(1.5f, 0, 0, 10));

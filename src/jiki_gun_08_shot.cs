@@ -274,9 +274,9 @@ namespace jalvaNex
 
             for (int i = 0; i < gameObjectCount; i++)
             {
-                float Z_hit_size = P.Z - gameObjects[i].Position.Z;
+                float z_gap = P.Z - gameObjects[i].Position.Z;
 
-                if (Z_hit_size * Z_hit_size <= gameObjects[i].get_hit_range() + H.X * H.X)
+                if (z_gap * z_gap <= gameObjects[i].get_hit_range() + H.X * H.X)
                 {
                     Vector3 temp = gameObjects[i].Position - P;
 

@@ -293,10 +293,10 @@ namespace jalvaNex
 
             for (int i = 0; i < gameObjectCount; i++)
             {
-                float xx2 = P.Z - gameObjects[i].Position.Z;
+                float z_gap = P.Z - gameObjects[i].Position.Z;
 
                 // The Z gate compares the squared Z gap with hit range plus H.X squared.
-                if (xx2 * xx2 <= gameObjects[i].get_hit_range() + H.X * H.X && gameObjects[i].LifeTime > gameObjects[i].LifeTime_def * 0.8f)
+                if (z_gap * z_gap <= gameObjects[i].get_hit_range() + H.X * H.X && gameObjects[i].LifeTime > gameObjects[i].LifeTime_def * 0.8f)
                 {
                     Vector3 vek1 = gameObjects[i].sord_vector;
                     Vector3 dd = P - gameObjects[i].Position;

@@ -70,14 +70,14 @@ namespace jalvaNex    {
 
             // When the pool is full, the request is dropped with no feedback.
             if (gameObjectCount < targetObjectCount){
-                Vector3 sc = new Vector3(0f, 2f, 0f);
+                Vector3 V = new Vector3(0f, 2f, 0f);
                 Vector4 R = new Vector4(0f, 0f, RR.Z, 0f);
                 Vector3 rr = Vector3.Zero;
                 // Random spin about Y in [-7.5, 7.5).
                 rr.Y = (((float)rnd.NextDouble() - 0.5f)) * 15f;
                 if (gameObjectCount < targetObjectCount){
                     Vector4 CO = new Vector4(0f + 0f, 0.4f, 1.2f, 1f);
-                    gameObjects[gameObjectCount++].set_obj(P, 8f, 2.8f, 0f, sc, R, rr, CO, rnd.Next(-10, 10));
+                    gameObjects[gameObjectCount++].set_obj(P, 8f, 2.8f, 0f, V, R, rr, CO, rnd.Next(-10, 10));
                     gameObjects[gameObjectCount - 1].set_HP(50f);
                     gameObjects[gameObjectCount - 1].set_damage(100f); 
                     gameObjects[gameObjectCount - 1].set_hit_size(new Vector4(2.5f,0f,0f,10f));
@@ -147,12 +147,12 @@ namespace jalvaNex    {
                 // With num = 2 the streaks point at ras and ras+180 degrees, and ras is random in
                 // [0,180).
                 float ras = (float)rnd.NextDouble() * 180f;
-                for (float alf = 0f; alf < num; alf++){
+                for (float k = 0f; k < num; k++){
                     // Speed is in [7.5, 11.25). Each streak decelerates by 5% of its starting
                     // speed.
                     float sp = (3f + ((float)rnd.NextDouble() * 1.5f)) * 2.5f;
                     all_e.light_01.set_obj( gameObjects[i].Position, 15f,new Vector3(0f,0.35f,0f),
-                        new Vector3(0f,0f,((360f/num) *alf) + ras),Vector3.Zero ,sp,-sp*0.05f, C);
+                        new Vector3(0f,0f,((360f/num) *k) + ras),Vector3.Zero ,sp,-sp*0.05f, C);
 
                 }
             }
@@ -184,8 +184,8 @@ namespace jalvaNex    {
                     {
                         // The explosion effect plays only when get_hit_type returns exactly 1.
                         // Damage is applied either way.
-                        float kkkkk = all_e.get_hit_type( 0, H.W);
-                        if (kkkkk == 1f){
+                        float hit_type = all_e.get_hit_type( 0, H.W);
+                        if (hit_type == 1f){
                             set_bom(i,0);
                         }
                         da += gameObjects[i].get_damage();

@@ -106,11 +106,11 @@ namespace jalvaNex
 
                 if (gameObjectCount < targetObjectCount)
                 {
-                    Vector3 R1 = new Vector3(0, 0.3f, 0);
+                    Vector3 V = new Vector3(0, 0.3f, 0);
                     // Rotates (0, 0.3, 0) about Z. w = 0 uses -240 degrees, giving about (-0.26,
                     // -0.15); w = 1 uses -120 degrees, giving about (0.26, -0.15), a mirrored
                     // pair.
-                    R1 = Vector3.Transform(R1, Matrix.CreateRotationZ(MathHelper.ToRadians(-240 + 120 * w)));
+                    V = Vector3.Transform(V, Matrix.CreateRotationZ(MathHelper.ToRadians(-240 + 120 * w)));
 
                     Vector4 AR = new Vector4(0, 0, 0, 0);
 
@@ -122,7 +122,7 @@ namespace jalvaNex
                     {
                         Vector4 S1 = new Vector4(1.2f, 0.4f, 0.1f, 1);
                         // rnd.Next(-5, 0) yields -5..-1 because the upper bound is exclusive.
-                        gameObjects[gameObjectCount++].set_obj(P, 360, 1.8f, 0, R1, AR, RR, S1, rnd.Next(-5, 0));
+                        gameObjects[gameObjectCount++].set_obj(P, 360, 1.8f, 0, V, AR, RR, S1, rnd.Next(-5, 0));
 
                         // With HP 100, a shot must lose more than 100 before it explodes.
                         gameObjects[gameObjectCount - 1].set_HP(100);
@@ -331,10 +331,10 @@ namespace jalvaNex
                 {
                     set_bom(i,0);
                     ret += gameObjects[i].get_damage();
-                    float or = all_e.get_hit_type(0,H.W);
+                    float hit_type = all_e.get_hit_type(0,H.W);
                     // Hit type 1 takes ten times D. With D = 5 each such hit costs 50, so HP 100
                     // reaches 0 after two hits and needs a third to go below zero.
-                    if (or == 1)
+                    if (hit_type == 1)
                     {
                         gameObjects[i].add_HP(-D*10);
 

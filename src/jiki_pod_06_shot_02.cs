@@ -256,12 +256,12 @@ namespace jalvaNex
                         {
                             ret_damage += gameObjects[i].damage;
                             float stp = H.W;
-                            float DD = all_e.get_hit_type(0, stp);
+                            float hit_type = all_e.get_hit_type(0, stp);
                             Vector3 tp= P - (gameObjects[i].Position + sord_dist * dot);
                             tp = Vector3.Zero;
                             // Hit type 1 gets a light twice as big, with scale 4 to 8 instead of 2
                             // to 4.
-                            if (DD == 1)
+                            if (hit_type == 1)
                             {   
                                 float loop = 1;
                                 float ra = ((float)rnd.NextDouble() - 0.5f) * 45;

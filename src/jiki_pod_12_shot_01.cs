@@ -111,14 +111,14 @@ namespace jalvaNex
                 Vector3 move = new Vector3(rnd.Next(-3, 4) * 0.5f, 0f, 0f);
                 Vector4 s_roll = new Vector4(R.X, R.Y, R.Z, 0f);
 
-                Vector3 add_scale = Vector3.Zero;
+                Vector3 roll_spd = Vector3.Zero;
                 // The scale offset on Y is in [-7.5, 7.5).
-                add_scale.Y = ((float)rnd.NextDouble() - 0.5f) * 15f;
+                roll_spd.Y = ((float)rnd.NextDouble() - 0.5f) * 15f;
 
-                Vector4 scl = new Vector4(0.2f, 1.5f, 1.5f, 1f);
-                scl.W = 1f;
+                Vector4 col = new Vector4(0.2f, 1.5f, 1.5f, 1f);
+                col.W = 1f;
                 // rnd.Next(-10, 10) gives -10..9 because the upper bound is exclusive.
-                gameObjects[gameObjectCount++].set_obj(P, 1200f, 4.5f, 0f, move, s_roll, add_scale, scl, rnd.Next(-10, 10));
+                gameObjects[gameObjectCount++].set_obj(P, 1200f, 4.5f, 0f, move, s_roll, roll_spd, col, rnd.Next(-10, 10));
                 gameObjects[gameObjectCount - 1].set_HP(1f);
                 gameObjects[gameObjectCount - 1].set_damage(1f);
                 gameObjects[gameObjectCount - 1].set_hit_size(new Vector4(0.2f, 0f, 0f, 10550.5f));
@@ -348,8 +348,8 @@ namespace jalvaNex
 
             for (int i = 0; i < gameObjectCount; i++)
             {
-                Vector3 the = P - gameObjects[i].Position;
-                if (the.Length() > mx)
+                Vector3 diff = P - gameObjects[i].Position;
+                if (diff.Length() > mx)
                 {
                     mx = (P - gameObjects[i].Position).Length();
                     pos = gameObjects[i].Position;
@@ -398,11 +398,11 @@ namespace jalvaNex
         // 戻り値…消費コスト
         public float hit_check_damage(Vector3 P, Vector4 H, float D)
         {
-            float out_cost = 0f;
+            float damage = 0f;
             // ショットを調べる
-            out_cost += shot.hit_check_damage_sord(P, H, D);
+            damage += shot.hit_check_damage_sord(P, H, D);
 
-            return out_cost;
+            return damage;
         }
 
         // オブジェクトの数を返す

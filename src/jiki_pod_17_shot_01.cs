@@ -284,9 +284,9 @@ namespace jalvaNex
                                 ret += gameObjects[ii].damage;
 
                                 //敵の種類によって処理を分けるある場合
-                                float be_color = H.W;
+                                float ht = H.W;
                                 // The hit type picks which effect and damage branch follows.
-                                float hit_type = all_e.get_hit_type(0, be_color);
+                                float hit_type = all_e.get_hit_type(0, ht);
 
                                 //どっかに当たった時の到達点
                                 Vector3 chip_pos = P - (gameObjects[ii].Position + A * t);

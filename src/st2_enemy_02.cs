@@ -112,14 +112,14 @@ namespace jalvaNex
                         gameObjects[i].action_timer <= time0 + 15 &&
                         gameObjects[i].action_timer % 10 == 0)
                         {
-                            Vector4 toxi = new Vector4(1.0f, 0.25f, 0.0f, 1.0f);
-                            all_e.bom_ef_3_enemy.set_obj(gameObjects[i].Position, 30, 2.2f, 0.4f, toxi);
+                            Vector4 col = new Vector4(1.0f, 0.25f, 0.0f, 1.0f);
+                            all_e.bom_ef_3_enemy.set_obj(gameObjects[i].Position, 30, 2.2f, 0.4f, col);
                             // j runs -3 to 2, giving six bullets at -180, -120, -60, 0, 60 and 120
                             // degrees: a full ring 60 degrees apart.
                             for (float j = -3; j < 3; j++)
                             {
                                 shot03.set_obj(gameObjects[i].Position,
-                                    new Vector3(0, 0, 60 * j), 30, 1, 0.25f, toxi);
+                                    new Vector3(0, 0, 60 * j), 30, 1, 0.25f, col);
                             }
                             
                         }

@@ -270,12 +270,12 @@ namespace jalvaNex
         /// </summary>
         public float hit_check_damage_sord(Vector3 P, Vector4 H, float D)
         {
-            float fff = 0;
+            float damage = 0;
 
             for (int i = 0; i < gameObjectCount; i++)
             {
-                float say = gameObjects[i].hit_size.X * gameObjects[i].LifeTime / gameObjects[i].LifeTime_def;
-                Vector3 sv = new Vector3(0, say, 0);
+                float len = gameObjects[i].hit_size.X * gameObjects[i].LifeTime / gameObjects[i].LifeTime_def;
+                Vector3 sv = new Vector3(0, len, 0);
                 sv = Vector3.Transform(sv, Matrix.CreateRotationZ(gameObjects[i].hit_size.Z));
 
                 Vector3 ss = sv;
@@ -316,7 +316,7 @@ namespace jalvaNex
                             set_bom(i, 999, P);
                         }
 
-                        fff += gameObjects[i].get_damage();
+                        damage += gameObjects[i].get_damage();
                         if (H.W != 999)
                         {
                             void_obj(i);
@@ -325,9 +325,9 @@ namespace jalvaNex
                     }
                 }
             }
-            if (fff > 0)
+            if (damage > 0)
             {
-                return fff;
+                return damage;
             }
             return 0;
         }

@@ -1035,21 +1035,21 @@ namespace jalvaNex
             {
                 int p_num = 0;
 
-                foreach (InstancedModelPart ids in instancedModel[i].ModelParts)
+                foreach (InstancedModelPart part in instancedModel[i].ModelParts)
                 {
                     //DrawInstancesを行う前に、必ず必要な処理
                     //インスタンス化の最大数を記憶する配列のオーバーフローを防ぐ処理
-                    if (instanceParam0.Length < ids.MaxInstances)
+                    if (instanceParam0.Length < part.MaxInstances)
                     {
                         // The arrays only grow and are never shrunk, so they always fit the
                         // largest part.
-                        instanceParam0 = new Vector4[ids.MaxInstances];
-                        instanceParam1 = new Vector4[ids.MaxInstances];
-                        instanceParam2 = new Vector4[ids.MaxInstances];
+                        instanceParam0 = new Vector4[part.MaxInstances];
+                        instanceParam1 = new Vector4[part.MaxInstances];
+                        instanceParam2 = new Vector4[part.MaxInstances];
                     }
 
                     // 光学迷彩レシーブ
-                    Effect tec = ids.Effect;
+                    Effect effect = part.Effect;
 
                     int tec_num;
                     switch (p_num)
@@ -1061,13 +1061,13 @@ namespace jalvaNex
                         case (5):
                         case (7):	
                             tec_num = 0;
-                            tec.Parameters["timer"].SetValue(MathHelper.ToRadians(wave_timer));
-                            ids.Begin_tec(eye.get_view(), eye.get_projection(), eye.get_eye_pos(), tec_num);
+                            effect.Parameters["timer"].SetValue(MathHelper.ToRadians(wave_timer));
+                            part.Begin_tec(eye.get_view(), eye.get_projection(), eye.get_eye_pos(), tec_num);
                             break;
                         default:
                             tec_num = 1;
-                            tec.Parameters["timer"].SetValue(MathHelper.ToRadians(wave_timer));
-                            ids.Begin_tec(eye.get_view(), eye.get_projection(), eye.get_eye_pos(), tec_num);
+                            effect.Parameters["timer"].SetValue(MathHelper.ToRadians(wave_timer));
+                            part.Begin_tec(eye.get_view(), eye.get_projection(), eye.get_eye_pos(), tec_num);
                             break;
                     }
 
@@ -1077,7 +1077,7 @@ namespace jalvaNex
                     for (int j = 0; j < gameObjectCount; )//こっから下が機体数分ループする
                     {
                         //MaxInstancesに応じて取る数を決める
-                        int instanceCount = Math.Min(gameObjectCount - j, ids.MaxInstances);
+                        int instanceCount = Math.Min(gameObjectCount - j, part.MaxInstances);
                         for (int k = 0; k < instanceCount; k++)
                         {
                             instanceParam0[k].X = gameObjects[j].Position.X;
@@ -1109,17 +1109,17 @@ namespace jalvaNex
 
                         //テクニックのパラメータにInstanceParamをセットする
 
-                        tec.Parameters["ShaderInstanceParams0"].SetValue(instanceParam0);
+                        effect.Parameters["ShaderInstanceParams0"].SetValue(instanceParam0);
                         // The whole arrays are uploaded, but only the first instanceCount entries
                         // are drawn.
-                        tec.Parameters["ShaderInstanceParams1"].SetValue(instanceParam1);
-                        tec.Parameters["ShaderInstanceParams2"].SetValue(instanceParam2);
+                        effect.Parameters["ShaderInstanceParams1"].SetValue(instanceParam1);
+                        effect.Parameters["ShaderInstanceParams2"].SetValue(instanceParam2);
 
                         // Parameter changes made after Begin take effect only after CommitChanges.
-                        tec.CommitChanges();
-                        ids.Draw(instanceCount);
+                        effect.CommitChanges();
+                        part.Draw(instanceCount);
                     }
-                    ids.End_tec(tec_num);
+                    part.End_tec(tec_num);
                     p_num++;
                 }
             }

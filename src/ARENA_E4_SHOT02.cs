@@ -310,8 +310,8 @@ namespace jalvaNex
                 {
                     // Streak strength is 15 to 22.5, paired with -5 percent of itself; for
                     // example, 15 gets -0.75.
-                    float eeeee = (3.0f + (float)rnd.NextDouble() * 1.5f) * 5;
-                    all_e.light_01.set_obj(gameObjects[i].Position, 15, new Vector3(0, 0.35f, 0), new Vector3(0, 0, 360 / cc * j + base_plus), Vector3.Zero, eeeee, -eeeee * 0.05f, v);
+                    float light_scl = (3.0f + (float)rnd.NextDouble() * 1.5f) * 5;
+                    all_e.light_01.set_obj(gameObjects[i].Position, 15, new Vector3(0, 0.35f, 0), new Vector3(0, 0, 360 / cc * j + base_plus), Vector3.Zero, light_scl, -light_scl * 0.05f, v);
                 }
 
             }

@@ -393,31 +393,31 @@ namespace jalvaNex
 
                             // H.W is peeled in place: each value from get_hit_type is removed at
                             // its weight (10000, then 100, then 100), and the remainder becomes
-                            // rando. The order must match those weights.
+                            // stop_power. The order must match those weights.
                             float hit_type = H.W;
                             float type_posintion = all_e.get_hit_type(0, hit_type);
                             hit_type -= type_posintion * 10000;
-                            float speed = all_e.get_hit_type(1, hit_type);
-                            hit_type -= speed * 100;
-                            float angle = all_e.get_hit_type(2, hit_type);
+                            float stop_frames = all_e.get_hit_type(1, hit_type);
+                            hit_type -= stop_frames * 100;
+                            float stop_decay = all_e.get_hit_type(2, hit_type);
 
-                            hit_type -= angle * 100;
-                            float rando = hit_type;
+                            hit_type -= stop_decay * 100;
+                            float stop_power = hit_type;
 
 
 
                             if (type_posintion == 1)
                             {
-                                rando = rando * 1.25f;
+                                stop_power = stop_power * 1.25f;
                             }
                             else if (type_posintion >= 5 && type_posintion < 9)
                             {
                                 ret *= 2f;
-                                rando = rando * 0.1f;
+                                stop_power = stop_power * 0.1f;
                             }
                             // Hit stop is set before the type 6 to 8 damage changes, so type 7
                             // still triggers it even though its damage becomes 0.
-                            all_e.set_hit_stop(new Vector4(rando, angle, speed, 0));
+                            all_e.set_hit_stop(new Vector4(stop_power, stop_decay, stop_frames, 0));
 
                             // Net damage: type 6 gives 175*2*0.2 = 70, type 7 gives 0, type 8
                             // gives 175*2*4 = 1400, before boost and resist.

@@ -405,10 +405,10 @@ namespace jalvaNex
                             for (float J2 = 1f; J2 < 3f; J2++)
                             {
                                 Ro0 += ((float)rnd.NextDouble() - 0.5f) * 30f;
-                                float sky2 = (2f + (float)(rnd.NextDouble()) * 2f) * 2f;
+                                float light_scl = (2f + (float)(rnd.NextDouble()) * 2f) * 2f;
                                 all_e.light_01.set_obj(pos[I] + sord_pos[I] + sord_col_vect[I] * scolar, 15f,
                                     new Vector3(0f, 0.35f, 0f), roll[I] + new Vector3(0f, 0f, Ro0),
-                                    Vector3.Zero, sky2, -sky2 * 0.08f,
+                                    Vector3.Zero, light_scl, -light_scl * 0.08f,
                                     new Vector4(1f, 0.2f, 0.2f, 0.8f));
 
                                 all_e.bom_ef_3.set_obj(pos[I] + sord_pos[I] + sord_col_vect[I] * scolar,
@@ -443,10 +443,10 @@ namespace jalvaNex
                             Ro += 90f * mulit;
                             for (float J2 = 0f; J2 < J2_max; J2++)
                             {
-                                float sky2 = (2f + (float)(rnd.NextDouble()) * 2f) * 3.2f;
+                                float light_scl = (2f + (float)(rnd.NextDouble()) * 2f) * 3.2f;
                                 all_e.light_01.set_obj(pos[I] + sord_pos[I] + sord_col_vect[I] * scolar, 15f,
                                     new Vector3(0f, 0.35f, 0f), roll[I] + new Vector3(0f, 0f, Ro),
-                                    Vector3.Zero, sky2, -sky2 * 0.08f,
+                                    Vector3.Zero, light_scl, -light_scl * 0.08f,
                                     new Vector4(1f, 0.4f, 0.15f, 0.2f));
                             }
                         }else
@@ -455,10 +455,10 @@ namespace jalvaNex
                             float Ro0 = ((float)rnd.NextDouble() * 180f);
                             for (float J2 = 0f; J2 < J2_max; J2++)
                             {
-                                float sky2 = (1f + (float)(rnd.NextDouble()) * 1.5f) * 1.2f;
+                                float light_scl = (1f + (float)(rnd.NextDouble()) * 1.5f) * 1.2f;
                                 all_e.light_01.set_obj(pos[I] + sord_pos[I] + sord_col_vect[I] * scolar, 10f,
                                     new Vector3(0f, 0.35f, 0f), new Vector3(0f, 0f, 360f/J2_max * J2 + Ro0),
-                                    Vector3.Zero, sky2, -sky2 * 0.05f,
+                                    Vector3.Zero, light_scl, -light_scl * 0.05f,
                                     new Vector4(1f, 0.4f, 0.15f, 0.2f));
                             }
                         }

@@ -454,10 +454,10 @@ namespace jalvaNex
 
 							float type = all_e.get_hit_type(0, val);
 							val -= (type) * 10000;
-							float power = all_e.get_hit_type(1, val);
-							val -= (power) * 100;
-							float guard = all_e.get_hit_type(2, val);
-							val -= (guard) * 100;
+							float stop_frames = all_e.get_hit_type(1, val);
+							val -= (stop_frames) * 100;
+							float stop_decay = all_e.get_hit_type(2, val);
+							val -= (stop_decay) * 100;
 
 							float hit_time = val;
 							if (type == 1.0f)
@@ -470,7 +470,7 @@ namespace jalvaNex
 								hit_time *= 0.10f;
 							}
 
-							all_e.set_hit_stop(new Vector4(hit_time, guard, power, 0.0f));
+							all_e.set_hit_stop(new Vector4(hit_time, stop_decay, stop_frames, 0.0f));
 
 
 							if (type == 6.0f)

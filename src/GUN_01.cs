@@ -54,9 +54,9 @@ namespace jalvaNex
         }
         protected override void move()
         {
-            for (int dd = 0; dd < MAX; dd++)
+            for (int i = 0; i < MAX; i++)
             {
-                timer[dd]++;
+                timer[i]++;
 
                 // When get_jiki_flg is false, timers, scale and roll hold still, but the position
                 // below still tracks the ship.
@@ -82,7 +82,7 @@ namespace jalvaNex
                                 // ship; jiki_roll is in degrees.
                                 Vector3 MP = new Vector3(0, 5, 0);
                                 MP = Vector3.Transform(MP, Matrix.CreateRotationZ(MathHelper.ToRadians(jiki_roll.Z)));
-                                shot01.set_obj(pos[dd] + MP, jiki_roll);
+                                shot01.set_obj(pos[i] + MP, jiki_roll);
                             }
                         }
                         else
@@ -94,24 +94,24 @@ namespace jalvaNex
                         // Eases toward a target each frame: value = (value - target) * 0.8 +
                         // target. The selected target is 1.5 times scale_def (3 by default), so
                         // from 2 the scale goes 2.2, 2.36 and so on.
-                        scale[dd] -= scale_def[dd] * 1.5f;
-                        scale[dd] *= 0.8f;
-                        scale[dd] += scale_def[dd] * 1.5f;
+                        scale[i] -= scale_def[i] * 1.5f;
+                        scale[i] *= 0.8f;
+                        scale[i] += scale_def[i] * 1.5f;
                         // Roll eases toward 0 while selected and toward -160 on X when not.
-                        roll[dd] -= new Vector3(0, 0, 0);
-                        roll[dd] *= 0.8f;
-                        roll[dd] += new Vector3(0, 0, 0);
+                        roll[i] -= new Vector3(0, 0, 0);
+                        roll[i] *= 0.8f;
+                        roll[i] += new Vector3(0, 0, 0);
                     }
                     else
                     {
                         select_timer -= 2;
                         if (select_timer < 0) { select_timer = 0; }
-                        scale[dd] -= scale_def[dd] * 1f;
-                        scale[dd] *= 0.8f;
-                        scale[dd] += scale_def[dd] * 1f;
-                        roll[dd] -= new Vector3(-160, 0, 0);
-                        roll[dd] *= 0.8f;
-                        roll[dd] += new Vector3(-160, 0, 0);
+                        scale[i] -= scale_def[i] * 1f;
+                        scale[i] *= 0.8f;
+                        scale[i] += scale_def[i] * 1f;
+                        roll[i] -= new Vector3(-160, 0, 0);
+                        roll[i] *= 0.8f;
+                        roll[i] += new Vector3(-160, 0, 0);
                     }
                 }
                 // Offset of one unit along the ship's rotated -Y, shrunk as select_timer rises; at
@@ -119,7 +119,7 @@ namespace jalvaNex
                 Vector3 MX = new Vector3(0, -1f, 0);
                 MX = Vector3.Transform(MX, Matrix.CreateRotationZ(MathHelper.ToRadians(jiki_roll.Z)));
                 MX *= ((100 - select_timer) / 100);
-                pos[dd] = jiki_pos + MX;
+                pos[i] = jiki_pos + MX;
             }
         }
         /// <summary>
@@ -145,12 +145,12 @@ namespace jalvaNex
         }
         protected void draw_ramber_EX()
         {
-            for (int ddd = 0; ddd < MAX; ddd++)
+            for (int i = 0; i < MAX; i++)
             {
                 // Only slots with flg set are drawn.
-                if (flg[ddd])
+                if (flg[i])
                 {
-                    foreach (ModelMesh mesh in mod[ddd].Meshes)
+                    foreach (ModelMesh mesh in mod[i].Meshes)
                     {
                         foreach (ModelMeshPart part in mesh.MeshParts)
                         {
@@ -173,15 +173,15 @@ namespace jalvaNex
                                 // Applies scale, then the gun's own roll, then the ship's roll,
                                 // all in degrees. The inverse is taken before translation, so
                                 // mWorld2 covers scale and rotation only.
-                                mWorld *= Matrix.CreateScale(scale[ddd]);
-                                mWorld *= Matrix.CreateRotationX(MathHelper.ToRadians(roll[ddd].X));
-                                mWorld *= Matrix.CreateRotationY(MathHelper.ToRadians(roll[ddd].Y));
-                                mWorld *= Matrix.CreateRotationZ(MathHelper.ToRadians(roll[ddd].Z));
+                                mWorld *= Matrix.CreateScale(scale[i]);
+                                mWorld *= Matrix.CreateRotationX(MathHelper.ToRadians(roll[i].X));
+                                mWorld *= Matrix.CreateRotationY(MathHelper.ToRadians(roll[i].Y));
+                                mWorld *= Matrix.CreateRotationZ(MathHelper.ToRadians(roll[i].Z));
                                 mWorld *= Matrix.CreateRotationX(MathHelper.ToRadians(jiki_roll.X));
                                 mWorld *= Matrix.CreateRotationY(MathHelper.ToRadians(jiki_roll.Y));
                                 mWorld *= Matrix.CreateRotationZ(MathHelper.ToRadians(jiki_roll.Z));
                                 mWorld2 = Matrix.Invert(mWorld);
-                                mWorld *= Matrix.CreateTranslation(pos[ddd]);
+                                mWorld *= Matrix.CreateTranslation(pos[i]);
                             }
                             part.Effect.Parameters["World"].SetValue(mWorld);
                             set_effect_paramater_Lumber_i(part, mWorld2);

@@ -184,7 +184,7 @@ namespace jalvaNex
 
 
                             Matrix tmp_mat_world = Matrix.Identity;
-                            Matrix view_Invert = Matrix.Identity;
+                            Matrix world_inv = Matrix.Identity;
                             // Scale, the gun's roll and the ship's roll all apply about the gun's
                             // origin before the move to pos[i].
                             tmp_mat_world *= Matrix.CreateScale(scale[i]);
@@ -194,14 +194,14 @@ namespace jalvaNex
                             tmp_mat_world *= Matrix.CreateRotationX(MathHelper.ToRadians(jiki_roll.X));
                             tmp_mat_world *= Matrix.CreateRotationY(MathHelper.ToRadians(jiki_roll.Y));
                             tmp_mat_world *= Matrix.CreateRotationZ(MathHelper.ToRadians(jiki_roll.Z));
-                            // Taken before translation, so view_Invert undoes only scale and
+                            // Taken before translation, so world_inv undoes only scale and
                             // rotation.
-                            view_Invert = Matrix.Invert(tmp_mat_world);
+                            world_inv = Matrix.Invert(tmp_mat_world);
                             tmp_mat_world *= Matrix.CreateTranslation(pos[i]);
 
                             part.Effect.Parameters["World"].SetValue(tmp_mat_world);
 
-                            set_effect_paramater_Lumber_i(part, view_Invert);
+                            set_effect_paramater_Lumber_i(part, world_inv);
 
                             part.Effect.CommitChanges();
                             GraphicsDevice.DrawIndexedPrimitives(

@@ -103,8 +103,8 @@ namespace jalvaNex
                                 all_e.se.play_se_shot(2);
                                 // The muzzle is 3 units along local +Y, turned with the body's Z
                                 // angle.
-                                Vector3 mug = new Vector3(0.0f, +3.0f, 0.0f);
-                                mug = Vector3.Transform(mug, Matrix.CreateRotationZ(MathHelper.ToRadians(jiki_roll.Z)));
+                                Vector3 muzzle = new Vector3(0.0f, +3.0f, 0.0f);
+                                muzzle = Vector3.Transform(muzzle, Matrix.CreateRotationZ(MathHelper.ToRadians(jiki_roll.Z)));
 
                                 float k = all_e.get_kasuri_k();
 
@@ -113,14 +113,14 @@ namespace jalvaNex
                                 // k = 0.6 passes 1.8 and 1.2.
                                 if (k < 0.025f)
                                 {
-                                    shot01.set_obj(pos[m] + mug, jiki_roll);
+                                    shot01.set_obj(pos[m] + muzzle, jiki_roll);
                                 }
                                 else
                                 {
-                                    shot01.set_obj_2(pos[m] + mug, jiki_roll, k * 3.0f);
+                                    shot01.set_obj_2(pos[m] + muzzle, jiki_roll, k * 3.0f);
                                     if (k > 0.5f)
                                     {
-                                        shot01.set_obj_3(pos[m] + mug, jiki_roll, k * 2.0f);
+                                        shot01.set_obj_3(pos[m] + muzzle, jiki_roll, k * 2.0f);
                                     }
                                 }
                             }

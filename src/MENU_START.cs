@@ -302,12 +302,12 @@ namespace jalvaNex
 
             if (select_hard_mode)
             {
-                const float ref_size = 0.95f;
+                const float menu_alfa = 0.95f;
                 const float scl = 0.85f;
                 sprite.Begin(SpriteBlendMode.AlphaBlend);
                 // Centred on (320, 240) with a matching origin, so the 0.85 scale shrinks the 640
                 // by 480 image about its centre. Its alpha is 0.95 * 0.95, about 0.90.
-                sprite.Draw(sub_menu_tex, new Vector2(320, 240), new Rectangle(0, 0, 640, 480), new Color(1, 1, 1, ref_size*0.95f), 0, new Vector2(320, 240), scl, SpriteEffects.None, 0);
+                sprite.Draw(sub_menu_tex, new Vector2(320, 240), new Rectangle(0, 0, 640, 480), new Color(1, 1, 1, menu_alfa*0.95f), 0, new Vector2(320, 240), scl, SpriteEffects.None, 0);
                 sprite.End();
 
                 
@@ -317,11 +317,11 @@ namespace jalvaNex
                 sprite.Begin(SpriteBlendMode.Additive);
                 if (select_key == 0)
                 {
-                    sprite.Draw(normal_tex, new Vector2(320, 240), new Rectangle(0, 0, 640, 480), new Color(1, 1, 1, ref_size), 0, new Vector2(320, 240), scl, SpriteEffects.None, 0);
+                    sprite.Draw(normal_tex, new Vector2(320, 240), new Rectangle(0, 0, 640, 480), new Color(1, 1, 1, menu_alfa), 0, new Vector2(320, 240), scl, SpriteEffects.None, 0);
                 }
                 else
                 {
-                    sprite.Draw(hard_tex, new Vector2(320, 240), new Rectangle(0, 0, 640, 480), new Color(1, 1, 1, ref_size), 0, new Vector2(320, 240), scl, SpriteEffects.None, 0);
+                    sprite.Draw(hard_tex, new Vector2(320, 240), new Rectangle(0, 0, 640, 480), new Color(1, 1, 1, menu_alfa), 0, new Vector2(320, 240), scl, SpriteEffects.None, 0);
                 }
 
                 sprite.End();

@@ -337,14 +337,14 @@ namespace jalvaNex
                         // H.W packs several hit kinds. Each get_hit_type result is removed at its
                         // place value (10000, then 100, then 100), and the remainder is the hit
                         // stop time.
-                        float type = H.W;             
-                        float hit_type = all_e.get_hit_type(0, type);
-                        type -= hit_type * 10000;
-                        float hit_type2 = all_e.get_hit_type(1, type);
-                        type -= hit_type2 * 100;
-                        float hit_type3 = all_e.get_hit_type(2, type);
-                        type -= hit_type3 * 100;
-                        float hit_time = type;
+                        float hit_n = H.W;             
+                        float hit_type = all_e.get_hit_type(0, hit_n);
+                        hit_n -= hit_type * 10000;
+                        float hit_type2 = all_e.get_hit_type(1, hit_n);
+                        hit_n -= hit_type2 * 100;
+                        float hit_type3 = all_e.get_hit_type(2, hit_n);
+                        hit_n -= hit_type3 * 100;
+                        float hit_time = hit_n;
 
                         if (hit_type == 1)
                         {
@@ -521,16 +521,16 @@ namespace jalvaNex
                     {
                         foreach (ModelMeshPart part in mesh.MeshParts)
                         {
-                            int var = 1;
+                            int pass_num = 1;
                             // Pass 1 is the normal pass. Parts whose EmissiveColor is longer than
                             // 1 use pass 0.
                             if (part.Effect.Parameters["EmissiveColor"].GetValueVector4().Length() > 1)
                             {
-                                var = 0;
+                                pass_num = 0;
                             }
 
                             part.Effect.Begin();
-                            part.Effect.CurrentTechnique.Passes[var].Begin();
+                            part.Effect.CurrentTechnique.Passes[pass_num].Begin();
 
                             GraphicsDevice.Vertices[0].SetSource(
                                 mesh.VertexBuffer, part.StreamOffset, part.VertexStride);
@@ -568,7 +568,7 @@ namespace jalvaNex
                                 PrimitiveType.TriangleList, part.BaseVertex, 0,
                                 part.NumVertices, part.StartIndex, part.PrimitiveCount);
 
-                            part.Effect.CurrentTechnique.Passes[var].End();
+                            part.Effect.CurrentTechnique.Passes[pass_num].End();
                             part.Effect.End();
                         }
                     }

@@ -76,9 +76,9 @@ namespace jalvaNex
 		public override void Update(GameTime gameTime)
 		{
 			map_timer++;
-			float temp = 0.5f;
-			MAP_V += temp;
-			map.UpdateGameObjects(-temp);
+			float map_speed = 0.5f;
+			MAP_V += map_speed;
+			map.UpdateGameObjects(-map_speed);
 			float obj_size = 42;
 
 			// Runs once, on the first frame: 600 steps of 0.5 scroll 300 units and lay about seven
@@ -88,14 +88,14 @@ namespace jalvaNex
 				map_initialize_flg = true;
 				for (int A = 0; A < 600; A++)
 				{
-					MAP_V += temp;
-					map.UpdateGameObjects(-temp);
+					MAP_V += map_speed;
+					map.UpdateGameObjects(-map_speed);
 					if (MAP_V >= obj_size)
 					{
 						float w = obj_size;
 						float h = obj_size;
-						int timer_max = (int)(30 / (obj_size / 10));
-						int time_end = (int)(20 / (obj_size / 10));
+						int row_num = (int)(30 / (obj_size / 10));
+						int col_num = (int)(20 / (obj_size / 10));
 						float yazi_and = 0;
 						if (rnd.Next(0, 3) == 0)
 						{
@@ -108,9 +108,9 @@ namespace jalvaNex
 								yazi_and = -90;
 							}
 						}
-						for (int i = 0; i < time_end; i++)
+						for (int i = 0; i < col_num; i++)
 						{
-							map.set_obj(new Vector3(w * 0.5f - w * (time_end / 2) + w * i, h * (timer_max / 2) + (obj_size - MAP_V), 0), obj_size / 10, new Vector4(0, 0, yazi_and, 0), new Vector3(0, 0, 0));
+							map.set_obj(new Vector3(w * 0.5f - w * (col_num / 2) + w * i, h * (row_num / 2) + (obj_size - MAP_V), 0), obj_size / 10, new Vector4(0, 0, yazi_and, 0), new Vector3(0, 0, 0));
 						}
 						MAP_V -= obj_size;
 					}
@@ -118,15 +118,15 @@ namespace jalvaNex
 			}
 
 			// A row spawns each time 42 units of scroll build up, which at 0.5 per frame is every
-			// 84 frames. time_end is (int)(20/4.2) = 4 tiles at x = -63, -21, 21, 63. timer_max is
+			// 84 frames. col_num is (int)(20/4.2) = 4 tiles at x = -63, -21, 21, 63. row_num is
 			// (int)(30/4.2) = 7, so y starts at 42*3 = 126, lowered by any overshoot past 42.
 			// Subtracting rather than zeroing MAP_V keeps that overshoot, so rows stay 42 apart.
 			if (MAP_V >= obj_size)
 			{
 				float w = obj_size;
 				float h = obj_size;
-				int timer_max = (int)(30 / (obj_size / 10));
-				int time_end = (int)(20 / (obj_size / 10));
+				int row_num = (int)(30 / (obj_size / 10));
+				int col_num = (int)(20 / (obj_size / 10));
 				float yazi_and = 0;
 				// One row in three is turned 90 degrees one way or the other about Z; the rest
 				// keep 0.
@@ -141,9 +141,9 @@ namespace jalvaNex
 						yazi_and = -90;
 					}
 				}
-				for (int i = 0; i < time_end; i++)
+				for (int i = 0; i < col_num; i++)
 				{
-					map.set_obj(new Vector3(w * 0.5f - w * (time_end / 2) + w * i, h * (timer_max / 2) + (obj_size - MAP_V), 0), obj_size / 10, new Vector4(0, 0, yazi_and, 0), new Vector3(0, 0, 0));
+					map.set_obj(new Vector3(w * 0.5f - w * (col_num / 2) + w * i, h * (row_num / 2) + (obj_size - MAP_V), 0), obj_size / 10, new Vector4(0, 0, yazi_and, 0), new Vector3(0, 0, 0));
 				}
 				MAP_V -= obj_size;
 			}

@@ -90,7 +90,7 @@ namespace jalvaNex
 
             map.UpdateGameObjects(-map_speed);
 
-            float NumberOfTiles = 30;
+            float tile_size = 30;
 
             //boss出現
             if (stage_timer == -9)
@@ -102,56 +102,56 @@ namespace jalvaNex
                     MAP_V += map_speed;//移動したぶんの距離追加
                     map.UpdateGameObjects(-map_speed);
 
-                    if (MAP_V >= NumberOfTiles)
+                    if (MAP_V >= tile_size)
                     {
-                        float hit = NumberOfTiles;
-                        float Height = NumberOfTiles;
+                        float Width = tile_size;
+                        float Height = tile_size;
                         // f_n = 30 / 3 = 10, so each tile enters at Y = 30 × 5 = 150, less
                         // whatever the scroll overshot past 30.
-                        int f_n = (int)(30 / (NumberOfTiles / 10));
+                        int f_n = (int)(30 / (tile_size / 10));
                         // hasi is 1, so there is one tile per row. hasi / 2 is integer division
                         // and gives X = 0.
                         for (int hasi = 1, i = 0; i < hasi; i++)
                         {
                             map.set_obj(
                                 new Vector3(
-                                    -hit * (hasi / 2) + hit * (i)
-                                    , Height * (f_n / 2) + (NumberOfTiles - MAP_V)
+                                    -Width * (hasi / 2) + Width * (i)
+                                    , Height * (f_n / 2) + (tile_size - MAP_V)
                                     , 0.0f
                                 )
-                                , NumberOfTiles / 10
+                                , tile_size / 10
                                 , new Vector4(0.0f, 0.0f, 0.0f, 0.0f)
                                 , new Vector3(0.0f, 0.0f, 0.0f)
                             );
                         }
                         // Subtracting instead of zeroing carries the overshoot into the next tile,
                         // which keeps the spacing at exactly 30.
-                        MAP_V -= NumberOfTiles;//移動距離から配置数をマイナスしておく
+                        MAP_V -= tile_size;//移動距離から配置数をマイナスしておく
                     }
                 }
             }
 
             // Same placement as the pre-scroll, run at most once per frame.
-            if (MAP_V >= NumberOfTiles)
+            if (MAP_V >= tile_size)
             {
 
-                float hit = NumberOfTiles;
-                float Height = NumberOfTiles;
-                int f_n = (int)(30 / (NumberOfTiles / 10));
+                float Width = tile_size;
+                float Height = tile_size;
+                int f_n = (int)(30 / (tile_size / 10));
                 for (int hasi = 1, i = 0; i < hasi; i++)
                 {
                     map.set_obj(
                         new Vector3(
-                            -hit * (hasi / 2) + hit * (i)
-                            , Height * (f_n / 2) + (NumberOfTiles - MAP_V)
+                            -Width * (hasi / 2) + Width * (i)
+                            , Height * (f_n / 2) + (tile_size - MAP_V)
                             , 0.0f
                         )
-                        , NumberOfTiles / 10
+                        , tile_size / 10
                         , new Vector4(0.0f, 0.0f, 0.0f, 0.0f)
                         , new Vector3(0.0f, 0.0f, 0.0f)
                     );
                 }
-                MAP_V -= NumberOfTiles;//移動距離から配置数をマイナスしておく
+                MAP_V -= tile_size;//移動距離から配置数をマイナスしておく
             }
 
 

@@ -231,7 +231,7 @@ namespace jalvaNex
             Vector4 cF = new Vector4(0.6f, 0.6f, 0.6f, 1.0f);
 
 
-            for (float qwqw = 0; qwqw < 1; qwqw++)
+            for (float i = 0; i < 1; i++)
             {
                 if (gameObjectCount < targetObjectCount)
                 {
@@ -264,8 +264,8 @@ namespace jalvaNex
             foreach (InstancedModelPart part in instancedModel.ModelParts)
             {
                 Effect effect = part.Effect;
-                Vector3 eeee = effect.Parameters["EmissiveColor"].GetValueVector3();
-                if (eeee.Length() != 0 || tec_num != 1)
+                Vector3 emissive = effect.Parameters["EmissiveColor"].GetValueVector3();
+                if (emissive.Length() != 0 || tec_num != 1)
                 {
                     if (instanceParam0.Length < part.MaxInstances)
                     {

@@ -222,11 +222,11 @@ namespace jalvaNex
                             px = 200;
                         }
 
-                        int ee = 100;
+                        int px_add = 100;
                         // Slot 6 draws the same cell in both halves.
                         if (i == 6)
                         {
-                            ee = 0;
+                            px_add = 0;
                         }
 
                         // The two halves sit either side of (320, 240), 100*h_bai apart, each
@@ -245,7 +245,7 @@ namespace jalvaNex
 
                         spriteBatch.Draw(tex,
                                                     new Vector2(320 + 50 * h_bai, 240 ),//pos2//Vector2 p
-                                                    new Rectangle(px + ee, py, 100, 100),//Rectangle?s
+                                                    new Rectangle(px + px_add, py, 100, 100),//Rectangle?s
                                                     new Color(p_color),//Color c
                                                     0,// float r
                                                     new Vector2(50, 50),//Vector2 o

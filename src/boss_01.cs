@@ -118,21 +118,21 @@ namespace jalvaNex
 
         /// <summary>
         /// Every fourth frame this fires four shot01 bullets at 90-degree steps around move_roll.
-        /// From dead_flg 1 on, count alternates 1.5 and 3.0 between neighbouring bullets.
+        /// From dead_flg 1 on, power alternates 1.5 and 3.0 between neighbouring bullets.
         /// </summary>
         private void set_gia(int i, float act, float d)
         {
-            float count = 1.0f;
+            float power = 1.0f;
 
             if (act % (int)(4.0f) == 0)
             {
                 for (int j = 0; j < 4; j++)
                 {
-                    if (gameObjects[i].dead_flg > 0) count = 1.5f * ((j % 2) + 1);
+                    if (gameObjects[i].dead_flg > 0) power = 1.5f * ((j % 2) + 1);
 
                     Vector3 q = new Vector3(0.0f, 0.0f, 90 * j);
 
-                    shot01.set_obj(gameObjects[i].ID, gameObjects[i].Position, gameObjects[i].move_roll + q, count);
+                    shot01.set_obj(gameObjects[i].ID, gameObjects[i].Position, gameObjects[i].move_roll + q, power);
                 }
             }
         }
@@ -359,10 +359,10 @@ namespace jalvaNex
 
                 if (act % A == 0)
                 {
-                    float count = 30.0f;
+                    float add_roll = 30.0f;
 
                     // Alternate volleys are offset by 30 degrees so their lanes do not overlap.
-                    if (shot_03_counter % 2 == 0) count = 0;
+                    if (shot_03_counter % 2 == 0) add_roll = 0;
 
                     // Three groups 60 degrees apart, each with nine spawn points 10 degrees apart
                     // around a radius of 5. That makes 27 bullets per volley, or 81 in the second
@@ -372,7 +372,7 @@ namespace jalvaNex
                         for (float q = -4; q < 5; q++)
                         {
                             Vector3 r = new Vector3(0.0f, 5.0f, 0.0f);
-                            r = Vector3.Transform(r, Matrix.CreateRotationZ(MathHelper.ToRadians(shot_roll.Z + (q * 10.0f) + (k * 60.0f) + count)));
+                            r = Vector3.Transform(r, Matrix.CreateRotationZ(MathHelper.ToRadians(shot_roll.Z + (q * 10.0f) + (k * 60.0f) + add_roll)));
 
                             if (gameObjects[i].dead_flg > 1)
                             {
@@ -380,12 +380,12 @@ namespace jalvaNex
                                 {
                                     // The three copies differ only in speed and the second
                                     // argument, so each lane spreads out along its length.
-                                    shot03.set_obj(gameObjects[i].Position + r, shot_roll + new Vector3(0.0f, 0.0f, (q * 2.5f) + (k * 60.0f) + count), 1.0f + (0.5f * w), 0.4f - (0.025f * w));
+                                    shot03.set_obj(gameObjects[i].Position + r, shot_roll + new Vector3(0.0f, 0.0f, (q * 2.5f) + (k * 60.0f) + add_roll), 1.0f + (0.5f * w), 0.4f - (0.025f * w));
                                 }
                             }
                             else
                             {
-                                shot03.set_obj(gameObjects[i].Position + r, shot_roll + new Vector3(0.0f, 0.0f, (q * 1.0f) + (k * 60.0f) + count), 1.5f, 0.4f);
+                                shot03.set_obj(gameObjects[i].Position + r, shot_roll + new Vector3(0.0f, 0.0f, (q * 1.0f) + (k * 60.0f) + add_roll), 1.5f, 0.4f);
                             }
                         }
                     }
@@ -444,20 +444,20 @@ namespace jalvaNex
             // Every 25 frames: 3 groups × 5 spawn points × 2 speeds, 30 bullets per volley.
             if (act % 25 == 0)
             {
-                float count = 30.0f;
+                float add_roll = 30.0f;
 
-                if (shot_03_counter % 2 == 0) count = 0;
+                if (shot_03_counter % 2 == 0) add_roll = 0;
 
                 for (float k = -1; k < 2; k++)
                 {
                     for (float q = -2; q < 3; q++)
                     {
                         Vector3 r = new Vector3(0.0f, 5.0f, 0.0f);
-                        r = Vector3.Transform(r, Matrix.CreateRotationZ(MathHelper.ToRadians(shot_roll.Z + (q * 10.0f) + (k * 60.0f) + count)));
+                        r = Vector3.Transform(r, Matrix.CreateRotationZ(MathHelper.ToRadians(shot_roll.Z + (q * 10.0f) + (k * 60.0f) + add_roll)));
 
                         for (float w = 0; w < 2; w++)
                         {
-                            shot03.set_obj(gameObjects[i].Position + r, shot_roll + new Vector3(0.0f, 0.0f, (q * 2.5f) + (k * 60.0f) + count), 1.5f + (0.5f * w), 0.4f - (0.025f * w));
+                            shot03.set_obj(gameObjects[i].Position + r, shot_roll + new Vector3(0.0f, 0.0f, (q * 2.5f) + (k * 60.0f) + add_roll), 1.5f + (0.5f * w), 0.4f - (0.025f * w));
                         }
                     }
                 }
@@ -1253,17 +1253,17 @@ namespace jalvaNex
         {
             for (int j = 0; j < M_MAX; j++)
             {
-                int motion;
+                int part_num;
 
-                motion = 0;
+                part_num = 0;
 
-                int message_flg = 0;
+                int tec = 0;
                 
                 int act_Ef;
 
-                // motion counts model parts in order. Part 1 scales and turns with shot_motion and
+                // part_num counts model parts in order. Part 1 scales and turns with shot_motion and
                 // eye_roll, parts 2 and up with back_motion and back_roll, and part 4 is drawn
-                // with message_flg 1.
+                // with tec 1.
                 foreach (InstancePipeline.InstancedModelPart mesh in instancedModel[j].ModelParts)
                 {
                     // The shared instance arrays are only grown, never shrunk, to fit the largest
@@ -1281,11 +1281,11 @@ namespace jalvaNex
 
                     act_Ef = 1;
 
-                    if (motion == 4) message_flg = 1;
-                    else message_flg = 0;
+                    if (part_num == 4) tec = 1;
+                    else tec = 0;
 
                     //矩形構築
-                    mesh.Begin_tec(eye.get_view(),eye.get_projection(),eye.get_eye_pos(),message_flg);
+                    mesh.Begin_tec(eye.get_view(),eye.get_projection(),eye.get_eye_pos(),tec);
 
                     while (gameObjectIndex < gameObjectCount)
                     {
@@ -1299,11 +1299,11 @@ namespace jalvaNex
                             instanceParam0[i].Y = gameObjects[gameObjectIndex].Position.Y;
                             instanceParam0[i].Z = gameObjects[gameObjectIndex].Position.Z;
                             
-                            if (motion == 1)
+                            if (part_num == 1)
                             {
                                 instanceParam0[i].W = gameObjects[gameObjectIndex].Scale * ((gameObjects[gameObjectIndex].shot_motion / 100.0f) * 0.5f + 0.5f);
                             }
-                            else if (motion >= 2)
+                            else if (part_num >= 2)
                             {
                                 // A motion value of 0 to 100 maps to a scale factor of 0.5 to 1.0.
                                 // At 50, the part is drawn at 0.75 of its scale.
@@ -1319,11 +1319,11 @@ namespace jalvaNex
                             instanceParam1[i].Z = gameObjects[gameObjectIndex].RotateAxis.Z;
                             instanceParam1[i].W = gameObjects[gameObjectIndex].Rotation;
                             
-                            if (motion == 1)
+                            if (part_num == 1)
                             {
                                 instanceParam1[i].W += MathHelper.ToRadians(gameObjects[gameObjectIndex].eye_roll);
                             } 
-                            if (motion >= 2)
+                            if (part_num >= 2)
                             {
                                 instanceParam1[i].W += MathHelper.ToRadians(gameObjects[gameObjectIndex].back_roll);
                             }
@@ -1345,9 +1345,9 @@ namespace jalvaNex
                         mesh.Draw(batchCount);
                     }
 
-                    mesh.End_tec(message_flg);
+                    mesh.End_tec(tec);
 
-                    motion++;
+                    part_num++;
                 }
             }
         }

@@ -218,7 +218,7 @@ namespace jalvaNex {
                 return 0;//
             }
             //やられたかどうか数える！
-            float know = 0;
+            float damage = 0;
             for (int i = 0; i < gameObjectCount; i++) {
                 Vector3 sa = gameObjects[i].Position - P;
                 Vector2 V = new Vector2(sa.X, sa.Y);
@@ -236,7 +236,7 @@ namespace jalvaNex {
                         set_bom(i, 999, P);
                     }
                     //やられた
-                    know += gameObjects[i].get_damage();
+                    damage += gameObjects[i].get_damage();
                     if (H.W != 999) {
                         void_obj(i);
                         i--;
@@ -247,8 +247,8 @@ namespace jalvaNex {
                 gameObjectCount = targetObjectCount;
             }
             // The result is the summed damage of every bullet touched, or 0 when nothing was hit.
-            if (know > 0) {
-                return know;// ret
+            if (damage > 0) {
+                return damage;// ret
             } else {
                 return 0;//SE NO
             }

@@ -140,7 +140,7 @@ namespace jalvaNex
                                 V_2,
                                 new Vector4(1.2f, 0.25f, 0.1f, 1f));
 
-                            // For d = 2: HP 1000, damage 5 plus difficulty, bString 0.4, so W =
+                            // For d = 2: HP 1000, damage 5 plus difficulty, extra 0.4, so W =
                             // 50250.4 and hit X = 2.5.
                             float h = 250 * d * d;
                             gameObjects[gameObjectCount - 1].set_HP(h);
@@ -149,13 +149,13 @@ namespace jalvaNex
                             gameObjects[gameObjectCount - 1].set_damage(dmg);
 
                             // The 0.9 cap keeps W below 50251.
-                            float bString = d * d * 0.1f;
-                            if (bString > 0.9f)
+                            float extra = d * d * 0.1f;
+                            if (extra > 0.9f)
                             {
-                                bString = 0.9f;
+                                extra = 0.9f;
                             }
                             gameObjects[gameObjectCount - 1].set_hit_size(new Vector4(0.5f + d * d * 0.5f, 0, 0,
-                                50000f + 250 + bString));
+                                50000f + 250 + extra));
                         }
                     }
                 }

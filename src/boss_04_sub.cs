@@ -279,7 +279,7 @@ namespace jalvaNex
       if (gameObjectCount < targetObjectCount)
       {
         //喝破する座標関係
-        Vector3 pow = new Vector3(0f, 0.23f, 0);
+        Vector3 velocity = new Vector3(0f, 0.23f, 0);
 
         //回転の設定
         Vector4 r_set_vec = new Vector4(0, 0, 180, 0);
@@ -287,7 +287,7 @@ namespace jalvaNex
 
         Vector3 off_set = new Vector3(0, 0, ((float)rnd.NextDouble() - 0.5f) * 5);
 
-        gameObjects[gameObjectCount++].set_obj(P, 6f, pow, r_set_vec, off_set, new Vector4(1, 1, 1, 1), ID_count);
+        gameObjects[gameObjectCount++].set_obj(P, 6f, velocity, r_set_vec, off_set, new Vector4(1, 1, 1, 1), ID_count);
         ID_count++;
         if (ID_count >= 30)
         {

@@ -391,15 +391,15 @@ namespace jalvaNex
         }
         protected override void DrawGameObjectsWithShaderInstancing()
         {
-            // Model fff is drawn with arm fff's pose, so every instance of that model shares one
+            // Model m is drawn with arm m's pose, so every instance of that model shares one
             // shoulder and arm pose.
-            for (int fff = 0; fff < M_MAX; fff++)
+            for (int m = 0; m < M_MAX; m++)
             {
                 int j = 0;
 
 
-                int num4 = 0;
-                foreach (InstancePipeline.InstancedModelPart part in this.instancedModel[fff].ModelParts)
+                int tec = 0;
+                foreach (InstancePipeline.InstancedModelPart part in this.instancedModel[m].ModelParts)
                 {
                     // The instance arrays grow to fit the largest part and never shrink.
                     if (this.instanceParam0.Length < part.MaxInstances)
@@ -415,11 +415,11 @@ namespace jalvaNex
                     // The same index must be passed to End_tec.
                     if (j == 1)
                     {
-                        num4 = 0;
+                        tec = 0;
                     }
                     else
                     {
-                        num4 = 1;
+                        tec = 1;
                     }
                     // wave_timer is held in degrees and converted here.
                     effect.Parameters["timer"].SetValue(MathHelper.ToRadians(wave_timer));
@@ -430,31 +430,31 @@ namespace jalvaNex
                     effect.Parameters["wave_hz"].SetValue(wave_hz);
                     effect.Parameters["add_light_color"].SetValue(laser_light_color);
                     effect.Parameters["add_light_pos"].SetValue(laser_light_pos);
-                    part.Begin_tec(this.eye.get_view(), this.eye.get_projection(), this.eye.get_eye_pos(), num4);
-                    int num5 = 0;
+                    part.Begin_tec(this.eye.get_view(), this.eye.get_projection(), this.eye.get_eye_pos(), tec);
+                    int gameObjectIndex = 0;
                     // Objects are sent in batches of at most MaxInstances. For example, 70 objects
                     // with a limit of 60 draw as 60 and then 10.
-                    while (num5 < this.gameObjectCount)
+                    while (gameObjectIndex < this.gameObjectCount)
                     {
-                        int count = Math.Min(this.gameObjectCount - num5, part.MaxInstances);
+                        int count = Math.Min(this.gameObjectCount - gameObjectIndex, part.MaxInstances);
                         for (int i = 0; i < count; i++)
                         {
-                            this.instanceParam0[i].X = shol_pos[fff].X;
-                            this.instanceParam0[i].Y = shol_pos[fff].Y;
-                            this.instanceParam0[i].Z = shol_pos[fff].Z;
-                            this.instanceParam0[i].W = this.gameObjects[num5].Scale * scl;
+                            this.instanceParam0[i].X = shol_pos[m].X;
+                            this.instanceParam0[i].Y = shol_pos[m].Y;
+                            this.instanceParam0[i].Z = shol_pos[m].Z;
+                            this.instanceParam0[i].W = this.gameObjects[gameObjectIndex].Scale * scl;
                             this.instanceParam2[i].X = 0.0f;
                             this.instanceParam2[i].Y = 0;
-                            this.instanceParam2[i].Z = shol_roll[fff].Z;
-                            this.instanceParam2[i].W = gameObjects[num5].color.W;
+                            this.instanceParam2[i].Z = shol_roll[m].Z;
+                            this.instanceParam2[i].W = gameObjects[gameObjectIndex].color.W;
 
                             // Arm roll is stored in degrees. Shoulder roll in instanceParam2 is
                             // already in radians.
-                            this.instanceParam1[i].X = MathHelper.ToRadians(arm_roll[fff].X);
-                            this.instanceParam1[i].Y = MathHelper.ToRadians(arm_roll[fff].Y);
-                            this.instanceParam1[i].Z = MathHelper.ToRadians(arm_roll[fff].Z);
-                            this.instanceParam1[i].W = this.gameObjects[num5].Rotation;
-                            num5++;
+                            this.instanceParam1[i].X = MathHelper.ToRadians(arm_roll[m].X);
+                            this.instanceParam1[i].Y = MathHelper.ToRadians(arm_roll[m].Y);
+                            this.instanceParam1[i].Z = MathHelper.ToRadians(arm_roll[m].Z);
+                            this.instanceParam1[i].W = this.gameObjects[gameObjectIndex].Rotation;
+                            gameObjectIndex++;
                         }
                         effect.Parameters["ShaderInstanceParams0"].SetValue(this.instanceParam0);
                         effect.Parameters["ShaderInstanceParams1"].SetValue(this.instanceParam1);
@@ -462,7 +462,7 @@ namespace jalvaNex
                         effect.CommitChanges();
                         part.Draw(count);
                     }
-                    part.End_tec(num4);
+                    part.End_tec(tec);
                     j++;
                 }
             }

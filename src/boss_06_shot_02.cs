@@ -245,11 +245,11 @@ namespace jalvaNex
             if (ht == 999)
             {
 
-                Vector3 ggg = TP - gameObjects[i].Position;
-                ggg = (ggg * 0.5f) + gameObjects[i].Position;
+                Vector3 mid_pos = TP - gameObjects[i].Position;
+                mid_pos = (mid_pos * 0.5f) + gameObjects[i].Position;
                 Vector4 col = color;
                 col.W = 0.5f;
-                all_e.bom_ef_2.set_obj_2(ggg, 1, 15f, new Vector2(1, 1), 0.1f, 0.05f, 0.8f, -0.02f, col);
+                all_e.bom_ef_2.set_obj_2(mid_pos, 1, 15f, new Vector2(1, 1), 0.1f, 0.05f, 0.8f, -0.02f, col);
             }
         }
 

@@ -115,11 +115,11 @@ namespace jalvaNex
                     {
                         // Lifetime 240, scale d, and velocity (0, s, 0).
                         gameObjects[gameObjectCount++].set_obj(M, P, 240, 1f * d, 0, V * s, R, RS, COL);
-                        float f_height;
+                        float f_HP;
                         // HP = 30*d + 15*difficulty, so d=1 and difficulty 2 give 60. Damage = 1 +
                         // difficulty, which gives 3.
-                        f_height = 30f * d + (all_e.get_dif() * 15);
-                        gameObjects[gameObjectCount - 1].set_HP(f_height);
+                        f_HP = 30f * d + (all_e.get_dif() * 15);
+                        gameObjects[gameObjectCount - 1].set_HP(f_HP);
                         float f_damege;
                         f_damege = 1 + all_e.get_dif() * 1;
                         gameObjects[gameObjectCount - 1].set_damage(f_damege * 1f);

@@ -277,8 +277,8 @@ namespace jalvaNex {
 
             // The look target takes X and Y from the shaken eye offset but only the rotated
             // point's Z.
-            Vector3 vvv = new Vector3(EYE.X + pointEYE.X, EYE.Y + pointEYE.Y, pointEYE.Z);
-            view = Matrix.CreateLookAt(eye_pos + EYE, eye_pos + vvv, topEYE);
+            Vector3 targetEYE = new Vector3(EYE.X + pointEYE.X, EYE.Y + pointEYE.Y, pointEYE.Z);
+            view = Matrix.CreateLookAt(eye_pos + EYE, eye_pos + targetEYE, topEYE);
         }
 
         public void set_target_eye_pos(Vector3 EP,float K)

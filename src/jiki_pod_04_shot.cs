@@ -283,8 +283,8 @@ namespace jalvaNex
                 if (distv.LengthSquared() < gameObjects[i].get_hit_range() + H.X * H.X)
                 {
                     // Hit type 1 only adds the full burst; damage below applies either way.
-                    float or = all_e.get_hit_type(0,H.W);
-                    if (or == 1)
+                    float h_type = all_e.get_hit_type(0,H.W);
+                    if (h_type == 1)
                     {
                         set_bom(i, 0);
                      }

@@ -241,18 +241,18 @@ namespace jalvaNex
 
                         // Every contact adds the shot's damage; hit types 1 and 5 up to below 9
                         // also cost the shot one LifeTime and spawn an extra effect.
-                        float res_k = all_e.get_hit_type(0, H.W);
+                        float h_type = all_e.get_hit_type(0, H.W);
 
                         d += gameObjects[i].get_damage();
                         set_bom(i, 0, P);
 
-                        if (res_k == 1.0f)
+                        if (h_type == 1.0f)
                         {
                             set_bom(i, 1, P);
                             gameObjects[i].LifeTime--;
                         }
 
-                        if (res_k >= 5f && res_k < 9f)
+                        if (h_type >= 5f && h_type < 9f)
                         {
                             set_bom(i, 0, P);
                             gameObjects[i].LifeTime--; 

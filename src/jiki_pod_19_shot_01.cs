@@ -99,12 +99,12 @@ namespace jalvaNex
                 // Random tilt in the range -7.5 to 7.5.
                 Rotate.Y = ((float)rnd.NextDouble() - 0.5f) * 15.0f;
 
-                Vector4 scl = new Vector4(2.0f, 0.1f, 1.0f, 1f);
-                scl.W = 1;
+                Vector4 col = new Vector4(2.0f, 0.1f, 1.0f, 1f);
+                col.W = 1;
 
                 // Post-increment fills slot gameObjectCount, so the lines below address it as
                 // gameObjectCount - 1.
-                gameObjects[gameObjectCount++].set_obj(P, 1200, 2.5f, 3, MOV, Roll, Rotate, scl, rnd.Next(-10, 10));
+                gameObjects[gameObjectCount++].set_obj(P, 1200, 2.5f, 3, MOV, Roll, Rotate, col, rnd.Next(-10, 10));
 
                 gameObjects[gameObjectCount - 1].set_HP(500);
                 gameObjects[gameObjectCount - 1].set_damage(100);

@@ -350,13 +350,13 @@ namespace jalvaNex
                         {
 
                             // Angle falls in [90, 270).
-                            float new_g = 180 + ((float)rnd.NextDouble() - 0.5f) * 180;
+                            float angle = 180 + ((float)rnd.NextDouble() - 0.5f) * 180;
 
 
                             // Third argument is 20..39.
                             chip.set_obj(gameObjects[i].Position, 1, 20 + rnd.Next(0, 20),
                                 2 + (float)rnd.NextDouble(), -0.05f, new Vector3(0, 0.25f + (float)rnd.NextDouble() * 0.4f, 0),
-                                new Vector4(0, 0, new_g, 0),
+                                new Vector4(0, 0, angle, 0),
                                  new Vector4(0, 0.5f, 1, 1));
 
                         }

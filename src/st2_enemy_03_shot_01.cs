@@ -110,8 +110,8 @@ namespace jalvaNex
                             // below is 4 + 8 = 12.
                             float HP = 30 * d + all_e.get_dif() * 15;
                             gameObjects[gameObjectCount - 1].set_HP(HP);
-                            float eff = 4f + all_e.get_dif() * 4;
-                            gameObjects[gameObjectCount - 1].set_damage(eff);
+                            float damage = 4f + all_e.get_dif() * 4;
+                            gameObjects[gameObjectCount - 1].set_damage(damage);
 
                             //当たり判定XY 弾サイズに影響 
                             float hs = gameObjects[gameObjectCount - 1].Scale;
@@ -200,12 +200,12 @@ namespace jalvaNex
         //爆破
         private void set_bom(int i, int ht, Vector3 TP)//0で煙1で火
         {
-            Vector4 p1 = gameObjects[i].color;
-            p1.W = 0.5f;
-            if (ht == 0) all_e.bom_ef.set_obj(gameObjects[i].Position, 2, 1, p1);//白の煙
+            Vector4 bom_col = gameObjects[i].color;
+            bom_col.W = 0.5f;
+            if (ht == 0) all_e.bom_ef.set_obj(gameObjects[i].Position, 2, 1, bom_col);//白の煙
             if (ht == 1)
             {
-                all_e.bom_ef.set_obj(gameObjects[i].Position, 2, 2, p1);//小爆発//火の玉だけ
+                all_e.bom_ef.set_obj(gameObjects[i].Position, 2, 2, bom_col);//小爆発//火の玉だけ
                 all_e.bom_ef_3.set_obj(gameObjects[i].Position, 15f, 3f, -0.12f, gameObjects[i].color * 1.5f); //拡散する光エフェクト
             }
             if (ht == 999)
@@ -214,7 +214,7 @@ namespace jalvaNex
                 // Sparks appear halfway between the shot and TP. A shot at (0,0,0) and TP (4,2,0)
                 // put them at (2,1,0).
                 ds = ds * 0.5f + gameObjects[i].Position;
-                all_e.bom_ef_2.set_obj_2(ds, 1, 15f, new Vector2(1f, 1f), 0.1f, 0.05f, 0.8f, -0.02f, p1);
+                all_e.bom_ef_2.set_obj_2(ds, 1, 15f, new Vector2(1f, 1f), 0.1f, 0.05f, 0.8f, -0.02f, bom_col);
             }
         }
 

@@ -98,15 +98,15 @@ namespace jalvaNex
                 {
                     Vector3 ACC = new Vector3(0, -0.4f, 0);
                     Vector4 rot = new Vector4(r.X, r.Y, r.Z, 0);
-                    Vector3 POS = new Vector3(0, 0, ((float)rnd.NextDouble() - 0.5f));
-                    POS *= 0;
+                    Vector3 spin = new Vector3(0, 0, ((float)rnd.NextDouble() - 0.5f));
+                    spin *= 0;
                     for (float i = 0; i < 1; i++)
                     {
                         if (gameObjectCount < targetObjectCount)
                         {
                             // Each bullet takes the next number of its ID as ID_count, which picks
                             // its ring and angle during gathering.
-                            gameObjects[gameObjectCount++].set_obj(id, shot_ID_count[id], P, 100, 2 + d  , 0, ACC, rot, POS, new Vector4(0.8f, 0.4f, 0.2f, 1));
+                            gameObjects[gameObjectCount++].set_obj(id, shot_ID_count[id], P, 100, 2 + d  , 0, ACC, rot, spin, new Vector4(0.8f, 0.4f, 0.2f, 1));
                             // For d = 2: HP 1200 and hit radius 2.5.
                             float hp = 600 * d;
                             gameObjects[gameObjectCount - 1].set_HP(hp);
@@ -162,28 +162,28 @@ namespace jalvaNex
 
                             // Rings by spawn number: 0 is the centre bullet, 1–20 the first ring,
                             // 21–40 the second, 41 and up the third.
-                            int id_num = 0;
+                            int ring_num = 0;
                             if (count == 0)
                             {
-                                id_num = 0;
+                                ring_num = 0;
                             }
                             else if (count < 21)
                             {
-                                id_num = 1;
+                                ring_num = 1;
                             }
                             else if (count < 21 + 20)
                             {
-                                id_num = 2;
+                                ring_num = 2;
                             }
                             else
                             {
-                                id_num = 3;
+                                ring_num = 3;
                             }
 
                             Vector3 pos = pos_ID[id];
                             // Together with reverse, this puts the ring centre 12 above the anchor
                             // for ring 0, then 10, 8 and 6 for rings 1 to 3.
-                            Vector3 pos_add = new Vector3(0, 10 - 2 * id_num, 0);
+                            Vector3 pos_add = new Vector3(0, 10 - 2 * ring_num, 0);
 
                             Vector3 reverse = new Vector3(0, 2, 0);
                             // roll_ID Z turns the offset as radians, while the ring angle below is
@@ -197,15 +197,15 @@ namespace jalvaNex
                             // land on the same angle (108 and 468 degrees).
                             float count_to_t = (count % 20) * 36;
 
-                            float scroll = 0.25f * 2;
+                            float ring_gap = 0.25f * 2;
                             if (all_e.get_hard() == 1)
                             {
-                                scroll *= 2.5f;
+                                ring_gap *= 2.5f;
                             }
 
-                            // Ring radius is id_num times 0.5, or 1.25 on hard. Ring 3 sits 1.5 or
+                            // Ring radius is ring_num times 0.5, or 1.25 on hard. Ring 3 sits 1.5 or
                             // 3.75 from the ring centre.
-                            Vector3 pos_add2 = new Vector3(0, id_num * scroll, 0);
+                            Vector3 pos_add2 = new Vector3(0, ring_num * ring_gap, 0);
                             // ID_timer * 2 spins every ring of that ID at 2 degrees a frame.
                             pos_add2 = Vector3.Transform(pos_add2, Matrix.CreateRotationZ(MathHelper.ToRadians(ID_timer[id] * 2 + count_to_t)));
 
@@ -459,7 +459,7 @@ namespace jalvaNex
             {
                 return 0;
             }
-            float id_num = 0;
+            float damage = 0;
             for (int i = 0; i < gameObjectCount; i++)
             {
                 Vector3 vec3 = gameObjects[i].Position - P;
@@ -489,7 +489,7 @@ namespace jalvaNex
                         {
                             set_bom(i, 1, P);
                             gameObjects[i].HP -= D;
-                            id_num += gameObjects[i].get_damage();
+                            damage += gameObjects[i].get_damage();
                             void_obj(i);
                             i--;
                             continue;
@@ -501,18 +501,18 @@ namespace jalvaNex
                     }
 
                     //弾丸のダメージを足す
-                    id_num += gameObjects[i].get_damage();
+                    damage += gameObjects[i].get_damage();
                 }
             }
             if (targetObjectCount < gameObjectCount)
             {
                 gameObjectCount = targetObjectCount;
             }
-            // id_num holds the summed damage of every bullet touched in this call, and it is 0
+            // damage holds the summed damage of every bullet touched in this call, and it is 0
             // when none were touched.
-            if (id_num > 0)
+            if (damage > 0)
             {
-                return id_num;
+                return damage;
             }
             return 0;
         }

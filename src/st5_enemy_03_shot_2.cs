@@ -230,7 +230,7 @@ namespace jalvaNex
                 return 0;
             }
 
-            float fff = 0;
+            float damage = 0;
 
             for (int i = 0; i < gameObjectCount; i++)
             {
@@ -244,7 +244,7 @@ namespace jalvaNex
                     {
                         set_bom(i, 1, P);
                         gameObjects[i].HP -= D;
-                        fff += gameObjects[i].get_damage();
+                        damage += gameObjects[i].get_damage();
                         void_obj(i);
                         i--;
                         if (H.W < 100)
@@ -255,7 +255,7 @@ namespace jalvaNex
                     else
                     {
                         set_bom(i, 999, P);
-                        fff += gameObjects[i].get_damage();
+                        damage += gameObjects[i].get_damage();
                     }
                 }
             }
@@ -265,9 +265,9 @@ namespace jalvaNex
                 gameObjectCount = targetObjectCount;
             }
 
-            if (fff > 0)
+            if (damage > 0)
             {
-                return fff;
+                return damage;
             }
             return 0;
         }

@@ -507,7 +507,7 @@ namespace jalvaNex
                             for (float l_l = 1; l_l < 3; l_l++)
                             {
                                 rot_plus += (((float)rnd.NextDouble() - 0.5f) * 30);
-                                // The duration ranges from 4 to 8.
+                                // The scale ranges from 4 to 8.
                                 float light_scl = (2 + (float)rnd.NextDouble() * 2) * 2;
                                 all_e.light_01.set_obj(pos[i] + sord_pos[i] + sord_col_vect[i] * t,
                                                         15,
@@ -540,7 +540,7 @@ namespace jalvaNex
                             //破片
                             for (int l_l = 0; l_l < 4; l_l++)
                             {
-                                // Speeds are 180±60 here and 180±120 in the second burst.
+                                // Angles are 180±60 here and 180±120 in the second burst.
                                 // rnd.Next(0, 20) returns 0 to 19.
                                 float chip_r = 180 + (((float)rnd.NextDouble() - 0.5f) * 120);
                                 chip.set_obj(
@@ -571,7 +571,7 @@ namespace jalvaNex
                             line_r += 90 * muki;
                             for (float l_l = 0; l_l < count_2; l_l++)
                             {
-                                // The duration ranges from 2.4 to 4.8, and is six times that while
+                                // The scale ranges from 2.4 to 4.8, and is six times that while
                                 // extending.
                                 float light_scl = (2 + (float)rnd.NextDouble() * 2) * 1.2f;
 

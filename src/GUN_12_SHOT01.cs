@@ -93,7 +93,7 @@ namespace jalvaNex {
                     Vector4 tmp_rot = Vector4.Zero;
                     tmp_rot.Z += r.Z;
 
-                    // Random start offset of up to ±12.5 in X and Y (a value in -0.5..0.5 times
+                    // Random spin of up to ±12.5 about X and Y (a value in -0.5..0.5 times
                     // 25).
                     Vector3 tmp_roll_spd = new Vector3((float)rnd.NextDouble() - 0.5f, (float)rnd.NextDouble() - 0.5f, 0f) * 25;
 

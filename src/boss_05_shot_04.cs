@@ -298,7 +298,7 @@ namespace jalvaNex
                 Vector3 GPrt_roll = new Vector3(0, 0, MathHelper.ToDegrees(gameObjects[i].move_roll.Z) + 90 + ((float)rnd.NextDouble() - 0.5f) * 2.5f);
                 for (float i2 = 0; i2 < CNT; i2++)
                 {
-                    // Spark speed is 12..16. The value passed after it is -8% of the speed.
+                    // Spark scale is 12..16. The value passed after it is -8% of the scale.
                     float light_scale = (3 + (float)rnd.NextDouble() ) * 4;
                     all_e.light_01.set_obj(gameObjects[i].Position + LP,
                                                 5,

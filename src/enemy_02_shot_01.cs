@@ -77,7 +77,7 @@ namespace jalvaNex    {
             {
                 if (gameObjectCount < targetObjectCount)
                 {
-                    // Size grows with d and difficulty. With d = 1 and dif = 2 it is 0.45+0.05+0.1
+                    // Speed grows with d and difficulty. With d = 1 and dif = 2 it is 0.45+0.05+0.1
                     // = 0.6, then multiplied by s.
                     Vector3 vel = new Vector3(0f, 0.45f + (d * 0.05f) + (all_e.get_dif() * 0.05f), 0f);
                     Vector4 R = new Vector4(r.X, r.Y, r.Z, 0f);

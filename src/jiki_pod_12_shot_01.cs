@@ -112,7 +112,7 @@ namespace jalvaNex
                 Vector4 s_roll = new Vector4(R.X, R.Y, R.Z, 0f);
 
                 Vector3 roll_spd = Vector3.Zero;
-                // The scale offset on Y is in [-7.5, 7.5).
+                // The spin about Y is in [-7.5, 7.5).
                 roll_spd.Y = ((float)rnd.NextDouble() - 0.5f) * 15f;
 
                 Vector4 col = new Vector4(0.2f, 1.5f, 1.5f, 1f);

@@ -22,7 +22,7 @@ namespace jalvaNex
         /// Array size is ten above targetObjectCount; set_obj only spawns while the count is below
         /// the target, so the array never overflows.
         /// </summary>
-        protected const int MAX = 200+10;
+        protected const int MAX = InitialGameObjectCount+10;
 
         private EYE_STATE eye;
         Game this_game;
@@ -40,7 +40,7 @@ namespace jalvaNex
         Vector4[] instanceParam1 = new Vector4[50];
         Vector4[] instanceParam2 = new Vector4[50];
 
-        ObjectInstanceVertex[] objectInstances = new ObjectInstanceVertex[210];
+        ObjectInstanceVertex[] objectInstances = new ObjectInstanceVertex[MAX];
 
         Chip_effect_01 chip;
 

@@ -31,7 +31,7 @@ namespace jalvaNex
         private Vector3[] arm_set_pos = new Vector3[JIKI_MAX];
         private Vector3[] arm_set_roll = new Vector3[JIKI_MAX];
         private Vector3[] scale_def = new Vector3[JIKI_MAX];
-        private jiki_arm_01_pori_effect_01[] pori = new jiki_arm_01_pori_effect_01[2];
+        private jiki_arm_01_pori_effect_01[] pori = new jiki_arm_01_pori_effect_01[JIKI_MAX];
 
         //当たり判定
         private Vector3[] sord_col_vect = new Vector3[JIKI_MAX];

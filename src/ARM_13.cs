@@ -12,21 +12,21 @@ namespace jalvaNex
 
 		private float selected_timer;
 
-		private Microsoft.Xna.Framework.Vector3[] arm_set_pos = new Microsoft.Xna.Framework.Vector3[3];
+		private Microsoft.Xna.Framework.Vector3[] arm_set_pos = new Microsoft.Xna.Framework.Vector3[JIKI_MAX];
 
-		private Microsoft.Xna.Framework.Vector3[] arm_set_roll = new Microsoft.Xna.Framework.Vector3[3];
+		private Microsoft.Xna.Framework.Vector3[] arm_set_roll = new Microsoft.Xna.Framework.Vector3[JIKI_MAX];
 
-		private Microsoft.Xna.Framework.Vector3[] scale_def = new Microsoft.Xna.Framework.Vector3[3];
+		private Microsoft.Xna.Framework.Vector3[] scale_def = new Microsoft.Xna.Framework.Vector3[JIKI_MAX];
 
-		private jalvaNex.jiki_arm_01_pori_effect_01[] pori = new jalvaNex.jiki_arm_01_pori_effect_01[3];
+		private jalvaNex.jiki_arm_01_pori_effect_01[] pori = new jalvaNex.jiki_arm_01_pori_effect_01[JIKI_MAX];
 
-		private Microsoft.Xna.Framework.Vector3[] sord_col_vect = new Microsoft.Xna.Framework.Vector3[3];
+		private Microsoft.Xna.Framework.Vector3[] sord_col_vect = new Microsoft.Xna.Framework.Vector3[JIKI_MAX];
 
-		private Microsoft.Xna.Framework.Vector3[] sord_pos = new Microsoft.Xna.Framework.Vector3[3];
+		private Microsoft.Xna.Framework.Vector3[] sord_pos = new Microsoft.Xna.Framework.Vector3[JIKI_MAX];
 
 		private float d_scl = 1.4f;
 
-		public ARM_13(Microsoft.Xna.Framework.Game game, jalvaNex.EYE_STATE E, jalvaNex.All_effect AL, int Random_Seed) : base(game, E, 3, 3, Random_Seed)
+		public ARM_13(Microsoft.Xna.Framework.Game game, jalvaNex.EYE_STATE E, jalvaNex.All_effect AL, int Random_Seed) : base(game, E, JIKI_MAX, MOD_MAX, Random_Seed)
 		{
 			this.all_e = AL;
 			this.mod_name[0] = "MODEL/jiki/body/jiki_arm_13";
@@ -61,7 +61,7 @@ namespace jalvaNex
 				game.Components.Add(this.chip);
 			}
 			{
-				for (int i = 0; i < 3; i = i + 1)
+				for (int i = 0; i < JIKI_MAX; i = i + 1)
 				{
 					{
 						this.pori[i] = new jalvaNex.jiki_arm_01_pori_effect_01(game, E, AL, Random_Seed);
@@ -79,7 +79,7 @@ namespace jalvaNex
 		{
 			this.chip.Dispose();
 			{
-				for (int i = 0; i < 3; i = i + 1)
+				for (int i = 0; i < JIKI_MAX; i = i + 1)
 				{
 					{
 						this.pori[i].Dispose();

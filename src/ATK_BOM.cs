@@ -17,7 +17,7 @@ namespace jalvaNex
     {
 
         public const int InitialGameObjectCount = 200;
-        protected const int MAX = 200 + 10;
+        protected const int MAX = InitialGameObjectCount + 10;
         EYE_STATE eye;
 
         Game this_game;

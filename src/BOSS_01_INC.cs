@@ -43,7 +43,7 @@ namespace jalvaNex
         protected Vector4[] instanceParam2 = new Vector4[50]; // color (per model instance)
         
         protected InstancePipeline.InstancedModel[] instancedModel; // XNAのモデルを読み込む変数 instansis用
-        protected ObjectInstanceVertex[] objectInstances = new ObjectInstanceVertex[2];
+        protected ObjectInstanceVertex[] objectInstances = new ObjectInstanceVertex[MAX];
 
         protected All_effect all_e;
 

@@ -27,7 +27,7 @@ namespace jalvaNex
         /// Ten slots above the 700 cap. The spawners stop at targetObjectCount, so they never fill
         /// these extra slots.
         /// </summary>
-        protected const int MAX = 700 + 10;
+        protected const int MAX = InitialGameObjectCount + 10;
         EYE_STATE eye;
 
         Game this_game;

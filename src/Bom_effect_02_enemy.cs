@@ -47,7 +47,7 @@ namespace jalvaNex
 		private Vector4[] instanceParam1 = new Vector4[50];
 
 		//GPUへのインスタンスデータの格納用構造体
-		private ObjectInstanceVertex[] objectInstances = new ObjectInstanceVertex[710];
+		private ObjectInstanceVertex[] objectInstances = new ObjectInstanceVertex[MAX];
 		
 		
 		#endregion

@@ -14,7 +14,7 @@ namespace jalvaNex
 		#region variable
 
 		public const int InitialGameObjectCount = 500;
-		protected const int MAX = 500 + 10;
+		protected const int MAX = InitialGameObjectCount + 10;
 		protected int targetObjectCount = InitialGameObjectCount;
 		protected Vector4[] instanceParam0 = new Vector4[1 * 50];
 		protected Vector4[] instanceParam1 = new Vector4[1 * 50];

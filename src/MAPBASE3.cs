@@ -21,7 +21,7 @@ namespace jalvaNex
         /// The pool has ten slots beyond targetObjectCount. set_obj never fills past
         /// targetObjectCount, so the extra slots stay empty.
         /// </summary>
-        protected const int MAX = 200 + 10;
+        protected const int MAX = InitialGameObjectCount + 10;
 
         EYE_STATE eye;
         Game this_game;

@@ -27,8 +27,8 @@ namespace jalvaNex
         private jiki_arm_01_pori_effect_01[] pori = new jiki_arm_01_pori_effect_01[JIKI_MAX];
 
         private float d_scl = 1.5f;
-        private Vector3[] sord_col_vect = new Vector3[2];
-        private Vector3[] sord_pos = new Vector3[2];
+        private Vector3[] sord_col_vect = new Vector3[JIKI_MAX];
+        private Vector3[] sord_pos = new Vector3[JIKI_MAX];
 
         public POD_15_shot(Game game, EYE_STATE E, All_effect AL, int Random_Seed)
             : base(game, E, JIKI_MAX, MOD_MAX, Random_Seed)
@@ -51,7 +51,7 @@ namespace jalvaNex
                 flg[i] = false;
                 arm_set_pos[i] = Vector3.Zero;
                 arm_set_roll[i] = Vector3.Zero;
-                // These two arrays are sized 2 rather than MAX, so MAX must not exceed 2.
+                // These two arrays are sized JIKI_MAX, the count passed to the base as MAX.
                 sord_col_vect[i] = Vector3.Zero;
                 sord_pos[i] = Vector3.Zero;
 

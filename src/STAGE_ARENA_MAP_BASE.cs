@@ -12,7 +12,7 @@ namespace jalvaNex
     class STAGE_ARENA_MAP_BASE : Microsoft.Xna.Framework.DrawableGameComponent
     {
         public const int InitialGameObjectCount = 200;
-        protected const int MAX = 200 + 10;
+        protected const int MAX = InitialGameObjectCount + 10;
 
         private EYE_STATE eye = null;
 

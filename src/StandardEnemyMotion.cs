@@ -282,13 +282,13 @@ namespace jalvaNex
 
         float wave_timer;
 
-        Vector3[] arm_pos = new Vector3[2];
-        Vector3[] arm_roll = new Vector3[2];
-        Vector3[] arm_roll_target = new Vector3[2];
-        float[] arm_mode = new float[2];
+        Vector3[] arm_pos = new Vector3[ARM_MAX];
+        Vector3[] arm_roll = new Vector3[ARM_MAX];
+        Vector3[] arm_roll_target = new Vector3[ARM_MAX];
+        float[] arm_mode = new float[ARM_MAX];
 
-        bool[] open_flg = new bool[2];
-        float[] open_timer = new float[2];
+        bool[] open_flg = new bool[ARM_MAX];
+        float[] open_timer = new float[ARM_MAX];
 
         Vector4 add_color = Vector4.Zero;
         Vector4 target_add_color = Vector4.Zero;

@@ -31,7 +31,7 @@ namespace jalvaNex
         Vector4[] instanceParam0 = new Vector4[50];
         Vector4[] instanceParam1 = new Vector4[50];
         Vector4[] instanceParam2 = new Vector4[50];
-        ObjectInstanceVertex[] objectInstances = new ObjectInstanceVertex[810];
+        ObjectInstanceVertex[] objectInstances = new ObjectInstanceVertex[MAX];
         int ef_timer;
         private All_effect all_e;
         Chip_effect_01 chip;

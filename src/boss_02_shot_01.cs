@@ -43,7 +43,7 @@ namespace jalvaNex
         Vector4[] instanceParam1 = new Vector4[50];
         Vector4[] instanceParam2 = new Vector4[50];
 
-        ObjectInstanceVertex[] objectInstances = new ObjectInstanceVertex[110];
+        ObjectInstanceVertex[] objectInstances = new ObjectInstanceVertex[MAX];
 
         /// <summary>
         /// Per-group state, indexed by group id 0 to ID_MAX-1: ring centre, next index to hand out,

@@ -25,7 +25,7 @@ namespace jalvaNex
         /// The array has ten more slots than targetObjectCount, and set_obj stops spawning at
         /// targetObjectCount, so spawning never writes past the array.
         /// </summary>
-        protected const int MAX = 800 + 10;
+        protected const int MAX = InitialGameObjectCount + 10;
 
         private EYE_STATE eye;
 

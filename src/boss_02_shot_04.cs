@@ -18,7 +18,7 @@ namespace jalvaNex
     {
 
         public const int InitialGameObjectCount = 500;
-        protected const int MAX = 500 + 10;
+        protected const int MAX = InitialGameObjectCount + 10;
 
         EYE_STATE eye;
         Game this_game;

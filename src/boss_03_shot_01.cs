@@ -29,7 +29,7 @@ namespace jalvaNex
         private int ef_timer;
         private Chip_effect_01 chip;
         private float limit_timer;
-        private ObjectInstanceVertex[] objectInstances = new ObjectInstanceVertex[510];
+        private ObjectInstanceVertex[] objectInstances = new ObjectInstanceVertex[MAX];
 
         public boss_03_shot_01(Game game, EYE_STATE E, All_effect AL, int Random_Seed) : base(game)
         {

@@ -25,7 +25,7 @@ namespace jalvaNex
         /// <summary>
         /// Capacity is 10 above the 500 target.
         /// </summary>
-        protected const int MAX = 500 + 10;
+        protected const int MAX = InitialGameObjectCount + 10;
         private EYE_STATE eye;
         Game this_game;//ゲームの情報
         boss_01_shot_02_obj[] gameObjects;//数

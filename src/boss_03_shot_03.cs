@@ -16,7 +16,7 @@ namespace jalvaNex
     class boss_03_shot_03 : Shot_base_enemy
     {
         public const int InitialGameObjectCount = 500;
-        protected const int MAX = 500 + 10;
+        protected const int MAX = InitialGameObjectCount + 10;
 
         private EYE_STATE eye;
 
@@ -35,7 +35,7 @@ namespace jalvaNex
         private Vector4[] instanceParam1 = new Vector4[50];
         private Vector4[] instanceParam2 = new Vector4[50];
 
-        private ObjectInstanceVertex[] objectInstances = new ObjectInstanceVertex[510];
+        private ObjectInstanceVertex[] objectInstances = new ObjectInstanceVertex[MAX];
 
         private int ef_timer;
         private Chip_effect_01 chip;

@@ -18,7 +18,7 @@ namespace jalvaNex
         int targetObjectCount = InitialGameObjectCount;
         boss_01_shot_02_obj[] gameObjects;
         int gameObjectCount;
-        protected const int MAX = 500 + 10;
+        protected const int MAX = InitialGameObjectCount + 10;
         System.Random rnd;
         Model mod;
         InstancedModel instancedModel;

@@ -20,7 +20,7 @@ namespace jalvaNex
         /// The array has 10 slots more than InitialGameObjectCount. targetObjectCount is what
         /// limits the live count, so the array never fills.
         /// </summary>
-        protected const int MAX = 200 + 10;
+        protected const int MAX = InitialGameObjectCount + 10;
 
         private EYE_STATE eye;
 
@@ -39,7 +39,7 @@ namespace jalvaNex
         private Vector4[] instanceParam1 = new Vector4[50];
         private Vector4[] instanceParam2 = new Vector4[50];
 
-        private ObjectInstanceVertex[] objectInstances = new ObjectInstanceVertex[210];
+        private ObjectInstanceVertex[] objectInstances = new ObjectInstanceVertex[MAX];
 
         private jiki_shot_01_effect_enemy effect;
 

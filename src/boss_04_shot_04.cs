@@ -31,7 +31,7 @@ namespace jalvaNex
         Vector4[] instanceParam0 = new Vector4[50];
         Vector4[] instanceParam1 = new Vector4[50];
         Vector4[] instanceParam2 = new Vector4[50];
-        ObjectInstanceVertex[] objectInstances = new ObjectInstanceVertex[110];
+        ObjectInstanceVertex[] objectInstances = new ObjectInstanceVertex[MAX];
         int ef_timer;
         enemy_02_shot_01_effect effect;
         float limit_timer;

@@ -22,7 +22,7 @@ namespace jalvaNex
         Game this_game;
 
         //全体処理用のデータ
-        protected const int MAX = 100 + 10;//描画の最大＋最大当たり判定数
+        protected const int MAX = InitialGameObjectCount + 10;//描画の最大＋最大当たり判定数
 
 
         jiki_shot_03_obj[] gameObjects;
@@ -291,7 +291,7 @@ namespace jalvaNex
                                 // A root spawns six children at slots 0–5, each with one wave.
                                 if (gameObjects[i].scall_vect==-1)
                                 {
-                                    for (int c=0; c < 6; c++)
+                                    for (int c=0; c < TR_MAX; c++)
                                     {
                                         set_obj_2(
                                             c, gameObjects[i].Position, gameObjects[i].move_roll, 2.5f, 1.0f
@@ -312,7 +312,7 @@ namespace jalvaNex
                                     else {
                                         // Slots 10–15, and any 20+ with waves left, emit six at
                                         // half radius with no waves, which ends the chain.
-                                        for (int c = 0; c < 6; c++)
+                                        for (int c = 0; c < TR_MAX; c++)
                                         {
                                             set_obj_2(
                                                 c + 20, gameObjects[i].Position, gameObjects[i].move_roll, 2.5f, 0.0f

@@ -631,7 +631,7 @@ namespace jalvaNex
 
                 add_eye_point = new Vector3(0, 0, 45);
 
-                for (int j = 0; j < 3; j++)
+                for (int j = 0; j < ARM_MAX; j++)
                 {
                     // Random phase from -360 to 360 degrees in steps of 45, so each arm's sweep
                     // starts at a different point.
@@ -1412,7 +1412,7 @@ namespace jalvaNex
 
                 add_eye_point = new Vector3(0, 0, 45);
 
-                for (int j = 0; j < 3; j++)
+                for (int j = 0; j < ARM_MAX; j++)
                 {
                     float Timer = rnd.Next(-8, 9) * 45;
 
@@ -1684,7 +1684,7 @@ namespace jalvaNex
 
                 add_eye_point = new Vector3(0, 0, 45);
 
-                for (int j = 0; j < 3; j++)
+                for (int j = 0; j < ARM_MAX; j++)
                 {
                     float Timer = rnd.Next(-8, 9) * 45;
 

@@ -31,7 +31,7 @@ namespace jalvaNex {
 		private Vector4[] instanceParam1 = new Vector4[50];
 		private Vector4[] instanceParam2 = new Vector4[50];
 
-		private ObjectInstanceVertex[] objectInstances = new ObjectInstanceVertex[110];
+		private ObjectInstanceVertex[] objectInstances = new ObjectInstanceVertex[MAX];
 		private int ef_timer;
 
 		private enemy_02_shot_01_effect effect;

@@ -22,7 +22,7 @@ namespace jalvaNex
         /// <summary>
         /// The array holds 10 slots above the cap of 1000 live particles kept in targetObjectCount.
         /// </summary>
-        protected const int MAX = 1000 + 10;        //　最大数
+        protected const int MAX = InitialGameObjectCount + 10;        //　最大数
 
         EYE_STATE eye;
         Game this_game;

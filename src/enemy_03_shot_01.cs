@@ -33,13 +33,13 @@ namespace jalvaNex
         EYE_STATE eye;
         Game this_game;
 	    enemy_03_shot_01_obj[] gameObjects;
-	    ObjectInstanceVertex[] objectInstances = new ObjectInstanceVertex[510];
+	    ObjectInstanceVertex[] objectInstances = new ObjectInstanceVertex[MAX];
         int gameObjectCount;
 
-        protected Vector3[] pos_ID = new Vector3[30];
-        protected Vector3[] roll_ID = new Vector3[30];
-        protected int[] shot_ID_count = new int[30];
-        protected float[] ID_timer = new float[30];
+        protected Vector3[] pos_ID = new Vector3[ID_MAX];
+        protected Vector3[] roll_ID = new Vector3[ID_MAX];
+        protected int[] shot_ID_count = new int[ID_MAX];
+        protected float[] ID_timer = new float[ID_MAX];
 
         Random rnd;
         Model mod;

@@ -41,7 +41,7 @@ namespace jalvaNex
         Vector4[] instanceParam1 = new Vector4[50]; //回転
         Vector4[] instanceParam2 = new Vector4[50]; //カラー
 
-        private ObjectInstanceVertex[] objectInstances = new ObjectInstanceVertex[110];
+        private ObjectInstanceVertex[] objectInstances = new ObjectInstanceVertex[MAX];
 
         private All_effect all_e;
 

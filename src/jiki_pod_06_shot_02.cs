@@ -22,7 +22,7 @@ namespace jalvaNex
         /// Same 10-slot headroom over targetObjectCount (50). Retired slashes sit past
         /// gameObjectCount.
         /// </summary>
-        protected const int MAX = 50 + 10;
+        protected const int MAX = InitialGameObjectCount + 10;
         EYE_STATE eye;
         Microsoft.Xna.Framework.Game this_game;
 

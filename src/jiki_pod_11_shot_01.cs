@@ -64,7 +64,7 @@ namespace jalvaNex
             all_e = AL;
             rnd = new System.Random(Random_Seed);
 
-            objectInstances = new ObjectInstanceVertex[110];
+            objectInstances = new ObjectInstanceVertex[MAX];
 
             // The trail effect is registered as a game component here and also disposed in
             // Dispose.

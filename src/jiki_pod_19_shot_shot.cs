@@ -22,7 +22,7 @@ namespace jalvaNex
         /// The array has 10 more slots than targetObjectCount, so live shots never reach its end.
         /// Slots past gameObjectCount hold retired shots that set_obj reuses.
         /// </summary>
-        protected const int MAX = 100 + 10;
+        protected const int MAX = InitialGameObjectCount + 10;
         EYE_STATE eye;
         Microsoft.Xna.Framework.Game this_game;
 

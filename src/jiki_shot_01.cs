@@ -24,7 +24,7 @@ namespace jalvaNex
         /// <summary>
         /// Ten slots beyond the cap of 200. gameObjectCount is kept at or below targetObjectCount.
         /// </summary>
-        protected const int MAX = 200 + 10;
+        protected const int MAX = InitialGameObjectCount + 10;
 
         Model mod;
         InstancedModel instancedModel;

@@ -25,7 +25,7 @@ namespace jalvaNex
         /// <summary>
         /// Ten spare slots above the spawn cap of 30, so spawning never writes past the array.
         /// </summary>
-        protected const int MAX = 30 + 10;
+        protected const int MAX = InitialGameObjectCount + 10;
 
         private EYE_STATE eye;
 

@@ -23,7 +23,7 @@ namespace jalvaNex
         /// <summary>
         /// 810 slots against a live cap of 800 set by targetObjectCount.
         /// </summary>
-        protected const int MAX = 800 + 10;
+        protected const int MAX = InitialGameObjectCount + 10;
         private int targetObjectCount = InitialGameObjectCount;
         ObjectInstanceVertex[] objectInstances = new ObjectInstanceVertex[MAX];
 

@@ -30,7 +30,7 @@ namespace jalvaNex
         private Vector4[] instanceParam0 = new Vector4[50];
         private Vector4[] instanceParam1 = new Vector4[50];
         private Vector4[] instanceParam2 = new Vector4[50];
-        private ObjectInstanceVertex[] objectInstances = new ObjectInstanceVertex[810];
+        private ObjectInstanceVertex[] objectInstances = new ObjectInstanceVertex[MAX];
         private Chip_effect_01 chip;
         private float limit_timer;
         private int ef_timer;

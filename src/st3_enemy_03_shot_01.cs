@@ -15,7 +15,7 @@ namespace jalvaNex
     class st3_enemy_03_shot_01 : Shot_base_enemy
     {
         public const int InitialGameObjectCount = 500;
-        protected const int MAX = 500 + 10;
+        protected const int MAX = InitialGameObjectCount + 10;
 
         EYE_STATE eye;
         Game this_game;

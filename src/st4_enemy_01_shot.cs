@@ -25,7 +25,7 @@ namespace jalvaNex
         public const int InitialGameObjectCount = 500;
 
         // Maximum number of game objects / mon
-        protected const int MAX = 500+10;
+        protected const int MAX = InitialGameObjectCount+10;
 
         // Game component objects.
         EYE_STATE eye = null;

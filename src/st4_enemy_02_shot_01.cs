@@ -24,7 +24,7 @@ namespace jalvaNex
 		private Microsoft.Xna.Framework.Vector4[] instanceParam0 = new Microsoft.Xna.Framework.Vector4[50];
 		private Microsoft.Xna.Framework.Vector4[] instanceParam1 = new Microsoft.Xna.Framework.Vector4[50];
 		private Microsoft.Xna.Framework.Vector4[] instanceParam2 = new Microsoft.Xna.Framework.Vector4[50];
-		private ObjectInstanceVertex[] objectInstances = new ObjectInstanceVertex[1010];
+		private ObjectInstanceVertex[] objectInstances = new ObjectInstanceVertex[MAX];
 		private int ef_timer;
 		private Chip_effect_01 chip;
 		

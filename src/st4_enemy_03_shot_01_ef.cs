@@ -26,7 +26,7 @@ namespace jalvaNex
         private Vector4[] instanceParam0 = new Vector4[50];
         private Vector4[] instanceParam1 = new Vector4[50];
         private Vector4[] instanceParam2 = new Vector4[50];
-        private ObjectInstanceVertex[] objectInstances = new ObjectInstanceVertex[60];
+        private ObjectInstanceVertex[] objectInstances = new ObjectInstanceVertex[MAX];
 
         public st4_enemy_03_shot_01_ef(Game game, EYE_STATE E, All_effect AL, int Random_Seed) : base(game)
         {

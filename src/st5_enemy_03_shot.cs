@@ -23,7 +23,7 @@ namespace jalvaNex
         /// <summary>
         /// Ten slots past the 200 cap; set_obj never fills them.
         /// </summary>
-        protected const int MAX = 200 + 10;
+        protected const int MAX = InitialGameObjectCount + 10;
 
         EYE_STATE eye;
         Game this_game;
@@ -36,7 +36,7 @@ namespace jalvaNex
         Vector4[] instanceParam0 = new Vector4[50];
         Vector4[] instanceParam1 = new Vector4[50];
         Vector4[] instanceParam2 = new Vector4[50];
-        ObjectInstanceVertex[] objectInstances = new ObjectInstanceVertex[200 + 10];
+        ObjectInstanceVertex[] objectInstances = new ObjectInstanceVertex[MAX];
 
         int ef_timer;
         enemy_02_shot_01_effect effect;

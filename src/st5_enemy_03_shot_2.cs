@@ -23,7 +23,7 @@ namespace jalvaNex
         /// Ten slots past the 500 cap; set_obj only spawns while gameObjectCount is below
         /// targetObjectCount, so it never fills them.
         /// </summary>
-        protected const int MAX = 500 + 10;
+        protected const int MAX = InitialGameObjectCount + 10;
 
         EYE_STATE eye;
         Game this_game;
@@ -36,7 +36,7 @@ namespace jalvaNex
         Vector4[] instanceParam0 = new Vector4[50];
         Vector4[] instanceParam1 = new Vector4[50];
         Vector4[] instanceParam2 = new Vector4[50];
-        ObjectInstanceVertex[] objectInstances = new ObjectInstanceVertex[500 + 10];
+        ObjectInstanceVertex[] objectInstances = new ObjectInstanceVertex[MAX];
 
         int ef_timer;
         Chip_effect_01 chip;

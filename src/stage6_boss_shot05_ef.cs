@@ -38,7 +38,7 @@ namespace jalvaNex
         private InstancedModel instancedModel;
         private Vector4[] instanceParam0 = new Vector4[50];
         private Vector4[] instanceParam1 = new Vector4[50];
-        private ObjectInstanceVertex[] objectInstances = new ObjectInstanceVertex[11];
+        private ObjectInstanceVertex[] objectInstances = new ObjectInstanceVertex[MAX];
 
         private Vector3 target_pos = Vector3.Zero;
 

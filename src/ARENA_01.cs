@@ -740,9 +740,7 @@ namespace jalvaNex
 
                 gameObjects[gameObjectCount - 1].action_mode = act;
 
-                float H = HP_def;
-
-                gameObjects[gameObjectCount - 1].set_HP(H);
+                gameObjects[gameObjectCount - 1].set_HP(HP_def);
                 gameObjects[gameObjectCount - 1].set_hit_size(new Vector4(3, 0, 0, 10520.7f));
                 // A dead_timer of 1 starts the boss in the entry state. Hits are ignored and
                 // damage is refused until action_0 clears it.

@@ -725,8 +725,7 @@ namespace jalvaNex
 
 				gameObjects[gameObjectCount - 1].action_mode = act;
 
-				float hp = HP_def;
-				gameObjects[gameObjectCount - 1].set_HP(hp);
+				gameObjects[gameObjectCount - 1].set_HP(HP_def);
 
 				//当たり判定情報
 				gameObjects[gameObjectCount - 1].set_hit_size(new Vector4(3f, 0f, 0f, 10520.7f));

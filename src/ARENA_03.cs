@@ -902,8 +902,7 @@ namespace jalvaNex
 
                 gameObjects[gameObjectCount - 1].action_mode = act;
 
-                float sHP = HP_def;
-                gameObjects[gameObjectCount - 1].set_HP(sHP);
+                gameObjects[gameObjectCount - 1].set_HP(HP_def);
                 gameObjects[gameObjectCount - 1].set_hit_size(
                     new Vector4(
                     3,//サイズ

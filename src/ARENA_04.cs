@@ -1016,10 +1016,7 @@ namespace jalvaNex
 
                 gameObjects[gameObjectCount - 1].action_mode = act;
 
-                float tempa = HP_def;
-
-
-                gameObjects[gameObjectCount - 1].set_HP(tempa);
+                gameObjects[gameObjectCount - 1].set_HP(HP_def);
 
                 //攻撃判定の大きさ、まだ当たり判定と関連付けてない。
                 gameObjects[gameObjectCount - 1].set_hit_size(

@@ -1050,9 +1050,7 @@ namespace jalvaNex
                 }
                 gameObjects[gameObjectCount - 1].action_mode = act;
 
-                float HP_TMP = HP_def;
-
-                gameObjects[gameObjectCount - 1].set_HP(HP_TMP);
+                gameObjects[gameObjectCount - 1].set_HP(HP_def);
                 gameObjects[gameObjectCount - 1].set_hit_size(new Vector4(4, 0, 0, 10520.7f));
 
                 // A nonzero dead_timer hides the boss from hit_check, makes hit_damage and

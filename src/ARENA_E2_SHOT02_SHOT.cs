@@ -233,9 +233,8 @@ namespace jalvaNex
                 // The hit segment shrinks with remaining life. At LifeTime 0 it has zero length, t
                 // becomes NaN, both tests below fail, and there is no hit.
                 float w = (gameObjects[i].hit_size.X * gameObjects[i].LifeTime / gameObjects[i].LifeTime_def);
-                Vector3 pl_2 = new Vector3(0, w, 0);
-                pl_2 = Vector3.Transform(pl_2, Matrix.CreateRotationZ(gameObjects[i].hit_size.Z));
-                Vector3 pl = pl_2; 
+                Vector3 pl = new Vector3(0, w, 0);
+                pl = Vector3.Transform(pl, Matrix.CreateRotationZ(gameObjects[i].hit_size.Z));
                 
                 Vector3 sm_pl = P - gameObjects[i].Position;
 

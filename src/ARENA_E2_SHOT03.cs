@@ -298,9 +298,8 @@ namespace jalvaNex
                 Vector3 v_w = new Vector3(H.X*scl, 0f,0f);
                 v_w = Vector3.Transform(v_w, Matrix.CreateRotationZ(MathHelper.ToRadians(jiki_roll.Z + roll[i].Z)));
 
-                Vector3 sord_pos_2 = sord_col_vect[i] + v_w;
+                Vector3 Q = sord_col_vect[i] + v_w;
 
-                Vector3 Q = sord_pos_2;
                 Vector3 RP = P - (pos[i] + sord_pos[i]);
 
                 // t places RP along the blade vector Q (the blade plus the target radius H.X): 0

@@ -286,13 +286,11 @@ namespace jalvaNex
 
         public Vector3 get_pos(int i)
         {
-            Vector3 zerovec = Vector3.Zero;
-
             if (i <= gameObjectCount)
             {
                 return gameObjects[i].Position;
             }
-            return zerovec;
+            return Vector3.Zero;
         }
 
         public Vector4 get_hit_size(int i)

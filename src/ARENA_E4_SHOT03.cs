@@ -198,9 +198,8 @@ namespace jalvaNex
                         sord_col_vect[i] = Vector3.Transform(sord_col_vect[i], Matrix.CreateRotationY(MathHelper.ToRadians(jiki_roll.Y)));
                         sord_col_vect[i] = Vector3.Transform(sord_col_vect[i], Matrix.CreateRotationZ(MathHelper.ToRadians(jiki_roll.Z)));
                         #endregion
-                        Vector3 hand_v_work = new Vector3(scale[i].X * d_scl * lr * 0.2f, 0, 0);
+                        Vector3 hand_v = new Vector3(scale[i].X * d_scl * lr * 0.2f, 0, 0);
 
-                        Vector3 hand_v = hand_v_work;
                         #region hand_v
                         hand_v = Vector3.Transform(hand_v, Matrix.CreateRotationX(MathHelper.ToRadians(roll[i].X)));
                         hand_v = Vector3.Transform(hand_v, Matrix.CreateRotationY(MathHelper.ToRadians(roll[i].Y)));
@@ -321,9 +320,8 @@ namespace jalvaNex
                     s_v = Vector3.Transform(s_v, Matrix.CreateRotationZ(MathHelper.ToRadians(-arm_set_roll_d[i].Z * jt)));
 
 
-                    Vector3 col_v_1 = (s_v + new_sord_col_vect);
+                    Vector3 col_v_2 = (s_v + new_sord_col_vect);
 
-                    Vector3 col_v_2 = col_v_1;
                     Vector3 t2p_v1 = P - (pos[i] + sord_pos[i]);
 
 

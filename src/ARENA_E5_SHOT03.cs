@@ -420,9 +420,8 @@ namespace jalvaNex
                 Vector3 radius_v = new Vector3(H.X * X, 0f, 0f);
                 radius_v = Vector3.Transform(radius_v, Matrix.CreateRotationZ(MathHelper.ToRadians(jiki_roll.Z + roll[i].Z)));
 
-                Vector3 v1W = sord_col_vect[i] + radius_v;
+                Vector3 v0 = sord_col_vect[i] + radius_v;
 
-                Vector3 v0 = v1W;
                 Vector3 v1 = P - (pos[i] + sord_pos[i]);
 
 

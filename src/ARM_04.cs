@@ -338,8 +338,7 @@ namespace jalvaNex{
 				Vector3 sord_size_vct = new Vector3(H.X*c,0,0);
 				sord_size_vct = Vector3.Transform(sord_size_vct,Matrix.CreateRotationZ(MathHelper.ToRadians(jiki_roll.Z + roll[d].Z)));
 				
-				Vector3 s = sord_col_vect[d] + sord_size_vct;
-				Vector3 s_vct = s;
+				Vector3 s_vct = sord_col_vect[d] + sord_size_vct;
 				Vector3 p_vct = P - (pos[d] + sord_pos[d]);
 				
 				// t is P's projection onto the blade vector widened by the target radius. u is P's

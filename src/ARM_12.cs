@@ -301,9 +301,7 @@ namespace jalvaNex
                 Vector3 A = sord_col_vect[i] * a;
 
 
-                Vector3 B = sord_col_vect[i] + A;
-
-                Vector3 AB = B;
+                Vector3 AB = sord_col_vect[i] + A;
 
                 Vector3 AP = P -( pos [i] + sord_pos[i]);
 

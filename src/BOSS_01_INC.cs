@@ -283,9 +283,7 @@ namespace jalvaNex
         //敵の属性耐性情報（攻撃料に掛け算する　1は等倍　０．２は５倍堅いしすごく効く。　2は２倍脆し半分ダメージ）X:hard Y:heat Z:cold W:magic
         public virtual Vector4 get_resist(int i)
         {
-            Vector4 ret = Vector4.One;
-
-            return ret;
+            return Vector4.One;
         }
 
         // name : get_atk_damage

@@ -626,9 +626,7 @@ namespace jalvaNex
 
                 gameObjects[gameObjectCount].action_mode = act;
 
-                float h = HP_def;
-
-                gameObjects[gameObjectCount].set_HP(h);
+                gameObjects[gameObjectCount].set_HP(HP_def);
 
                 gameObjects[gameObjectCount].set_hit_size(new Vector4(3, 0, 0, 10520.7f));
 

@@ -235,10 +235,7 @@ namespace jalvaNex
             {
                 if (gameObjectCount < targetObjectCount)
                 {
-                    Vector3 Ra = Vector3.Zero;
-
-
-                    gameObjects[gameObjectCount++].set_obj(P, LT, S, 0.0f, Ra, R, RS, cF);
+                    gameObjects[gameObjectCount++].set_obj(P, LT, S, 0.0f, Vector3.Zero, R, RS, cF);
 
 
                 }

@@ -551,9 +551,7 @@ namespace jalvaNex
                 }
                 gameObjects[gameObjectCount - 1].action_mode = act;
 
-                float HP = HP_def;
-
-                gameObjects[gameObjectCount - 1].set_HP(HP);
+                gameObjects[gameObjectCount - 1].set_HP(HP_def);
 
                 gameObjects[gameObjectCount - 1].set_hit_size(new Vector4(2f, 0f, 0, 10520.7f));
             }

@@ -1099,9 +1099,7 @@ namespace jalvaNex
                 //設定初期化
                 gameObjects[gameObjectCount - 1].action_mode = act;
 
-                float F = HP_def;
-
-                gameObjects[gameObjectCount - 1].set_HP(F);
+                gameObjects[gameObjectCount - 1].set_HP(HP_def);
 
                 gameObjects[gameObjectCount - 1].set_hit_size(new Vector4(6, 0, 0, 10520.7f));
 

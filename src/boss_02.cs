@@ -1052,8 +1052,7 @@ namespace jalvaNex
 
                 //数値をセットする。
                 gameObjects[gameObjectCount - 1].action_mode = act;
-                float HP = HP_def;
-                gameObjects[gameObjectCount - 1].set_HP(HP);
+                gameObjects[gameObjectCount - 1].set_HP(HP_def);
                 gameObjects[gameObjectCount - 1].set_hit_size(new Vector4(5, 0, 0, 10520.7f));
 
                 gameObjects[gameObjectCount - 1].dead_timer = 1;

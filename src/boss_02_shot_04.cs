@@ -235,21 +235,19 @@ namespace jalvaNex
                 RootAxis = new Vector3(0, ScalX, 0);
                 RootAxis = Vector3.Transform(RootAxis, Matrix.CreateRotationZ(gameObjects[i].hit_size.Z));
 
-                Vector3 s;
                 Vector3 c;
-                s = RootAxis;
                 c = P - gameObjects[i].Position;
 
                 float dot;
-                dot = (s.X * c.X + s.Y * c.Y + s.Z * c.Z) / (s.X * s.X + s.Y * s.Y + s.Z * s.Z);
+                dot = (RootAxis.X * c.X + RootAxis.Y * c.Y + RootAxis.Z * c.Z) / (RootAxis.X * RootAxis.X + RootAxis.Y * RootAxis.Y + RootAxis.Z * RootAxis.Z);
                 // Only projections strictly inside the segment count, so points beyond either end
                 // never hit.
                 if (0 < dot && dot < 1)
                 {
                     Vector3 d;
-                    d.X = dot * s.X;
-                    d.Y = dot * s.Y;
-                    d.Z = dot * s.Z;
+                    d.X = dot * RootAxis.X;
+                    d.Y = dot * RootAxis.Y;
+                    d.Z = dot * RootAxis.Z;
                     if ((c - d).LengthSquared() < H.X * H.X)
                     {
                         // H.W == 999 only shows a spark: the bullet loses nothing, but its damage

@@ -391,8 +391,7 @@ namespace jalvaNex
                     ID_count = 0;
                 }
                 gameObjects[gameObjectCount - 1].action_mode = act;
-				float HP = HP_def;
-                gameObjects[gameObjectCount - 1].set_HP(HP);
+                gameObjects[gameObjectCount - 1].set_HP(HP_def);
                 gameObjects[gameObjectCount - 1].set_hit_size(new Vector4(2.0f, 0f, 0, 10520.7f));
                 for(int i = 0; i < MOD_MAX; i++){
                 	shol_pos[i] = P;

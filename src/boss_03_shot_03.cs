@@ -457,8 +457,7 @@ namespace jalvaNex
         //TAMA CHECK
         public virtual float hit_check(Vector3 P, Vector4 H)
         {
-            float D_tmp = 0;
-            return D_tmp;
+            return 0;
         }
     }
 }

@@ -111,8 +111,7 @@ namespace jalvaNex
                             // A shot can drop an item only after its HP goes below zero, so it
                             // starts at 300.
                             gameObjects[gameObjectCount - 1].set_HP(300.0f);
-                            float t = d;
-                            gameObjects[gameObjectCount - 1].set_damage(t);
+                            gameObjects[gameObjectCount - 1].set_damage(d);
                             // The hit box is taken from the scale at spawn: a Scale of 12 gives X
                             // 30 and Y 15. Z is overwritten with the shot's angle on every update.
                             float t2 = gameObjects[gameObjectCount - 1].Scale;

@@ -395,8 +395,6 @@ namespace jalvaNex
         {
             // An empty pool returns 0 without looping.
             if (gameObjectCount == 0) { return 0f; }
-            //自機の座標
-            Vector3 P_pos =P;
 
             float damage = 0f;
 
@@ -406,7 +404,7 @@ namespace jalvaNex
             for (int i = 0; i < gameObjectCount; i++)
             {
                 //自機部分の座標
-                Vector3 v = gameObjects[i].Position - P_pos;
+                Vector3 v = gameObjects[i].Position - P;
                 Vector2 v2 = new Vector2(v.X, v.Y);
 
                 // A hit is a squared 2D distance below get_hit_range() plus H.X squared.

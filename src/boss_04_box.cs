@@ -330,8 +330,7 @@ namespace jalvaNex
                 if (ID_count >= 30) ID_count = 0;
 
                 gameObjects[gameObjectCount - 1].action_mode = act;
-                float HP2 = HP_def;
-                gameObjects[gameObjectCount - 1].set_HP(HP2);
+                gameObjects[gameObjectCount - 1].set_HP(HP_def);
 
                 //当たり判定のセット
                 gameObjects[gameObjectCount - 1].set_hit_size(new Vector4(2, 0, 0, 10520.7f));

@@ -247,10 +247,8 @@ namespace jalvaNex
                 // The segment shrinks with remaining lifetime: hit_size.X of 5 with LifeTime 300
                 // of 600 gives a length of 2.5.
                 float sz = gameObjects[i].hit_size.X * gameObjects[i].LifeTime / gameObjects[i].LifeTime_def;
-                Vector3 pos_begin = new Vector3(0, sz, 0f);
-                pos_begin = Vector3.Transform(pos_begin, Matrix.CreateRotationZ(gameObjects[i].hit_size.Z));
-
-                Vector3 pos_end = pos_begin;
+                Vector3 pos_end = new Vector3(0, sz, 0f);
+                pos_end = Vector3.Transform(pos_end, Matrix.CreateRotationZ(gameObjects[i].hit_size.Z));
 
                 //当たり判定
                 Vector3 pa = P - gameObjects[i].Position;

@@ -456,8 +456,7 @@ namespace jalvaNex
         public virtual float hit_check(Vector3 P, Vector4 H)
         {
             // Always 0. Collision and damage go through hit_check_damage.
-            float D_tmp = 0;
-            return D_tmp;
+            return 0;
         }
     }
 }

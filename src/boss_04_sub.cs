@@ -298,9 +298,7 @@ namespace jalvaNex
         gameObjects[gameObjectCount - 1].action_mode = act;
 
 
-        float hp_set = HP_def;
-
-        gameObjects[gameObjectCount - 1].set_HP(hp_set);
+        gameObjects[gameObjectCount - 1].set_HP(HP_def);
 
 
         gameObjects[gameObjectCount - 1].set_hit_size(new Vector4(2.00f, 0, 0, 000.7f + 520 + 10000f));

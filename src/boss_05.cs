@@ -2174,9 +2174,7 @@ namespace jalvaNex
                 gameObjects[gameObjectCount].action_mode = act;
 
                 // 体力設定
-                float hp = HP_def;
-
-                gameObjects[gameObjectCount].set_HP(hp);
+                gameObjects[gameObjectCount].set_HP(HP_def);
                 gameObjects[gameObjectCount].set_hit_size(new Vector4(6.5f, 0, 0, 10520.7f));
                 // Starting at 1 means the boss takes no damage and the limit timer does not run
                 // until an action resets dead_timer to 0.

@@ -387,9 +387,7 @@ namespace jalvaNex
                 }
                 gameObjects[gameObjectCount - 1].action_mode = act;
 
-                float HPm = HP_def;
-
-                gameObjects[gameObjectCount - 1].set_HP(HPm);
+                gameObjects[gameObjectCount - 1].set_HP(HP_def);
 
                 gameObjects[gameObjectCount - 1].set_hit_size(new Vector4(2, 0, 0, 10520.7f));
 

@@ -3483,8 +3483,7 @@ namespace jalvaNex
                 // again by chose_act.
                 gameObjects[gameObjectCount - 1].action_mode = act;
 
-                float HP_buf = HP_def;
-                gameObjects[gameObjectCount - 1].set_HP(HP_buf);
+                gameObjects[gameObjectCount - 1].set_HP(HP_def);
 
                 gameObjects[gameObjectCount - 1].set_hit_size(new Vector4(6.5f, 0, 0, 10520.7f));
 

@@ -458,11 +458,10 @@ namespace jalvaNex
                 }
 
                 gameObjects[gameObjectCount - 1].action_mode = act;
-                float hp = HP_def;
 
                 
 
-                gameObjects[gameObjectCount - 1].set_HP(hp);
+                gameObjects[gameObjectCount - 1].set_HP(HP_def);
                 //ヒットサイズをセット
                 gameObjects[gameObjectCount - 1].set_hit_size(new Vector4(2f, 0, 0, 10520.7f));
 

@@ -100,7 +100,7 @@ namespace jalvaNex
 
             // Shots stay on the Z = 0 plane, and hit checks use only X and Y.
             P.Z = 0f;
-            for (float j__ = 0f, j = j__; j < 1; j++)
+            for (float j = 0f; j < 1; j++)
             {
                     if (gameObjectCount < targetObjectCount)
                     {
@@ -111,7 +111,7 @@ namespace jalvaNex
                         // Spin is zeroed, but the draw above still advances rnd. Removing that
                         // draw would change every later random value for this seed.
                         RS *= 0f;
-                        for (float j___ = 0f, j_ = j___; j_ < 1; j_++)
+                        for (float j_ = 0f; j_ < 1; j_++)
                         {
                             if (gameObjectCount < targetObjectCount)
                             {

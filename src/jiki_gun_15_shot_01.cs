@@ -431,8 +431,7 @@ namespace jalvaNex
 
         public virtual float hit_check(Vector3 P, Vector4 H)
         {
-            float damage = 0;
-            return damage;
+            return 0;
         }
 
     }

@@ -223,8 +223,7 @@ namespace jalvaNex
         /// </summary>
         public virtual float hit_check(Vector3 P, Vector4 H)
         {
-            float damage = 0;
-            return damage;
+            return 0;
         }
     }
 }

@@ -537,9 +537,7 @@ namespace jalvaNex
 
         public virtual float hit_check(Vector3 P, Vector4 H)
         {
-            float ret_f = 0;
-
-            return ret_f;
+            return 0;
         }
 
 

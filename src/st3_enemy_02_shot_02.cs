@@ -254,10 +254,9 @@ namespace jalvaNex
             {
                 float m_w = gameObjects[i].hit_size.X * gameObjects[i].LifeTime / gameObjects[i].LifeTime_def;
 
-                Vector3 sita = new Vector3(0f, m_w, 0f);
-                sita = Vector3.Transform(sita, Matrix.CreateRotationZ(gameObjects[i].hit_size.Z));
+                Vector3 X = new Vector3(0f, m_w, 0f);
+                X = Vector3.Transform(X, Matrix.CreateRotationZ(gameObjects[i].hit_size.Z));
 
-                Vector3 X = sita;
                 Vector3 b = P - gameObjects[i].Position;
 
                 // dot_ty is the projection of P onto the segment as a fraction of its length. Only

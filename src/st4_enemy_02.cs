@@ -437,8 +437,7 @@ namespace jalvaNex
 
                 gameObjects[gameObjectCount - 1].action_mode = act;
 
-                float HP2 = HP;
-                gameObjects[gameObjectCount - 1].set_HP(HP2);
+                gameObjects[gameObjectCount - 1].set_HP(HP);
                 // The hit radius is 1.5 times the scale.
                 gameObjects[gameObjectCount - 1].set_hit_size(new Vector4(SCL * 1.5f, 0, 0, 11095.99f));
             }

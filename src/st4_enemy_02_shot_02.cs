@@ -287,9 +287,8 @@ namespace jalvaNex
                 // 2.5.
                 float v = gameObjects[i].hit_size.X * gameObjects[i].LifeTime / gameObjects[i].LifeTime_def;
 
-                Vector3 O = new Vector3(0, v , 0);//直線の長さ
-                O = Vector3.Transform(O, Matrix.CreateRotationZ(gameObjects[i].hit_size.Z));
-                Vector3 S = O;//直線ベクトル
+                Vector3 S = new Vector3(0, v , 0);//直線の長さ
+                S = Vector3.Transform(S, Matrix.CreateRotationZ(gameObjects[i].hit_size.Z));
                 Vector3 E = P - gameObjects[i].Position;//対象とする点の位置ベクトル
 
                 // T is where P projects onto the segment, 0 at the shot and 1 at the tip. A

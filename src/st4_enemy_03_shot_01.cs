@@ -108,8 +108,7 @@ namespace jalvaNex
 						{
 							gameObjects[gameObjectCount++].set_obj(P, 12, s, 0, Ve * s, Ro, Rl, new Vector4(0.4f, 1.5f, 0.2f, 1f));
 							gameObjects[gameObjectCount - 1].set_HP(1*300);
-							float D = d;
-							gameObjects[gameObjectCount - 1].set_damage(D);
+							gameObjects[gameObjectCount - 1].set_damage(d);
 							//
 							float sz = gameObjects[gameObjectCount - 1].Scale;
 							sz *= 2.5f;

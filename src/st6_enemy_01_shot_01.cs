@@ -78,8 +78,7 @@ namespace jalvaNex
                         {
                             gameObjects[gameObjectCount++].set_obj(P, 10f, s, 0f, MR * s, rot, rollv, new Vector4(2f, 0.75f, 0.25f, 1f));
                             gameObjects[gameObjectCount - 1].set_HP(300);
-                            float dd = d;
-                            gameObjects[gameObjectCount - 1].set_damage(dd);
+                            gameObjects[gameObjectCount - 1].set_damage(d);
                             float r2 = gameObjects[gameObjectCount - 1].Scale * 2.5f;
                             gameObjects[gameObjectCount - 1].set_hit_size(new Vector4(r2, r2 * 0.5f, rot.Z, 50150.5f));
 

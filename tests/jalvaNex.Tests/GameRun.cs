@@ -15,6 +15,10 @@ namespace jalvaNex.Tests
             public string Folder;   // the working folder (conf/, rep/)
         }
 
+        /// <summary>A private field of a running game's object, or null when the object is null.</summary>
+        public static object Field(object o, string name) =>
+            o?.GetType().GetField(name, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(o);
+
         /// <summary>A working folder holding the data files shipped beside the program.</summary>
         public static string NewFolder(string def = "3\n0\n1\n")
         {

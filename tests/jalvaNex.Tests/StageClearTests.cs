@@ -1,4 +1,3 @@
-using System.Reflection;
 using System.Runtime.CompilerServices;
 using System.Text.RegularExpressions;
 using Microsoft.Xna.Framework;
@@ -43,9 +42,6 @@ namespace jalvaNex.Tests
             Assert.True(long.Parse(CapitalBefore(o, menu)) > 10000000 - 185000);
         }
     
-        static object Field(object o, string name) =>
-            o?.GetType().GetField(name, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(o);
-
         // Stands in for the hits on the stage 6 boss, once it can take damage: HP just above half
         // in phase one, 1 in phase two. The ship's shots, the phase change, the death and the
         // stage's end are the game's own.
@@ -54,9 +50,9 @@ namespace jalvaNex.Tests
             public BossWorn(Game game) : base(game) { }
             public override void Update(GameTime gameTime)
             {
-                if (Field(Field(Game, "stage"), "boss") is not object boss)
+                if (GameRun.Field(GameRun.Field(Game, "stage"), "boss") is not object boss)
                     return;
-                var objects = (BOSS01Object[])Field(boss, "gameObjects");
+                var objects = (BOSS01Object[])GameRun.Field(boss, "gameObjects");
                 if (objects[0].dead_timer == 0 && objects[0].dead_flg == 0 && objects[0].HP > 25010)
                     objects[0].HP = 25010;
                 if (objects[0].dead_timer == 0 && objects[0].dead_flg == 2 && objects[0].HP > 1)
@@ -78,10 +74,10 @@ namespace jalvaNex.Tests
 
             public override string ReadLine()
             {
-                object menu = Field(Game, "menu");
-                if (lines.Count == 0 && state == 0 && menu == Field(Game, "end"))
+                object menu = GameRun.Field(Game, "menu");
+                if (lines.Count == 0 && state == 0 && menu == GameRun.Field(Game, "end"))
                     Press(1, "100\n" + exit);
-                if (lines.Count == 0 && state == 1 && menu == Field(Game, "start"))
+                if (lines.Count == 0 && state == 1 && menu == GameRun.Field(Game, "start"))
                     Press(2, "100\n" + exit + "\n5000");
                 if (lines.Count > 0)
                     return lines.Dequeue();

@@ -1,4 +1,3 @@
-using System.Reflection;
 using System.Text.RegularExpressions;
 using Microsoft.Xna.Framework;
 using Xunit;
@@ -20,9 +19,6 @@ namespace jalvaNex.Tests
         static int MaxStageScore(string output) =>
             Regex.Matches(output, @"ST_SCORE:(\d+)").Select(m => int.Parse(m.Groups[1].Value)).DefaultIfEmpty(0).Max();
 
-        static object Field(Game game, string name) =>
-            typeof(Game1).GetField(name, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(game);
-
         // Stage 1's enemy bullets, hit by the ship's body at the origin once the stage plays: with
         // one bullet touched and one 3 away, and with two touched.
         class BodyHits : GameComponent
@@ -32,7 +28,7 @@ namespace jalvaNex.Tests
 
             enemy_01_shot_01 Hit(params float[] xs)
             {
-                var pool = new enemy_01_shot_01(Game, (EYE_STATE)Field(Game, "eye_state"), (All_effect)Field(Game, "all_e"), 0);
+                var pool = new enemy_01_shot_01(Game, (EYE_STATE)GameRun.Field(Game, "eye_state"), (All_effect)GameRun.Field(Game, "all_e"), 0);
                 pool.Initialize();
                 foreach (float x in xs)
                     pool.set_obj(new Vector3(x, 0, 0), Vector3.Zero, 2);
@@ -42,7 +38,7 @@ namespace jalvaNex.Tests
 
             public override void Update(GameTime gameTime)
             {
-                if (Apart >= 0 || Field(Game, "stage") == null)
+                if (Apart >= 0 || GameRun.Field(Game, "stage") == null)
                     return;
                 enemy_01_shot_01 apart = Hit(0, 3);
                 apart.Update(gameTime);     // a bullet whose HP fell below 0 bursts here
